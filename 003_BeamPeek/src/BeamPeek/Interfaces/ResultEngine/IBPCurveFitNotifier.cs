@@ -1,0 +1,7 @@
+using Fenreria.TreePattern.Interfaces;
+
+namespace BeamPeek.Interfaces.ResultEngine {
+    public interface IBPCurveFitNotifier : ISupportServerChange {
+        bool IsAvailable { get; }
+    }
+}

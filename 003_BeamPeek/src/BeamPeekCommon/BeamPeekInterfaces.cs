@@ -1,0 +1,31 @@
+namespace BeamPeekCommon {
+    /// <summary>
+    /// Keys that select the trunk interfaces; the members take implicit values from 0, so
+    /// reordering them changes their numbers.
+    /// </summary>
+    public enum BeamPeekInterfaces {
+        HARDWARE_TRUNK,
+        DATASOURCE_TRUNK,
+        CONNECTION_INITIALIZER,
+        WAVELENGTH_CONFIG,
+        BEAMWIDTH_BASIS_CONFIG,
+        CAUSTIC_SIMULATOR,
+        SAVE_LOAD,
+        PERSISTER,
+        REPORT_GENERATOR,
+        POINT_SELECTOR,
+    }
+
+    /// <summary>
+    /// State keys that take implicit values in declaration order.
+    /// </summary>
+    public enum BeamPeekStates {
+        RESULTS_MANAGER,
+        RESULT_ENGINE,
+        HARDWARE_TRUNK,
+    }
+
+    public enum CommonInterfaces {
+        ERROR_LOG,
+    }
+}

@@ -1,0 +1,13 @@
+namespace Fenreria.UI.Client.Controllers
+{
+    /// <summary>
+    /// Disabled means no logging; the rest match the three EnableLogging overloads.
+    /// </summary>
+    public enum LoggingMode
+    {
+        Disabled,
+        Continuous,
+        Frames,
+        Time
+    }
+}

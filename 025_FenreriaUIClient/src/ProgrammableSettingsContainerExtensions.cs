@@ -1,0 +1,18 @@
+using EvsaLix.ComponentModel;
+using EvsaLix.Interfaces;
+using EvsaLix.Results;
+using EvsaLix.UI.ViewModels;
+using EvsaLix.UI.ViewModels.Patterns;
+using FluentValidation;
+using ReactiveUI;
+
+namespace Fenreria.UI.Client
+{
+	/// <summary>
+	/// Empty static holder for extension methods on settings containers; the usings are there for
+	/// members added later.
+	/// </summary>
+	public static class ProgrammableSettingsContainerExtensions
+	{
+	}
+}

@@ -1,0 +1,83 @@
+using System.Reactive;
+using System.Reactive.Disposables;
+using System.Threading.Tasks;
+using EvsaLix.Extensions;
+using EvsaLix.UI.Controllers;
+using EvsaLix.UI.Resources;
+using EvsaLix.UI.Views;
+using Fenreria.Interfaces.PowerMeter;
+using Fenreria.UI.Client.Controllers;
+
+namespace Fenreria.UI.Client.Views.PowerMeter
+{
+   /// <summary>
+   /// Loads the ribbon screens that match the current power meter and hides them when the product
+   /// is unlicensed.
+   /// </summary>
+   public class PowerMeterUIBuilder : OnDemandUIBuilder<PowerMeterUILoaderAttribute>
+   {
+      private readonly ILicensingController _licensingController;
+      private readonly IPowerMeterController _powerMeterController;
+
+
+      // Overrides:
+      protected override bool IncludeLoader(PowerMeterUILoaderAttribute attribute)
+      {
+         // With no power meter trunk, null reaches Matches, which reads the type of its argument.
+         var powerMeter = _powerMeterController.PowerMeterTrunk?.GetInterface<IPowerMeter>(PowerMeterInterfaces.PowerMeter.ToString());
+         return attribute.Matches(powerMeter);
+      }
+
+
+      // Helper Methods:
+      private void LockUI()
+      {
+         // Blocks until every loader is disabled and hidden.
+         AsyncHelper.RunSync(async () =>
+            await WithEachLoader(l =>
+                                 {
+                                    l.Disable();
+                                    l.Hide();
+
+                                    return Task.CompletedTask;
+                                 }));
+      }
+
+      private void UnlockUI()
+      {
+         AsyncHelper.RunSync(async () =>
+                                  await WithEachLoader(l =>
+                                                       {
+                                                          l.Enable();
+                                                          l.Show();
+
+                                                          return Task.CompletedTask;
+                                                       }));
+      }
+
+      private async Task LoadUIForPowerMeter(IPMInfo powerMeter)
+      {
+         // The old screens are always unloaded first, so a null power meter leaves none loaded.
+         await Unload().ConfigureAwait(false);
+
+         if(powerMeter == null)
+         {
+            return;
+         }
+
+         await Load().ConfigureAwait(false);
+      }
+
+      protected override void AfterLoad()
+      {
+         base.AfterLoad();
+         {
+            // The licence is checked after each load, so newly loaded screens are locked too.
+            if(_licensingController.IsLicensed() == false)
+            {
+               LockUI();
+            }
+         }
+      }
+   }
+}
