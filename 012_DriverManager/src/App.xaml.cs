@@ -65,7 +65,7 @@ namespace DriverManager
             if (argumentParser.Help)
             {
                 var exitCode = 0;
-                Logger.Information(Resources.CommandLineHelp);
+                Logger.Information(DriverManager.Properties.Resources.CommandLineHelp);
                 Logger.Information($"Shutting down with exit code {exitCode}");
                 Shutdown(exitCode);
                 return;

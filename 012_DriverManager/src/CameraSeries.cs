@@ -265,7 +265,7 @@ namespace DriverManager
                     _window.PDFBtn.Visibility = isTypeXenics ? Visibility.Visible : Visibility.Hidden;
                 }
 
-                if (ToString() == "Xenics")
+                if (GetType() == typeof(Xenics))
 				{
 					DetailText.Blocks.Add(new Paragraph(new Bold(new Run(Resources.Xenics64BitText))));
 				}

@@ -331,7 +331,7 @@ namespace DriverManager
             return result;
         }
 
-        public void ExecuteSelectedRemoval(CameraSeries cameraSeries, bool upgrade)
+        public void ExecuteSelectedRemoval(CameraSeries cameraSeries, bool upgrade = false)
         {
             Logger.Information($"Uninstalling {cameraSeries.GetType().Name} driver version {cameraSeries.Version}");
 
