@@ -56,7 +56,7 @@ namespace EvsaLix.Profiling
 
         #region IPooledMemory
 
-        IDisposable IPooledMemory.Borrow() => throw new NotImplementedException();
+        IDisposable IPooledMemory.Borrow() => Borrow();
 
         #endregion
     }

@@ -17,7 +17,7 @@ namespace EvsaLix.Profiling
         {
             // Reversing before Aggregate makes the first handler in the list the outermost, so it
             // runs first; an empty list gives ProcessedDataHandler.Empty.
-            _delegateChain = handlers.Select(h => new ProcessedDataHandlerIsolator(h, appLogger: appLogger)).
+            _delegateChain = handlers.Select(h => new ProcessedDataHandlerIsolator(h, 3, appLogger: appLogger)).
                 Reverse().
                 Aggregate(ProcessedDataHandler.Empty, (next, handler) => data => handler.HandleData(data, next));
         }

@@ -18,7 +18,7 @@ namespace EvsaLix.Profiling
             // Reversing before Aggregate makes the first handler in the list run first; the chain
             // ends at RawDataHandler.Empty.
             _delegateChain = handlers
-                .Select(h => new RawDataHandlerIsolator(h, appLogger: appLogger))
+                .Select(h => new RawDataHandlerIsolator(h, 3, appLogger: appLogger))
                 .Reverse()
                 .Aggregate(RawDataHandler.Empty, (next, handler) => data => handler.HandleData(data, next));
         }

@@ -41,7 +41,7 @@ namespace EvsaLix.Profiling
                 // empty buffer resets to the empty index.
                 if (value < 1) value = 1;
                 if (value > MaxFrames) value = MaxFrames;
-                if (value == CurrentFrameNum) return;
+                if (value == _currentFrameIndex) return;
                 _currentFrameIndex = _buffer.Count == 0 ? EmptyFrameIndex : value;
             }
         }

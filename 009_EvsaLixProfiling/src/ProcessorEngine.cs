@@ -8,7 +8,7 @@ namespace EvsaLix.Profiling
 	/// <summary>
 	/// Processor Engine is a data handler that processes raw data and composes processed data.
 	/// </summary>
-	public class ProcessorEngine : AlwaysOnDataFlowSource<IProcessedDataHandler>, IProcessedDataFlow
+	public class ProcessorEngine : AlwaysOnDataFlowSource<IProcessedDataHandler>, IProcessedDataFlow, IFrameBuffer, IProcessingRate, IRawDataHandler
 	{
 		#region Constructors
 
@@ -185,6 +185,7 @@ namespace EvsaLix.Profiling
 			// Processed data reaches subscribers only through the buffer's current-frame event,
 			// not directly from this method.
 			await _frameBuffer.AddFrame(processedData).ConfigureAwait(false);
+			await next(rawData).ConfigureAwait(false);
 		}
 
 		#endregion IRawDataHandler Members

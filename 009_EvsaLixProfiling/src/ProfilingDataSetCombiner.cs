@@ -12,7 +12,7 @@ namespace EvsaLix.Profiling
         , IProcessedDataHandler
         , IResultValuesHandler
     {
-        private static readonly ResultValueIdentifier TimeStampIdentifier = ResultIdentifiers.TimeStamp.ForAperture ( ApertureName.Full );
+        private static readonly ResultValueIdentifier TimeStampIdentifier = ResultNames.Timestamp.ForAperture ( ApertureName.Full );
         private readonly SequencedSubscriberList<IProfilingDataSetHandler> _handlers;
 
         private readonly IProcessedDataFlow _processedDataFlow;
@@ -82,6 +82,7 @@ namespace EvsaLix.Profiling
                 {
                     _lastResultsTimeStamp = timeStampResult.Value;
                 }
+                else _lastResultsTimeStamp = null;
 
                 if ( TimeStampsMatch ( _lastDataTimeStamp, _lastResultsTimeStamp ) )
                 {
@@ -135,6 +136,7 @@ namespace EvsaLix.Profiling
             catch
             {
                 await subscription.TryDisposeAsync ().ConfigureAwait ( false );
+                throw;
             }
 
             return subscription;

@@ -57,6 +57,7 @@ namespace EvsaLix.Profiling
                 {
                     fiveSecondCount = _fiveSecondCount;
                     _fiveSecondCount = 0;
+                    _threeSecondCount = 0;
                     _tickCount = 0;
                 }
             }

@@ -1,0 +1,14 @@
+using System;
+
+namespace EvsaLix.Diagnostics
+{
+    /// <summary>
+    /// The application's log.
+    /// </summary>
+    public interface IAppLogger
+    {
+        void Error(Exception exception, string message);
+
+        void Error(string message);
+    }
+}

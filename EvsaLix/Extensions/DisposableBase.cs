@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+
+namespace EvsaLix.Extensions
+{
+    /// <summary>
+    /// Base for disposable classes: disposes once, and disposes what was tied to it with
+    /// DisposeWith, the last added first.
+    /// </summary>
+    public abstract class DisposableBase : IDisposable
+    {
+        private readonly Stack<IDisposable> _disposables = new Stack<IDisposable>();
+
+        public bool IsDisposed { get; private set; }
+
+        public void Dispose()
+        {
+            lock (_disposables)
+            {
+                if (IsDisposed) return;
+                IsDisposed = true;
+            }
+
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (!disposing) return;
+            while (true)
+            {
+                IDisposable disposable;
+                lock (_disposables)
+                {
+                    if (_disposables.Count == 0) return;
+                    disposable = _disposables.Pop();
+                }
+
+                disposable.Dispose();
+            }
+        }
+
+        internal void AddDisposable(IDisposable disposable)
+        {
+            lock (_disposables)
+            {
+                if (!IsDisposed)
+                {
+                    _disposables.Push(disposable);
+                    return;
+                }
+            }
+
+            // Added after disposal: disposed at once.
+            disposable.Dispose();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace EvsaLix.Extensions
+{
+    public class TimerEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace EvsaLix
+{
+    /// <summary>
+    /// Reads and writes metadata by key.
+    /// </summary>
+    public interface IMetadataSettable : IMetadataProvider
+    {
+        void SetMetadata<T>(string key, T value);
+    }
+}

@@ -1,0 +1,6 @@
+namespace EvsaLix.Profiling
+{
+    public class BufferClearedEventArgs : AsyncEventArgs
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace EvsaLix.Profiling
+{
+    public enum DataFlowStatus
+    {
+        Stopped,
+        Starting,
+        Started,
+    }
+}

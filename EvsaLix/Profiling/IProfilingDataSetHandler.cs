@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace EvsaLix.Profiling
+{
+    public interface IProfilingDataSetHandler
+    {
+        ValueTask HandleData(ProfilingDataSet dataSet);
+    }
+}

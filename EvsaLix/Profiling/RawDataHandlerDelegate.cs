@@ -1,0 +1,6 @@
+using System.Threading.Tasks;
+
+namespace EvsaLix.Profiling
+{
+    public delegate ValueTask RawDataHandlerDelegate(IRawData rawData);
+}

@@ -1,0 +1,13 @@
+namespace EvsaLix.Results
+{
+    /// <summary>
+    /// The result values computed from one frame.
+    /// </summary>
+    public interface IResultValueCollection
+    {
+        /// <summary>
+        /// Gets the value under the identifier if there is one of type <typeparamref name="T"/>.
+        /// </summary>
+        bool TryGetValue<T>(ResultValueIdentifier identifier, out T value);
+    }
+}

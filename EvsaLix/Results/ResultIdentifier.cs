@@ -1,0 +1,28 @@
+using System;
+using EvsaLix.Results.Apertures;
+
+namespace EvsaLix.Results
+{
+    /// <summary>
+    /// Names a result; equal when the names are.
+    /// </summary>
+    public sealed class ResultIdentifier : IEquatable<ResultIdentifier>
+    {
+        public ResultIdentifier(string name) => Name = name ?? throw new ArgumentNullException(nameof(name));
+
+        public string Name { get; }
+
+        /// <summary>
+        /// This result in the given aperture.
+        /// </summary>
+        public ResultValueIdentifier ForAperture(ApertureName apertureName) => new ResultValueIdentifier(this, apertureName);
+
+        public bool Equals(ResultIdentifier other) => other is not null && Name == other.Name;
+
+        public override bool Equals(object obj) => Equals(obj as ResultIdentifier);
+
+        public override int GetHashCode() => Name.GetHashCode();
+
+        public override string ToString() => Name;
+    }
+}
