@@ -57,7 +57,7 @@ namespace EvsaLix.Profiling.Tests
             await source.Push(Data.Raw(1));
             await source.Stop().Within();
             var capture = source.CaptureFrames(new FrameCount(2));
-            await Bounded.Until(() => { lock (statuses) return statuses.Count == 4; });
+            await Bounded.Until(() => source.Enables == 2);
             for (byte i = 2; i <= 4; i++) await source.Push(Data.Raw(i));
             await capture.Within();
             _timer.Fire();

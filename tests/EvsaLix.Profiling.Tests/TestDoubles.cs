@@ -90,7 +90,15 @@ namespace EvsaLix.Profiling.Tests
     {
         public TestSource(IAppLogger logger, ITimerFactory timers) : base(logger, timers) { }
 
+        public int Enables;
+
         public ValueTask Push(IRawData data) => PushDataAsync(data);
+
+        protected override async Task EnableFlow()
+        {
+            await base.EnableFlow();
+            Interlocked.Increment(ref Enables);
+        }
     }
 
     internal sealed class CopyProcessor : IRawDataProcessor
