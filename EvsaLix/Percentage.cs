@@ -22,7 +22,5 @@ namespace EvsaLix
         public static bool operator ==(Percentage left, Percentage right) => left?.Equals(right) ?? right is null;
 
         public static bool operator !=(Percentage left, Percentage right) => !(left == right);
-
-        public override string ToString() => $"{NormalizedValue * 100:0.##} %";
     }
 }

@@ -8,7 +8,7 @@ namespace EvsaLix.Profiling
 	/// <summary>
 	/// Enables sending data to initialize subscriber states.
 	/// </summary>
-	public sealed class ProcessedDataHandlerInitializer : IProcessedDataHandler
+	public sealed class ProcessedDataHandlerInitializer : IProcessedDataHandler, ISequenceable, IDisposable
 	{
 		#region Constructors
 

@@ -8,7 +8,7 @@ namespace EvsaLix.Profiling
 	/// <summary>
 	/// Enables gathering diagnostic information on handlers.
 	/// </summary>
-	public sealed class ProcessedDataHandlerIsolator : IProcessedDataHandler
+	public sealed class ProcessedDataHandlerIsolator : IProcessedDataHandler, ISequenceable, IDisposable
 	{
 		#region Constructors
 

@@ -18,7 +18,5 @@ namespace EvsaLix.Buffers
         public override bool Equals(object obj) => obj is PooledMemoryIdentifier other && Equals(other);
 
         public override int GetHashCode() => _value.GetHashCode();
-
-        public override string ToString() => _value.ToString();
     }
 }

@@ -22,7 +22,5 @@ namespace EvsaLix.Results
         public override bool Equals(object obj) => Equals(obj as ResultIdentifier);
 
         public override int GetHashCode() => Name.GetHashCode();
-
-        public override string ToString() => Name;
     }
 }

@@ -24,7 +24,5 @@ namespace EvsaLix.Results
         public override bool Equals(object obj) => Equals(obj as ResultValueIdentifier);
 
         public override int GetHashCode() => ResultIdentifier.GetHashCode() * 397 ^ ApertureName.GetHashCode();
-
-        public override string ToString() => ResultIdentifier + "." + ApertureName;
     }
 }

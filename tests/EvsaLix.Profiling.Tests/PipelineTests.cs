@@ -89,11 +89,13 @@ namespace EvsaLix.Profiling.Tests
         }
 
         [Fact]
-        public async Task Engine_processes_buffers_and_replays_the_last_frame_to_a_new_subscriber()
+        public async Task Engine_processes_buffers_serves_subscribers_in_sequence_and_replays_the_last_frame()
         {
             var engine = new ProcessorEngine(new CopyProcessor(), new FrameBuffer(), _timer, _logger);
-            var first = new Recorder();
+            var order = new List<string>();
+            var first = new Recorder(5, Note(order, "sequence 5"));
             await engine.Subscribe(first);
+            await engine.Subscribe(new Recorder(1, Note(order, "sequence 1")));
             var nextCalled = false;
 
             await engine.HandleData(Data.Raw(7), d => { nextCalled = true; return default; }).Within();
@@ -103,6 +105,7 @@ namespace EvsaLix.Profiling.Tests
 
             Assert.Equal(new[] { 7 }, first.Values);
             Assert.Equal(new[] { 7 }, late.Values);
+            Assert.Equal(new[] { "sequence 1", "sequence 5" }, order);
             Assert.True(nextCalled);
             Assert.Equal(1, (await engine.GetBufferCount()).Value);
             Assert.Equal(1, (await engine.GetProcessingRate()).OneSecond);

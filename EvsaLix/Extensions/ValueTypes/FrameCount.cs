@@ -8,7 +8,5 @@ namespace EvsaLix.Extensions.ValueTypes
         public FrameCount(int value) => Value = value;
 
         public int Value { get; }
-
-        public override string ToString() => Value.ToString();
     }
 }

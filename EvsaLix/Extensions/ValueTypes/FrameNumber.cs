@@ -10,7 +10,5 @@ namespace EvsaLix.Extensions.ValueTypes
         public FrameNumber(int value) => Value = value;
 
         public int Value { get; }
-
-        public override string ToString() => Value.ToString();
     }
 }

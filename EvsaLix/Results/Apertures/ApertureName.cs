@@ -18,7 +18,5 @@ namespace EvsaLix.Results.Apertures
         public override bool Equals(object obj) => Equals(obj as ApertureName);
 
         public override int GetHashCode() => Value.GetHashCode();
-
-        public override string ToString() => Value;
     }
 }
