@@ -1,6 +1,6 @@
 using BeamPeek.Interfaces.BeamPeek;
 using BeamPeek.Interfaces.Common;
-using BeamPeek.Interfaces.Events;
+using static BeamPeek.Interfaces.Events;
 using BeamPeek.Interfaces.Hardware;
 using BeamPeekCommon.Routers;
 using EvsaLix.Configuration;

@@ -36,7 +36,7 @@ namespace BeamPeekHardware
             // A missing communicator is only logged; any later member that uses it will then throw
             // NullReferenceException.
             if ( _portCommunicator == null )
-                _errorLog.Log( ErrorID.WARNING, "BPDevice was unable to find the port communicator in the hardware trunk" );
+                _errorLog.Log( ErrorID.Generic, "BPDevice was unable to find the port communicator in the hardware trunk" );
 
             _bodyTemp    = TempIndicator.NORMAL;
             _camaraTemp = TempIndicator.NORMAL;
@@ -47,7 +47,7 @@ namespace BeamPeekHardware
         {
             if (deviceInfo == null)
             {
-                _errorLog.Log( ErrorID.WARNING, "Connection failed, deviceInfo argument was null" );
+                _errorLog.Log( ErrorID.Generic, "Connection failed, deviceInfo argument was null" );
                 return false;
             }
 
@@ -64,7 +64,7 @@ namespace BeamPeekHardware
 
                 if ( _port == null )
                 {
-                    _errorLog.Log( ErrorID.WARNING, "Connection failed, no port found in the IBPInfo" );
+                    _errorLog.Log( ErrorID.Generic, "Connection failed, no port found in the IBPInfo" );
                     return false;
                 }
 
@@ -352,7 +352,7 @@ namespace BeamPeekHardware
             switch ( _portCommunicator.BodyTemp )
             {
                 case "over":
-                    bodyTemp = TempIndicator.OVER;
+                    bodyTemp = TempIndicator.Hot;
                     break;
                 case "warning":
                     bodyTemp = TempIndicator.FAN;
@@ -368,7 +368,7 @@ namespace BeamPeekHardware
             switch (_portCommunicator.CameraTemp)
             {
                 case "over":
-                    cameraTemp = TempIndicator.OVER;
+                    cameraTemp = TempIndicator.Hot;
                     break;
                 case "warning":
                     cameraTemp = TempIndicator.FAN;

@@ -141,7 +141,7 @@ namespace BeamPeekHardware
             router.ErrorOccurrance += error => { portCommunicationfailed = true; };
 
             if (!_errorLog.AddCallback( router ))
-                _errorLog.Log( ErrorID.WARNING, "Enumerator failed to register for errors" );
+                _errorLog.Log( ErrorID.Generic, "Enumerator failed to register for errors" );
 
             // This points the shared communicator at the probed port; it is not reset afterwards.
             portCom.SetPort( port );

@@ -147,7 +147,7 @@ namespace BeamPeekHardware
                     // throw IndexOutOfRangeException here, which is not caught.
                     if (info[0] != '*')
                     {
-                        _error.Log(ErrorID.WARNING, "BeamPeak device did not recognize the command with exception: " + info);
+                        _error.Log(ErrorID.Generic, "BeamPeak device did not recognize the command with exception: " + info);
                         info = string.Empty;
                     }
 
@@ -190,7 +190,7 @@ namespace BeamPeekHardware
                 {
                     var response = _currentPort.ReadLine();
                     if (response[0] != '*')
-                        _error.Log(ErrorID.WARNING, "SetCommand: \"" + cmd + "\" failed with error: " + response);
+                        _error.Log(ErrorID.Generic, "SetCommand: \"" + cmd + "\" failed with error: " + response);
                 }
                 catch (TimeoutException e)
                 {

@@ -21,7 +21,7 @@ namespace BeamPeekCommon {
     /// </summary>
     public enum BeamPeekStates {
         RESULTS_MANAGER,
-        RESULT_ENGINE,
+        ResultEngine,
         HARDWARE_TRUNK,
     }
 

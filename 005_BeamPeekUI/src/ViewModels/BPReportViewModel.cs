@@ -4,7 +4,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using BeamPeek.Interfaces.BeamPeek;
 using BeamPeek.Interfaces.Common.Routers;
-using BeamPeek.Interfaces.Events;
+using static BeamPeek.Interfaces.Events;
 using BeamPeekCommon.Routers;
 using EvsaLix.Extensions;
 using EvsaLix.UI;

@@ -17,7 +17,7 @@ using ReactiveUI;
 using Fenreria.ArgumentExceptions;
 using BeamPeek.UI.Properties;
 using System.Reactive.Concurrency;
-using BeamPeek.Interfaces.Events;
+using static BeamPeek.Interfaces.Events;
 using Fenreria.TreePattern.Interfaces;
 
 namespace BeamPeek.UI.ViewModels

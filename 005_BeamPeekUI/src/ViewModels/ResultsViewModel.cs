@@ -30,7 +30,7 @@ using System.Reactive.Linq;
 using Fenreria.Formatting;
 using Fenreria.Results;
 using Fenreria.UI.Client.Controllers;
-using BeamPeek.Interfaces.Events;
+using static BeamPeek.Interfaces.Events;
 using BeamPeek.Interfaces.Common.Routers;
 using EvsaLix.UI.Views;
 

@@ -1,7 +1,7 @@
 using BeamPeek;
 using BeamPeek.Interfaces.BeamPeek;
 using BeamPeek.Interfaces.Common.Routers;
-using BeamPeek.Interfaces.Events;
+using static BeamPeek.Interfaces.Events;
 using BeamPeek.Interfaces.ResultEngine;
 using BeamPeekCommon.Routers;
 using EvsaLix.Configuration;

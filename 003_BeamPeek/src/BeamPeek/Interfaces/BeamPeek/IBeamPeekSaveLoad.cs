@@ -3,24 +3,24 @@ using Fenreria.TreePattern.Interfaces;
 
 namespace BeamPeek.Interfaces.BeamPeek {
     /// <summary>
-    /// Covers both save and load outcomes; the SAVE_ and LOAD_ prefixes mark which side each value
-    /// belongs to.
+    /// Covers both save and load outcomes; the first six values belong to saving, the rest to
+    /// loading.
     /// </summary>
     public enum BPSaveLoadStatus {
-        SAVE_UNAVAILABLE,
-        SAVING,
-        SAVE_SUCCESS,
+        SaveNotAvailable,
+        Saving,
+        SaveSucceeded,
         SAVE_ERROR_FAILED_TO_WRITE_FRAME,
-        SAVE_ERROR_INVALID_PATH,
-        SAVE_PERSISTENCE_ERROR,
-        LOADING,
-        LOAD_SUCCESS,
-        LOAD_ERROR_FILE_DOESNT_EXIST,
+        InvalidDestination,
+        SaveFailed,
+        Loading,
+        LoadingSucceeded,
+        FileNotFound,
         LOAD_ERROR_FRAME_DOESNT_EXIST,
-        LOAD_PERSISTENCE_ERROR,
-        LOAD_UNAVAILABLE,
-        LOAD_ERROR_INCORRECT_APPLICATION_OR_VERSION,
-        LOAD_ERROR_UNKNOWN_DEVICE_INFO
+        FileFormatUnsupported,
+        LoadNotAvailable,
+        LoadingUnsupportedSetup,
+        SerialNumberNotFoundInFile
     }
 
     /// <summary>

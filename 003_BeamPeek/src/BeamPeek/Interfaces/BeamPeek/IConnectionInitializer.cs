@@ -2,13 +2,13 @@ using Fenreria.TreePattern.Interfaces;
 
 namespace BeamPeek.Interfaces.BeamPeek {
     /// <summary>
-    /// MULT_DEVICE and NO_DEVICE are both possible Initialize outcomes besides success and failure.
+    /// TimedOut (several devices found) and NoConnection are both possible Initialize outcomes besides success and failure.
     /// </summary>
     public enum InitStatus {
-        CONNECTED,
-        CONNECTION_FAILED,
-        MULT_DEVICE,
-        NO_DEVICE,
+        Connected,
+        Failed,
+        TimedOut,
+        NoConnection,
     }
 
     public interface IConnectionInitializer : ISupportServerChange {

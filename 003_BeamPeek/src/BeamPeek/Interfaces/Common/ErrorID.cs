@@ -4,19 +4,20 @@ namespace BeamPeek.Interfaces.Common {
     /// existing numbers.
     /// </summary>
     public enum ErrorID {
-        TIMEOUT,
+        BPCOMFAIL,
         INVALID_CONFIGURATION,
         NO_AVAILABLE_SERVICES,
-        CONNECTION_FAILED,
+        BPCONNFAIL,
         DEVICE_ERROR,
         DATA_SOURCE_ERROR,
-        CAMERA_CONNECT_FAILED,
-        CAMERA_NOT_DETECTED,
-        POWER_METER_NOT_DETECTED,
-        POWER_METER_CONNECT_FAILED,
+        CONNECT_CAMERA,
+        CLIENT_CONNECT,
+        POWER_METER,
+        CONNECT_POWER_METER,
         UNEXPECTED_DISCONNECT,
         POWER_METER_CONFIGURATION_FAILED,
         BEAM_WIDTH_BASIS_CONFIGURATION_FAILED,
-        INVALID_WAVELENGTH,
+        WavelengthOutOfRange,
+        Generic,
     }
 }

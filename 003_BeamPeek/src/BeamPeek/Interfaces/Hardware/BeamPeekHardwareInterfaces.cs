@@ -21,6 +21,6 @@ namespace BeamPeek.Interfaces.Hardware
     {
         XOFFSET,
         YOFFSET,
-        FOCALPLANE_OFFSET,
+        FOCALPLANE,
     }
 }

@@ -6,13 +6,13 @@ using EvsaLix.Results;
 namespace BeamPeek.Interfaces.Hardware
 {
     /// <summary>
-    /// Temperature severity, ordered from OK through OVER.
+    /// Temperature severity, ordered from NORMAL through Hot.
     /// </summary>
     public enum TempIndicator
     {
-        OK,
-        WARNING,
-        OVER
+        NORMAL,
+        FAN,
+        Hot
     }
 
     /// <summary>

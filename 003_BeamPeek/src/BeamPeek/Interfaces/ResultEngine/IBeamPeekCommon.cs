@@ -3,19 +3,19 @@ using Fenreria.TreePattern.Interfaces;
 
 namespace BeamPeek.Interfaces.ResultEngine {
     /// <summary>
-    /// Flags enum: GOOD is 0, so it means no flag is set; for example BRIGHT | MISALIGNED is 2 + 16
-    /// = 18. Test for GOOD with equality, not HasFlag.
+    /// Flags enum: OK is 0, so it means no flag is set; for example Saturated | ApertureOutsideFrame is
+    /// 2 + 16 = 18. Test for OK with equality, not HasFlag.
     /// </summary>
     [Flags]
     public enum FrameStatus {
-        GOOD = 0,
-        UNKNOWN = 1 << 0,
-        BRIGHT = 1 << 1,
-        DIM = 1 << 2,
-        BIG = 1 << 3,
-        MISALIGNED = 1 << 4,
-        SMALL = 1 << 5,
-        AUTOX_NOT_DONE = 1 << 6,
+        OK = 0,
+        Initializing = 1 << 0,
+        Saturated = 1 << 1,
+        Underfilled = 1 << 2,
+        ApertureTooBig = 1 << 3,
+        ApertureOutsideFrame = 1 << 4,
+        Noisy = 1 << 5,
+        NoAutoX = 1 << 6,
     }
 
     public interface IBPCurveFitAvailable : IServerChange, IUniqueKey {

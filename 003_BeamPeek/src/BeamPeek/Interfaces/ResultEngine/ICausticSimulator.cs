@@ -6,21 +6,21 @@ using System.Threading;
 namespace BeamPeek.Interfaces.ResultEngine {
 
     /// <summary>
-    /// A run's status values; ABORTED and ERROR are separate end states.
+    /// A run's status values; Aborted and ERROR are separate end states.
     /// </summary>
     public enum RunStatus {
-        READY,
-        RUNNING,
-        RUN_FINISHED,
-        UNAVAILABLE,
-        ABORTED,
+        Ready,
+        Busy,
+        Finished,
+        DataSourceUnavailable,
+        Aborted,
         ERROR
     }
 
     public enum RunSequenceState {
-        NotRunning,
+        None,
         ZLocation,
-        FrameQuality,
+        ReachingPosition,
     }
 
     /// <summary>
@@ -78,9 +78,10 @@ namespace BeamPeek.Interfaces.ResultEngine {
     }
 
     public enum FrameCaptureStatus {
-        STOPPED,
-        CANDIDATE_FRAME_AVAILABLE,
-        RUNNING
+        Off,
+        Captured,
+        Capturing,
+        ContinuousCapture
     }
 
     public interface IFrameCaptureChange : IServerChange, IUniqueKey {

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace EvsaLix.Configuration
+{
+    /// <summary>
+    /// A string-keyed dictionary of state values. It is serializable so a state can cross a
+    /// remoting boundary or be written to a file.
+    /// </summary>
+    [Serializable]
+    public class PersistentStateDictionary : Dictionary<string, object>, IPersistentStateDictionary
+    {
+        public PersistentStateDictionary()
+        {
+        }
+
+        protected PersistentStateDictionary(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+
+        /// <inheritdoc />
+        public bool TryGetValue<T>(string key, out T value)
+        {
+            if (key != null && TryGetValue(key, out object stored) && stored is T typed)
+            {
+                value = typed;
+                return true;
+            }
+
+            value = default(T);
+            return false;
+        }
+    }
+}

@@ -1,0 +1,48 @@
+namespace EvsaLix.Results
+{
+    /// <summary>
+    /// The method a beam width is measured by. Undefined is the default; NotSet and Unknown stand
+    /// for a basis that was not read or not recognised.
+    /// </summary>
+    public enum BeamWidthBasisType
+    {
+        Undefined,
+        NotSet,
+        Unknown,
+        D4Sigma,
+        D4SigmaLine,
+        ISOD4Sigma,
+        SecondMoment,
+        ThreeSigma,
+        SA,
+        EPSA,
+        Raw,
+        Intensity,
+        Width,
+        Percent,
+        ValuePercent,
+        PercentPeak,
+        PercentOfPeak,
+        PercentOfMaximum,
+        PercentAboveMaximum,
+        PercentClip,
+        PercentTotal,
+        PercentIntegrated,
+        PercentIntegratedLine,
+        PercentOpticalDensities,
+        IsoOpticalDensities,
+        KnifeEdge,
+        KnifeEdge1090,
+        KnifeEdge1684,
+        KnifeEdgeProgrammable,
+        MovingSlit,
+        SmallestSlit,
+        SmallestAperture,
+        SMALLEST_APERTURE,
+        ApertureDiameter,
+        GaussianBoundingBox,
+        LocalGaussian,
+        AfnorBest2Sigma,
+        AfnorBest4Sigma,
+    }
+}

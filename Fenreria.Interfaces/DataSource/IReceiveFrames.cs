@@ -1,0 +1,9 @@
+namespace Fenreria.Interfaces.DataSource
+{
+    /// <summary>
+    /// Is handed the frames the data source delivers.
+    /// </summary>
+    public interface IReceiveFrames
+    {
+    }
+}
