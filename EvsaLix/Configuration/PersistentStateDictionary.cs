@@ -23,7 +23,7 @@ namespace EvsaLix.Configuration
         /// <inheritdoc />
         public bool TryGetValue<T>(string key, out T value)
         {
-            if (key != null && TryGetValue(key, out object stored) && stored is T typed)
+            if (key != null && base.TryGetValue(key, out object stored) && stored is T typed)
             {
                 value = typed;
                 return true;
