@@ -2,7 +2,8 @@ using Fenreria.TreePattern.Interfaces;
 
 namespace BeamPeek.Interfaces.BeamPeek {
     /// <summary>
-    /// TimedOut (several devices found) and NoConnection are both possible Initialize outcomes besides success and failure.
+    /// TimedOut (several devices found) and NoConnection are both possible Initialize outcomes
+    /// besides success and failure.
     /// </summary>
     public enum InitStatus {
         Connected,

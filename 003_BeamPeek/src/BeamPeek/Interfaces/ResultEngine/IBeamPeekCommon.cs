@@ -3,8 +3,8 @@ using Fenreria.TreePattern.Interfaces;
 
 namespace BeamPeek.Interfaces.ResultEngine {
     /// <summary>
-    /// Flags enum: OK is 0, so it means no flag is set; for example Saturated | ApertureOutsideFrame is
-    /// 2 + 16 = 18. Test for OK with equality, not HasFlag.
+    /// Flags enum: OK is 0, so it means no flag is set; for example Saturated |
+    /// ApertureOutsideFrame is 2 + 16 = 18. Test for OK with equality, not HasFlag.
     /// </summary>
     [Flags]
     public enum FrameStatus {
