@@ -1,7 +1,7 @@
 namespace EvsaLix.Configuration
 {
     /// <summary>
-    /// Something whose state is saved and restored.
+    /// An object whose settings can be taken out as a state dictionary and put back later.
     /// </summary>
     public interface IPersistent
     {
