@@ -18,15 +18,15 @@ namespace Mivelin.PowerMeter.ComLM
         private bool _initialized;
         private void InitializeMembers()
         {
+            _initialized = true;
             // The select-connect object below reads this entry on every use, so the API must be
             // registered first.
-            AddInterfaceX(((OphirPowerMeterInterfaces)OphirPowerMeterInterfaces.OPHIR_COM_LM_API).ToString(), new OphirComLMAPI());
+            AddInterfaceX(((MivelinPowerMeterInterfaces)MivelinPowerMeterInterfaces.MIVELIN_COM_LM_API).ToString(), new MivelinComLMAPI());
             // One select-connect object is registered under two keys, so POWERMETERSELECTCONNECT
             // and POWERMETER always resolve to the same instance.
             var comApi = new ComLMSelectConnect(this);
             AddInterfaceX(((PowerMeterInterfaces)PowerMeterInterfaces.POWERMETERSELECTCONNECT).ToString(), comApi);
             AddInterfaceX(((PowerMeterInterfaces)PowerMeterInterfaces.POWERMETER).ToString(), comApi);
-            _initialized = true;
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace Mivelin.PowerMeter.ComLM
             {
                 _disposed = true;
                 //release the object through their dispose
-                var api = _interfaceDict[((OphirPowerMeterInterfaces)OphirPowerMeterInterfaces.OPHIR_COM_LM_API).ToString()] as IOphirComLMAPI;
+                var api = _interfaceDict[((MivelinPowerMeterInterfaces)MivelinPowerMeterInterfaces.MIVELIN_COM_LM_API).ToString()] as IMivelinComLMAPI;
                 if (api != null)
                     (api as IDisposable).Dispose();
             }

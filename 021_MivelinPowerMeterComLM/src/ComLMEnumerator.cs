@@ -34,7 +34,7 @@ namespace Mivelin.PowerMeter.ComLM
             IPowerMeterSelectConnect selectConnect = null;
 
             // Get the api interface
-            IOphirComLMAPI api = ((ISupportGetInterfaceX)this._trunk).GetInterfaceX(((OphirPowerMeterInterfaces)OphirPowerMeterInterfaces.OPHIR_COM_LM_API).ToString()) as IOphirComLMAPI;
+            IMivelinComLMAPI api = ((ISupportGetInterfaceX)this._trunk).GetInterfaceX(((MivelinPowerMeterInterfaces)MivelinPowerMeterInterfaces.MIVELIN_COM_LM_API).ToString()) as IMivelinComLMAPI;
             if (api == null) return list;
 
             //Scan USB Devices
@@ -103,7 +103,7 @@ namespace Mivelin.PowerMeter.ComLM
                     string serialNumber = "";
 
                     api.GetDeviceInfo(out model, out version, out serialNumber);
-                    PMInfo pmInfo = new PMInfo("Ophir", model, serialNumber, false, "Ophir.PowerMeter.ComLM.dll");
+                    PMInfo pmInfo = new PMInfo("Ophir", model, serialNumber, false, "Mivelin.PowerMeter.ComLM.dll");
                     IList<IChannelInfo> channelList = new List<IChannelInfo>();
 
                     // check for Channels

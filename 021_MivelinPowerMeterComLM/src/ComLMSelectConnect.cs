@@ -143,7 +143,7 @@ namespace Mivelin.PowerMeter.ComLM
             //The successful call to select power meter is really a pass through Connect, Select Channel, and Start Measuring
             //These three calls however will also confirm SelectPowerMeter, Connect, Select Channel, and Start Measuring events
 
-            IOphirComLMAPI api = this.API;
+            IMivelinComLMAPI api = this.API;
             
             //We need to make sure that the enumerator will be able to correctly create a new Interface by enumerating the
             //corresponding IPMInfo. This has merit since in many ways IPMInfo = Interface.SerialNumber
@@ -420,12 +420,12 @@ namespace Mivelin.PowerMeter.ComLM
         }
 
         
-        private IOphirComLMAPI API
+        private IMivelinComLMAPI API
         {
             get
             {
                 var api = ((ISupportGetInterfaceX)_trunk).GetInterfaceX(
-                ((OphirPowerMeterInterfaces)OphirPowerMeterInterfaces.OPHIR_COM_LM_API).ToString()) as IOphirComLMAPI;
+                ((MivelinPowerMeterInterfaces)MivelinPowerMeterInterfaces.MIVELIN_COM_LM_API).ToString()) as IMivelinComLMAPI;
                 if (api != null)
                 {
                     return api;

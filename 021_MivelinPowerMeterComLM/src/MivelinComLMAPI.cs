@@ -5,7 +5,6 @@ namespace Mivelin.PowerMeter.ComLM
     using Fenreria.TreePattern.Interfaces;
     using System;
     using System.Collections.Generic;
-    using Fenreria.Shared.Utils;
     using System.Runtime.Versioning;
 
 

@@ -2,16 +2,13 @@ using System;
 using System.Linq;
 
 using EvsaLix.Configuration;
-using EvsaLix.Configuration.ExtensionMethods;
 
 using Fenreria.Interfaces;
 using Fenreria.Interfaces.PowerMeter;
 using Fenreria.Shared;
 using Fenreria.TreePattern;
-using Fenreria.TreePattern.ExtensionMethods;
 using Fenreria.TreePattern.Interfaces;
 
-using OPHIRLMMEASURLib;
 
 namespace Mivelin.PowerMeter.ComLM
 {
@@ -23,7 +20,7 @@ namespace Mivelin.PowerMeter.ComLM
 		#region field
 
 		private ICoreLogicTrunk _powerMeterTrunk = null;
-	    private IOphirComLMAPI _comAPI = null;
+	    private IMivelinComLMAPI _comAPI = null;
 
 		private string[] _availableRanges = null;
 		private int _currentRangeIndex = 0;
@@ -43,7 +40,7 @@ namespace Mivelin.PowerMeter.ComLM
 		public OphirComLmPMConfig(ICoreLogicTrunk pMTrunk)
 		{
 			_powerMeterTrunk = pMTrunk ?? throw new ArgumentNullException("pMTrunk");
-			_comAPI = _powerMeterTrunk.GetInterfaceX(OphirPowerMeterInterfaces.OphirComLMAPICLSID.ToString()) as IOphirComLMAPI;
+			_comAPI = _powerMeterTrunk.GetInterfaceX(MivelinPowerMeterInterfaces.MIVELIN_COM_LM_API.ToString()) as IMivelinComLMAPI;
 			if (null == _comAPI)
 				throw new InvalidOperationException("Unable to find the api needed for the power meter configuration");
 	    }
