@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows;
 using Fenreria.ResultEngine;
 using Fenreria.Interfaces.ResultEngine;
 using Fenreria.TreePattern.Interfaces;
@@ -192,12 +193,12 @@ namespace ResultsLib.Spatial
             // we calculate x (normally on the top) first, as we need to know
             // the number of columns, and also need the starting column
             // when we accumulate the rows
-            _lines.Direction = Orientation.X_HORIZONTAL;
+            _lines.Direction = Fenreria.Interfaces.ResultEngine.Orientation.X_HORIZONTAL;
             int length = _lines.LineCount;
             int left = (int)_lines.Lines[0].Start.X;
             IList<ILineDef> xLines = _lines.Lines;
 
-            _lines.Direction = Orientation.Y_VERTICAL;
+            _lines.Direction = Fenreria.Interfaces.ResultEngine.Orientation.Y_VERTICAL;
             int width = _lines.LineCount;
             int top = (int)_lines.Lines[0].Start.Y;
             IList<ILineDef> yLines = _lines.Lines;
@@ -227,12 +228,12 @@ namespace ResultsLib.Spatial
         /// </summary>
         private void LoadTotalArraysOffAxis(double angle, double slope, out double rowDistance )
         {
-            _lines.Direction = Orientation.X_HORIZONTAL;
+            _lines.Direction = Fenreria.Interfaces.ResultEngine.Orientation.X_HORIZONTAL;
             int width = _lines.Lines.Count;
             _left = (int)_lines.Lines[0].Start.X;
             _right = (int)_lines.Lines[_lines.Lines.Count - 1].Start.X;
 
-            _lines.Direction = Orientation.Y_VERTICAL;
+            _lines.Direction = Fenreria.Interfaces.ResultEngine.Orientation.Y_VERTICAL;
             int height = _lines.Lines.Count;
             _top = (int)_lines.Lines[0].Start.Y;
             _bottom = (int)_lines.Lines[_lines.Lines.Count - 1].Start.Y;

@@ -1,8 +1,6 @@
 using System;
 using EvsaLix.Results;
 using Fenreria.ResultEngine;
-using EvsaLix.Interfaces;
-using Fenreria.Interfaces.Interfaces;
 using Fenreria.TreePattern.Interfaces;
 using EvsaLix.Configuration;
 using Fenreria.Shared.Routers.Result_Engine;

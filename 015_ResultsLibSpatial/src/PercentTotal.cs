@@ -133,11 +133,11 @@ namespace ResultsLib.Spatial
             // so pixels outside the user region are not counted.
             var limitingCollection = new Fenreria.Shared.LineCollection(_currentFrame, limitingFormat) + (Fenreria.Shared.LineCollection)_lines;
             limitingCollection.Data = _currentFrame.Data;
-            limitingCollection.Direction = Orientation.Horizontal;
+            limitingCollection.Direction = Fenreria.Interfaces.ResultEngine.Orientation.Vertical;
             double? xWidth = null;
             if (limitingCollection.LineCount > 0)
                 xWidth = countPixels((IScanLine)limitingCollection.Lines[0], clipValue) / Math.Cos(angle);
-            limitingCollection.Direction = Orientation.Vertical;
+            limitingCollection.Direction = Fenreria.Interfaces.ResultEngine.Orientation.Horizontal;
             double? yWidth = null;
             if (limitingCollection.LineCount > 0)
                 yWidth = countPixels((IScanLine)limitingCollection.Lines[0], clipValue) / Math.Cos(angle);

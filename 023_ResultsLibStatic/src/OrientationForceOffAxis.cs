@@ -1,12 +1,9 @@
 using EvsaLix.Results;
 using Fenreria.Interfaces.Events;
 using Fenreria.Interfaces.ResultEngine;
-using Fenreria.Interfaces.Units;
 using Fenreria.ResultEngine;
-using Fenreria.Shared.Misc;
 using Fenreria.Shared.ResultEngine;
 using Fenreria.TreePattern.Interfaces;
-using Units = Fenreria.Interfaces.Units;
 
 namespace ResultsLib.Static
 {

@@ -1,0 +1,31 @@
+namespace EvsaLix.Application
+{
+    /// <summary>
+    /// The application a program runs as; calculations are filtered and configured by it.
+    /// </summary>
+    public enum ApplicationTypes
+    {
+        Undefined,
+        BeamPeek,
+        BeamGage,
+        Beam_CCD,
+        CurveFit,
+        DynamicPhaseMeasurement,
+        HPCamAnalyzer1xxx,
+        IR,
+        Industrial,
+        Interactive,
+        LegacyHPCam,
+        MMF_IMAGING,
+        Measure,
+        Medical,
+        Mivelin,
+        OSA90FE,
+        Phosphor,
+        PwrMap,
+        ScanSlit,
+        Tree,
+        UVIR,
+        Verify,
+    }
+}

@@ -1,0 +1,10 @@
+namespace EvsaLix.Application
+{
+    /// <summary>
+    /// What the running program is.
+    /// </summary>
+    public interface IApplicationInfo
+    {
+        ApplicationTypes ApplicationType { get; }
+    }
+}

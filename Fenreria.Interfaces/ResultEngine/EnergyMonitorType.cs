@@ -1,0 +1,8 @@
+namespace Fenreria.Interfaces.ResultEngine
+{
+    public enum EnergyMonitorType
+    {
+        Power,
+        Energy,
+    }
+}

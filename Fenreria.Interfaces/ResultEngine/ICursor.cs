@@ -1,0 +1,15 @@
+using System.Windows;
+using Fenreria.TreePattern.Interfaces;
+
+namespace Fenreria.Interfaces.ResultEngine
+{
+    /// <summary>
+    /// The cursor, in full-frame pixels; changes call <see cref="ICursorChange"/>.
+    /// </summary>
+    public interface ICursor : ISupportServerChange
+    {
+        Point Center { get; }
+
+        CrosshairTracking Tracking { get; }
+    }
+}

@@ -1,0 +1,16 @@
+using Fenreria.TreePattern.Interfaces;
+
+namespace Fenreria.Interfaces.ResultEngine
+{
+    /// <summary>
+    /// The change callback of an <see cref="IResult"/>.
+    /// </summary>
+    public interface IResultChange : IServerChange
+    {
+        void ResultChange(double? value);
+
+        void OResultChange(object value);
+
+        void IsoChange(object sender);
+    }
+}

@@ -1,0 +1,20 @@
+namespace Fenreria.Interfaces.ResultEngine
+{
+    /// <summary>
+    /// Settings nodes of the programmable calculations; spellings of one node share a value.
+    /// </summary>
+    public enum ProgrammableCalculationNames
+    {
+        AveragePulsePowerCalculationName = 1,
+        EfficiencyCalculationName,
+        PeakPulsePower,
+        KNIFE_EDGE,
+        KnifeEdge = KNIFE_EDGE,
+        MOVING_SLIT,
+        PercentPeak,
+        PercentTotalClip,
+        SmallestAperture,
+        BeamWidthBasis,
+        Beamwidth = BeamWidthBasis,
+    }
+}

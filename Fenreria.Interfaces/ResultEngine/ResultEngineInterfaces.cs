@@ -1,0 +1,56 @@
+namespace Fenreria.Interfaces.ResultEngine
+{
+    /// <summary>
+    /// Keys of the result engine's services ("Key" or "Key.partition"). Callers spell one
+    /// service several ways; the spellings of one service share a value, so they name one key.
+    /// </summary>
+    public enum ResultEngineInterfaces
+    {
+        /// <summary>The programmable settings manager (IManageProgrammableSettings).</summary>
+        RESULT_SETTINGS = 1,
+        ProgrammableSettingsManager = RESULT_SETTINGS,
+        ServerIProgrammableCalculationConfiguration = RESULT_SETTINGS,
+        ResultSettingsManager = RESULT_SETTINGS,
+        ResultSettings = RESULT_SETTINGS,
+        ResultManager = RESULT_SETTINGS,
+        ProgrammableSettings = RESULT_SETTINGS,
+        IManageProgrammableSettings = RESULT_SETTINGS,
+
+        /// <summary>The on-axis indicator of a partition (IIndicateOnAxis), "Key.partition".</summary>
+        IndicateOnAxis = 2,
+        LOCATION_ON_AXIS = IndicateOnAxis,
+        OnAxis = IndicateOnAxis,
+        OnAxisIndicator = IndicateOnAxis,
+        EllipticalAnalysis = IndicateOnAxis,
+        OffAxisIndicator = IndicateOnAxis,
+
+        /// <summary>The energy monitor (IEnergyMonitor).</summary>
+        EnergyMonitor = 3,
+        ServerIEnergyMonitor = EnergyMonitor,
+
+        Crosshair = 4,
+
+        Cursor = 5,
+
+        /// <summary>A partition by name (IPartition), "Partition.name".</summary>
+        Partition = 6,
+
+        /// <summary>A result of the default partition by name (IResult), "Results.name".</summary>
+        Results = 7,
+        BuiltIn = Results,
+        BEAM_WIDTH = Results,
+        BeamPeek = Results,
+
+        /// <summary>The auto aperture of a partition (IAutoAperture).</summary>
+        AUTO_APERTURE = 8,
+        AutoAperture = AUTO_APERTURE,
+
+        /// <summary>The result processor of a partition (IResultProcessor), "Key.partition".</summary>
+        ResultProcessorInterface = 9,
+
+        /// <summary>The body of the legacy orientation (IOrientationLegacyCalculation).</summary>
+        LEGACY_ORIENTATION = 10,
+
+        PARTITION_MANAGER = 11,
+    }
+}

@@ -1,0 +1,69 @@
+using System.Collections.Generic;
+using Fenreria.Interfaces.ResultEngine;
+using Fenreria.ResultEngine.Services;
+using Fenreria.TreePattern.Interfaces;
+
+namespace Fenreria.ResultEngine
+{
+    /// <summary>
+    /// The engine the calculations of one partition see: it answers the partition's results, its
+    /// on-axis indicator, aperture and processor, and passes every other key to the trunk.
+    /// </summary>
+    internal class PartitionEngine : ISupportInterfaceX
+    {
+        private readonly ResultEngineCLT _trunk;
+
+        public PartitionEngine(ResultEngineCLT trunk, IPartition partition)
+        {
+            _trunk = trunk;
+            Partition = partition;
+            AxisIndicator = new AxisIndicator(trunk.RecalculateAll);
+        }
+
+        public IPartition Partition { get; }
+
+        public Dictionary<string, IResult> Results { get; } = new Dictionary<string, IResult>();
+
+        public AxisIndicator AxisIndicator { get; }
+
+        public AutoAperture AutoAperture { get; } = new AutoAperture();
+
+        public IResultProcessor Processor { get; set; }
+
+        public object GetInterfaceX(string interfaceX)
+        {
+            return ResultEngineKeys.TrySplit(interfaceX, out var id, out var rest) && IsOwn(id)
+                ? GetOwn(id, rest)
+                : _trunk.GetInterfaceX(interfaceX);
+        }
+
+        public void AddInterfaceX(string interfaceX, object o)
+        {
+            _trunk.AddInterfaceX(interfaceX, o);
+        }
+
+        public static bool IsOwn(ResultEngineInterfaces id)
+        {
+            return id == ResultEngineInterfaces.Results || id == ResultEngineInterfaces.IndicateOnAxis
+                || id == ResultEngineInterfaces.AUTO_APERTURE || id == ResultEngineInterfaces.ResultProcessorInterface;
+        }
+
+        /// <summary>
+        /// A result by name, or the service whatever partition the key names.
+        /// </summary>
+        public object GetOwn(ResultEngineInterfaces id, string rest)
+        {
+            switch (id)
+            {
+                case ResultEngineInterfaces.Results:
+                    return rest != null && Results.TryGetValue(rest, out var result) ? result : null;
+                case ResultEngineInterfaces.IndicateOnAxis:
+                    return AxisIndicator;
+                case ResultEngineInterfaces.AUTO_APERTURE:
+                    return AutoAperture;
+                default:
+                    return Processor;
+            }
+        }
+    }
+}

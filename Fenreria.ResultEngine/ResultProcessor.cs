@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Fenreria.Interfaces;
+using Fenreria.Interfaces.ResultEngine;
+using Fenreria.Shared;
+using Fenreria.TreePattern.Interfaces;
+
+namespace Fenreria.ResultEngine
+{
+    /// <summary>
+    /// Computes one partition's results. Its calculations are its callbacks. Each frame is handed
+    /// to every calculation with the lines of the partition within the aperture; then the
+    /// calculations that are not current, and those reading their results, are computed one after
+    /// another, producers before their readers.
+    /// </summary>
+    public class ResultProcessor : IResultProcessor, ISupportServerChange
+    {
+        /// <summary>
+        /// Passes per frame or recalculation, for calculations a pass leaves not current.
+        /// </summary>
+        private const int MaxPasses = 3;
+
+        protected IFrame _currentFrame;
+        protected ILineCollection _aperturedLines;
+        protected IAutoAperture _autoAperture;
+
+        private readonly CalculationLocker _locker;
+        private readonly IPartition _partition;
+        private readonly List<ICalculation> _calculations = new List<ICalculation>();
+        private bool _calculating;
+
+        public ResultProcessor(ISupportInterfaceX engine, CalculationLocker locker, IPartition partition)
+        {
+            _locker = locker;
+            _partition = partition;
+            _autoAperture = engine.GetInterfaceX(ResultEngineInterfaces.AUTO_APERTURE + "." + partition.Id) as IAutoAperture;
+        }
+
+        public virtual void ReceiveFrame(IFrame frame)
+        {
+            lock (_locker)
+            {
+                _currentFrame = frame;
+                _aperturedLines = ApertureLines(frame);
+                foreach (var calculation in Calculations)
+                {
+                    calculation.ReceiveData(frame, _aperturedLines);
+                    (calculation as Calculation)?.Invalidate();
+                }
+
+                Recalculate();
+            }
+        }
+
+        /// <summary>
+        /// Computes the current frame again for the calculations that are no longer current.
+        /// </summary>
+        public void Recalculate()
+        {
+            lock (_locker)
+            {
+                if (_currentFrame == null || _calculating)
+                    return;
+
+                _calculating = true;
+                try
+                {
+                    var ordered = DependencyOrder();
+                    for (var pass = 0; pass < MaxPasses && ordered.Any(c => !c.IsCurrent); pass++)
+                        Calculate(ordered);
+                }
+                finally
+                {
+                    _calculating = false;
+                }
+            }
+        }
+
+        public virtual bool AddCallback(IServerChange callback)
+        {
+            if (!(callback is ICalculation calculation))
+                return false;
+
+            lock (_calculations)
+            {
+                if (_calculations.Contains(calculation))
+                    return false;
+
+                _calculations.Add(calculation);
+                return true;
+            }
+        }
+
+        public virtual bool RemoveCallback(IServerChange callback)
+        {
+            lock (_calculations)
+                return callback is ICalculation calculation && _calculations.Remove(calculation);
+        }
+
+        public virtual void EventRefresh(IServerChange callback)
+        {
+        }
+
+        private List<ICalculation> Calculations
+        {
+            get
+            {
+                lock (_calculations)
+                    return new List<ICalculation>(_calculations);
+            }
+        }
+
+        private void Calculate(List<ICalculation> ordered)
+        {
+            var calculated = new HashSet<ICalculation>();
+            foreach (var calculation in ordered)
+            {
+                var producers = (calculation as Calculation)?.Producers ?? Enumerable.Empty<Calculation>();
+                if (calculation.IsCurrent && !producers.Any(calculated.Contains))
+                    continue;
+
+                // Calculations may turn the shared lines; each starts from rows.
+                _aperturedLines.Direction = Orientation.Y_VERTICAL;
+                calculation.SafeCalculate();
+                calculated.Add(calculation);
+            }
+        }
+
+        /// <summary>
+        /// The calculations with every producer before its readers.
+        /// </summary>
+        private List<ICalculation> DependencyOrder()
+        {
+            var calculations = Calculations;
+            var ordered = new List<ICalculation>();
+            var visited = new HashSet<ICalculation>();
+
+            void Visit(ICalculation calculation)
+            {
+                if (!visited.Add(calculation))
+                    return;
+
+                foreach (var producer in (calculation as Calculation)?.Producers ?? Enumerable.Empty<Calculation>())
+                {
+                    if (calculations.Contains(producer))
+                        Visit(producer);
+                }
+
+                ordered.Add(calculation);
+            }
+
+            calculations.ForEach(Visit);
+            return ordered;
+        }
+
+        /// <summary>
+        /// The partition's rectangle, within the auto aperture when that is enabled.
+        /// </summary>
+        private LineCollection ApertureLines(IFrame frame)
+        {
+            int left = (int)Math.Round(frame.Width * _partition.OffsetX), top = (int)Math.Round(frame.Height * _partition.OffsetY);
+            var lines = new LineCollection(frame, left, top,
+                left + (int)Math.Round(frame.Width * _partition.Width) - 1, top + (int)Math.Round(frame.Height * _partition.Height) - 1);
+            if (_autoAperture == null || !_autoAperture.IsEnabled)
+                return lines;
+
+            double width = frame.Width * _autoAperture.WidthPercent / 100, height = frame.Height * _autoAperture.HeightPercent / 100;
+            double centerX = frame.Width * _autoAperture.CenterXPercent / 100, centerY = frame.Height * _autoAperture.CenterYPercent / 100;
+            return lines + new LineCollection(frame, (int)Math.Round(centerX - width / 2), (int)Math.Round(centerY - height / 2),
+                (int)Math.Round(centerX + width / 2) - 1, (int)Math.Round(centerY + height / 2) - 1);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Fenreria.Shared
+{
+    public enum LimitingShape
+    {
+        Rectangle,
+        Ellipse,
+        Rotated,
+        Custom_55,
+    }
+}

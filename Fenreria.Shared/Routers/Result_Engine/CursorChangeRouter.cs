@@ -1,0 +1,16 @@
+using System;
+using Fenreria.Interfaces.Events;
+using Fenreria.Interfaces.ResultEngine;
+
+namespace Fenreria.Shared.Routers.Result_Engine
+{
+    /// <summary>
+    /// Turns the cursor's change calls into an event; the cursor is the sender.
+    /// </summary>
+    public class CursorChangeRouter : MarshalByRefObject, ICursorChange
+    {
+        public event Void_Object CursorTrackingChange;
+
+        void ICursorChange.CursorTrackingChange(object sender) => CursorTrackingChange?.Invoke(sender);
+    }
+}
