@@ -56,7 +56,7 @@ namespace ResultsLib.PowerEnergy
             }
             // The result stays current only if the type is unchanged; the comparison must run
             // before _PE is overwritten.
-            _upToDate = _PE == eMonitor.EMType;
+            _upToDate &= _PE == eMonitor.EMType;
             _PE = eMonitor.EMType;
         }
 
@@ -75,7 +75,7 @@ namespace ResultsLib.PowerEnergy
 
         public override void InitializeDependentResults()
         {
-            _total = GetDependentResult("powerEnergyTotal");
+            _total = GetDependentResult("powerEnergyTotal_PE_");
             _settingsManager = _engine.GetInterfaceX(ResultEngineInterfaces.ProgrammableSettingsManager.ToString()) as IManageProgrammableSettings;
 
             if (_settingsManager == null)
