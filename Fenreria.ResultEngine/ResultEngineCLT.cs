@@ -13,7 +13,7 @@ namespace Fenreria.ResultEngine
 {
     /// <summary>
     /// The result engine's trunk. It holds the services the calculations ask for by name
-    /// (settings manager, energy monitor, crosshair, cursor, legacy orientation, partitions) and,
+    /// (settings manager, settings container, energy monitor, crosshair, cursor, legacy orientation, partitions) and,
     /// for each partition, a set of calculations from the result factory with their own engine and
     /// result processor, built on the first request for a result or processor. Keys may use any
     /// spelling of a <see cref="ResultEngineInterfaces"/> member; results are "Results.name"
@@ -42,6 +42,7 @@ namespace Fenreria.ResultEngine
             AddInterfaceX(ResultEngineInterfaces.Cursor.ToString(), new Cursor(RecalculateAll));
             AddInterfaceX(ResultEngineInterfaces.LEGACY_ORIENTATION.ToString(), new LegacyOrientation());
             AddInterfaceX(ResultEngineInterfaces.PARTITION_MANAGER.ToString(), PartitionManager);
+            AddInterfaceX(ResultEngineInterfaces.RESULT_SETTINGS_CONTAINER.ToString(), new CalculationSettingsContainer());
         }
 
         public PartitionManager PartitionManager { get; }

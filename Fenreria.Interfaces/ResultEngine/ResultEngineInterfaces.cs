@@ -52,5 +52,9 @@ namespace Fenreria.Interfaces.ResultEngine
         LEGACY_ORIENTATION = 10,
 
         PARTITION_MANAGER = 11,
+
+        /// <summary>The calculation settings container (IProgrammableSettingsContainer).</summary>
+        RESULT_SETTINGS_CONTAINER = 12,
+        ICalculationSettings = RESULT_SETTINGS_CONTAINER,
     }
 }

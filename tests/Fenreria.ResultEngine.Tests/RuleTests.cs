@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BeamPeek.Interfaces.ResultEngine;
+using EvsaLix.Results;
 using Fenreria.Shared;
 using Xunit;
 
@@ -69,6 +70,23 @@ namespace Fenreria.ResultEngine.Tests
             var run = (List<CausticDataPoint>)engine.Result("BPRun").OValue;
             Assert.Equal(new[] { 1000.0, 2000.0 }, run.ConvertAll(p => p.ZLocation));
             Assert.Equal(width * 4.4, run[1].BeamWidth, 9);
+        }
+        [Fact]
+        public void Settings_container_starts_at_the_default_and_refuses_values_out_of_range()
+        {
+            var container = (ICalculationSettingsContainer)new Engine().Trunk.GetInterfaceX("ICalculationSettings");
+            container.RegisterSetting(CalculationSetting.Create(ReservedProgrammableSettings.WAVELENGTH, new DoubleSettingValueDefinition(1070, 0, 2000), SettingAccessibility.ReadWrite));
+            var changed = new List<CalculationSettingKey>();
+            container.SettingChanged += (sender, args) => changed.Add(args.Key);
+
+            Assert.True(container.TryGetSettingValue(ReservedProgrammableSettings.WAVELENGTH, out var wavelength));
+            Assert.Equal(1070, wavelength);
+            container.ChangeSettingValue(ReservedProgrammableSettings.WAVELENGTH, 532d);
+            Assert.Throws<ArgumentOutOfRangeException>(() => container.ChangeSettingValue(ReservedProgrammableSettings.WAVELENGTH, 2500d));
+
+            Assert.True(container.TryGetSettingValue(ReservedProgrammableSettings.WAVELENGTH, out wavelength));
+            Assert.Equal(532, wavelength);
+            Assert.Equal(new CalculationSettingKey[] { new CalculationSettingKey<double>("wavelength") }, changed);
         }
     }
 }

@@ -1,0 +1,8 @@
+namespace EvsaLix.Results
+{
+    public enum SettingAccessibility
+    {
+        ReadOnly,
+        ReadWrite,
+    }
+}
