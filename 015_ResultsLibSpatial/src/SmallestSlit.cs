@@ -153,7 +153,7 @@ namespace ResultsLib.Spatial
 
             // find the center
             int center = totals.Length;
-            int leftIndex = 0;
+            int leftIndex = -1;
             long leftTotal = 0;
             // Walks in from each edge until that tail alone holds more than the allowed outside
             // energy, which bounds where the slit can start and end.

@@ -101,6 +101,10 @@ namespace Fenreria.ResultEngine.Tests
                 Near(2 * 2.0012 * sigma, engine.Value($"movingSlit_{axis}_"), 0.02);
                 Near(2 * 1.9954 * sigma, engine.Value($"smallestSlit954_{axis}_"), 0.02);
             }
+
+            // A flat beam 20 pixels wide from the left edge: its first column counts too.
+            engine.Receive(new TestFrame(64, 48, (x, y) => x < 20 && y >= 10 && y < 20 ? 1000 : 0));
+            Assert.Equal(20 * 0.954, engine.Value("smallestSlit954_XM_"), 9);
         }
 
         [Fact]

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using BeamPeek.Interfaces.ResultEngine;
+using EvsaLix.Configuration;
 using EvsaLix.Results;
+using Fenreria.Interfaces.ResultEngine;
 using Fenreria.Shared;
 using Xunit;
 
@@ -59,6 +61,7 @@ namespace Fenreria.ResultEngine.Tests
         public void BeamPeek_calculations_collect_the_run_from_the_frames_z_locations()
         {
             var engine = new Engine();
+            engine.Settings.AddSettings("CALIBRATION_OFFSETS", new PersistentStateDictionary { ["XOFFSET"] = 0.5, ["YOFFSET"] = 0.2, ["FOCALPLANEOFFSET"] = 1.0 });
             engine.Receive(TestFrame.Gaussian(8, 5).With(FrameMetadataKeys.ZLocation, 2.0));
             var total = engine.Value("powerEnergyTotal_PE_");
             var width = engine.Value("BeamWidth");
@@ -70,6 +73,12 @@ namespace Fenreria.ResultEngine.Tests
             var run = (List<CausticDataPoint>)engine.Result("BPRun").OValue;
             Assert.Equal(new[] { 1000.0, 2000.0 }, run.ConvertAll(p => p.ZLocation));
             Assert.Equal(width * 4.4, run[1].BeamWidth, 9);
+
+            // Alignment to the optical axis, in pixels of 2 x 4.4 µm.
+            Assert.Equal(0.5, engine.Value("OpticalAxisX"));
+            var centroid = (IResult)engine.Trunk.GetInterfaceX($"{ResultEngineInterfaces.BuiltIn}.centroidX");
+            Assert.Equal(500 / 8.8 - centroid.Value.Value, engine.Value("XAlignment"), 9);
+            Assert.Equal(engine.Value("centroidY") - (128 - 200 / 8.8), engine.Value("YAlignment"), 9);
         }
         [Fact]
         public void Settings_container_starts_at_the_default_and_refuses_values_out_of_range()
