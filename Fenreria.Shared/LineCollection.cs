@@ -27,6 +27,9 @@ namespace Fenreria.Shared
         /// </summary>
         private List<int>[] _scans;
 
+        private IList<ILineDef> _rowLines;
+        private IList<ILineDef> _columnLines;
+
         public LineCollection(IFrame frame, LimitingFormat format)
             : this(frame.Width, frame.Height, frame.Data)
         {
@@ -78,7 +81,7 @@ namespace Fenreria.Shared
                 switch (Direction)
                 {
                     case Orientation.X_HORIZONTAL:
-                        return Columns();
+                        return _columnLines ?? (_columnLines = Columns());
                     case Orientation.Vertical:
                     case Orientation.Horizontal:
                         var pixels = _scans?[Direction == Orientation.Vertical ? 0 : 1];
@@ -86,9 +89,9 @@ namespace Fenreria.Shared
                             ? new List<ILineDef>()
                             : new List<ILineDef> { new ScanLine(Data, pixels, _frameWidth) };
                     default:
-                        return _rows == null
+                        return _rowLines ?? (_rowLines = _rows == null
                             ? new List<ILineDef>()
-                            : _rows.Select(r => (ILineDef)new LineDef(new Point(r.Value.Item1, r.Key), new Point(r.Value.Item2, r.Key))).ToList();
+                            : _rows.Select(r => (ILineDef)new LineDef(new Point(r.Value.Item1, r.Key), new Point(r.Value.Item2, r.Key))).ToList());
                 }
             }
         }
