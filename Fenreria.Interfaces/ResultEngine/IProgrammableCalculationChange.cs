@@ -27,5 +27,10 @@ namespace Fenreria.Interfaces.ResultEngine
         void SmallestApertureSettingsChange(object sender);
 
         void CalibrationOffsetSettingsChange(object sender);
+
+        /// <summary>
+        /// Follows the node's change once every callback has had it.
+        /// </summary>
+        void SettingsDistribute();
     }
 }

@@ -9,7 +9,8 @@ namespace Fenreria.ResultEngine.Services
 {
     /// <summary>
     /// The settings nodes of the programmable calculations. Adding settings to a node notifies that
-    /// node's change to every callback at once, then tells the engine to recompute.
+    /// node's change to every callback at once, then that the settings are distributed, then tells
+    /// the engine to recompute.
     /// </summary>
     public class ProgrammableSettingsManager : MarshalByRefObject, IManageProgrammableSettings
     {
@@ -70,6 +71,8 @@ namespace Fenreria.ResultEngine.Services
 
             if (Changes.TryGetValue(node, out var change))
                 _callbacks.CallAll(c => change(c, this));
+
+            _callbacks.CallAll(c => c.SettingsDistribute());
 
             _changed?.Invoke();
         }

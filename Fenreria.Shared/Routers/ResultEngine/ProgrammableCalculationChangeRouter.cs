@@ -19,6 +19,7 @@ namespace Fenreria.Shared.Routers.ResultEngine
         public event Void_Object PercentTotalSettingsChange;
         public event Void_Object SmallestApertureSettingsChange;
         public event Void_Object CalibrationOffsetSettingsChange;
+        public event Action SettingsDistribute;
 
         void IProgrammableCalculationChange.PulseRateSettingsChange(object sender) => PulseRateSettingsChange?.Invoke(sender);
         void IProgrammableCalculationChange.PulseWidthSettingsChange(object sender) => PulseWidthSettingsChange?.Invoke(sender);
@@ -30,5 +31,6 @@ namespace Fenreria.Shared.Routers.ResultEngine
         void IProgrammableCalculationChange.PercentTotalSettingsChange(object sender) => PercentTotalSettingsChange?.Invoke(sender);
         void IProgrammableCalculationChange.SmallestApertureSettingsChange(object sender) => SmallestApertureSettingsChange?.Invoke(sender);
         void IProgrammableCalculationChange.CalibrationOffsetSettingsChange(object sender) => CalibrationOffsetSettingsChange?.Invoke(sender);
+        void IProgrammableCalculationChange.SettingsDistribute() => SettingsDistribute?.Invoke();
     }
 }
