@@ -7,8 +7,6 @@ using Fenreria.Interfaces.DataSource;
 using Fenreria.Interfaces.Events;
 using Fenreria.Interfaces.RawDataSource;
 using Fenreria.Shared;
-using Fenreria.Shared.Diagnostics;
-using Fenreria.Shared.Routers;
 using Fenreria.TreePattern;
 using Fenreria.TreePattern.Interfaces;
 
@@ -52,7 +50,7 @@ namespace Fenreria.CausticSimulator
 
             _beamMaker = core.GetInterface<IBeamMaker>("BEAMMAKER");
             var hermite = core.GetInterface<IHermite>("HERMITE");
-            _noise = core.GetInterface<INoise>("NOISE");
+            _noise = core.GetInterface<INoise>(BeamMakerInterfaces.BM_NOISE.ToString());
             var location = core.GetInterface<IBMBeamLocation>("BEAMLOCATION");
             var rds = core.GetInterface<IRawDataSource>("RAW_DATA_SOURCE");
 

@@ -5,5 +5,6 @@ namespace Fenreria.Interfaces.DataSource
     /// </summary>
     public interface IReceiveFrames
     {
+        void ReceiveFrame(IFrame frame);
     }
 }

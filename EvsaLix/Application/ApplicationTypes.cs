@@ -1,0 +1,8 @@
+namespace EvsaLix.Application
+{
+    public enum ApplicationTypes
+    {
+        Undefined,
+        BeamPeek
+    }
+}

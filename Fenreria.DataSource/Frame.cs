@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using EvsaLix.Configuration;
+using Fenreria.Interfaces;
+using Fenreria.Interfaces.RawDataSource;
+
+namespace Fenreria.DataSource
+{
+    /// <summary>
+    /// A frame buffer slot: the last frame written to it, its auto-exposure state and its
+    /// metadata. Its state holds all of these, so a saved frame can be read back into a slot.
+    /// </summary>
+    public class Frame : IFrame, IFrameMetadata, IPersistent
+    {
+        private const string DataKey = "Data", MetadataKey = "Metadata";
+
+        private readonly Dictionary<string, object> _metadata = new Dictionary<string, object>();
+
+        public int Width { get; private set; }
+
+        public int Height { get; private set; }
+
+        public int[] Data { get; private set; } = new int[0];
+
+        public int NormalizedShift { get; private set; }
+
+        public double Total { get; private set; }
+
+        public DateTime TimeStamp { get; private set; }
+
+        public int BinningX { get; private set; } = 1;
+
+        public double PixelScaleXum { get; private set; }
+
+        public string Comment { get; private set; } = string.Empty;
+
+        public double ExposureStamp { get; private set; } = -1;
+
+        public double GainStamp { get; private set; } = -1;
+
+        public double BlacklevelStamp { get; private set; } = -1;
+
+        public int OffsetX { get; private set; }
+
+        public int OffsetY { get; private set; }
+
+        public int OriginalBitsPerPixel { get; private set; }
+
+        public double OriginalGamma { get; private set; } = 1;
+
+        public long SequenceID { get; private set; }
+
+        public bool HasData => Data.Length > 0;
+
+        public ProcessingStatus AutoX { get; set; }
+
+        /// <summary>
+        /// The largest value in Data.
+        /// </summary>
+        public int Peak { get; private set; }
+
+        /// <summary>
+        /// Takes a camera frame: raw counts of the format, shifted so full scale is about
+        /// int.MaxValue. The metadata of the earlier frame is dropped.
+        /// </summary>
+        public void Fill(IRawFrame format, int[] raw, long sequenceId, double exposure)
+        {
+            Width = format.Width;
+            Height = format.Height;
+            BinningX = format.BinningX;
+            PixelScaleXum = format.PixelScaleXum;
+            OriginalBitsPerPixel = format.BitsPerPixel;
+            NormalizedShift = 31 - format.BitsPerPixel;
+            TimeStamp = DateTime.Now;
+            SequenceID = sequenceId;
+            ExposureStamp = exposure;
+            var data = new int[raw.Length];
+            for (int i = 0; i < raw.Length; i++)
+            {
+                data[i] = raw[i] << NormalizedShift;
+            }
+
+            SetData(data);
+            ClearMetadata();
+        }
+
+        private void SetData(int[] data)
+        {
+            Data = data;
+            double total = 0;
+            int peak = 0;
+            foreach (int value in data)
+            {
+                total += value;
+                peak = Math.Max(peak, value);
+            }
+
+            Total = total;
+            Peak = peak;
+        }
+
+        public bool TryGetMetadata<T>(FrameMetadataKey<T> key, out T value)
+        {
+            lock (_metadata)
+            {
+                if (_metadata.TryGetValue(key.Name, out object stored) && stored is T typed)
+                {
+                    value = typed;
+                    return true;
+                }
+            }
+
+            value = key.DefaultValue;
+            return false;
+        }
+
+        public T? GetMetadata<T>(FrameMetadataKey<T> key) where T : struct
+        {
+            return TryGetMetadata(key, out T value) ? value : (T?)null;
+        }
+
+        public void SetMetadata<T>(FrameMetadataKey<T> key, T value)
+        {
+            lock (_metadata)
+                _metadata[key.Name] = value;
+        }
+
+        public void ClearMetadata()
+        {
+            lock (_metadata)
+                _metadata.Clear();
+        }
+
+        public IPersistentStateDictionary GetState()
+        {
+            var metadata = new PersistentStateDictionary();
+            lock (_metadata)
+            {
+                foreach (var entry in _metadata)
+                    metadata.Add(entry.Key, entry.Value);
+            }
+
+            return new PersistentStateDictionary
+            {
+                { nameof(Width), Width }, { nameof(Height), Height }, { DataKey, Data },
+                { nameof(NormalizedShift), NormalizedShift }, { nameof(TimeStamp), TimeStamp },
+                { nameof(BinningX), BinningX }, { nameof(PixelScaleXum), PixelScaleXum },
+                { nameof(Comment), Comment }, { nameof(ExposureStamp), ExposureStamp },
+                { nameof(OriginalBitsPerPixel), OriginalBitsPerPixel }, { nameof(SequenceID), SequenceID },
+                { nameof(AutoX), AutoX }, { MetadataKey, metadata }
+            };
+        }
+
+        public void SetState(IPersistentStateDictionary state)
+        {
+            if (state == null || !state.TryGetValue(DataKey, out int[] data))
+                return;
+
+            state.TryGetValue(nameof(Width), out int width);
+            state.TryGetValue(nameof(Height), out int height);
+            state.TryGetValue(nameof(NormalizedShift), out int shift);
+            state.TryGetValue(nameof(TimeStamp), out DateTime timeStamp);
+            state.TryGetValue(nameof(BinningX), out int binning);
+            state.TryGetValue(nameof(PixelScaleXum), out double pixelScale);
+            state.TryGetValue(nameof(Comment), out string comment);
+            state.TryGetValue(nameof(ExposureStamp), out double exposure);
+            state.TryGetValue(nameof(OriginalBitsPerPixel), out int bits);
+            state.TryGetValue(nameof(SequenceID), out long sequenceId);
+            state.TryGetValue(nameof(AutoX), out ProcessingStatus autoX);
+            (Width, Height, NormalizedShift, TimeStamp, BinningX, PixelScaleXum) = (width, height, shift, timeStamp, binning, pixelScale);
+            (Comment, ExposureStamp, OriginalBitsPerPixel, SequenceID, AutoX) = (comment ?? string.Empty, exposure, bits, sequenceId, autoX);
+            SetData(data);
+            ClearMetadata();
+            if (state.TryGetValue(MetadataKey, out IPersistentStateDictionary metadata))
+            {
+                lock (_metadata)
+                {
+                    foreach (var entry in metadata)
+                        _metadata[entry.Key] = entry.Value;
+                }
+            }
+        }
+    }
+}

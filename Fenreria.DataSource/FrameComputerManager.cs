@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using System.Linq;
+using Fenreria.Interfaces;
+using Fenreria.Interfaces.DataSource;
+using Fenreria.Interfaces.DataSourceManager;
+using Fenreria.TreePattern.Interfaces;
+
+namespace Fenreria.DataSource
+{
+    /// <summary>
+    /// Hands each frame to the frame computers in the order of their priority (then in the order
+    /// they were added): each is handed the frame and then computes, before the next one.
+    /// </summary>
+    public class FrameComputerManager : IManageFrameComputers
+    {
+        private readonly List<IFrameComputer> _computers = new List<IFrameComputer>();
+        private readonly ISupportGetInterfaceX _dsTrunk;
+
+        public FrameComputerManager(ISupportGetInterfaceX dsTrunk)
+        {
+            _dsTrunk = dsTrunk;
+        }
+
+        public void AddFrameComputer(IFrameComputer frameComputer)
+        {
+            lock (_computers)
+            {
+                if (frameComputer != null && !_computers.Contains(frameComputer))
+                    _computers.Add(frameComputer);
+            }
+        }
+
+        public void RemoveFrameComputer(IFrameComputer frameComputer)
+        {
+            lock (_computers)
+                _computers.Remove(frameComputer);
+        }
+
+        public void StopFrames()
+        {
+            _dsTrunk.GetInterface<ISourceStartStop>("START_STOP_SOURCE").Stop();
+        }
+
+        /// <summary>
+        /// Computers added or removed meanwhile take part from the next frame on.
+        /// </summary>
+        public void ComputeFrame(IFrame frame)
+        {
+            List<IFrameComputer> computers;
+            lock (_computers)
+                computers = _computers.OrderBy(c => c.ComputingPriority).ToList();
+
+            foreach (var computer in computers)
+            {
+                computer.ReceiveFrame(frame);
+                computer.ComputeFrame();
+            }
+        }
+    }
+}

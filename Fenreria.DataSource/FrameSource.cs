@@ -1,0 +1,158 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using Fenreria.Interfaces.DataServer;
+using Fenreria.Interfaces.DataSource;
+using Fenreria.Interfaces.DataSourceManager;
+using Fenreria.Interfaces.RawDataSource;
+using Fenreria.Interfaces.RawDataSource.Config;
+using Fenreria.Shared;
+using Fenreria.TreePattern.Interfaces;
+
+namespace Fenreria.DataSource
+{
+    /// <summary>
+    /// Takes frames from the selected camera on its own thread while started: each goes to the
+    /// next frame buffer slot, through the auto-exposure step and to the frame computers, until
+    /// it is stopped, the camera goes off line or NumFramesToProcess frames have been handed on.
+    /// </summary>
+    public class FrameSource : ICapture, IConsumer, ISourceStartStop, IDisposable
+    {
+        private readonly ServerChangeCollection<ISourceStartStopChange> _callbacks = new ServerChangeCollection<ISourceStartStopChange>();
+        private readonly ISupportGetInterfaceX _dsTrunk;
+        private readonly object _lock = new object();
+        private Run _run;
+        private Thread _thread;
+        private long _sequenceId;
+
+        /// <summary>
+        /// One start; the thread of an earlier start ends on its own flag, so a quick restart
+        /// never revives it.
+        /// </summary>
+        private class Run
+        {
+            public volatile bool Stopped;
+        }
+
+        public FrameSource(ISupportGetInterfaceX dsTrunk)
+        {
+            _dsTrunk = dsTrunk;
+        }
+
+        private ISourceSelectConnect SourceSelect => _dsTrunk.GetInterface<ISourceSelectConnect>("SOURCE_SELECT_CONNECT");
+
+        public int NumFramesToProcess { get; set; }
+
+        public ISupportGetInterfaceX RawDataSourceTrunk => SourceSelect.RawDataSourceTrunk;
+
+        public DataSourceStatus Status
+        {
+            get
+            {
+                if (_run != null)
+                    return DataSourceStatus.Running;
+                return SourceSelect.DataSourceInfo == null ? DataSourceStatus.Invalid : DataSourceStatus.Stopped;
+            }
+        }
+
+        /// <summary>
+        /// Does nothing while running or without a camera on line.
+        /// </summary>
+        public void Start()
+        {
+            var rawSource = RawDataSourceTrunk?.GetInterfaceX("RAW_DATA_SOURCE") as IRawDataSource;
+            if (rawSource == null || !rawSource.IsOnline)
+                return;
+
+            var buffer = _dsTrunk.GetInterface<FrameBuffer>("FRAMEBUFFER");
+            var computers = _dsTrunk.GetInterface<IManageFrameComputers>("FRAME_COMPUTER_MANAGER");
+            var autoX = _dsTrunk.GetInterfaceX("AUTOX") as AutoX;
+            var egb = RawDataSourceTrunk.GetInterfaceX("EGB") as IEGB;
+            Thread previous = _thread;
+            if (previous != null && previous != Thread.CurrentThread)
+                previous.Join(TimeSpan.FromSeconds(2));
+
+            lock (_lock)
+            {
+                if (_run != null)
+                    return;
+
+                var run = _run = new Run();
+                int frameLimit = NumFramesToProcess;
+                _thread = new Thread(() => Acquire(run, frameLimit, rawSource, buffer, computers, autoX, egb)) { IsBackground = true, Name = "Frame source" };
+                _thread.Start();
+            }
+
+            _callbacks.CallAll(cb => cb.SourceStatusChanged(this));
+        }
+
+        /// <summary>
+        /// Waits for the frame in hand to be computed unless called from the frame thread itself.
+        /// </summary>
+        public void Stop()
+        {
+            Thread thread;
+            lock (_lock)
+            {
+                if (_run == null)
+                    return;
+
+                _run.Stopped = true;
+                _run = null;
+                thread = _thread;
+            }
+
+            if (thread != Thread.CurrentThread)
+                thread.Join(TimeSpan.FromSeconds(2));
+
+            _callbacks.CallAll(cb => cb.SourceStatusChanged(this));
+        }
+
+        private void Acquire(Run run, int frameLimit, IRawDataSource rawSource, FrameBuffer buffer, IManageFrameComputers computers, AutoX autoX, IEGB egb)
+        {
+            try
+            {
+                for (int count = 1; !run.Stopped && rawSource.IsOnline; count++)
+                {
+                    int[] raw = rawSource.GrabFrame();
+                    if (run.Stopped)
+                        return;
+
+                    var frame = buffer.NextFrame();
+                    frame.Fill(rawSource.FrameFormat, raw, Interlocked.Increment(ref _sequenceId), egb?.Exposure ?? -1);
+                    autoX?.Process(frame);
+                    computers.ComputeFrame(frame);
+                    if (count == frameLimit)
+                        break;
+                }
+            }
+            catch (Exception e)
+            {
+                Trace.TraceError("Frame source stopped: {0}", e);
+            }
+
+            if (!run.Stopped)
+                Stop();
+        }
+
+        public bool AddCallback(IServerChange callback)
+        {
+            return _callbacks.AddCallback(callback as ISourceStartStopChange);
+        }
+
+        public bool RemoveCallback(IServerChange callback)
+        {
+            return _callbacks.RemoveCallback(callback as ISourceStartStopChange);
+        }
+
+        public void EventRefresh(IServerChange callback)
+        {
+            (callback as ISourceStartStopChange)?.SourceStatusChanged(this);
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+    }
+}

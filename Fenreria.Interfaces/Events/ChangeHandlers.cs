@@ -1,0 +1,7 @@
+namespace Fenreria.Interfaces.Events
+{
+    /// <summary>
+    /// The shape of a router event: the service that changed.
+    /// </summary>
+    public delegate void SenderHandler(object sender);
+}

@@ -1,0 +1,10 @@
+namespace Fenreria.Interfaces.RawDataSource
+{
+    /// <summary>
+    /// How binned pixels are combined.
+    /// </summary>
+    public enum BinType
+    {
+        Unsigned
+    }
+}

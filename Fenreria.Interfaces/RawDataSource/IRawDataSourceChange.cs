@@ -1,0 +1,12 @@
+using Fenreria.TreePattern.Interfaces;
+
+namespace Fenreria.Interfaces.RawDataSource
+{
+    /// <summary>
+    /// Told when a camera (the sender) goes on or off line.
+    /// </summary>
+    public interface IRawDataSourceChange : IServerChange
+    {
+        void CameraOnlineChanged(object sender);
+    }
+}

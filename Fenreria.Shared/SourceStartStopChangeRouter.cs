@@ -1,0 +1,16 @@
+using Fenreria.Interfaces.DataSourceManager;
+using Fenreria.Interfaces.Events;
+using Fenreria.TreePattern;
+
+namespace Fenreria.Shared
+{
+    /// <summary>
+    /// Raises each start/stop status change as an event.
+    /// </summary>
+    public class SourceStartStopChangeRouter : SingletonRefObject, ISourceStartStopChange
+    {
+        public event SenderHandler SourceStatusChange;
+
+        public void SourceStatusChanged(object sender) => SourceStatusChange?.Invoke(sender);
+    }
+}
