@@ -69,9 +69,10 @@ namespace Fenreria.DataSource
             var autoX = _dsTrunk.GetInterfaceX("AUTOX") as AutoX;
             var egb = RawDataSourceTrunk.GetInterfaceX("EGB") as IEGB;
             Thread previous = _thread;
-            if (previous != null && previous != Thread.CurrentThread)
+            if (previous != null && previous != Thread.CurrentThread && previous.IsAlive)
                 previous.Join(TimeSpan.FromSeconds(2));
 
+            Thread thread;
             lock (_lock)
             {
                 if (_run != null)
@@ -79,11 +80,12 @@ namespace Fenreria.DataSource
 
                 var run = _run = new Run();
                 int frameLimit = NumFramesToProcess;
-                _thread = new Thread(() => Acquire(run, frameLimit, rawSource, buffer, computers, autoX, egb)) { IsBackground = true, Name = "Frame source" };
-                _thread.Start();
+                thread = _thread = new Thread(() => Acquire(run, frameLimit, rawSource, buffer, computers, autoX, egb)) { IsBackground = true, Name = "Frame source" };
             }
 
+            // Listeners hear of the start before the first frame reaches them.
             _callbacks.CallAll(cb => cb.SourceStatusChanged(this));
+            thread.Start();
         }
 
         /// <summary>
@@ -102,7 +104,7 @@ namespace Fenreria.DataSource
                 thread = _thread;
             }
 
-            if (thread != Thread.CurrentThread)
+            if (thread != Thread.CurrentThread && thread.IsAlive)
                 thread.Join(TimeSpan.FromSeconds(2));
 
             _callbacks.CallAll(cb => cb.SourceStatusChanged(this));

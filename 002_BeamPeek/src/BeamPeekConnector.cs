@@ -197,7 +197,7 @@ namespace BeamPeek
         {
             if (!_bPDevice.Connect(bpInfo))
             {
-                _errorLog.Log(ErrorID.CONNECT_BP_DEVICE, "Error: Failed to connect to BeamPeek device.");
+                _errorLog.Log(ErrorID.BPCONNFAIL, "Error: Failed to connect to BeamPeek device.");
                 return false;
             }
             return true;

@@ -2,7 +2,6 @@ using BeamPeek.Interfaces.BeamPeek;
 using BeamPeek.Interfaces.DataSource;
 using EvsaLix.Configuration;
 using Fenreria.DataSource;
-using Fenreria.Interfaces.Correction;
 using Fenreria.Interfaces.DataSource;
 using Fenreria.TreePattern;
 using Fenreria.TreePattern.Interfaces;
@@ -61,7 +60,7 @@ namespace BeamPeek.DataSource
             // Connector state is added only while a device is linked.
             if(bPConnector.ConnectedDevice != null)
             {
-                returnable.Add(BeamPeekDS_States.STATE.ToString(), bPConnector.GetState());
+                returnable.Add(BeamPeekDS_States.BP_CONNECTOR.ToString(), bPConnector.GetState());
             }
 
             return returnable;
@@ -87,7 +86,7 @@ namespace BeamPeek.DataSource
         /// <param name="disposing">
         ///   <c>true</c> to release both managed and unmanaged resources; <c>false</c> to release only unmanaged resources.
         /// </param>
-        protected virtual void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
             // Runs only once; the flag is set before the cached interfaces are disposed, so a
             // second call does nothing.
