@@ -24,9 +24,11 @@ namespace Fenreria.DataSource
         public AutoX(ISupportGetInterfaceX dsTrunk)
         {
             _dsTrunk = dsTrunk;
+            // Found here, so the frame thread never asks the trunk.
+            _source = dsTrunk.GetInterface<ISourceStartStop>("START_STOP_SOURCE");
         }
 
-        private ISourceStartStop Source => _dsTrunk.GetInterface<ISourceStartStop>("START_STOP_SOURCE");
+        private readonly ISourceStartStop _source;
 
         public bool AutoXEnabled { get; set; }
 
@@ -48,13 +50,13 @@ namespace Fenreria.DataSource
                 {
                     _on = true;
                     _done = false;
-                    start = _startedSource = Source.Status != DataSourceStatus.Running;
+                    start = _startedSource = _source.Status != DataSourceStatus.Running;
                 }
             }
 
             StopSourceIf(stop);
             if (start)
-                Source.Start();
+                _source.Start();
         }
 
         /// <summary>
@@ -108,7 +110,7 @@ namespace Fenreria.DataSource
         private void StopSourceIf(bool startedSource)
         {
             if (startedSource)
-                Source.Stop();
+                _source.Stop();
         }
     }
 }

@@ -14,11 +14,13 @@ namespace Fenreria.DataSource
     public class FrameComputerManager : IManageFrameComputers
     {
         private readonly List<IFrameComputer> _computers = new List<IFrameComputer>();
-        private readonly ISupportGetInterfaceX _dsTrunk;
+        private readonly ISourceStartStop _source;
 
         public FrameComputerManager(ISupportGetInterfaceX dsTrunk)
         {
-            _dsTrunk = dsTrunk;
+            // Found here, so a computer that stops the frames on the frame thread never asks the
+            // trunk.
+            _source = dsTrunk.GetInterface<ISourceStartStop>("START_STOP_SOURCE");
         }
 
         public void AddFrameComputer(IFrameComputer frameComputer)
@@ -38,8 +40,9 @@ namespace Fenreria.DataSource
 
         public void StopFrames()
         {
-            _dsTrunk.GetInterface<ISourceStartStop>("START_STOP_SOURCE").Stop();
+            _source.Stop();
         }
+
 
         /// <summary>
         /// Computers added or removed meanwhile take part from the next frame on.

@@ -32,6 +32,11 @@ namespace Fenreria.DataSource
         private class Run
         {
             public volatile bool Stopped;
+
+            /// <summary>
+            /// The frame thread tells listeners of the stop when it ends.
+            /// </summary>
+            public bool NotifyOnExit;
         }
 
         public FrameSource(ISupportGetInterfaceX dsTrunk)
@@ -89,7 +94,8 @@ namespace Fenreria.DataSource
         }
 
         /// <summary>
-        /// Waits for the frame in hand to be computed unless called from the frame thread itself.
+        /// Listeners hear of the stop once the frame in hand has been computed: at once from
+        /// another thread, which waits for it, and when the frame thread is done from that thread.
         /// </summary>
         public void Stop()
         {
@@ -99,14 +105,17 @@ namespace Fenreria.DataSource
                 if (_run == null)
                     return;
 
-                _run.Stopped = true;
-                _run = null;
                 thread = _thread;
+                _run.Stopped = true;
+                _run.NotifyOnExit = thread == Thread.CurrentThread;
+                _run = null;
             }
 
-            if (thread != Thread.CurrentThread && thread.IsAlive)
-                thread.Join(TimeSpan.FromSeconds(2));
+            if (thread == Thread.CurrentThread)
+                return;
 
+            if (thread.IsAlive)
+                thread.Join(TimeSpan.FromSeconds(2));
             _callbacks.CallAll(cb => cb.SourceStatusChanged(this));
         }
 
@@ -118,7 +127,7 @@ namespace Fenreria.DataSource
                 {
                     int[] raw = rawSource.GrabFrame();
                     if (run.Stopped)
-                        return;
+                        break;
 
                     var frame = buffer.NextFrame();
                     frame.Fill(rawSource.FrameFormat, raw, Interlocked.Increment(ref _sequenceId), egb?.Exposure ?? -1);
@@ -133,8 +142,21 @@ namespace Fenreria.DataSource
                 Trace.TraceError("Frame source stopped: {0}", e);
             }
 
-            if (!run.Stopped)
-                Stop();
+            bool notify;
+            lock (_lock)
+            {
+                // Ended by itself: the frame limit, the camera going off line or a failure.
+                if (_run == run)
+                {
+                    _run = null;
+                    run.NotifyOnExit = true;
+                }
+
+                notify = run.NotifyOnExit;
+            }
+
+            if (notify)
+                _callbacks.CallAll(cb => cb.SourceStatusChanged(this));
         }
 
         public bool AddCallback(IServerChange callback)
