@@ -163,14 +163,14 @@ namespace BeamPeek
 
                 // Reads the DataSourceTrunk field directly, so it is null unless the data source
                 // trunk was requested earlier.
-                if (interfaceX == BeamPeekInterfaces.CausticSimulator.ToString())
+                if (interfaceX == BeamPeekInterfaces.CAUSTIC_SIMULATOR.ToString())
                 {
                     interfaceRef = new CausticSimulator(
                                 DataSourceTrunk.GetInterface<ISourceSelectConnect>(
-                                    DataSourceInterfaces.DataSourceSelect.ToString()));
+                                    DataSourceInterfaces.SOURCE_SELECT_CONNECT.ToString()));
                 }
 
-                if (interfaceX == BeamPeekCommon.BeamPeekInterfaces.Persister.ToString())
+                if (interfaceX == BeamPeekCommon.BeamPeekInterfaces.PERSISTER.ToString())
                 {
                     interfaceRef = new Persister(this);
                 }
@@ -211,7 +211,7 @@ namespace BeamPeek
         {
             // The proxy finder is wrapped so camera enumeration goes through the model filter in
             // BeamPeekDataSourceFinder.
-            DataSourceTrunk.AddInterfaceX("DATA_SOURCE_FINDER", new BeamPeekDataSourceFinder(new DataSourceFinderProxy(ConsoleChannel.Default, ApplicationInfo)));
+            DataSourceTrunk.AddInterfaceX(DataSourceInterfaces.DS_FINDER.ToString(), new BeamPeekDataSourceFinder(new DataSourceFinderProxy(ConsoleChannel.Default, ApplicationInfo)));
             var channelClient = DataSourceTrunk.GetInterface<IChannelBuilder>("CHANNEL_BUILDER");
             channel = channelClient.BuildChannel("BeamPeek");
         }
@@ -243,8 +243,8 @@ namespace BeamPeek
             // expects the same nesting when restoring.
             resultEngine.Add(ResultPersistentState.Setting.ToString(), (this.GetInterfaceX(ResultEngineInterfaces.ResultEngine.ToString()) as IPersistent).GetState());
             state.Add(BeamPeekStates.ResultEngine.ToString(), resultEngine);
-            state.Add(DataSourceInterfaces.HardwareSettings.ToString(), (this.GetInterfaceX(BeamPeekInterfaces.HardwareTrunk.ToString()) as IPersistent).GetState());
-            state.Add(BeamPeekStates.WavelengthConfig.ToString(), (this.GetInterfaceX(BeamPeekInterfaces.WavelengthConfig.ToString()) as IPersistent).GetState());
+            state.Add(DataSourceInterfaces.HardwareSettings.ToString(), (this.GetInterfaceX(BeamPeekInterfaces.HARDWARE_TRUNK.ToString()) as IPersistent).GetState());
+            state.Add(BeamPeekStates.WavelengthConfig.ToString(), (this.GetInterfaceX(BeamPeekInterfaces.WAVELENGTH_CONFIG.ToString()) as IPersistent).GetState());
             state.Add("ApplicationName", ApplicationTypes.BeamPeek);
             state.Add("ApplicationVersion", EvsaLixApplication.FindApplicationInfo().VersionInfo.Version);
             state.Add("StateVersion", EvsaLixApplication.FindApplicationInfo().VersionInfo.FileVersion);
@@ -279,11 +279,11 @@ namespace BeamPeek
             // GetState writes them.
             if (nodes.ContainsKey(DataSourceInterfaces.HardwareSettings.ToString()))
             {
-                (this.GetInterfaceX(BeamPeekInterfaces.HardwareTrunk.ToString()) as IPersistent)?.SetState(nodes[DataSourceInterfaces.HardwareSettings.ToString()] as IPersistentStateDictionary);
+                (this.GetInterfaceX(BeamPeekInterfaces.HARDWARE_TRUNK.ToString()) as IPersistent)?.SetState(nodes[DataSourceInterfaces.HardwareSettings.ToString()] as IPersistentStateDictionary);
             }
             if (nodes.ContainsKey(BeamPeekStates.WavelengthConfig.ToString()))
             {
-                (this.GetInterfaceX(BeamPeekInterfaces.WavelengthConfig.ToString()) as IPersistent)?.SetState(nodes[BeamPeekStates.WavelengthConfig.ToString()] as IPersistentStateDictionary);
+                (this.GetInterfaceX(BeamPeekInterfaces.WAVELENGTH_CONFIG.ToString()) as IPersistent)?.SetState(nodes[BeamPeekStates.WavelengthConfig.ToString()] as IPersistentStateDictionary);
             }
         }
     }

@@ -87,12 +87,12 @@ namespace BeamPeek
             if (runManger == null)
                 throw new InvalidOperationException("Sender must be a IBeamPeekRunManager");
 
-            if (runManger.Status == RunStatus.Calculate)
+            if (runManger.Status == RunStatus.Busy)
                 HasUnsavedData = true;
-            if (runManger.Status == RunStatus.Idle)
+            if (runManger.Status == RunStatus.Ready)
                 HasUnsavedData = false;
-            SaveAvailability = runManger.Status == RunStatus.Stop;
-            LoadAvailability = runManger.Status != RunStatus.Calculate;
+            SaveAvailability = runManger.Status == RunStatus.Finished;
+            LoadAvailability = runManger.Status != RunStatus.Busy;
         }
 
         #region Public Interface
@@ -404,7 +404,7 @@ namespace BeamPeek
                         var serNum = connectorDict["BP_DEVICE_SN"] as string;
                         var id = connectorDict["BP_DEVICE_ID"] as string;
 
-                        return new BPInfo(serialPort: null, serNum, id, false);
+                        return new BPInfo(port: null, serNum, id, false);
                     }
                 }
             }

@@ -84,7 +84,7 @@ namespace BeamPeek
             if (runManager == null)
                 throw new InvalidOperationException("Sender was supposed to be IBeamPeekRunManager");
             // Configuration is blocked only during Calculate.
-            ConfigurationIsAvailable = runManager.Status != RunStatus.Calculate;
+            ConfigurationIsAvailable = runManager.Status != RunStatus.Busy;
         }
 
         private void OnConnectedDeviceChange(object sender)

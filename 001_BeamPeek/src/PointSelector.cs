@@ -75,7 +75,7 @@ namespace BeamPeek
 
 			// Only the Stopped transition triggers selection; starting or other run states are
 			// ignored.
-			if (((IBeamPeekRunManager)sender).Status == RunStatus.Stopped)
+			if (((IBeamPeekRunManager)sender).Status == RunStatus.Finished)
 			{
 				SelectPoint();
 			}
@@ -88,7 +88,7 @@ namespace BeamPeek
 				throw new InvalidOperationException("Incorrect object fired LoadBPInfoChange event");
 			}
 
-			if (((IBeamPeekSaveLoad)sender).Status == BPSaveLoadStatus.LoadCompleted)
+			if (((IBeamPeekSaveLoad)sender).Status == BPSaveLoadStatus.LoadingSucceeded)
 			{
 				// A completed load that produced no BP info leaves the current selection
 				// unchanged.

@@ -389,7 +389,7 @@ namespace BeamPeek
 		private void UpdateConfigurationAvailable()
 		{
 			// Configuration is available only while a device is connected and no run is active.
-			ConfigurationIsAvailable = _bpConnector.ConnectedDevice != null && _runManager.Status != RunStatus.Running;
+			ConfigurationIsAvailable = _bpConnector.ConnectedDevice != null && _runManager.Status != RunStatus.Busy;
 		}
 
 		private static bool IsValidWL(int wl)

@@ -23,6 +23,7 @@ namespace BeamPeekCommon {
         RESULTS_MANAGER,
         ResultEngine,
         HARDWARE_TRUNK,
+        WavelengthConfig,
     }
 
     public enum CommonInterfaces {
