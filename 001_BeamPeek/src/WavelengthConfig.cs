@@ -7,6 +7,7 @@ namespace BeamPeek
 	using BeamPeek.Interfaces.Common;
 	using BeamPeek.Interfaces.Hardware;
 	using BeamPeek.Interfaces.ResultEngine;
+	using EvsaLix.Configuration;
 	using EvsaLix.Results;
 	using BeamPeekCommon.Routers;
 	using Fenreria.Interfaces.DataSource;
@@ -17,7 +18,7 @@ namespace BeamPeek
 	/// <summary>
 	/// Class WavelengthConfig handles wavelength changing from BP Parameters and readbacks
 	/// </summary>
-	public class WavelengthConfig : IWavelengthConfig, ISupportServerChange
+	public class WavelengthConfig : IWavelengthConfig, ISupportServerChange, IPersistent
 	{
 		/// <summary>
 		/// The BeamPeekDevice
@@ -446,6 +447,26 @@ namespace BeamPeek
 				{
 					return null;
 				}
+			}
+		}
+
+		/// <summary>
+		/// The wavelength, for the trunk's saved state.
+		/// </summary>
+		public IPersistentStateDictionary GetState()
+		{
+			return new PersistentStateDictionary { { nameof(Wavelength), Wavelength } };
+		}
+
+		/// <summary>
+		/// Sets the saved wavelength, which reaches the device only while configuration is
+		/// available.
+		/// </summary>
+		public void SetState(IPersistentStateDictionary state)
+		{
+			if (state != null && state.TryGetValue(nameof(Wavelength), out int wavelength))
+			{
+				Wavelength = wavelength;
 			}
 		}
 	}
