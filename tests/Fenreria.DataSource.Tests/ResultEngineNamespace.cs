@@ -1,4 +1,5 @@
-// BPExposureCalculator names this namespace but uses nothing in it; the result engine fills it.
+// BPExposureCalculator (linked from 002) names this namespace but uses nothing in it. Drop this
+// file, and the link, once the tests reference the BeamPeek assembly and the result engine.
 namespace Fenreria.Interfaces.ResultEngine
 {
 }
