@@ -9,11 +9,11 @@ namespace Fenreria.Shared
     /// </summary>
     public class DataSourceChangeRouter : SingletonRefObject, IDataSourceChange
     {
-        public event SenderHandler DSChanging;
+        public event Void_Object DSChanging;
 
-        public event SenderHandler DSChanged;
+        public event Void_Object DSChanged;
 
-        public event SenderHandler DSChangeFailed;
+        public event Void_Object DSChangeFailed;
 
         public void DataSourceChanging(object sender) => DSChanging?.Invoke(sender);
 

@@ -17,7 +17,7 @@ namespace Fenreria.Shared
 
         public string Name { get; }
 
-        public event SenderHandler CameraOnlineChange;
+        public event Void_Object CameraOnlineChange;
 
         public void CameraOnlineChanged(object sender) => CameraOnlineChange?.Invoke(sender);
     }

@@ -9,7 +9,7 @@ namespace Fenreria.Shared
     /// </summary>
     public class SourceStartStopChangeRouter : SingletonRefObject, ISourceStartStopChange
     {
-        public event SenderHandler SourceStatusChange;
+        public event Void_Object SourceStatusChange;
 
         public void SourceStatusChanged(object sender) => SourceStatusChange?.Invoke(sender);
     }

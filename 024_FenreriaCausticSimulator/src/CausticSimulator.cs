@@ -7,6 +7,7 @@ using Fenreria.Interfaces.DataSource;
 using Fenreria.Interfaces.Events;
 using Fenreria.Interfaces.RawDataSource;
 using Fenreria.Shared;
+using Fenreria.Shared.Routers;
 using Fenreria.TreePattern;
 using Fenreria.TreePattern.Interfaces;
 

@@ -1,9 +1,11 @@
+using Fenreria.TreePattern.Interfaces;
+
 namespace Fenreria.Interfaces.BeamMaker
 {
     /// <summary>
-    /// The noise added to the rendered frames.
+    /// The noise added to the rendered frames; a change is told to INoiseChange callbacks.
     /// </summary>
-    public interface INoise
+    public interface INoise : ISupportServerChange
     {
         NoiseDistribution NoiseType { get; set; }
 
@@ -16,5 +18,9 @@ namespace Fenreria.Interfaces.BeamMaker
         /// A constant added to every pixel, in percent of full scale.
         /// </summary>
         double OffsetDC { get; set; }
+
+        void GetNoiseDBRange(out double min, out double max, out double defaultValue);
+
+        void GetOffsetDCRange(out double min, out double max, out double defaultValue);
     }
 }

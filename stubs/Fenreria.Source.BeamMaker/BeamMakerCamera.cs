@@ -31,11 +31,14 @@ namespace Fenreria.Source.BeamMaker
         private static readonly TimeSpan FramePeriod = TimeSpan.FromMilliseconds(20);
 
         private readonly ServerChangeCollection<IRawDataSourceChange> _callbacks = new ServerChangeCollection<IRawDataSourceChange>();
+        private readonly ServerChangeCollection<INoiseChange> _noiseCallbacks = new ServerChangeCollection<INoiseChange>();
         private readonly Dictionary<string, IRawFrame> _formats = new Dictionary<string, IRawFrame>();
         private readonly Random _random = new Random();
         private readonly Stopwatch _clock = Stopwatch.StartNew();
         private TimeSpan _nextFrame;
         private double _exposure = ReferenceExposure;
+        private NoiseDistribution _noiseType;
+        private double _noiseDB = 50, _offsetDC;
         private bool _isOnline = true;
 
         public BeamMakerCamera()
@@ -99,11 +102,45 @@ namespace Fenreria.Source.BeamMaker
 
         public int NTerms { get; set; }
 
-        public NoiseDistribution NoiseType { get; set; }
+        public NoiseDistribution NoiseType
+        {
+            get => _noiseType;
+            set
+            {
+                _noiseType = value;
+                _noiseCallbacks.CallAll(cb => cb.NoiseTypeChanged(this));
+            }
+        }
 
-        public double NoiseDB { get; set; } = 50;
+        public double NoiseDB
+        {
+            get => _noiseDB;
+            set
+            {
+                _noiseDB = value;
+                _noiseCallbacks.CallAll(cb => cb.NoiseDBChanged(this));
+            }
+        }
 
-        public double OffsetDC { get; set; }
+        public double OffsetDC
+        {
+            get => _offsetDC;
+            set
+            {
+                _offsetDC = value;
+                _noiseCallbacks.CallAll(cb => cb.OffsetDCChanged(this));
+            }
+        }
+
+        public void GetNoiseDBRange(out double min, out double max, out double defaultValue)
+        {
+            (min, max, defaultValue) = (30, 70, 50);
+        }
+
+        public void GetOffsetDCRange(out double min, out double max, out double defaultValue)
+        {
+            (min, max, defaultValue) = (-10, 10, 0);
+        }
 
         public double XLoc { get; set; } = 0.5;
 
@@ -169,19 +206,28 @@ namespace Fenreria.Source.BeamMaker
             return data;
         }
 
+        /// <summary>
+        /// Takes camera (IRawDataSourceChange) and noise (INoiseChange) callbacks.
+        /// </summary>
         public bool AddCallback(IServerChange callback)
         {
-            return _callbacks.AddCallback(callback as IRawDataSourceChange);
+            return _callbacks.AddCallback(callback as IRawDataSourceChange) | _noiseCallbacks.AddCallback(callback as INoiseChange);
         }
 
         public bool RemoveCallback(IServerChange callback)
         {
-            return _callbacks.RemoveCallback(callback as IRawDataSourceChange);
+            return _callbacks.RemoveCallback(callback as IRawDataSourceChange) | _noiseCallbacks.RemoveCallback(callback as INoiseChange);
         }
 
         public void EventRefresh(IServerChange callback)
         {
             (callback as IRawDataSourceChange)?.CameraOnlineChanged(this);
+            if (callback is INoiseChange noise)
+            {
+                noise.NoiseTypeChanged(this);
+                noise.NoiseDBChanged(this);
+                noise.OffsetDCChanged(this);
+            }
         }
     }
 }

@@ -3,5 +3,5 @@ namespace Fenreria.Interfaces.Events
     /// <summary>
     /// The shape of a router event: the service that changed.
     /// </summary>
-    public delegate void SenderHandler(object sender);
+    public delegate void Void_Object(object sender);
 }
