@@ -50,5 +50,12 @@ namespace Fenreria.Interfaces
         double OriginalGamma { get; }
 
         long SequenceID { get; }
+
+        bool HasData { get; }
+
+        /// <summary>
+        /// Where the data source's auto exposure stood when this frame arrived.
+        /// </summary>
+        ProcessingStatus AutoX { get; }
     }
 }

@@ -6,5 +6,7 @@ namespace EvsaLix.Application
     public interface IApplicationInfo
     {
         ApplicationTypes ApplicationType { get; }
+
+        IVersionInfo VersionInfo { get; }
     }
 }

@@ -71,10 +71,17 @@ namespace Fenreria.ResultEngine.Tests
             return this;
         }
 
-        public T GetMetadata<T>(FrameMetadataKey<T> key)
+        public bool HasData => true;
+        public ProcessingStatus AutoX => ProcessingStatus.Done;
+
+        public T? GetMetadata<T>(FrameMetadataKey<T> key) where T : struct
         {
-            return TryGetMetadata(key, out var value) ? value : key.DefaultValue;
+            return TryGetMetadata(key, out T value) ? value : key.DefaultValue;
         }
+
+        public void SetMetadata<T>(FrameMetadataKey<T> key, T value) => _metadata[key.Name] = value;
+
+        public void ClearMetadata() => _metadata.Clear();
 
         public bool TryGetMetadata<T>(FrameMetadataKey<T> key, out T value)
         {
@@ -87,6 +94,7 @@ namespace Fenreria.ResultEngine.Tests
     internal class ApplicationInfo : IApplicationInfo
     {
         public ApplicationTypes ApplicationType { get; set; }
+        public IVersionInfo VersionInfo => null;
     }
 
     /// <summary>
