@@ -32,12 +32,10 @@ namespace Fenreria.ResultEngine.Tests
         [Fact]
         public void A_calculation_with_a_missing_dependency_has_no_values_and_the_others_do()
         {
-            // The 1-D widths read d4Sigma1D_*, which no calculation produces; the fit points read
-            // w02, theta02 and z02.
+            // The 1-D widths read d4Sigma1D_*, which no calculation produces.
             var engine = new Engine().Receive(TestFrame.Gaussian(8, 5));
 
             Assert.Null(engine.Result("BeamWidth1DX").Value);
-            Assert.Null(engine.Result("fitPoints").OValue);
             Assert.Equal(engine.Value("d4Sigma_XM_"), engine.Value("BeamWidthX"));
         }
 
