@@ -23,6 +23,7 @@ namespace Fenreria.PowerMeter
         public string Manufacturer { get; }
         public string ModelNumber { get; }
         public string SerialNumber { get; }
+        public string DisplayName => ToString();
         public string FileName { get; }
         public IList<IChannelInfo> ChannelInfo { get; set; } = new List<IChannelInfo>();
 

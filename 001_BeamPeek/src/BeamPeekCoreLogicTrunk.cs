@@ -11,20 +11,10 @@ namespace BeamPeek
     using EvsaLix.Application;
     using Fenreria.CausticSimulator;
     using Fenreria.Interfaces.Applications;
-    using Fenreria.Interfaces.Analysis.AnalyzeAppliedData;
-    using Fenreria.Interfaces.Analysis.ApplyAnalysis;
-    using Fenreria.Interfaces.Analysis.Plots;
     using Fenreria.Interfaces.ConsoleService;
     using Fenreria.Interfaces.DataSource;
-    using Fenreria.Interfaces.Input;
-    using Fenreria.Interfaces.Input.DataModels;
-    using Fenreria.Interfaces.Input.State;
-    using Fenreria.Interfaces.Report;
     using Fenreria.Interfaces.ResultEngine;
-    using Fenreria.Interfaces.Result.Settings;
-    using Fenreria.Interfaces.Selections;
     using Fenreria.Interfaces.Setup;
-    using Fenreria.Interfaces.Trim;
     using Fenreria.Remoting;
     using Fenreria.Result.Factory;
     using Fenreria.Result.Translator;
@@ -241,7 +231,7 @@ namespace BeamPeek
             IPersistentStateDictionary resultEngine = new PersistentStateDictionary();
             // The result engine state is nested one level under a setting key, and SetState
             // expects the same nesting when restoring.
-            resultEngine.Add(ResultPersistentState.Setting.ToString(), (this.GetInterfaceX(ResultEngineInterfaces.ResultEngine.ToString()) as IPersistent).GetState());
+            resultEngine.Add(ResultPersistentState.Setting.ToString(), (this.GetInterfaceX("RESULT_ENGINE") as IPersistent).GetState());
             state.Add(BeamPeekStates.ResultEngine.ToString(), resultEngine);
             state.Add(DataSourceInterfaces.HardwareSettings.ToString(), (this.GetInterfaceX(BeamPeekInterfaces.HARDWARE_TRUNK.ToString()) as IPersistent).GetState());
             state.Add(BeamPeekStates.WavelengthConfig.ToString(), (this.GetInterfaceX(BeamPeekInterfaces.WAVELENGTH_CONFIG.ToString()) as IPersistent).GetState());
@@ -270,7 +260,7 @@ namespace BeamPeek
                 {
                     if (resultEngineNode.ContainsKey(ResultPersistentState.Setting.ToString()))
                     {
-                        (this.GetInterfaceX(ResultEngineInterfaces.ResultEngine.ToString()) as IPersistent)?.SetState(resultEngineNode[ResultPersistentState.Setting.ToString()] as IPersistentStateDictionary);
+                        (this.GetInterfaceX("RESULT_ENGINE") as IPersistent)?.SetState(resultEngineNode[ResultPersistentState.Setting.ToString()] as IPersistentStateDictionary);
                     }
                 }
             }

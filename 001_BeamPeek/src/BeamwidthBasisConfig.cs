@@ -214,7 +214,7 @@ namespace BeamPeek
                 // Choosing PercentOpticalDensities also resets the percent-peak clip to 0.135 on
                 // every switch to that basis.
                 if(value == BeamWidthBasisType.PercentOpticalDensities)
-                    _manager.AddSettings("PERCENT_PEAK_CLIP", new PersistentStateDictionary { { PercentPeakSettings.PercentPeak.ToString(), DEFAULT_PERCENT_PEAK_CLIP } });
+                    _manager.AddSettings(ProgrammableCalculationNames.PercentPeak.ToString(), new PersistentStateDictionary { { PercentPeakSettings.ClipPercent.ToString(), DEFAULT_PERCENT_PEAK_CLIP } });
                 
             }
         }

@@ -431,7 +431,7 @@ namespace BeamPeek
 
 		private IPowerMeterSelectConnect PowerMeterConnector
 		{
-			get => PowerMeterTrunk?.GetInterfaceX("POWERMETER_SELECT_CONNECT") as IPowerMeterSelectConnect;
+			get => PowerMeterTrunk?.GetInterfaceX("POWERMETERSELECTCONNECT") as IPowerMeterSelectConnect;
 		}
 
 		private IPowerMeterConfig PowerMeterConfig
@@ -441,7 +441,7 @@ namespace BeamPeek
 				IPMInfo PMInfo = PowerMeterConnector.SelectedPowerMeterInfo;
 				if (PMInfo != null)
 				{
-					return (PowerMeterTrunk.GetInterfaceX(PMInfo.FileName) as ISupportGetInterfaceX)?.GetInterfaceX("POWERMETER_CONFIG") as IPowerMeterConfig;
+					return (PowerMeterTrunk.GetInterfaceX(PMInfo.FileName) as ISupportGetInterfaceX)?.GetInterfaceX("POWERMETERCONFIG") as IPowerMeterConfig;
 				}
 				else
 				{

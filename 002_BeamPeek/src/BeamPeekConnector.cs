@@ -42,6 +42,7 @@ namespace BeamPeek
 
         private RawDataSourceRouter _dataSourceRouter;
         private PowerMeterChangeRouter _pmRouter;
+        private bool _disconnecting;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="BeamPeekConnector"/> class.
@@ -166,7 +167,8 @@ namespace BeamPeek
         public void Disconnect()
         {
             // Each part is released only if it is actually linked, so this can run after a partial
-            // connect or more than once.
+            // connect or more than once. The source change it causes is not taken for a loss.
+            _disconnecting = true;
             IPowerMeterSelectConnect pmConnect = GetPowerMeterConnector();
             if (pmConnect != null && pmConnect.SelectedPowerMeterInfo != null)
             {
@@ -188,9 +190,10 @@ namespace BeamPeek
                 _bPDevice.Disconnect();
             }
 
-            // Cleared last; until then the loss handlers still see a device, but each of their
-            // checks only leads back into this method.
+            // Cleared last; until then the loss handlers still see a device, but the source change
+            // handler passes over the deselection made here.
             ConnectedDevice = null;
+            _disconnecting = false;
         }
 
         private bool ConnectBPDevice(IBPInfo bpInfo)
@@ -281,7 +284,7 @@ namespace BeamPeek
             calDictionary.Add("FOCALPLANEOFFSET", _bPDevice.FocalPlaneOffset);
 
             IManageProgrammableSettings progSettings = _resultEngine.GetInterfaceX("RESULT_SETTINGS") as IManageProgrammableSettings ?? throw new InvalidOperationException("BeamPeekConnector cannot locate IManageProgrammableSettings");
-            progSettings.AddSettings(ProgrammableCalculationNames.CAL_XY_FOCAL.ToString(), calDictionary);
+            progSettings.AddSettings("CALIBRATION_OFFSETS", calDictionary);
         }
 
         /// <summary>
@@ -349,14 +352,14 @@ namespace BeamPeek
         {
             ISupportGetInterfaceX powerMeterTrunk = _coreSSC.RawDataSourceTrunk?.GetInterfaceX("POWERMETER_TRUNK") as ISupportGetInterfaceX;
 
-            return powerMeterTrunk?.GetInterfaceX(PowerMeterInterfaces.PM_CONNECT_X.ToString()) as IPowerMeterSelectConnect;
+            return powerMeterTrunk?.GetInterfaceX(PowerMeterInterfaces.POWERMETERSELECTCONNECT.ToString()) as IPowerMeterSelectConnect;
         }
 
         private IPowerMeterEnumerator GetPowerMeterEnumerator()
         {
             ISupportGetInterfaceX powerMeterTrunk = _coreSSC.RawDataSourceTrunk?.GetInterfaceX("POWERMETER_TRUNK") as ISupportGetInterfaceX;
 
-            return powerMeterTrunk?.GetInterfaceX(PowerMeterInterfaces.PM_ENUMERATE.ToString()) as IPowerMeterEnumerator;
+            return powerMeterTrunk?.GetInterfaceX(PowerMeterInterfaces.POWERMETERENUMERATOR.ToString()) as IPowerMeterEnumerator;
         }
 
         private void OnDataSourceStatusChange(object sender)
@@ -392,7 +395,7 @@ namespace BeamPeek
             if (!(sender is ISourceSelectConnect sourceConnect))
                 throw new InvalidOperationException("This event should only come from ISourceSelectConnect");
 
-            if (ConnectedDevice == null)
+            if (ConnectedDevice == null || _disconnecting)
                 return;
 
             // Any source change away from a camera that matches the device's camera serial number

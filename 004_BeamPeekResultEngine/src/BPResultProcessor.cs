@@ -71,7 +71,7 @@ namespace BeamPeek.ResultEngine
         {
             _causticDataManager =
                     _resultEngineCLT.GetInterfaceX(
-                            BeamPeekResultEngineInterfaces.BeamPeekManager.ToString()) as ICausticDataManager;
+                            BeamPeekResultEngineInterfaces.CAUSTIC_DATA_MANAGER.ToString()) as ICausticDataManager;
 
             // Registration must succeed, or caustic changes would never reach the calculations.
             if (!_causticDataManager.AddCallback(_causticDataRouter))

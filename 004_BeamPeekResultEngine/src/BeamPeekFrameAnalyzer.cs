@@ -73,7 +73,7 @@ namespace BeamPeek.ResultEngine
 
             // Setting the status here runs the setter's change check, but no callbacks can exist
             // yet, so nothing is notified.
-            Status = FrameStatus.NoFrameSelected;
+            Status = FrameStatus.Initializing;
             // -1 means no saturation reading; ComputeFrame resets to it whenever the peak result
             // has no value.
             PercentSaturation = -1;
@@ -112,7 +112,7 @@ namespace BeamPeek.ResultEngine
         {
             // Status is built in a local and assigned once at the end, so listeners see one change
             // per frame rather than each flag as it is added.
-            var status = FrameStatus.NoFrameSelected;
+            var status = FrameStatus.Initializing;
             PercentSaturation = -1;
 
             if (_peak.Value.HasValue)

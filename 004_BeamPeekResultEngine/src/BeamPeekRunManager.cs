@@ -226,7 +226,7 @@ namespace BeamPeek.ResultEngine
                 // through at once.
                 _zLocationAccepted.Reset();
 
-                SequenceState = RunSequenceState.AcceptPosition;
+                SequenceState = RunSequenceState.ZLocation;
                 // Waits in 500 ms slices so cancellation or a status change is noticed within half
                 // a second.
                 while (!_zLocationAccepted.WaitOne(500))
@@ -268,7 +268,7 @@ namespace BeamPeek.ResultEngine
         {
             // Refuses z locations already stored (compared by ZLocationHelper with 3) and any call
             // outside the AcceptPosition step.
-            if (CausticDataHasZLocation(zLocation) || SequenceState != RunSequenceState.AcceptPosition)
+            if (CausticDataHasZLocation(zLocation) || SequenceState != RunSequenceState.ZLocation)
             {
                 return false;
             }

@@ -16,7 +16,7 @@ namespace BeamPeek.ResultEngine
     /// Runs as a frame computer ahead of the core compute so each candidate frame is judged before
     /// normal results are produced, and drives single-frame and continuous captures.
     /// </summary>
-    public class FrameCapture : IFrameCapture
+    public class FrameCapture : IFrameCapture, IFrameComputer
     {
         private readonly ServerChangeCollection<IFrameCaptureChange> _callbacks = new ServerChangeCollection<IFrameCaptureChange>();
 
@@ -149,7 +149,7 @@ namespace BeamPeek.ResultEngine
             {
                 // Auto-stop needs two good frames in a row, which filters out a single good
                 // reading between unstable ones.
-                if (_lastFrameStatus == FrameStatus.Good && FrameAnalyzer.Status == FrameStatus.Good)
+                if (_lastFrameStatus == FrameStatus.OK && FrameAnalyzer.Status == FrameStatus.OK)
                 {
                     _goodFrameIndex = _buffer.CurrentFrameNum;
                     _fcm.StopFrames();

@@ -2,7 +2,6 @@ using Fenreria.Interfaces.ResultEngine;
 using Fenreria.Shared.ResultEngine;
 using Fenreria.TreePattern.Interfaces;
 using Fenreria.Interfaces.Events;
-using Fenreria.TreePattern.Factories;
 using System;
 using System.Collections.Generic;
 using BeamPeek.Interfaces.ResultEngine;

@@ -16,6 +16,7 @@ namespace Fenreria.Interfaces.PowerMeter
     public interface IPMInfo
     {
         string SerialNumber { get; }
+        string DisplayName { get; }
         string ModelNumber { get; }
         string FileName { get; }
         IList<IChannelInfo> ChannelInfo { get; }

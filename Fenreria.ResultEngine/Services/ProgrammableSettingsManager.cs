@@ -30,6 +30,7 @@ namespace Fenreria.ResultEngine.Services
                 [ProgrammableCalculationNames.PercentTotalClip.ToString()] = (c, s) => c.PercentTotalSettingsChange(s),
                 [ProgrammableCalculationNames.SmallestAperture.ToString()] = (c, s) => c.SmallestApertureSettingsChange(s),
                 ["CALIBRATION_OFFSETS"] = (c, s) => c.CalibrationOffsetSettingsChange(s),
+                ["BEAM_WIDTH_BASIS"] = (c, s) => c.BeamWidthBasisSettingsChange(s),
             };
 
         private readonly Dictionary<string, IPersistentStateDictionary> _nodes = new Dictionary<string, IPersistentStateDictionary>();

@@ -1,7 +1,8 @@
 // Stands in for the data server (console service) that holds the cameras of a computer. It
 // serves the data sources installed beside it: every Fenreria.Source.*.dll in its folder whose
-// public IRawDataSourceProvider classes it can make. Programs reach it in their own process
-// through ConsoleChannel.
+// public IRawDataSourceProvider classes it can make, each connected camera handing out the power
+// meters installed beside it (POWERMETER_TRUNK). Programs reach it in their own process through
+// ConsoleChannel.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,6 +23,7 @@ namespace Fenreria.DataServer
     {
         private readonly List<IRawDataSourceProvider> _providers = new List<IRawDataSourceProvider>();
         private readonly Dictionary<string, ICoreLogicTrunk> _connected = new Dictionary<string, ICoreLogicTrunk>();
+        private readonly PowerMeterTrunk _powerMeters;
 
         public DataServer() : this(Path.GetDirectoryName(typeof(DataServer).Assembly.Location))
         {
@@ -29,6 +31,7 @@ namespace Fenreria.DataServer
 
         public DataServer(string directory)
         {
+            _powerMeters = new PowerMeterTrunk(directory);
             foreach (var file in Directory.GetFiles(directory, "Fenreria.Source.*.dll"))
             {
                 _providers.AddRange(Assembly.LoadFrom(file).GetExportedTypes()
@@ -53,8 +56,11 @@ namespace Fenreria.DataServer
                 {
                     var installed = provider.EnumerateDataSources().FirstOrDefault(ds => Key(ds) == Key(dataSourceInfo));
                     trunk = installed == null ? null : provider.CreateRawDataSourceTrunk(installed);
-                    if (trunk != null)
-                        return _connected[Key(dataSourceInfo)] = trunk;
+                    if (trunk == null)
+                        continue;
+
+                    trunk.AddInterfaceX("POWERMETER_TRUNK", _powerMeters);
+                    return _connected[Key(dataSourceInfo)] = trunk;
                 }
 
                 return null;

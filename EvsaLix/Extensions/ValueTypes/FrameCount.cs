@@ -7,6 +7,11 @@ namespace EvsaLix.Extensions.ValueTypes
     {
         public FrameCount(int value) => Value = value;
 
+        /// <summary>
+        /// No limit: a capture of this count runs until stopped (a frame count of 0).
+        /// </summary>
+        public static FrameCount Infinite { get; } = new FrameCount(0);
+
         public int Value { get; }
     }
 }
