@@ -83,13 +83,18 @@ namespace Fenreria.ResultEngine
         }
 
         /// <summary>
-        /// The settings of every node.
+        /// A copy of the settings of every node, so the state keeps the values it was taken with.
         /// </summary>
         public IPersistentStateDictionary GetState()
         {
             var state = new PersistentStateDictionary();
             foreach (var node in _settingsManager.Nodes)
-                state[node] = _settingsManager.GetSettings(node);
+            {
+                var settings = new PersistentStateDictionary();
+                foreach (var setting in _settingsManager.GetSettings(node))
+                    settings[setting.Key] = setting.Value;
+                state[node] = settings;
+            }
 
             return state;
         }
