@@ -57,7 +57,7 @@ namespace BeamPeek.ResultEngine
                 ?? throw new InvalidOperationException(
                     "BeamPeekFrameAnalyzer could not find the IAutoAperture");
 
-            if (!(resultEngine.GetInterfaceX("DATA_SOURCE_TRUNK") is ISupportGetInterfaceX dataSourceTrunk))
+            if (!(resultEngine.GetInterfaceX("DATASOURCE_TRUNK") is ISupportGetInterfaceX dataSourceTrunk))
             {
                 throw new InvalidOperationException(
                     "FrameAnalyzer was unable to get the Data SourceTrunk");
