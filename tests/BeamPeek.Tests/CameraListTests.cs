@@ -21,8 +21,9 @@ namespace BeamPeek.Tests
         {
             using (var rig = new BeamPeekRig())
             {
-                var found = rig.DataSource.GetInterface<IDataSourceFinder>("DS_FINDER").EnumerateDataSources();
-                Assert.Equal("BeamMaker", found.Single().DataSourceName);
+                var trunkFinder = rig.DataSource.GetInterface<IDataSourceFinder>("DS_FINDER");
+                Assert.IsType<BeamPeekDataSourceFinder>(trunkFinder);
+                Assert.Equal("BeamMaker", trunkFinder.EnumerateDataSources().Single().DataSourceName);
             }
 
             var finder = new BeamPeekDataSourceFinder(new Computer(new DSInfo("BeamMaker", "BeamMaker"), new DSInfo("SP620U", "1001"), new DSInfo("SP932U", "2002")));
