@@ -54,7 +54,9 @@ namespace Fenreria.DataSource
         {
             get
             {
-                if (_run != null)
+                // A run that stopped itself is running until its thread has told listeners so.
+                var thread = _thread;
+                if (_run != null || thread != null && thread != Thread.CurrentThread && thread.IsAlive)
                     return DataSourceStatus.Running;
                 return SourceSelect.DataSourceInfo == null ? DataSourceStatus.Invalid : DataSourceStatus.Stopped;
             }
@@ -100,23 +102,28 @@ namespace Fenreria.DataSource
         public void Stop()
         {
             Thread thread;
+            bool running;
             lock (_lock)
             {
-                if (_run == null)
-                    return;
-
                 thread = _thread;
-                _run.Stopped = true;
-                _run.NotifyOnExit = thread == Thread.CurrentThread;
-                _run = null;
+                running = _run != null;
+                if (running)
+                {
+                    _run.Stopped = true;
+                    _run.NotifyOnExit = thread == Thread.CurrentThread;
+                    _run = null;
+                }
             }
 
-            if (thread == Thread.CurrentThread)
+            // A run that stopped itself tells its listeners when its thread ends: that is waited
+            // for too, so no stop of an earlier run reaches them after this returns.
+            if (thread == null || thread == Thread.CurrentThread)
                 return;
 
             if (thread.IsAlive)
                 thread.Join(TimeSpan.FromSeconds(2));
-            _callbacks.CallAll(cb => cb.SourceStatusChanged(this));
+            if (running)
+                _callbacks.CallAll(cb => cb.SourceStatusChanged(this));
         }
 
         private void Acquire(Run run, int frameLimit, IRawDataSource rawSource, FrameBuffer buffer, IManageFrameComputers computers, AutoX autoX, IEGB egb)

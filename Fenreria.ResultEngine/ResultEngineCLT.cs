@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.Linq;
 using EvsaLix.Configuration;
 using EvsaLix.Results;
+using Fenreria.Interfaces;
+using Fenreria.Interfaces.DataSource;
 using Fenreria.Interfaces.ResultEngine;
 using Fenreria.ResultEngine.Services;
 using Fenreria.TreePattern;
@@ -17,14 +19,16 @@ namespace Fenreria.ResultEngine
     /// for each partition, a set of calculations from the result factory with their own engine and
     /// result processor, built on the first request for a result or processor. Keys may use any
     /// spelling of a <see cref="ResultEngineInterfaces"/> member; results are "Results.name"
-    /// (default partition) and per-partition services "Key.partition".
+    /// (default partition) and per-partition services "Key.partition". It is the core compute of
+    /// the data-source trunk it is made with: each frame goes to every partition's processor.
     /// </summary>
-    public class ResultEngineCLT : CoreLogicTrunk, IPersistent
+    public class ResultEngineCLT : CoreLogicTrunk, IPersistent, IFrameComputer
     {
         private readonly IResultFactory _resultFactory;
         private readonly Dictionary<string, PartitionEngine> _partitionEngines = new Dictionary<string, PartitionEngine>();
         private readonly ProgrammableSettingsManager _settingsManager;
         private bool _built;
+        private IFrame _frame;
 
         public ResultEngineCLT(ICoreLogicTrunk dsTrunk, IResultFactory resultFactory)
         {
@@ -43,6 +47,7 @@ namespace Fenreria.ResultEngine
             AddInterfaceX(ResultEngineInterfaces.LEGACY_ORIENTATION.ToString(), new LegacyOrientation());
             AddInterfaceX(ResultEngineInterfaces.PARTITION_MANAGER.ToString(), PartitionManager);
             AddInterfaceX(ResultEngineInterfaces.RESULT_SETTINGS_CONTAINER.ToString(), new CalculationSettingsContainer());
+            (dsTrunk?.GetInterfaceX(DataSourceInterfaces.FRAME_COMPUTER_MANAGER.ToString()) as IManageFrameComputers)?.AddFrameComputer(this);
         }
 
         public PartitionManager PartitionManager { get; }
@@ -80,6 +85,27 @@ namespace Fenreria.ResultEngine
 
             foreach (var engine in engines)
                 (engine.Processor as ResultProcessor)?.Recalculate();
+        }
+
+        /// <summary>
+        /// After the frame computers that judge a frame first (Immediate, Custom).
+        /// </summary>
+        public FrameComputingPriority ComputingPriority => FrameComputingPriority.High;
+
+        public void ReceiveFrame(IFrame frame)
+        {
+            _frame = frame;
+        }
+
+        public void ComputeFrame()
+        {
+            GetPartitionEngine(null);
+            List<PartitionEngine> engines;
+            lock (_partitionEngines)
+                engines = _partitionEngines.Values.ToList();
+
+            foreach (var engine in engines)
+                engine.Processor.ReceiveFrame(_frame);
         }
 
         /// <summary>

@@ -25,6 +25,7 @@ namespace Fenreria.ResultEngine
         protected ILineCollection _aperturedLines;
         protected IAutoAperture _autoAperture;
 
+        private readonly ISupportInterfaceX _engine;
         private readonly CalculationLocker _locker;
         private readonly IPartition _partition;
         private readonly List<ICalculation> _calculations = new List<ICalculation>();
@@ -32,6 +33,7 @@ namespace Fenreria.ResultEngine
 
         public ResultProcessor(ISupportInterfaceX engine, CalculationLocker locker, IPartition partition)
         {
+            _engine = engine;
             _locker = locker;
             _partition = partition;
             _autoAperture = engine.GetInterfaceX(ResultEngineInterfaces.AUTO_APERTURE + "." + partition.Id) as IAutoAperture;
@@ -66,9 +68,10 @@ namespace Fenreria.ResultEngine
                 _calculating = true;
                 try
                 {
-                    var ordered = DependencyOrder();
+                    var ordered = DependencyOrder(Calculations);
                     for (var pass = 0; pass < MaxPasses && ordered.Any(c => !c.IsCurrent); pass++)
                         Calculate(ordered);
+                    FollowBeam();
                 }
                 finally
                 {
@@ -130,9 +133,8 @@ namespace Fenreria.ResultEngine
         /// <summary>
         /// The calculations with every producer before its readers.
         /// </summary>
-        private List<ICalculation> DependencyOrder()
+        protected static List<ICalculation> DependencyOrder(List<ICalculation> calculations)
         {
-            var calculations = Calculations;
             var ordered = new List<ICalculation>();
             var visited = new HashSet<ICalculation>();
 
@@ -155,6 +157,30 @@ namespace Fenreria.ResultEngine
         }
 
         /// <summary>
+        /// An enabled auto aperture follows the beam for the next frame: centred on the centroid,
+        /// three beam widths wide (ISO 11146), in fractions of the frame.
+        /// </summary>
+        private void FollowBeam()
+        {
+            if (_autoAperture == null || !_autoAperture.IsEnabled)
+                return;
+
+            double? x = Value("centroidX"), y = Value("centroidY"), width = Value("BeamWidthX"), height = Value("BeamWidthY");
+            if (x == null || y == null || !(width > 0) || !(height > 0))
+                return;
+
+            _autoAperture.CenterXPercent = (x.Value + 0.5) / _currentFrame.Width;
+            _autoAperture.CenterYPercent = (y.Value + 0.5) / _currentFrame.Height;
+            _autoAperture.WidthPercent = 3 * width.Value / _currentFrame.Width;
+            _autoAperture.HeightPercent = 3 * height.Value / _currentFrame.Height;
+        }
+
+        private double? Value(string name)
+        {
+            return (_engine.GetInterfaceX(ResultEngineInterfaces.Results + "." + name) as IResult)?.Value;
+        }
+
+        /// <summary>
         /// The partition's rectangle, within the auto aperture when that is enabled.
         /// </summary>
         private LineCollection ApertureLines(IFrame frame)
@@ -165,8 +191,8 @@ namespace Fenreria.ResultEngine
             if (_autoAperture == null || !_autoAperture.IsEnabled)
                 return lines;
 
-            double width = frame.Width * _autoAperture.WidthPercent / 100, height = frame.Height * _autoAperture.HeightPercent / 100;
-            double centerX = frame.Width * _autoAperture.CenterXPercent / 100, centerY = frame.Height * _autoAperture.CenterYPercent / 100;
+            double width = frame.Width * _autoAperture.WidthPercent, height = frame.Height * _autoAperture.HeightPercent;
+            double centerX = frame.Width * _autoAperture.CenterXPercent, centerY = frame.Height * _autoAperture.CenterYPercent;
             return lines + new LineCollection(frame, (int)Math.Round(centerX - width / 2), (int)Math.Round(centerY - height / 2),
                 (int)Math.Round(centerX + width / 2) - 1, (int)Math.Round(centerY + height / 2) - 1);
         }

@@ -107,8 +107,8 @@ namespace BeamPeek.ResultEngine
             // Update all the caustic calculations first, so we can update the results
             _causticCalculations.CallAll(cb => cb.ReceiveData(_currentFrame, _aperturedLines));
 
-            // Now update the results
-            _causticCalculations.CallAll(cb =>
+            // Now update the results, each after the results it reads
+            DependencyOrder(_causticCalculations.GetCallbacks()).ForEach(cb =>
             {
                 if (!cb.IsCurrent)
                 {

@@ -2,7 +2,7 @@ namespace Fenreria.Interfaces.ResultEngine
 {
     /// <summary>
     /// A rectangular aperture that limits the lines the calculations read; sizes and centre are
-    /// percentages of the frame.
+    /// fractions of the frame.
     /// </summary>
     public interface IAutoAperture
     {

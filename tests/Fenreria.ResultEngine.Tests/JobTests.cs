@@ -160,8 +160,8 @@ namespace Fenreria.ResultEngine.Tests
             cursor.Center = new Point(13, 24);
             cursor.Tracking = CrosshairTracking.Manual;
             var aperture = (IAutoAperture)engine.Trunk.GetInterfaceX("AUTO_APERTURE");
-            aperture.WidthPercent = 50;
-            aperture.CenterXPercent = 25;
+            aperture.WidthPercent = 0.5;
+            aperture.CenterXPercent = 0.25;
             aperture.IsEnabled = true;
             var frame = new TestFrame(40, 30, (x, y) => x < 10 ? 100 : x < 20 ? 300 : 0);
             engine.Receive(frame);
@@ -172,8 +172,8 @@ namespace Fenreria.ResultEngine.Tests
             Assert.Equal(5, engine.Value("cursorCrossHairDistance"), 9);
             Assert.Equal(1, engine.Value("percentInAperture"), 9);
 
-            aperture.WidthPercent = 25;
-            aperture.CenterXPercent = 12.5;
+            aperture.WidthPercent = 0.25;
+            aperture.CenterXPercent = 0.125;
             engine.Receive(frame);
             Assert.Equal(0.25, engine.Value("percentInAperture"), 9);
 
