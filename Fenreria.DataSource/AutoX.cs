@@ -3,6 +3,7 @@ using System.Diagnostics;
 using Fenreria.Interfaces;
 using Fenreria.Interfaces.DataSourceManager;
 using Fenreria.Interfaces.RawDataSource.Config;
+using Fenreria.Shared;
 using Fenreria.TreePattern.Interfaces;
 
 namespace Fenreria.DataSource
@@ -26,6 +27,16 @@ namespace Fenreria.DataSource
             _dsTrunk = dsTrunk;
             // Found here, so the frame thread never asks the trunk.
             _source = dsTrunk.GetInterface<ISourceStartStop>("START_STOP_SOURCE");
+
+            // Once another caller has stopped the source it started, a later start is not the
+            // loop's to stop.
+            var router = new SourceStartStopChangeRouter();
+            router.SourceStatusChange += s =>
+            {
+                lock (_lock)
+                    _startedSource &= _source.Status == DataSourceStatus.Running;
+            };
+            _source.AddCallback(router);
         }
 
         private readonly ISourceStartStop _source;

@@ -235,6 +235,7 @@ namespace BeamPeek
             state.Add(BeamPeekStates.ResultEngine.ToString(), resultEngine);
             state.Add(DataSourceInterfaces.HardwareSettings.ToString(), (this.GetInterfaceX(BeamPeekInterfaces.HARDWARE_TRUNK.ToString()) as IPersistent).GetState());
             state.Add(BeamPeekStates.WavelengthConfig.ToString(), (this.GetInterfaceX(BeamPeekInterfaces.WAVELENGTH_CONFIG.ToString()) as IPersistent).GetState());
+            state.Add("DATA_SOURCE_MANAGER", (this.GetInterfaceX("DATASOURCE_TRUNK") as IPersistent).GetState());
             state.Add("ApplicationName", ApplicationTypes.BeamPeek);
             state.Add("ApplicationVersion", EvsaLixApplication.FindApplicationInfo().VersionInfo.Version);
             state.Add("StateVersion", EvsaLixApplication.FindApplicationInfo().VersionInfo.FileVersion);

@@ -342,6 +342,7 @@ namespace BeamPeek
             if (!settingsCompatible)
             {
                 Status = BPSaveLoadStatus.LoadingUnsupportedSetup;
+                return;
             }
             
             ((_bptrunk as IPersistent)!).SetState(statesForSetup);
