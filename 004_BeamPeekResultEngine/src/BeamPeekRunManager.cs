@@ -289,12 +289,11 @@ namespace BeamPeek.ResultEngine
                 return;
             }
 
-            _causticDataManager.AddCausticData(AcceptedZLocation.Value);
-
             // The frame wait is released only when the manager reports the z location stored;
             // otherwise the step keeps waiting.
             if (AcceptedZLocation != null)
             {
+                _causticDataManager.AddCausticData(AcceptedZLocation.Value);
                 if (CausticDataHasZLocation(AcceptedZLocation.Value))
                 {
                     AcceptedZLocation = null;

@@ -88,7 +88,8 @@ namespace BeamPeek.Tests
         private static IBeamPeekRunManager Run(BeamPeekRig rig, ICausticSimulator simulator, IEnumerable<double> points)
         {
             var runManager = Get<IBeamPeekRunManager>(rig, "RUN_MANAGER");
-            runManager.StartRun(CancellationToken.None);
+            // As the window starts it.
+            runManager.StartRun();
             foreach (var z in points)
                 MeasurePoint(rig, simulator, z);
             return runManager;

@@ -24,11 +24,11 @@ namespace BeamPeek.Interfaces.ResultEngine {
     }
 
     /// <summary>
-    /// StartRun is asynchronous and takes a cancellation token; AcceptedZLocation is null until a
-    /// position has been accepted.
+    /// StartRun is asynchronous and takes an optional cancellation token; AcceptedZLocation is null
+    /// until a position has been accepted.
     /// </summary>
     public interface IBeamPeekRunManager : ISupportServerChange {
-        Task StartRun(CancellationToken cancellationToken);
+        Task StartRun(CancellationToken cancellationToken = default);
         void FinishRun();
         void AbortRun();
 
