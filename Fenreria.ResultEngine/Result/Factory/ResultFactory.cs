@@ -18,6 +18,12 @@ namespace Fenreria.Result.Factory
     {
         private const string LibraryPrefix = "ResultsLib";
 
+        /// <summary>
+        /// Engines may be built on several threads at once; the libraries are loaded by one at a
+        /// time (Mono aborts on concurrent loads of one assembly).
+        /// </summary>
+        private static readonly object LoadLock = new object();
+
         private readonly ApplicationTypes _application;
 
         public ResultFactory(IApplicationInfo applicationInfo)
@@ -51,12 +57,16 @@ namespace Fenreria.Result.Factory
 
         private static IEnumerable<Type> CalculationTypes()
         {
-            var libraries = AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name.StartsWith(LibraryPrefix)).ToList();
-            foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, LibraryPrefix + "*.dll"))
+            List<Assembly> libraries;
+            lock (LoadLock)
             {
-                var name = AssemblyName.GetAssemblyName(file);
-                if (libraries.All(a => a.GetName().Name != name.Name))
-                    libraries.Add(Assembly.Load(name));
+                libraries = AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name.StartsWith(LibraryPrefix)).ToList();
+                foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, LibraryPrefix + "*.dll"))
+                {
+                    var name = AssemblyName.GetAssemblyName(file);
+                    if (libraries.All(a => a.GetName().Name != name.Name))
+                        libraries.Add(Assembly.Load(name));
+                }
             }
 
             return libraries.OrderBy(a => a.GetName().Name).SelectMany(a => a.GetExportedTypes())
