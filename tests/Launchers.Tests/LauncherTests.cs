@@ -28,14 +28,14 @@ namespace Launchers.Tests
         {
             using (var run = new LauncherRun())
             {
-                run.Put("FlyCapture-x64.msi");
+                run.Put("CameraDrivers-x64.msi");
                 var logDir = Directory.CreateDirectory(Path.Combine(run.Folder, "logs")).FullName;
 
                 Assert.Equal(0, run.Run("WelroTro.exe", "\"" + logDir + "\""));
                 Assert.Contains("UI level: basic", run.Output);
                 Assert.Contains("Property: ADDLOCAL=MELREMEX1394Drivers,MELREMEXUsbDriver,MELREMEXGigEDriver,Executables", run.Output);
                 var log = Directory.GetFiles(logDir).Single();
-                Assert.Matches(new Regex(@"FlyCapture-x64-\d{8}-\d{6}\.txt$"), log);
+                Assert.Matches(new Regex(@"CameraDrivers-x64-\d{8}-\d{6}\.txt$"), log);
                 Assert.Contains("Installation completed successfully", File.ReadAllText(log));
             }
         }
