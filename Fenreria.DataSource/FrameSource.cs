@@ -23,6 +23,7 @@ namespace Fenreria.DataSource
         private readonly object _lock = new object();
         private Run _run;
         private Thread _thread;
+        private volatile bool _threadDone;
         private long _sequenceId;
 
         /// <summary>
@@ -54,9 +55,9 @@ namespace Fenreria.DataSource
         {
             get
             {
-                // A run that stopped itself is running until its thread has told listeners so.
+                // A run that stopped itself is running until its thread tells listeners so.
                 var thread = _thread;
-                if (_run != null || thread != null && thread != Thread.CurrentThread && thread.IsAlive)
+                if (_run != null || thread != null && thread != Thread.CurrentThread && thread.IsAlive && !_threadDone)
                     return DataSourceStatus.Running;
                 return SourceSelect.DataSourceInfo == null ? DataSourceStatus.Invalid : DataSourceStatus.Stopped;
             }
@@ -86,6 +87,7 @@ namespace Fenreria.DataSource
                     return;
 
                 var run = _run = new Run();
+                _threadDone = false;
                 int frameLimit = NumFramesToProcess;
                 thread = _thread = new Thread(() => Acquire(run, frameLimit, rawSource, buffer, computers, autoX, egb)) { IsBackground = true, Name = "Frame source" };
             }
@@ -160,6 +162,8 @@ namespace Fenreria.DataSource
                 }
 
                 notify = run.NotifyOnExit;
+                if (_thread == Thread.CurrentThread)
+                    _threadDone = true;
             }
 
             if (notify)
