@@ -56,6 +56,9 @@ namespace DriverManager
             Logger = SerilogFactory.BuildLogger(logPath,
                 "[{Timestamp:yyyyMMdd:HH:mm:ss.fff}][{Level}][{ThreadId:D4}][{SourceContext}] {Message}{NewLine}{Exception}",
                 209715200, 15);
+            // The async sink is flushed when the program exits, so the help text and a silent
+            // run's last lines reach the log.
+            Exit += (sender, args) => Log.CloseAndFlush();
 
             var argumentParser = new ArgumentParser();
             argumentParser.Parse(e.Args);

@@ -37,11 +37,12 @@ namespace DriverManager
                 .MinimumLevel.ControlledBy(levelSwitch)
                 .Enrich.WithThreadId()
                 .Enrich.WithProcessId()
+                .Enrich.WithProperty("SourceContext", "Global")
                 .WriteTo.Async(a => a.RollingFile(logNameTemplate, outputTemplate: outputTemplate,
                     fileSizeLimitBytes: fileSizeLimit, retainedFileCountLimit: retainedFileCountLimit))
-                .CreateLogger()
-                .ForContext("SourceContext", "Global",false);
-            // Also set as the static Log.Logger, so static Log calls write to the same files.
+                .CreateLogger();
+            // Also set as the static Log.Logger, so static Log calls write to the same files and
+            // Log.CloseAndFlush closes them (a ForContext child would not dispose the sinks).
             Log.Logger = logger;
             return logger;
         }

@@ -167,7 +167,10 @@ namespace Mivelin.PowerMeter.ComLM
                     // it.
                     this.Channel = (short)(int.Parse(_pmInfo.ChannelInfo[0].IDString.Substring(2, 1)) - 1);
 
-                    // Registration failures throw after the device is already open.
+                    // Registration failures throw after the device is already open. A previous
+                    // selection's registration is replaced.
+                    ((ISupportServerChange)api).RemoveCallback(_measureArrivedRouter);
+                    ((ISupportServerChange)api).RemoveCallback(_unplugArrivedRouter);
                     if (!((ISupportServerChange)api).AddCallback(_measureArrivedRouter))
                     {
                         throw new PowerMeterArgumentException("ComLMSelectConnect failed to register for measuremant events");

@@ -86,6 +86,18 @@ namespace Mivelin.PowerMeter.ComLM.Tests
         }
 
         [Fact]
+        public void Selecting_another_meter_without_a_disconnect_streams_from_it_with_its_ranges()
+        {
+            Select("12345");
+            var meter = Select("67890");
+
+            Assert.Equal("67890", SelectConnect.SelectedPowerMeterInfo.SerialNumber);
+            Assert.Equal(new[] { "AUTO", "3.00mW", "300uW" }, Config.AvailableRanges);
+            Assert.Equal("AUTO", Config.Range);
+            Assert.True(Streams(meter, "mW", 1.2));
+        }
+
+        [Fact]
         public void An_unplugged_meter_disconnects_and_connects_again_once_plugged()
         {
             var meter = Select("12345");
