@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace EvsaLix.Results
 {
     /// <summary>
@@ -5,6 +7,11 @@ namespace EvsaLix.Results
     /// </summary>
     public interface IResultValueCollection
     {
+        /// <summary>
+        /// The statistic values the collection holds (empty while no statistics are kept).
+        /// </summary>
+        IReadOnlyCollection<StatisticValueIdentifier> Statistics { get; }
+
         /// <summary>
         /// Gets the value under the identifier if there is one of type <typeparamref name="T"/>.
         /// </summary>

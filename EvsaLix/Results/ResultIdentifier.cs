@@ -22,5 +22,9 @@ namespace EvsaLix.Results
         public override bool Equals(object obj) => Equals(obj as ResultIdentifier);
 
         public override int GetHashCode() => Name.GetHashCode();
+
+        public static bool operator ==(ResultIdentifier left, ResultIdentifier right) => Equals(left, right);
+
+        public static bool operator !=(ResultIdentifier left, ResultIdentifier right) => !Equals(left, right);
     }
 }

@@ -169,6 +169,8 @@ namespace EvsaLix.Profiling.Tests
             if (time != null) _values[ResultNames.Timestamp.ForAperture(Results.Apertures.ApertureName.Full)] = new DateTimeResultValue(time.Value);
         }
 
+        public IReadOnlyCollection<StatisticValueIdentifier> Statistics { get; } = new StatisticValueIdentifier[0];
+
         public bool TryGetValue<T>(ResultValueIdentifier identifier, out T value)
         {
             var found = _values.TryGetValue(identifier, out var stored) && stored is T;

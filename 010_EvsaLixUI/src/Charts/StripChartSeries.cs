@@ -5,6 +5,7 @@ using System.Reactive.Subjects;
 using System.Windows.Media;
 using EvsaLix.Extensions;
 using EvsaLix.Extensions.ValueTypes;
+using EvsaLix.Results;
 using EvsaLix.UI.ViewModels;
 
 namespace EvsaLix.UI.Charts

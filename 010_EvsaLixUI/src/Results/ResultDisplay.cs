@@ -28,7 +28,7 @@ namespace EvsaLix.UI.Results
     /// values. Each value comes from a translated listener, and the whole result can be switched on
     /// and off as a unit.
     /// </summary>
-    public class ResultDisplay : ViewModelBase, IChartableResult, IResultDisplayCollectionized
+    public class ResultDisplay : ViewModelBase, IResultDisplay, IChartableResult, IResultDisplayCollectionized
     {
         private static readonly ResultDisplayValue EmptyValueDisplay = new ResultDisplayValue("---");
         /// <summary>

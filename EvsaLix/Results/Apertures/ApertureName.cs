@@ -18,5 +18,7 @@ namespace EvsaLix.Results.Apertures
         public override bool Equals(object obj) => Equals(obj as ApertureName);
 
         public override int GetHashCode() => Value.GetHashCode();
+
+        public override string ToString() => Value;
     }
 }

@@ -1,0 +1,9 @@
+namespace EvsaLix.Results.Translation
+{
+    /// <summary>
+    /// Translates lengths.
+    /// </summary>
+    public interface ILengthTranslator : IResultValueTranslator
+    {
+    }
+}

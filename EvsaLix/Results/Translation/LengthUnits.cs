@@ -1,0 +1,11 @@
+namespace EvsaLix.Results.Translation
+{
+    public enum LengthUnits
+    {
+        Micrometers,
+        Millimeters,
+        Centimeters,
+        Meters,
+        Inches,
+    }
+}

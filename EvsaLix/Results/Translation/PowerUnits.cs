@@ -1,0 +1,11 @@
+namespace EvsaLix.Results.Translation
+{
+    public enum PowerUnits
+    {
+        Nanowatts,
+        Microwatts,
+        Milliwatts,
+        Watts,
+        Kilowatts,
+    }
+}
