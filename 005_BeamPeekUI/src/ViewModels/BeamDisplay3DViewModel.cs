@@ -29,6 +29,12 @@ namespace BeamPeek.UI.ViewModels
         private const double MIN_ALPHA_VALUE = 155;
         private const double BEGIN_ALPHA_GRADIENT_AT = 0.9;
 
+        /// <summary>
+        /// A disc reaches this many beam widths out from the centroid, as far as the carousel's
+        /// selected-disc outline.
+        /// </summary>
+        private const double DISC_RADIUS_PER_BEAM_WIDTH = 0.667;
+
         private readonly EvsaLix.Results.Translation.ILengthTranslator _widthTranslator;
         private readonly IDistanceTranslator _zTranslator;
 
@@ -243,7 +249,7 @@ namespace BeamPeek.UI.ViewModels
             // repeated calls with unchanged values reuse it.
             if (_palette == null || _palette.Type != _selectedPalette || _palette.Offset != colorPaletteOffset)
             {
-                _palette = new ColorPalette(_selectedPalette, min: 0, max: int.MaxValue, offset: colorPaletteOffset);
+                _palette = new ColorPalette(_selectedPalette, minValue: 0, maxValue: int.MaxValue, offset: colorPaletteOffset);
             }
         }
 
@@ -265,6 +271,81 @@ namespace BeamPeek.UI.ViewModels
             {
                 _pendingDiscs.Enqueue(disc);
             }
+        }
+
+        /// <summary>
+        /// Fills the disc with a square grid of samples of the frame around the centroid (frame
+        /// pixels), reaching DISC_RADIUS_PER_BEAM_WIDTH beam widths out on each side. Beams up to
+        /// SAMPLE_EVERY_PIXEL_BEAM_WIDTH pixels wide are sampled at every pixel, wider ones at that
+        /// many samples per beam width. Each sample keeps its pixel value and takes its colour from
+        /// the palette; samples outside the frame read as zero intensity. The disc is round: inside
+        /// BEGIN_ALPHA_GRADIENT_AT of the radius a sample is opaque, from there to the rim its alpha
+        /// falls to MIN_ALPHA_VALUE, and beyond the rim it is transparent.
+        /// </summary>
+        private void FillDisc(CarouselDisc disc, int[] data, int frameWidth, int frameHeight, double discWidth, double discHeight,
+            double centerX, double centerY, double zLocation, int offset)
+        {
+            ValidatePalette(offset);
+            var colors = _palette.GetColors();
+
+            var radiusX = Math.Max(discWidth * DISC_RADIUS_PER_BEAM_WIDTH, 1);
+            var radiusY = Math.Max(discHeight * DISC_RADIUS_PER_BEAM_WIDTH, 1);
+            var step = Math.Max(1.0, Math.Max(discWidth, discHeight) / SAMPLE_EVERY_PIXEL_BEAM_WIDTH);
+
+            var verticesWidth = (int)Math.Floor(2 * radiusX / step) + 1;
+            var verticesHeight = (int)Math.Floor(2 * radiusY / step) + 1;
+            var left = centerX - radiusX;
+            var top = centerY - radiusY;
+            var vertices = new CarouselDiscVertex[verticesWidth * verticesHeight];
+
+            var i = 0;
+            for (var row = 0; row < verticesHeight; row++)
+            {
+                var y = top + row * step;
+                var pixelY = (int)Math.Round(y);
+
+                for (var column = 0; column < verticesWidth; column++)
+                {
+                    var x = left + column * step;
+                    var pixelX = (int)Math.Round(x);
+                    var index = pixelY * frameWidth + pixelX;
+
+                    var value = pixelX >= 0 && pixelX < frameWidth && pixelY >= 0 && pixelY < frameHeight && index < data.Length
+                        ? data[index]
+                        : offset;
+                    var entry = colors[_palette.GetColorIndex((double)value - offset)];
+
+                    var dx = (x - centerX) / radiusX;
+                    var dy = (y - centerY) / radiusY;
+                    var radius = Math.Sqrt(dx * dx + dy * dy);
+                    double alpha;
+                    if (radius <= BEGIN_ALPHA_GRADIENT_AT)
+                    {
+                        alpha = 255;
+                    }
+                    else if (radius <= 1)
+                    {
+                        alpha = 255 - (radius - BEGIN_ALPHA_GRADIENT_AT) / (1 - BEGIN_ALPHA_GRADIENT_AT) * (255 - MIN_ALPHA_VALUE);
+                    }
+                    else
+                    {
+                        alpha = 0;
+                    }
+
+                    vertices[i++] = new CarouselDiscVertex(x, y, value,
+                        System.Windows.Media.Color.FromArgb((byte)Math.Round(alpha), entry.Red, entry.Green, entry.Blue));
+                }
+            }
+
+            disc.VerticesWidth = verticesWidth;
+            disc.VerticesHeight = verticesHeight;
+            disc.Vertices = vertices;
+            disc.MinX = left;
+            disc.MaxX = left + (verticesWidth - 1) * step;
+            disc.MinY = top;
+            disc.MaxY = top + (verticesHeight - 1) * step;
+            disc.ZLocation = zLocation;
+            disc.SubtractionOffset = offset;
         }
     }
 }

@@ -17,7 +17,7 @@ namespace EvsaLix.UI.Adapters
     /// frame, cursor, offset and aperture changes as observables. Subclasses supply the rendering
     /// through CreateFrameDisplay.
     /// </summary>
-    public abstract class ProcessedDataBeamDisplayAdapter : AsyncDisposableBase, IBeamDisplayAdapter
+    public abstract class ProcessedDataBeamDisplayAdapter : AsyncDisposableBase, IBeamDisplayAdapter, IProcessedDataHandler
     {
         private readonly Subject<BeamDisplayApertureOverlay>
             _autoApertureChanged;
@@ -82,10 +82,7 @@ namespace EvsaLix.UI.Adapters
 
         public ValueTask HandleData(IProcessedData processedData, ProcessedDataHandlerDelegate next)
         {
-            return _lastData.UpdateItem(processedData, async data =>
-            {
-                await HandleProcessedData(data).ConfigureAwait(false);
-            });
+            return new ValueTask(HandleProcessedData(processedData));
         }
 
         public Task Subscribe()

@@ -834,6 +834,28 @@ namespace EvsaLix.UI.BeamDisplay
             }
         }
 
+        /// <summary>
+        /// Recolours every point of a mesh from its value, less the disc's subtraction offset, with
+        /// the palette. Each point keeps its alpha, so the disc keeps its shape.
+        /// </summary>
+        private static void UpdateMeshPalette(SurfacePoint[,] meshValues, MeshInfo meshInfo, ColorPalette palette)
+        {
+            if (palette == null || palette.ColorsCount == 0)
+            {
+                return;
+            }
+
+            var colors = palette.GetColors();
+            for (var y = 0; y < meshInfo.Height; y++)
+            {
+                for (var x = 0; x < meshInfo.Width; x++)
+                {
+                    var entry = colors[palette.GetColorIndex(meshValues[x, y].Value - meshInfo.SubtractionOffset)];
+                    meshValues[x, y].Color = Color.FromArgb(meshValues[x, y].Color.A, entry.Red, entry.Green, entry.Blue);
+                }
+            }
+        }
+
         private void UpdatePrimaryAxes(LightningChart chart)
         {
             var (xAxis, yAxis, zAxis) = GetPrimaryAxes(chart);

@@ -246,7 +246,7 @@ namespace EvsaLix.UI.BeamDisplay
                 // Suspending around the replay lets every stored setting and queued disc be
                 // applied together before Resume, instead of one redraw each.
                 _visualUpdater?.Suspend();
-                _visualUpdater?.UpdatePalette(SelectedPalette);
+                _visualUpdater?.SetColorPaletteType(SelectedPalette);
                 // The translation functions come from the fields cached when the streamer changed,
                 // because the streamer may have been set before this updater existed.
                 _visualUpdater?.SetTranslateWidthAction(_streamerTranslateWidthFunc);

@@ -76,6 +76,34 @@ namespace EvsaLix.UI.BeamDisplay
             return retVal;
         }
 
+        /// <summary>
+        /// At most maxEntries colours of the palette, spread evenly from its last entry (top) to its
+        /// first (bottom), each with the intensity at which it begins. A palette with fewer entries
+        /// gives all of them; no palette gives none.
+        /// </summary>
+        public System.Collections.Generic.IReadOnlyList<ColorBarEntry> BuildTextColorBar(ColorPalette palette, int maxEntries, IResultValueTranslator translator)
+        {
+            var entries = new System.Collections.Generic.List<ColorBarEntry>();
+            if (palette == null || palette.ColorsCount == 0 || maxEntries <= 0)
+            {
+                return entries;
+            }
+
+            var colors = palette.GetColors();
+            var count = Math.Min(maxEntries, palette.ColorsCount);
+            for (var i = 0; i < count; i++)
+            {
+                // With 16 entries over 130 colours the indices run 129, 120, 112, ... 0.
+                var index = count == 1
+                    ? palette.ColorsCount - 1
+                    : (int)Math.Round((double)(palette.ColorsCount - 1) * (count - 1 - i) / (count - 1));
+                entries.Add(new ColorBarEntry(colors[index].Color,
+                                              GetStringifiedValue(palette.GetIntensityForColorIndex(index), translator)));
+            }
+
+            return entries;
+        }
+
         public static string GetStringifiedValue(int value, IResultValueTranslator translator)
         {
             // With no translator the raw value is shown in counts with no decimals.

@@ -103,6 +103,8 @@ namespace EvsaLix.UI.BeamDisplay
 				return ColorPalette.GrayScale8;
 			case ColorPaletteType.GreyScale:
 				return ColorPalette.GreyScale64;
+			// Water is the palette the displays offer as "Green".
+			case ColorPaletteType.Water:
 			case ColorPaletteType.GreenScale:
 				return ColorPalette.GreenScale128;
 			// Builds a new array from the bitmap resource each time a Fire palette is constructed.

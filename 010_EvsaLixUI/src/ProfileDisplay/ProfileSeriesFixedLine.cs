@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Media;
+using JetBrains.Annotations;
 
 namespace EvsaLix.UI.ProfileDisplay
 {

@@ -9,6 +9,6 @@ namespace EvsaLix.UI.Templates
         /// <summary>
         /// Loaded once from this assembly's Charts.xaml resource and shared by every caller.
         /// </summary>
-        public static UITemplate Charts { get; } = UITemplate.FromUri(new Uri("pack://application:,,,/EvsaLix.UI.Client.Profiling;component/Templates/Charts.xaml", UriKind.Absolute));
+        public static UITemplate Charts { get; } = UITemplate.FromUri(new Uri("pack://application:,,,/EvsaLix.UI;component/Templates/Charts.xaml", UriKind.Absolute));
     }
 }
