@@ -337,7 +337,7 @@ namespace EvsaLix.UI.BeamDisplay
 
             // The byte buffer is reinterpreted as one int per Pbgra32 pixel without copying, so
             // the fill writes pixels directly into the rented array.
-            var parameterbitmap = MemoryMarshal.Cast<byte,int>(bitmap);
+            var parameterbitmap = MemoryMarshal.Cast<byte,int>(bitmap.AsSpan());
             parameterbitmap.FillBufferWithFrame(
                 parameters.DataRegion,
                 parameters.FullWidth,

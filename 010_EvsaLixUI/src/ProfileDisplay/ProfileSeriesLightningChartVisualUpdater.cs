@@ -6,6 +6,7 @@ using System.Reactive.Linq;
 using Arction.Wpf.Charting;
 using Arction.Wpf.Charting.SeriesXY;
 using EvsaLix.Extensions;
+using EvsaLix.UI.Adapters;
 
 namespace EvsaLix.UI.ProfileDisplay
 {
