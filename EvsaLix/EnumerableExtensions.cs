@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace EvsaLix
 {
@@ -9,5 +10,9 @@ namespace EvsaLix
         {
             foreach (var item in items) action(item);
         }
+
+        public static bool IsEmpty<T>(this IEnumerable<T> items) => !items.Any();
+
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> items) => items == null || !items.Any();
     }
 }

@@ -8,6 +8,7 @@ using System.Security;
 using System.Threading;
 using Arction.Wpf.Charting;
 using EvsaLix.Diagnostics;
+using EvsaLix.IO;
 using EvsaLix.Extensions;
 
 namespace EvsaLix.UI

@@ -10,5 +10,13 @@ namespace EvsaLix.Diagnostics
         void Error(Exception exception, string message);
 
         void Error(string message);
+
+        void Warning(string message);
+
+        void Information(string message);
+
+        void Debug(string message);
+
+        void Verbose(string message);
     }
 }

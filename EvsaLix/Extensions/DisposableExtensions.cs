@@ -20,6 +20,16 @@ namespace EvsaLix.Extensions
         /// <summary>
         /// Disposes the item when the owner is disposed, and returns the item.
         /// </summary>
+        public static T DisposeWith<T>(this T item, AsyncDisposableBase owner) where T : IDisposable
+        {
+            // Disposing an IDisposable is synchronous, so the returned task has already completed.
+            _ = owner.AddDisposable(item);
+            return item;
+        }
+
+        /// <summary>
+        /// Disposes the item when the owner is disposed, and returns the item.
+        /// </summary>
         public static async ValueTask<T> DisposeAsyncWith<T>(this T item, AsyncDisposableBase owner) where T : IAsyncDisposable
         {
             await owner.AddDisposable(item).ConfigureAwait(false);

@@ -97,6 +97,14 @@ namespace ProfilingPipelineExample
             public void Error(Exception exception, string message) => Console.Error.WriteLine($"{message}: {exception}");
 
             public void Error(string message) => Console.Error.WriteLine(message);
+
+            public void Warning(string message) => Console.Error.WriteLine(message);
+
+            public void Information(string message) => Console.WriteLine(message);
+
+            public void Debug(string message) { }
+
+            public void Verbose(string message) { }
         }
     }
 }

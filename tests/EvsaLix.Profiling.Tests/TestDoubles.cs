@@ -59,6 +59,14 @@ namespace EvsaLix.Profiling.Tests
         public void Error(Exception exception, string message) { lock (Errors) Errors.Add(message); }
 
         public void Error(string message) { lock (Errors) Errors.Add(message); }
+
+        public void Warning(string message) { }
+
+        public void Information(string message) { }
+
+        public void Debug(string message) { }
+
+        public void Verbose(string message) { }
     }
 
     internal sealed class ManualTimer : ITimerFactory, ITimer

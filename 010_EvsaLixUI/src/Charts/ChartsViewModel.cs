@@ -15,7 +15,6 @@ using System.Collections.Generic;
 using EvsaLix.UI.Views;
 using EvsaLix.Results;
 using EvsaLix.Extensions;
-using EvsaLix.UI.Resources;
 using EvsaLix.UI.Results;
 using EvsaLix.UI.Configuration;
 

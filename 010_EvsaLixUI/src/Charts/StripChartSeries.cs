@@ -125,7 +125,7 @@ namespace EvsaLix.UI.Charts
             var lastValue = _values.Count > 0 ? _values[_values.Count - 1] : null;
             var reset = lastValue != null && lastValue.Timestamp > value.Timestamp;
 
-            UserInterfaceTask(() =>
+            UserInterfaceTask.Invoke(() =>
             {
                 if (reset)
                 {
@@ -188,7 +188,7 @@ namespace EvsaLix.UI.Charts
             var lastValue = _values.Count > 0 ? _values[_values.Count - 1] : null;
             var reset = lastValue != null && orderedValues.Any(v => lastValue.Timestamp > v.Timestamp);
 
-            UserInterfaceTask(() =>
+            UserInterfaceTask.Invoke(() =>
             {
                 if (reset)
                 {
@@ -240,7 +240,7 @@ namespace EvsaLix.UI.Charts
 
         public void Clear()
         {
-            UserInterfaceTask(
+            UserInterfaceTask.Invoke(
                 () =>
                 {
                     ClearSeries();
@@ -258,7 +258,7 @@ namespace EvsaLix.UI.Charts
             // 10003 stored, the first 3 are dropped and the new first timestamp is reported.
             if (_values != null && _values.Count > MaxValueCount.Value)
             {
-                UserInterfaceTask(() =>
+                UserInterfaceTask.Invoke(() =>
                 {
                     _values.RemoveRange(0, _values.Count - MaxValueCount.Value);
                 });

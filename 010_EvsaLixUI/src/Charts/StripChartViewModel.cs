@@ -179,7 +179,7 @@ namespace EvsaLix.UI.Charts
                                        .ShowAsync(
                                            SPResource.ChartDataExportFailureMessage,
                                            string.Empty,
-                                           MessageBoxChoices.Ok,
+                                           MessageBoxChoices.OK,
                                            MessageBoxIcon.Error
                                        )
                                        .ConfigureAwait(false);

@@ -10,6 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media;
 using EvsaLix.UI.Adapters;
+using EvsaLix.Extensions;
 using EvsaLix.UI.ViewModels;
 using DynamicData;
 using ReactiveUI;

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using EvsaLix.IO;
 using EvsaLix.Results;
-using EvsaLix.UI.ChartDialogs;
 using EvsaLix.UI.Charts;
 
 namespace EvsaLix.UI.ProfileDisplay

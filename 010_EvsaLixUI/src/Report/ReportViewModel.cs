@@ -133,12 +133,12 @@ namespace EvsaLix.UI.Report
             catch (ReportException rex)
             {
                 Logger.Error(rex, "Failed to generate a report");
-                await UserInputProvider.MainDialogHost.MessageBox.ShowAsync(rex.Message, string.Empty, choices: MessageBoxChoices.Ok, icon: MessageBoxIcon.Error).ConfigureAwait(false);
+                await UserInputProvider.MainDialogHost.MessageBox.ShowAsync(rex.Message, string.Empty, choices: MessageBoxChoices.OK, icon: MessageBoxIcon.Error).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
                 Logger.Error(ex, "Failed to generate a report");
-                await UserInputProvider.MainDialogHost.MessageBox.ShowAsync(SPResource.ReportGenerationErrorMessage, string.Empty, choices: MessageBoxChoices.Ok, icon: MessageBoxIcon.Error).ConfigureAwait(false);
+                await UserInputProvider.MainDialogHost.MessageBox.ShowAsync(SPResource.ReportGenerationErrorMessage, string.Empty, choices: MessageBoxChoices.OK, icon: MessageBoxIcon.Error).ConfigureAwait(false);
             }
         }
     }

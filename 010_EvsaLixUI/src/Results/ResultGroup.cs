@@ -13,7 +13,6 @@ namespace EvsaLix.UI.Results
     using DynamicData.Kernel;
     using ReactiveUI;
     using Extensions.ValueTypes;
-    using Interfaces.Reactive;
     using ViewModels;
     using Views;
 

@@ -1,0 +1,55 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
+
+namespace EvsaLix.UI
+{
+    public static class UIObservableExtensions
+    {
+        private static readonly TimeSpan UserInputDebounceTime = TimeSpan.FromMilliseconds(300);
+
+        public static IObservable<T> ObserveOnUIScheduler<T>(this IObservable<T> source)
+        {
+            return source.ObserveOn(Rx.Schedulers.UI);
+        }
+
+        public static IObservable<T> ObserveOnTaskScheduler<T>(this IObservable<T> source)
+        {
+            return source.ObserveOn(TaskPoolScheduler.Default);
+        }
+
+        /// <summary>
+        /// Passes a value on only once the user has stopped changing it for a moment.
+        /// </summary>
+        public static IObservable<T> DebounceUserInput<T>(this IObservable<T> source)
+        {
+            return source.Throttle(UserInputDebounceTime, Rx.Schedulers.Throttler);
+        }
+
+        /// <summary>
+        /// The collection's count after each change.
+        /// </summary>
+        public static IObservable<int> ObserveCount<T>(this ObservableCollection<T> collection)
+        {
+            return ObserveChanges(collection).Select(_ => collection.Count);
+        }
+
+        /// <summary>
+        /// The collection's count after each change.
+        /// </summary>
+        public static IObservable<int> ObserveReadOnlyCount<T>(this ReadOnlyObservableCollection<T> collection)
+        {
+            return ObserveChanges(collection).Select(_ => collection.Count);
+        }
+
+        private static IObservable<NotifyCollectionChangedEventArgs> ObserveChanges(INotifyCollectionChanged collection)
+        {
+            return Observable.FromEventPattern<NotifyCollectionChangedEventHandler, NotifyCollectionChangedEventArgs>(
+                    h => collection.CollectionChanged += h,
+                    h => collection.CollectionChanged -= h)
+                .Select(e => e.EventArgs);
+        }
+    }
+}

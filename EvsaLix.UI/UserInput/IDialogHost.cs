@@ -1,0 +1,14 @@
+namespace EvsaLix.UI.UserInput
+{
+    /// <summary>
+    /// The dialogs a window shows.
+    /// </summary>
+    public interface IDialogHost
+    {
+        IMessageBox MessageBox { get; }
+
+        ISnackbar Snackbar { get; }
+
+        ILightboxLauncher LightboxLauncher { get; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Threading.Tasks;
+
+namespace EvsaLix.UI.UserInput
+{
+    /// <summary>
+    /// Shows a lightbox: a message over the window with buttons for the user's choice.
+    /// </summary>
+    public interface ILightboxLauncher
+    {
+        /// <summary>
+        /// Lets build fill the lightbox, shows it, and calls closed once the user has chosen; the
+        /// task ends after closed.
+        /// </summary>
+        Task LaunchActionLightbox(Func<IActionLightbox, Task> build, Func<IActionLightbox, Task> closed);
+    }
+}

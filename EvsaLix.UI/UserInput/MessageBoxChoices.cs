@@ -1,0 +1,10 @@
+namespace EvsaLix.UI.UserInput
+{
+    /// <summary>
+    /// The buttons a message box offers.
+    /// </summary>
+    public enum MessageBoxChoices
+    {
+        OK
+    }
+}

@@ -1,0 +1,10 @@
+namespace EvsaLix.UI.UserInput
+{
+    /// <summary>
+    /// The icon a message box shows.
+    /// </summary>
+    public enum MessageBoxIcon
+    {
+        Error
+    }
+}

@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using EvsaLix.Diagnostics;
+using EvsaLix.Extensions;
+using EvsaLix.UI.UserInput;
+using ReactiveUI;
+
+namespace EvsaLix.UI.ViewModels
+{
+    /// <summary>
+    /// Base of the view models: property change notification that ReactiveUI observes
+    /// (WhenAnyValue, ToProperty), activation, the user input services, and disposal of what is
+    /// tied to the view model with DisposeWith.
+    /// </summary>
+    public abstract class ViewModelBase : DisposableBase, IReactiveObject, IActivatableViewModel
+    {
+        private readonly Dictionary<string, Delegate> _coercions = new Dictionary<string, Delegate>();
+        private IAppLogger _logger;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public event PropertyChangingEventHandler PropertyChanging;
+
+        public ViewModelActivator Activator { get; } = new ViewModelActivator();
+
+        /// <summary>
+        /// The dialogs, messages and file prompts shown to the user; set by whoever builds the view
+        /// model.
+        /// </summary>
+        public IUserInputProvider UserInputProvider { get; set; }
+
+        protected ILightboxLauncher LightboxLauncher => UserInputProvider?.MainDialogHost.LightboxLauncher;
+
+        protected IAppLogger Logger => _logger ??= AppLogger.DefaultFactory.CreateLogger<ViewModelBase>();
+
+        /// <summary>
+        /// Raises a change of the property, e.g. of a computed one or of the indexer ("Item[]").
+        /// </summary>
+        public void NotifyOfPropertyChange([CallerMemberName] string propertyName = null)
+        {
+            this.RaisePropertyChanged(propertyName);
+        }
+
+        /// <summary>
+        /// Sets the field and raises the change when the value, after any coercion registered for
+        /// the property, differs from the field.
+        /// </summary>
+        protected bool UpdateProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            Delegate coercion;
+            lock (_coercions)
+            {
+                _coercions.TryGetValue(propertyName ?? string.Empty, out coercion);
+            }
+
+            if (coercion is Func<T, T> coerce)
+            {
+                value = coerce(value);
+            }
+
+            if (EqualityComparer<T>.Default.Equals(field, value))
+            {
+                return false;
+            }
+
+            this.RaisePropertyChanging(propertyName);
+            field = value;
+            this.RaisePropertyChanged(propertyName);
+            return true;
+        }
+
+        internal void SetCoercion<T>(string propertyName, Func<T, T> coerce)
+        {
+            lock (_coercions)
+            {
+                _coercions[propertyName] = coerce;
+            }
+        }
+
+        void IReactiveObject.RaisePropertyChanging(PropertyChangingEventArgs args)
+        {
+            PropertyChanging?.Invoke(this, args);
+        }
+
+        void IReactiveObject.RaisePropertyChanged(PropertyChangedEventArgs args)
+        {
+            PropertyChanged?.Invoke(this, args);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace EvsaLix.Diagnostics
+{
+    /// <summary>
+    /// Makes the application's loggers, one per category.
+    /// </summary>
+    public interface IAppLoggerFactory
+    {
+        IAppLogger CreateLogger<T>();
+    }
+}
