@@ -21,5 +21,10 @@ namespace EvsaLix
         public override bool Equals(object obj) => obj is Sequence other && Equals(other);
 
         public override int GetHashCode() => Value;
+
+        /// <summary>
+        /// The sequence <paramref name="offset"/> places after <paramref name="sequence"/>.
+        /// </summary>
+        public static Sequence operator +(Sequence sequence, int offset) => new Sequence(sequence.Value + offset);
     }
 }

@@ -9,27 +9,57 @@ namespace EvsaLix.Application
         /// <summary>
         /// The program whose assembly carries an ApplicationTypeAttribute among those loaded, its
         /// version that assembly's version and its file version the assembly's file version; with
-        /// no such assembly the type is Undefined and the versions those of the entry assembly.
+        /// no such assembly the type is <paramref name="unmarkedType"/> and the versions those of
+        /// the entry assembly. The setup and data files are those of the type.
         /// </summary>
-        public static IApplicationInfo FindApplicationInfo()
+        public static IApplicationInfo FindApplicationInfo(ApplicationTypes unmarkedType = ApplicationTypes.Undefined)
         {
             var marked = AppDomain.CurrentDomain.GetAssemblies()
                 .FirstOrDefault(a => a.IsDefined(typeof(ApplicationTypeAttribute), false));
             var assembly = marked ?? Assembly.GetEntryAssembly() ?? typeof(EvsaLixApplication).Assembly;
             var version = assembly.GetName().Version;
             var fileVersion = assembly.GetCustomAttribute<AssemblyFileVersionAttribute>()?.Version;
+            var applicationType = marked?.GetCustomAttribute<ApplicationTypeAttribute>().ApplicationType ?? unmarkedType;
             return new ApplicationInfo(
-                marked?.GetCustomAttribute<ApplicationTypeAttribute>().ApplicationType ?? ApplicationTypes.Undefined,
+                applicationType,
                 version,
-                fileVersion == null ? version : Version.Parse(fileVersion));
+                fileVersion == null ? version : Version.Parse(fileVersion),
+                SetupFileOf(applicationType),
+                DataFileOf(applicationType));
+        }
+
+        /// <summary>
+        /// BeamPeek saves its runs as ".bpd" files; a program without its own files has none.
+        /// </summary>
+        private static ApplicationFileInfo DataFileOf(ApplicationTypes applicationType)
+        {
+            switch (applicationType)
+            {
+                case ApplicationTypes.BeamPeek:
+                    return new ApplicationFileInfo("BeamPeek Data", "bpd");
+                default:
+                    return new ApplicationFileInfo(null);
+            }
+        }
+
+        private static ApplicationFileInfo SetupFileOf(ApplicationTypes applicationType)
+        {
+            switch (applicationType)
+            {
+                case ApplicationTypes.BeamPeek:
+                    return new ApplicationFileInfo("BeamPeek Setup", "bpsetup");
+                default:
+                    return new ApplicationFileInfo(null);
+            }
         }
 
         [Serializable]
         private class ApplicationInfo : IApplicationInfo, IVersionInfo
         {
-            public ApplicationInfo(ApplicationTypes applicationType, Version version, Version fileVersion)
+            public ApplicationInfo(ApplicationTypes applicationType, Version version, Version fileVersion, ApplicationFileInfo setupFileInfo, ApplicationFileInfo dataFileInfo)
             {
                 (ApplicationType, Version, FileVersion) = (applicationType, version, fileVersion);
+                (SetupFileInfo, DataFileInfo) = (setupFileInfo, dataFileInfo);
             }
 
             public ApplicationTypes ApplicationType { get; }
@@ -39,6 +69,10 @@ namespace EvsaLix.Application
             public Version Version { get; }
 
             public Version FileVersion { get; }
+
+            public ApplicationFileInfo SetupFileInfo { get; }
+
+            public ApplicationFileInfo DataFileInfo { get; }
         }
     }
 }

@@ -8,5 +8,15 @@ namespace EvsaLix.Application
         ApplicationTypes ApplicationType { get; }
 
         IVersionInfo VersionInfo { get; }
+
+        /// <summary>
+        /// The program's setup (settings) files.
+        /// </summary>
+        ApplicationFileInfo SetupFileInfo { get; }
+
+        /// <summary>
+        /// The program's measurement data files.
+        /// </summary>
+        ApplicationFileInfo DataFileInfo { get; }
     }
 }

@@ -97,6 +97,12 @@ namespace ProfilingPipelineExample
             public void Error(Exception exception, string message) => Console.Error.WriteLine($"{message}: {exception}");
 
             public void Error(string message) => Console.Error.WriteLine(message);
+
+            public void Error(Exception exception, string messageTemplate, params object[] propertyValues) => Error(exception, messageTemplate);
+
+            public void Error(string messageTemplate, params object[] propertyValues) => Error(messageTemplate);
+
+            public void Warning(string message) => Console.Error.WriteLine(message);
         }
     }
 }

@@ -59,6 +59,12 @@ namespace EvsaLix.Profiling.Tests
         public void Error(Exception exception, string message) { lock (Errors) Errors.Add(message); }
 
         public void Error(string message) { lock (Errors) Errors.Add(message); }
+
+        public void Error(Exception exception, string messageTemplate, params object[] propertyValues) => Error(exception, messageTemplate);
+
+        public void Error(string messageTemplate, params object[] propertyValues) => Error(messageTemplate);
+
+        public void Warning(string message) { }
     }
 
     internal sealed class ManualTimer : ITimerFactory, ITimer

@@ -95,6 +95,8 @@ namespace Fenreria.ResultEngine.Tests
     {
         public ApplicationTypes ApplicationType { get; set; }
         public IVersionInfo VersionInfo => null;
+        public ApplicationFileInfo SetupFileInfo => null;
+        public ApplicationFileInfo DataFileInfo => null;
     }
 
     /// <summary>
