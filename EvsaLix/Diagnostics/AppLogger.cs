@@ -27,7 +27,11 @@ namespace EvsaLix.Diagnostics
 
             public void Error(Exception exception, string message) => Trace.TraceError($"{_category}: {message}{Environment.NewLine}{exception}");
 
+            public void Error(Exception exception, string messageTemplate, params object[] propertyValues) => Error(exception, messageTemplate);
+
             public void Error(string message) => Trace.TraceError($"{_category}: {message}");
+
+            public void Error(string messageTemplate, params object[] propertyValues) => Error(messageTemplate);
 
             public void Warning(string message) => Trace.TraceWarning($"{_category}: {message}");
 

@@ -60,6 +60,10 @@ namespace EvsaLix.Profiling.Tests
 
         public void Error(string message) { lock (Errors) Errors.Add(message); }
 
+        public void Error(Exception exception, string messageTemplate, params object[] propertyValues) => Error(exception, messageTemplate);
+
+        public void Error(string messageTemplate, params object[] propertyValues) => Error(messageTemplate);
+
         public void Warning(string message) { }
 
         public void Information(string message) { }
