@@ -1,4 +1,4 @@
-// Stands in for WriteableBitmapEx's WriteableBitmapExtensions: Resize with nearest-neighbour interpolation.
+// Stands in for WriteableBitmapEx's WriteableBitmapExtensions: Resize with nearest-neighbour interpolation, Clear.
 namespace System.Windows.Media.Imaging
 {
     public static class WriteableBitmapExtensions
@@ -32,6 +32,15 @@ namespace System.Windows.Media.Imaging
             var result = BitmapFactory.New(width, height);
             result.WritePixels(new Int32Rect(0, 0, width, height), target, width * 4, 0);
             return result;
+        }
+
+        /// <summary>
+        /// Sets every pixel to transparent black.
+        /// </summary>
+        public static void Clear(this WriteableBitmap bmp)
+        {
+            var pixels = new int[bmp.PixelWidth * bmp.PixelHeight];
+            bmp.WritePixels(new Int32Rect(0, 0, bmp.PixelWidth, bmp.PixelHeight), pixels, bmp.PixelWidth * 4, 0);
         }
     }
 }

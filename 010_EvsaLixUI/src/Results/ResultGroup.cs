@@ -126,7 +126,7 @@ namespace EvsaLix.UI.Results
                 .AutoRefresh(x => x.SortOrder, propertyChangeThrottle: Rx.ChangeThrottleTime, scheduler: Rx.Schedulers.Throttler)
                 .Sort(
                     SortExpressionComparer<IResultDisplay>.Ascending(c => c.SortOrder),
-                    resortThreshold: 100)
+                    resetThreshold: 100)
                 .ObserveOnUIScheduler()
                 .Bind(out _allSortedResults, 25)
                 .ObserveOnUIScheduler()
@@ -141,7 +141,7 @@ namespace EvsaLix.UI.Results
                 .AutoRefresh(x => x.SortOrder, propertyChangeThrottle: Rx.ChangeThrottleTime, scheduler: Rx.Schedulers.Throttler)
                 .Sort(
                     SortExpressionComparer<IResultDisplay>.Ascending(c => c.SortOrder),
-                    resortThreshold: 100)
+                    resetThreshold: 100)
                 .AutoRefresh(x => x.IsVisible, propertyChangeThrottle: Rx.ChangeThrottleTime, scheduler: Rx.Schedulers.Throttler)
                 .Filter(x => x.IsVisible)
                 .ObserveOnUIScheduler()
@@ -160,7 +160,7 @@ namespace EvsaLix.UI.Results
                 .AutoRefresh(x => x.SortOrder, propertyChangeThrottle: Rx.ChangeThrottleTime, scheduler: Rx.Schedulers.Throttler)
                 .Sort(
                     SortExpressionComparer<IResultDisplay>.Ascending(c => c.SortOrder),
-                    resortThreshold: 100)
+                    resetThreshold: 100)
                 .ObserveOnUIScheduler()
                 .Bind(out _enabledResults, 25)
                 .Subscribe()
