@@ -59,7 +59,7 @@ namespace EvsaLix.UI.BeamDisplay
             }
 
             if ((int) bitmapSource.Width != w
-                && (int) bitmapSource.Height != h)
+                || (int) bitmapSource.Height != h)
             {
                 throw new ArgumentException("The bitmap is not of correct size for the frame data.");
             }
