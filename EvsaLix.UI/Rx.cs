@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using System.Reactive.Concurrency;
+using System.Runtime.CompilerServices;
 using System.Windows.Threading;
 
 namespace EvsaLix.UI
@@ -26,7 +28,7 @@ namespace EvsaLix.UI
             {
                 get
                 {
-                    var dispatcher = System.Windows.Application.Current?.Dispatcher;
+                    var dispatcher = ApplicationDispatcher;
                     if (dispatcher == null)
                     {
                         return ImmediateScheduler.Instance;
@@ -42,6 +44,30 @@ namespace EvsaLix.UI
                     return scheduler;
                 }
             }
+
+            /// <summary>
+            /// The application's dispatcher, or null when there is no application. An application
+            /// needs PresentationFramework loaded, so until it is there the lookup is not even
+            /// compiled (runtimes without WPF, e.g. Mono, lack the assembly).
+            /// </summary>
+            internal static Dispatcher ApplicationDispatcher
+            {
+                get
+                {
+                    if (!_presentationFrameworkLoaded)
+                    {
+                        _presentationFrameworkLoaded = AppDomain.CurrentDomain.GetAssemblies()
+                            .Any(a => a.GetName().Name == "PresentationFramework");
+                    }
+
+                    return _presentationFrameworkLoaded ? GetApplicationDispatcher() : null;
+                }
+            }
+
+            private static bool _presentationFrameworkLoaded;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private static Dispatcher GetApplicationDispatcher() => System.Windows.Application.Current?.Dispatcher;
 
             /// <summary>
             /// Times throttles and debounces off the UI thread.

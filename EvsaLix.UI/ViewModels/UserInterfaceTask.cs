@@ -22,7 +22,7 @@ namespace EvsaLix.UI.ViewModels
                 return;
             }
 
-            dispatcher.Invoke(action);
+            InvokeOn(dispatcher, action);
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace EvsaLix.UI.ViewModels
         public static T Invoke<T>(Func<T> function)
         {
             var dispatcher = GetDispatcher();
-            return dispatcher == null ? function() : dispatcher.Invoke(function);
+            return dispatcher == null ? function() : InvokeOn(dispatcher, function);
         }
 
         /// <summary>
@@ -56,13 +56,19 @@ namespace EvsaLix.UI.ViewModels
             }
         }
 
+        // Kept apart from the callers: WindowsBase builds without these overloads (Mono's) can then
+        // still run the callers when there is no dispatcher.
+        private static void InvokeOn(Dispatcher dispatcher, Action action) => dispatcher.Invoke(action);
+
+        private static T InvokeOn<T>(Dispatcher dispatcher, Func<T> function) => dispatcher.Invoke(function);
+
         /// <summary>
         /// The dispatcher to marshal to, or null when the caller is on the UI thread or there is
         /// no application.
         /// </summary>
         private static Dispatcher GetDispatcher()
         {
-            var dispatcher = System.Windows.Application.Current?.Dispatcher;
+            var dispatcher = Rx.Schedulers.ApplicationDispatcher;
             return dispatcher == null || dispatcher.CheckAccess() ? null : dispatcher;
         }
     }

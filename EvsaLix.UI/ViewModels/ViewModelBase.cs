@@ -19,6 +19,14 @@ namespace EvsaLix.UI.ViewModels
         private readonly Dictionary<string, Delegate> _coercions = new Dictionary<string, Delegate>();
         private IAppLogger _logger;
 
+        protected ViewModelBase()
+        {
+            // ReactiveUI passes RaisePropertyChanging/Changed on to the events only once these are
+            // wired; without them bindings and DynamicData never see a change.
+            this.SubscribePropertyChangingEvents();
+            this.SubscribePropertyChangedEvents();
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         public event PropertyChangingEventHandler PropertyChanging;
