@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using EvsaLix.Configuration;
 using Fenreria.Interfaces.ConsoleService;
+using Fenreria.Interfaces.DataSource;
+using Fenreria.Interfaces.RawDataSource;
 using Fenreria.Remoting;
 using Fenreria.TreePattern;
 using Fenreria.TreePattern.Interfaces;
@@ -22,13 +26,21 @@ namespace Fenreria.DataSource
             _mainTrunk = mainTrunk;
         }
 
+        /// <summary>
+        /// Keys may use any spelling of a <see cref="DataSourceInterfaces"/> member. The selected
+        /// camera's trunk (RawDataSourceInterfaces.ISupportInterfaceX) is looked up anew each time.
+        /// </summary>
         public override object GetInterfaceX(string interfaceX)
         {
+            if (InterfaceKeys.Names(interfaceX, RawDataSourceInterfaces.ISupportInterfaceX))
+                return GetInterface<ISourceSelectConnect>(DataSourceInterfaces.SOURCE_SELECT_CONNECT).RawDataSourceTrunk;
+
+            interfaceX = InterfaceKeys.Canonical<DataSourceInterfaces>(interfaceX);
             lock (_interfaceDict)
             {
                 if (!_interfaceDict.ContainsKey(interfaceX))
                 {
-                    var created = Create(interfaceX);
+                    var created = InterfaceKeys.TryParse(interfaceX, out DataSourceInterfaces key, out var rest) && rest == null ? Create(key) : null;
                     if (created == null)
                         return _mainTrunk?.GetInterfaceX(interfaceX);
 
@@ -39,28 +51,70 @@ namespace Fenreria.DataSource
             }
         }
 
-        private object Create(string interfaceX)
+        public override void AddInterfaceX(string interfaceX, object o)
         {
-            switch (interfaceX)
+            base.AddInterfaceX(InterfaceKeys.Canonical<DataSourceInterfaces>(interfaceX), o);
+        }
+
+        /// <summary>
+        /// The trunk's changes are those of its selection (IDataSourceChange), its frame buffer
+        /// and its capture (rate, frames served); each callback goes to the services it is for.
+        /// </summary>
+        public override bool AddCallback(IServerChange callback)
+        {
+            bool added = false;
+            foreach (var server in ChangeServers)
+                added |= server.AddCallback(callback);
+            return added;
+        }
+
+        public override bool RemoveCallback(IServerChange callback)
+        {
+            bool removed = false;
+            foreach (var server in ChangeServers)
+                removed |= server.RemoveCallback(callback);
+            return removed;
+        }
+
+        public override void EventRefresh(IServerChange callback)
+        {
+            foreach (var server in ChangeServers)
+                server.EventRefresh(callback);
+        }
+
+        private IEnumerable<ISupportServerChange> ChangeServers =>
+            new[] { DataSourceInterfaces.SOURCE_SELECT_CONNECT, DataSourceInterfaces.FRAMEBUFFER, DataSourceInterfaces.CAPTURE }
+                .Select(key => GetInterface<ISupportServerChange>(key)).Where(server => server != null);
+
+        private T GetInterface<T>(DataSourceInterfaces key) where T : class
+        {
+            return GetInterfaceX(key.ToString()) as T;
+        }
+
+        private object Create(DataSourceInterfaces key)
+        {
+            switch (key)
             {
-                case "CAPTURE":
-                case "CONSUMER":
-                case "START_STOP_SOURCE":
+                case DataSourceInterfaces.CAPTURE:
+                case DataSourceInterfaces.CONSUMER:
+                case DataSourceInterfaces.START_STOP_SOURCE:
                     return _frameSource ?? (_frameSource = new FrameSource(this));
-                case "SOURCE_SELECT_CONNECT":
+                case DataSourceInterfaces.SOURCE_SELECT_CONNECT:
                     return new SourceSelectConnect(this, ConsoleChannel.Default);
-                case "DS_FINDER":
+                case DataSourceInterfaces.DS_FINDER:
                     return new DataSourceFinderProxy(ConsoleChannel.Default, null);
-                case "FRAMEBUFFER":
+                case DataSourceInterfaces.FRAMEBUFFER:
                     return new FrameBuffer();
-                case "FRAME_COMPUTER_MANAGER":
+                case DataSourceInterfaces.FRAME_COMPUTER_MANAGER:
                     return new FrameComputerManager(this);
-                case "AUTOX":
+                case DataSourceInterfaces.AUTOX:
                     return new AutoX(this);
-                case "BLOOMING_ENABLER":
+                case DataSourceInterfaces.BLOOMING_ENABLER:
                     return new BloomingCorrectionEnabler(this);
-                case "CHANNEL_BUILDER":
+                case DataSourceInterfaces.CHANNEL_BUILDER:
                     return new ChannelBuilder();
+                case DataSourceInterfaces.IConsoleChannel:
+                    return ConsoleChannel.Default;
                 default:
                     return null;
             }
@@ -94,7 +148,7 @@ namespace Fenreria.DataSource
                 return;
 
             _frameSource.Stop();
-            (GetInterfaceX("SOURCE_SELECT_CONNECT") as SourceSelectConnect)?.SelectDataSource(null);
+            (GetInterfaceX(DataSourceInterfaces.SOURCE_SELECT_CONNECT.ToString()) as SourceSelectConnect)?.SelectDataSource(null);
         }
     }
 }

@@ -49,7 +49,16 @@ namespace Fenreria.DataSource
 
         public int NumFramesToProcess { get; set; }
 
-        public ISupportGetInterfaceX RawDataSourceTrunk => SourceSelect.RawDataSourceTrunk;
+        public ICoreLogicTrunk RawDataSourceTrunk => SourceSelect.RawDataSourceTrunk;
+
+        /// <summary>
+        /// Listeners hear of the failure (ISourceStartStopChange.SourceError); the source keeps its
+        /// status.
+        /// </summary>
+        public void CoreErrorHandler(Exception error)
+        {
+            _callbacks.CallAll(cb => cb.SourceError(error));
+        }
 
         public DataSourceStatus Status
         {
@@ -149,6 +158,7 @@ namespace Fenreria.DataSource
             catch (Exception e)
             {
                 Trace.TraceError("Frame source stopped: {0}", e);
+                CoreErrorHandler(e);
             }
 
             bool notify;

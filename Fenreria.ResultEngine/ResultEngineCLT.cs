@@ -47,6 +47,7 @@ namespace Fenreria.ResultEngine
             AddInterfaceX(ResultEngineInterfaces.LEGACY_ORIENTATION.ToString(), new LegacyOrientation());
             AddInterfaceX(ResultEngineInterfaces.PARTITION_MANAGER.ToString(), PartitionManager);
             AddInterfaceX(ResultEngineInterfaces.RESULT_SETTINGS_CONTAINER.ToString(), new CalculationSettingsContainer());
+            AddInterfaceX(ResultEngineInterfaces.IResultFactoryTrunk.ToString(), resultFactory);
             (dsTrunk?.GetInterfaceX(DataSourceInterfaces.FRAME_COMPUTER_MANAGER.ToString()) as IManageFrameComputers)?.AddFrameComputer(this);
         }
 

@@ -1,3 +1,4 @@
+using System;
 using Fenreria.Interfaces.DataSourceManager;
 using Fenreria.Interfaces.Events;
 using Fenreria.TreePattern;
@@ -11,6 +12,10 @@ namespace Fenreria.Shared
     {
         public event Void_Object SourceStatusChange;
 
+        public event Action<Exception> SourceErrorChange;
+
         public void SourceStatusChanged(object sender) => SourceStatusChange?.Invoke(sender);
+
+        public void SourceError(Exception error) => SourceErrorChange?.Invoke(error);
     }
 }

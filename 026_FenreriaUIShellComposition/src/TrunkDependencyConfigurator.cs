@@ -69,7 +69,7 @@ namespace Fenreria.UI.Shell.Composition
 
         private ISupportInterfaceX _resultEngineTrunk;
         public ISupportInterfaceX ResultEngineTrunk =>
-            _resultEngineTrunk ?? (_resultEngineTrunk = Trunk.GetInterface<ISupportInterfaceX>(ResultEngineInterfaces.ISupportInterfaceX.ToString()));
+            _resultEngineTrunk ?? (_resultEngineTrunk = Trunk.GetInterface<ISupportInterfaceX>(ResultEngineInterfaces.RESULT_ENGINE.ToString()));
 
         /// <summary>
         /// Unlike the cached trunks, this one is looked up again on every access. Each call hits

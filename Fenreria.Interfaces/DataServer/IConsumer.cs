@@ -1,3 +1,4 @@
+using System;
 using Fenreria.TreePattern.Interfaces;
 
 namespace Fenreria.Interfaces.DataServer
@@ -10,6 +11,11 @@ namespace Fenreria.Interfaces.DataServer
         /// <summary>
         /// The trunk of the camera the frames come from, null when none is selected.
         /// </summary>
-        ISupportGetInterfaceX RawDataSourceTrunk { get; }
+        ICoreLogicTrunk RawDataSourceTrunk { get; }
+
+        /// <summary>
+        /// Reports a failure of a camera setting to the data source's listeners.
+        /// </summary>
+        void CoreErrorHandler(Exception error);
     }
 }

@@ -3,7 +3,8 @@ using System;
 namespace Fenreria.Interfaces.DataSource
 {
     /// <summary>
-    /// A data source's name and serial number, copied across a process boundary.
+    /// A data source's name and serial number, copied across a process boundary. Two are equal
+    /// when both name and serial are.
     /// </summary>
     [Serializable]
     public class DSInfo : IDSInfo
@@ -17,6 +18,21 @@ namespace Fenreria.Interfaces.DataSource
         public string DataSourceName { get; }
 
         public string SerialNumber { get; }
+
+        /// <summary>
+        /// The data source name names the model.
+        /// </summary>
+        public string ModelNumber => DataSourceName;
+
+        public override bool Equals(object obj)
+        {
+            return obj is IDSInfo other && other.DataSourceName == DataSourceName && other.SerialNumber == SerialNumber;
+        }
+
+        public override int GetHashCode()
+        {
+            return (DataSourceName ?? string.Empty).GetHashCode() ^ (SerialNumber ?? string.Empty).GetHashCode();
+        }
 
         public override string ToString() => $"{DataSourceName} #{SerialNumber}";
     }

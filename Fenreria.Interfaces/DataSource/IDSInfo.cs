@@ -10,6 +10,8 @@ namespace Fenreria.Interfaces.DataSource
         /// </summary>
         string DataSourceName { get; }
 
+        string ModelNumber { get; }
+
         string SerialNumber { get; }
     }
 }

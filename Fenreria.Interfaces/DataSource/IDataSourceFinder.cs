@@ -1,11 +1,12 @@
 using System.Collections.Generic;
+using Fenreria.TreePattern.Interfaces;
 
 namespace Fenreria.Interfaces.DataSource
 {
     /// <summary>
     /// Lists the data sources the data servers offer.
     /// </summary>
-    public interface IDataSourceFinder
+    public interface IDataSourceFinder : ISupportServerChange
     {
         IReadOnlyList<IDSInfo> LastEnumeratedDataSources { get; }
 

@@ -1,3 +1,4 @@
+using System;
 using Fenreria.TreePattern.Interfaces;
 
 namespace Fenreria.Interfaces.DataSourceManager
@@ -8,5 +9,10 @@ namespace Fenreria.Interfaces.DataSourceManager
     public interface ISourceStartStopChange : IServerChange
     {
         void SourceStatusChanged(object sender);
+
+        /// <summary>
+        /// A setting of the data source failed, or its frames stopped by a failure.
+        /// </summary>
+        void SourceError(Exception error);
     }
 }

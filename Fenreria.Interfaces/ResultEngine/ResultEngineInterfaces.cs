@@ -30,7 +30,9 @@ namespace Fenreria.Interfaces.ResultEngine
 
         Crosshair = 4,
 
+        /// <summary>The cursor of a partition (ICursor), "Key.partition".</summary>
         Cursor = 5,
+        ICursorTrunk = Cursor,
 
         /// <summary>A partition by name (IPartition), "Partition.name".</summary>
         Partition = 6,
@@ -44,6 +46,7 @@ namespace Fenreria.Interfaces.ResultEngine
         /// <summary>The auto aperture of a partition (IAutoAperture).</summary>
         AUTO_APERTURE = 8,
         AutoAperture = AUTO_APERTURE,
+        IAutoApertureTrunk = AUTO_APERTURE,
 
         /// <summary>The result processor of a partition (IResultProcessor), "Key.partition".</summary>
         ResultProcessorInterface = 9,
@@ -51,10 +54,26 @@ namespace Fenreria.Interfaces.ResultEngine
         /// <summary>The body of the legacy orientation (IOrientationLegacyCalculation).</summary>
         LEGACY_ORIENTATION = 10,
 
+        /// <summary>The partition manager (IPartitionManager).</summary>
         PARTITION_MANAGER = 11,
+        IProcessPartitionManagerTrunkLabel = PARTITION_MANAGER,
 
         /// <summary>The calculation settings container (IProgrammableSettingsContainer).</summary>
         RESULT_SETTINGS_CONTAINER = 12,
         ICalculationSettings = RESULT_SETTINGS_CONTAINER,
+        /// <summary>The result engine's trunk, on the application trunk.</summary>
+        RESULT_ENGINE = 13,
+        /// <summary>The result translator's trunk, on the application trunk.</summary>
+        ResultTranslatorTrunk = 14,
+        /// <summary>The factory of the calculations (IResultFactory).</summary>
+        IResultFactoryTrunk = 15,
+        /// <summary>The statistics of every result (IMasterStatistic).</summary>
+        IMasterStatistic = 16,
+        /// <summary>Tells when the processors start and finish a frame (IMonitorProcesses).</summary>
+        ProcessorMonitor = 17,
+        IMonitorProcesses = ProcessorMonitor,
+        /// <summary>The manual aperture of a partition (IManualAperture), "Key.partition".</summary>
+        ManualAperture = 18,
+        IManualAperture = ManualAperture,
     }
 }

@@ -47,9 +47,9 @@ namespace Fenreria.Source.BeamMaker
             AddCustomFrameFormat(format);
             FrameFormat = format;
 
-            Trunk = new CoreLogicTrunk();
-            Trunk.AddInterfaceX("RAW_DATA_SOURCE", this);
-            Trunk.AddInterfaceX("EGB", this);
+            Trunk = new RawDataSourceCoreLogicTrunk();
+            Trunk.AddInterfaceX(RawDataSourceInterfaces.RAW_DATA_SOURCE.ToString(), this);
+            Trunk.AddInterfaceX(RawDataSourceInterfaces.EGB.ToString(), this);
             Trunk.AddInterfaceX(BeamMakerInterfaces.BEAMMAKER.ToString(), this);
             Trunk.AddInterfaceX(BeamMakerInterfaces.HERMITE.ToString(), this);
             Trunk.AddInterfaceX(BeamMakerInterfaces.BM_NOISE.ToString(), this);

@@ -60,6 +60,14 @@ namespace BeamPeek.Tests
             public IList<IDSInfo> EnumerateDataSources() => _cameras;
 
             public IList<IDSInfo> EnumerateDataSources(string computer) => _cameras;
+
+            public bool AddCallback(IServerChange callback) => false;
+
+            public bool RemoveCallback(IServerChange callback) => false;
+
+            public void EventRefresh(IServerChange callback)
+            {
+            }
         }
     }
 }
