@@ -115,6 +115,12 @@ namespace Fenreria.DataSource
                     return new ChannelBuilder();
                 case DataSourceInterfaces.IConsoleChannel:
                     return ConsoleChannel.Default;
+                case DataSourceInterfaces.IDSProcessorTrunk:
+                    return new FrameProcessor();
+                case DataSourceInterfaces.IUltracal:
+                    return new Ultracal(this);
+                case DataSourceInterfaces.IDataSourceHW2CoreLogicTrigger:
+                    return new VideoTrigger();
                 default:
                     return null;
             }

@@ -61,23 +61,25 @@ namespace Fenreria.DataSource
 
         /// <summary>
         /// Takes a camera frame: raw counts of the format, shifted so full scale is about
-        /// int.MaxValue. The metadata of the earlier frame is dropped.
+        /// int.MaxValue. A sum of frames takes extraBits more than the format's bits, so its full
+        /// scale is shifted less. The metadata of the earlier frame is dropped.
         /// </summary>
-        public void Fill(IRawFrame format, int[] raw, long sequenceId, double exposure)
+        public void Fill(IRawFrame format, int[] raw, long sequenceId, double exposure, int extraBits = 0, double gamma = 1)
         {
             Width = format.Width;
             Height = format.Height;
             BinningX = format.BinningX;
             PixelScaleXum = format.PixelScaleXum;
             OriginalBitsPerPixel = format.BitsPerPixel;
-            NormalizedShift = 31 - format.BitsPerPixel;
+            OriginalGamma = gamma;
+            NormalizedShift = Math.Max(31 - format.BitsPerPixel - extraBits, 0);
             TimeStamp = DateTime.Now;
             SequenceID = sequenceId;
             ExposureStamp = exposure;
             var data = new int[raw.Length];
             for (int i = 0; i < raw.Length; i++)
             {
-                data[i] = raw[i] << NormalizedShift;
+                data[i] = (int)Math.Max(Math.Min((long)raw[i] << NormalizedShift, int.MaxValue), int.MinValue);
             }
 
             SetData(data);

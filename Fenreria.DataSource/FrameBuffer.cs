@@ -3,16 +3,20 @@ using System.Collections.Generic;
 using System.Linq;
 using Fenreria.Interfaces;
 using Fenreria.Interfaces.DataSource;
+using Fenreria.Interfaces.Profiling.Client;
+using Fenreria.Shared;
+using Fenreria.TreePattern.Interfaces;
 
 namespace Fenreria.DataSource
 {
     /// <summary>
     /// The frame slots, numbered from 1. Each new frame goes to the first slot after the current
     /// one that is not write protected, so protected frames (such as caustic points) stay while
-    /// the others roll.
+    /// the others roll. Changes of its size and each frame served call IFrameBufferChange.
     /// </summary>
-    public class FrameBuffer : IFrameBuffer
+    public class FrameBuffer : IFrameBuffer, ISupportServerChange
     {
+        private readonly ServerChangeCollection<IFrameBufferChange> _callbacks = new ServerChangeCollection<IFrameBufferChange>();
         private readonly object _lock = new object();
         private readonly List<Frame> _frames = new List<Frame> { new Frame() };
         private readonly HashSet<Frame> _protected = new HashSet<Frame>();
@@ -39,6 +43,8 @@ namespace Fenreria.DataSource
 
                     _current = Math.Min(_current, _frames.Count);
                 }
+
+                _callbacks.CallAll(cb => cb.BufferSizeChanged(this));
             }
         }
 
@@ -87,6 +93,12 @@ namespace Fenreria.DataSource
             }
         }
 
+        public void ReleaseWriteProtect(int frameNum)
+        {
+            lock (_lock)
+                _protected.Remove((Frame)GetFrame(frameNum));
+        }
+
         public IReadOnlyList<int> WriteProtectList
         {
             get
@@ -118,6 +130,30 @@ namespace Fenreria.DataSource
                 _current = _frames.Count;
                 return _frames[_current - 1];
             }
+        }
+
+        /// <summary>
+        /// Tells listeners the current slot holds a new frame.
+        /// </summary>
+        public void FrameServed()
+        {
+            _callbacks.CallAll(cb => cb.FrameServed(this));
+        }
+
+        public bool AddCallback(IServerChange callback)
+        {
+            return _callbacks.AddCallback(callback as IFrameBufferChange);
+        }
+
+        public bool RemoveCallback(IServerChange callback)
+        {
+            return _callbacks.RemoveCallback(callback as IFrameBufferChange);
+        }
+
+        public void EventRefresh(IServerChange callback)
+        {
+            (callback as IFrameBufferChange)?.BufferSizeChanged(this);
+            (callback as IFrameBufferChange)?.FrameServed(this);
         }
     }
 }

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using Fenreria.Interfaces.DataServer;
 using Fenreria.Interfaces.DataSource;
 using Fenreria.Interfaces.DataSourceManager;
+using Fenreria.Interfaces.Profiling.Client;
 using Fenreria.Interfaces.RawDataSource;
 using Fenreria.Interfaces.RawDataSource.Config;
 using Fenreria.Shared;
@@ -12,13 +14,20 @@ using Fenreria.TreePattern.Interfaces;
 namespace Fenreria.DataSource
 {
     /// <summary>
-    /// Takes frames from the selected camera on its own thread while started: each goes to the
-    /// next frame buffer slot, through the auto-exposure step and to the frame computers, until
-    /// it is stopped, the camera goes off line or NumFramesToProcess frames have been handed on.
+    /// Takes frames from the selected camera on its own thread while started: each has the
+    /// calibration's baseline taken off, is summed and averaged by the processor, passes the video
+    /// trigger, goes to the next frame buffer slot, through the auto-exposure step and to the frame
+    /// computers, until it is stopped, the camera goes off line or NumFramesToProcess frames have
+    /// been handed on. The capture rate is the frames handed on in the last second.
     /// </summary>
     public class FrameSource : ICapture, IConsumer, ISourceStartStop, IDisposable
     {
         private readonly ServerChangeCollection<ISourceStartStopChange> _callbacks = new ServerChangeCollection<ISourceStartStopChange>();
+        private readonly ServerChangeCollection<ICaptureChange> _captureCallbacks = new ServerChangeCollection<ICaptureChange>();
+        private readonly ServerChangeCollection<ICaptureRateChange> _rateCallbacks = new ServerChangeCollection<ICaptureRateChange>();
+        private readonly Queue<DateTime> _handedOn = new Queue<DateTime>();
+        private int _numFramesToProcess;
+        private int _captureRate;
         private readonly ISupportGetInterfaceX _dsTrunk;
         private readonly object _lock = new object();
         private Run _run;
@@ -47,7 +56,27 @@ namespace Fenreria.DataSource
 
         private ISourceSelectConnect SourceSelect => _dsTrunk.GetInterface<ISourceSelectConnect>("SOURCE_SELECT_CONNECT");
 
-        public int NumFramesToProcess { get; set; }
+        public int NumFramesToProcess
+        {
+            get => _numFramesToProcess;
+            set
+            {
+                _numFramesToProcess = value;
+                _captureCallbacks.CallAll(cb => cb.NumFramesToProcessChanged(this));
+            }
+        }
+
+        /// <summary>
+        /// A frame of the camera's current format as the buffer holds it: one int a pixel.
+        /// </summary>
+        public ulong BufferedFrameSize
+        {
+            get
+            {
+                var format = (RawDataSourceTrunk?.GetInterfaceX(RawDataSourceInterfaces.RAW_DATA_SOURCE.ToString()) as IRawDataSource)?.CurrentFrameFormat;
+                return format == null ? 0 : (ulong)format.Width * (ulong)format.Height * sizeof(int);
+            }
+        }
 
         public ICoreLogicTrunk RawDataSourceTrunk => SourceSelect.RawDataSourceTrunk;
 
@@ -81,10 +110,16 @@ namespace Fenreria.DataSource
             if (rawSource == null || !rawSource.IsOnline)
                 return;
 
-            var buffer = _dsTrunk.GetInterface<FrameBuffer>("FRAMEBUFFER");
-            var computers = _dsTrunk.GetInterface<IManageFrameComputers>("FRAME_COMPUTER_MANAGER");
-            var autoX = _dsTrunk.GetInterfaceX("AUTOX") as AutoX;
-            var egb = RawDataSourceTrunk.GetInterfaceX("EGB") as IEGB;
+            var steps = new Steps
+            {
+                Buffer = _dsTrunk.GetInterface<FrameBuffer>("FRAMEBUFFER"),
+                Computers = _dsTrunk.GetInterface<IManageFrameComputers>("FRAME_COMPUTER_MANAGER"),
+                AutoX = _dsTrunk.GetInterfaceX("AUTOX") as AutoX,
+                Egb = RawDataSourceTrunk.GetInterfaceX("EGB") as IEGB,
+                Ultracal = _dsTrunk.GetInterfaceX(DataSourceInterfaces.IUltracal.ToString()) as Ultracal,
+                Processor = _dsTrunk.GetInterfaceX(DataSourceInterfaces.IDSProcessorTrunk.ToString()) as FrameProcessor,
+                VideoTrigger = _dsTrunk.GetInterfaceX(DataSourceInterfaces.IDataSourceHW2CoreLogicTrigger.ToString()) as VideoTrigger,
+            };
             Thread previous = _thread;
             if (previous != null && previous != Thread.CurrentThread && previous.IsAlive)
                 previous.Join(TimeSpan.FromSeconds(2));
@@ -98,7 +133,7 @@ namespace Fenreria.DataSource
                 var run = _run = new Run();
                 _threadDone = false;
                 int frameLimit = NumFramesToProcess;
-                thread = _thread = new Thread(() => Acquire(run, frameLimit, rawSource, buffer, computers, autoX, egb)) { IsBackground = true, Name = "Frame source" };
+                thread = _thread = new Thread(() => Acquire(run, frameLimit, rawSource, steps)) { IsBackground = true, Name = "Frame source" };
             }
 
             // Listeners hear of the start before the first frame reaches them.
@@ -137,21 +172,46 @@ namespace Fenreria.DataSource
                 _callbacks.CallAll(cb => cb.SourceStatusChanged(this));
         }
 
-        private void Acquire(Run run, int frameLimit, IRawDataSource rawSource, FrameBuffer buffer, IManageFrameComputers computers, AutoX autoX, IEGB egb)
+        /// <summary>
+        /// What a frame passes through on its way from the camera to the frame computers.
+        /// </summary>
+        private class Steps
+        {
+            public FrameBuffer Buffer;
+            public IManageFrameComputers Computers;
+            public AutoX AutoX;
+            public IEGB Egb;
+            public Ultracal Ultracal;
+            public FrameProcessor Processor;
+            public VideoTrigger VideoTrigger;
+        }
+
+        private void Acquire(Run run, int frameLimit, IRawDataSource rawSource, Steps steps)
         {
             try
             {
-                for (int count = 1; !run.Stopped && rawSource.IsOnline; count++)
+                int count = 0;
+                while (!run.Stopped && rawSource.IsOnline)
                 {
+                    var format = rawSource.CurrentFrameFormat;
                     int[] raw = rawSource.GrabFrame();
                     if (run.Stopped)
                         break;
+                    if (raw == null || steps.VideoTrigger?.Passes(raw, format.BitsPerPixel) == false)
+                        continue;
 
-                    var frame = buffer.NextFrame();
-                    frame.Fill(rawSource.FrameFormat, raw, Interlocked.Increment(ref _sequenceId), egb?.Exposure ?? -1);
-                    autoX?.Process(frame);
-                    computers.ComputeFrame(frame);
-                    if (count == frameLimit)
+                    raw = steps.Ultracal?.Process(raw, format.BitsPerPixel) ?? raw;
+                    int extraBits = 0;
+                    if (steps.Processor != null && !steps.Processor.Process(raw, out raw, out extraBits))
+                        continue;
+
+                    var frame = steps.Buffer.NextFrame();
+                    frame.Fill(format, raw, Interlocked.Increment(ref _sequenceId), steps.Egb?.Exposure ?? -1, extraBits, rawSource.Gamma);
+                    steps.Buffer.FrameServed();
+                    steps.AutoX?.Process(frame);
+                    steps.Computers.ComputeFrame(frame);
+                    CountHandedOn(DateTime.UtcNow);
+                    if (++count == frameLimit)
                         break;
                 }
             }
@@ -176,23 +236,61 @@ namespace Fenreria.DataSource
                     _threadDone = true;
             }
 
+            CountHandedOn(null);
             if (notify)
                 _callbacks.CallAll(cb => cb.SourceStatusChanged(this));
         }
 
+        /// <summary>
+        /// Counts a frame handed on at the time, or ends the counting (null); listeners hear of
+        /// each change of the rate.
+        /// </summary>
+        private void CountHandedOn(DateTime? time)
+        {
+            int rate;
+            lock (_handedOn)
+            {
+                if (time == null)
+                {
+                    _handedOn.Clear();
+                }
+                else
+                {
+                    _handedOn.Enqueue(time.Value);
+                    while (_handedOn.Peek() < time.Value.AddSeconds(-1))
+                        _handedOn.Dequeue();
+                }
+
+                if (_handedOn.Count == _captureRate)
+                    return;
+
+                rate = _captureRate = _handedOn.Count;
+            }
+
+            _rateCallbacks.CallAll(cb => cb.CaptureRateChanged(rate));
+        }
+
+        /// <summary>
+        /// Takes status (ISourceStartStopChange), capture (ICaptureChange) and capture rate
+        /// (ICaptureRateChange) callbacks.
+        /// </summary>
         public bool AddCallback(IServerChange callback)
         {
-            return _callbacks.AddCallback(callback as ISourceStartStopChange);
+            return _callbacks.AddCallback(callback as ISourceStartStopChange) | _captureCallbacks.AddCallback(callback as ICaptureChange)
+                | _rateCallbacks.AddCallback(callback as ICaptureRateChange);
         }
 
         public bool RemoveCallback(IServerChange callback)
         {
-            return _callbacks.RemoveCallback(callback as ISourceStartStopChange);
+            return _callbacks.RemoveCallback(callback as ISourceStartStopChange) | _captureCallbacks.RemoveCallback(callback as ICaptureChange)
+                | _rateCallbacks.RemoveCallback(callback as ICaptureRateChange);
         }
 
         public void EventRefresh(IServerChange callback)
         {
             (callback as ISourceStartStopChange)?.SourceStatusChanged(this);
+            (callback as ICaptureChange)?.NumFramesToProcessChanged(this);
+            (callback as ICaptureRateChange)?.CaptureRateChanged(_captureRate);
         }
 
         public void Dispose()

@@ -5,7 +5,7 @@ using Fenreria.TreePattern;
 namespace Fenreria.Shared
 {
     /// <summary>
-    /// Raises each camera change as an event.
+    /// Raises each camera change (on line, frame format) as an event; the camera is the sender.
     /// </summary>
     public class RawDataSourceRouter : SingletonRefObject, IRawDataSourceChange
     {
@@ -19,6 +19,10 @@ namespace Fenreria.Shared
 
         public event Void_Object CameraOnlineChange;
 
+        public event Void_Object FrameFormatChange;
+
         public void CameraOnlineChanged(object sender) => CameraOnlineChange?.Invoke(sender);
+
+        public void FrameFormatChanged(object sender) => FrameFormatChange?.Invoke(sender);
     }
 }

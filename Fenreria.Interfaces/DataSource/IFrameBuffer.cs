@@ -34,5 +34,10 @@ namespace Fenreria.Interfaces.DataSource
         /// The numbers of the protected slots.
         /// </summary>
         IReadOnlyList<int> WriteProtectList { get; }
+
+        /// <summary>
+        /// Releases the slot's protection.
+        /// </summary>
+        void ReleaseWriteProtect(int frameNum);
     }
 }

@@ -1,21 +1,10 @@
 namespace Fenreria.Interfaces.RawDataSource
 {
     /// <summary>
-    /// A frame format of a camera.
+    /// A frame format of a camera, with its binning and pixel pitch.
     /// </summary>
-    public interface IRawFrame
+    public interface IRawFrame : IRawFrameFormat
     {
-        /// <summary>
-        /// "{Width}X{Height}:{BinningX}s:{BitsPerPixel}bpp".
-        /// </summary>
-        string Name { get; }
-
-        int Width { get; }
-
-        int Height { get; }
-
-        int BitsPerPixel { get; }
-
         int BinningX { get; }
 
         double PixelScaleXum { get; set; }

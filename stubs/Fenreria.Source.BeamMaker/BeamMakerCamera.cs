@@ -1,12 +1,16 @@
 // Stands in for the software camera "BeamMaker" (Fenreria.Source.BeamMaker.dll): it renders a
 // Gaussian spot of the widths (4 sigma diameters), angle and location set, its peak scaled by
 // intensity and exposure and clipped at full scale, with the chosen noise, at 50 frames a
-// second. The Hermite mode orders are kept but only the base mode is rendered.
+// second; gain, gamma and black level act on each pixel. With its trigger input on it takes a
+// frame only after an edge on TriggerInput. The Hermite mode orders are kept but only the base
+// mode is rendered.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using Fenreria.Interfaces.BeamMaker;
+using Fenreria.Interfaces.DataSource;
+using Fenreria.Interfaces.Profiling.Client;
 using Fenreria.Interfaces.RawDataSource;
 using Fenreria.Interfaces.RawDataSource.Config;
 using Fenreria.Shared;
@@ -16,22 +20,32 @@ using Fenreria.TreePattern.Interfaces;
 namespace Fenreria.Source.BeamMaker
 {
     /// <summary>
-    /// The software camera. Its trunk holds it under RAW_DATA_SOURCE, EGB and the
+    /// The software camera. Its trunk holds it under RAW_DATA_SOURCE, EGB, ITrigger and the
     /// BeamMakerInterfaces keys.
     /// </summary>
-    public class BeamMakerCamera : SingletonRefObject, IRawDataSource, IEGB, IBeamMaker, IHermite, INoise, IBMBeamLocation
+    public class BeamMakerCamera : SingletonRefObject, IRawDataSource, IEGB, ITrigger, IBeamMaker, IHermite, INoise, IBMBeamLocation
     {
         /// <summary>
         /// The exposure (ms) at which the peak is BeamIntensityScale of full scale.
         /// </summary>
         public const double ReferenceExposure = 1.0;
 
-        private const double MinExposure = 0.01, MaxExposure = 1000.0;
+        private const double MinExposure = 0.01, MaxExposure = 1000.0, MinGain = 1, MaxGain = 10, MaxDelay = 1000;
+        private const int MaxBlacklevel = 1000;
+        private static readonly TimeSpan TriggerWait = TimeSpan.FromMilliseconds(100);
         private const int FullScale = 65535;
         private static readonly TimeSpan FramePeriod = TimeSpan.FromMilliseconds(20);
 
         private readonly ServerChangeCollection<IRawDataSourceChange> _callbacks = new ServerChangeCollection<IRawDataSourceChange>();
         private readonly ServerChangeCollection<INoiseChange> _noiseCallbacks = new ServerChangeCollection<INoiseChange>();
+        private readonly ServerChangeCollection<IEGBChange> _egbCallbacks = new ServerChangeCollection<IEGBChange>();
+        private readonly ServerChangeCollection<IGammaChange> _gammaCallbacks = new ServerChangeCollection<IGammaChange>();
+        private readonly ServerChangeCollection<ITriggerChange> _triggerCallbacks = new ServerChangeCollection<ITriggerChange>();
+        private readonly Queue<TimeSpan> _triggers = new Queue<TimeSpan>();
+        private double _gain = MinGain, _gamma = 1, _triggerInDelay, _triggerOutDelay;
+        private int _blacklevel;
+        private bool _triggerIn, _triggerOut, _triggerInput;
+        private TriggerPolarity _triggerInPolarity;
         private readonly Dictionary<string, IRawFrame> _formats = new Dictionary<string, IRawFrame>();
         private readonly Random _random = new Random();
         private readonly Stopwatch _clock = Stopwatch.StartNew();
@@ -45,11 +59,12 @@ namespace Fenreria.Source.BeamMaker
         {
             var format = new RawFrame(640, 480, DataEncoding.Intel_16, 1, 1, BinType.Unsigned) { PixelScaleXum = 3.45, PixelScaleYum = 3.45 };
             AddCustomFrameFormat(format);
-            FrameFormat = format;
+            CurrentFrameFormat = format;
 
             Trunk = new RawDataSourceCoreLogicTrunk();
             Trunk.AddInterfaceX(RawDataSourceInterfaces.RAW_DATA_SOURCE.ToString(), this);
             Trunk.AddInterfaceX(RawDataSourceInterfaces.EGB.ToString(), this);
+            Trunk.AddInterfaceX(RawDataSourceInterfaces.ITrigger.ToString(), this);
             Trunk.AddInterfaceX(BeamMakerInterfaces.BEAMMAKER.ToString(), this);
             Trunk.AddInterfaceX(BeamMakerInterfaces.HERMITE.ToString(), this);
             Trunk.AddInterfaceX(BeamMakerInterfaces.BM_NOISE.ToString(), this);
@@ -74,7 +89,9 @@ namespace Fenreria.Source.BeamMaker
             }
         }
 
-        public IRawFrame FrameFormat { get; private set; }
+        public IDSInfo DataSourceInfo { get; } = new DSInfo(BeamMakerExtensions.DataSourceName, BeamMakerProvider.SerialNumber);
+
+        public IRawFrame CurrentFrameFormat { get; private set; }
 
         public void AddCustomFrameFormat(IRawFrame frameFormat)
         {
@@ -83,7 +100,18 @@ namespace Fenreria.Source.BeamMaker
 
         public void SetFrameFormatByName(string name)
         {
-            FrameFormat = _formats.TryGetValue(name, out var format) ? format : throw new ArgumentException($"No frame format \"{name}\"", nameof(name));
+            CurrentFrameFormat = _formats.TryGetValue(name, out var format) ? format : throw new ArgumentException($"No frame format \"{name}\"", nameof(name));
+            _callbacks.CallAll(cb => cb.FrameFormatChanged(this));
+        }
+
+        public double Gamma
+        {
+            get => _gamma;
+            set
+            {
+                _gamma = value > 0 ? value : throw new ArgumentOutOfRangeException(nameof(value), value, "Gamma must be positive");
+                _gammaCallbacks.CallAll(cb => cb.GammaChanged(this));
+            }
         }
 
         public GeneratorType BeamType { get; set; }
@@ -154,24 +182,169 @@ namespace Fenreria.Source.BeamMaker
         public double Exposure
         {
             get => _exposure;
-            set => _exposure = Math.Min(Math.Max(value, MinExposure), MaxExposure);
+            set
+            {
+                _exposure = Math.Min(Math.Max(value, MinExposure), MaxExposure);
+                _egbCallbacks.CallAll(cb => cb.ExposureChanged(this));
+            }
+        }
+
+        public void GetGainRange(out double min, out double max, out double defaultValue, out string units)
+        {
+            (min, max, defaultValue, units) = (MinGain, MaxGain, MinGain, "x");
+        }
+
+        public double Gain
+        {
+            get => _gain;
+            set
+            {
+                _gain = Math.Min(Math.Max(value, MinGain), MaxGain);
+                _egbCallbacks.CallAll(cb => cb.GainChanged(this));
+            }
+        }
+
+        public void GetBlacklevelRange(out int min, out int max)
+        {
+            (min, max) = (0, MaxBlacklevel);
+        }
+
+        public int Blacklevel
+        {
+            get => _blacklevel;
+            set
+            {
+                _blacklevel = Math.Min(Math.Max(value, 0), MaxBlacklevel);
+                _egbCallbacks.CallAll(cb => cb.BlacklevelChanged(this));
+            }
+        }
+
+        public bool TriggerIn
+        {
+            get => _triggerIn;
+            set
+            {
+                lock (_triggers)
+                {
+                    _triggerIn = value;
+                    _triggers.Clear();
+                }
+
+                _triggerCallbacks.CallAll(cb => cb.TriggerInChanged(this));
+            }
+        }
+
+        public TriggerPolarity TriggerInPolarity
+        {
+            get => _triggerInPolarity;
+            set
+            {
+                _triggerInPolarity = value;
+                _triggerCallbacks.CallAll(cb => cb.TriggerInPolarityChanged(this));
+            }
+        }
+
+        public double TriggerInDelay
+        {
+            get => _triggerInDelay;
+            set
+            {
+                _triggerInDelay = Math.Min(Math.Max(value, 0), MaxDelay);
+                _triggerCallbacks.CallAll(cb => cb.TriggerInDelayChanged(this));
+            }
+        }
+
+        public void GetTriggerInDelayRange(out double min, out double max, out string unit)
+        {
+            (min, max, unit) = (0, MaxDelay, "ms");
+        }
+
+        public bool SupportsTriggerOut => true;
+
+        public bool TriggerOut
+        {
+            get => _triggerOut;
+            set
+            {
+                _triggerOut = value;
+                _triggerCallbacks.CallAll(cb => cb.TriggerOutChanged(this));
+            }
+        }
+
+        public double TriggerOutDelay
+        {
+            get => _triggerOutDelay;
+            set
+            {
+                _triggerOutDelay = Math.Min(Math.Max(value, 0), MaxDelay);
+                _triggerCallbacks.CallAll(cb => cb.TriggerOutDelayChanged(this));
+            }
+        }
+
+        public void GetTriggerOutDelayRange(out double min, out double max, out string unit)
+        {
+            (min, max, unit) = (0, MaxDelay, "ms");
         }
 
         /// <summary>
-        /// Waits for the next frame time, then renders the frame.
+        /// The level of the trigger input line; a change from low to high is a Positive edge, from
+        /// high to low a Negative one.
+        /// </summary>
+        public bool TriggerInput
+        {
+            get => _triggerInput;
+            set
+            {
+                lock (_triggers)
+                {
+                    bool edge = _triggerInput != value && value == (TriggerInPolarity == TriggerPolarity.Positive);
+                    _triggerInput = value;
+                    if (edge && _triggerIn)
+                        _triggers.Enqueue(_clock.Elapsed + TimeSpan.FromMilliseconds(TriggerInDelay));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The pulses given on the trigger output, one TriggerOutDelay after each frame started
+        /// while TriggerOut was on.
+        /// </summary>
+        public int TriggerOutPulses { get; private set; }
+
+        /// <summary>
+        /// Waits for the next frame time, then renders the frame. With the trigger input on, the
+        /// frame time is the delay after the next trigger edge: null when none comes within a
+        /// tenth of a second.
         /// </summary>
         public int[] GrabFrame()
         {
-            var wait = _nextFrame - _clock.Elapsed;
+            TimeSpan? triggered = null;
+            if (TriggerIn)
+            {
+                var deadline = _clock.Elapsed + TriggerWait;
+                while (triggered == null)
+                {
+                    lock (_triggers)
+                        triggered = _triggers.Count > 0 ? _triggers.Dequeue() : (TimeSpan?)null;
+                    if (triggered == null && _clock.Elapsed >= deadline)
+                        return null;
+                    if (triggered == null)
+                        Thread.Sleep(1);
+                }
+            }
+
+            var wait = (triggered ?? _nextFrame) - _clock.Elapsed;
             if (wait > TimeSpan.Zero)
                 Thread.Sleep(wait);
             _nextFrame = _clock.Elapsed + FramePeriod;
+            if (TriggerOut)
+                TriggerOutPulses++;
             return Render();
         }
 
         private int[] Render()
         {
-            var format = FrameFormat;
+            var format = CurrentFrameFormat;
             int width = format.Width, height = format.Height;
             double peak = BeamIntensityScale * Exposure / ReferenceExposure * FullScale;
             double noise = NoiseType == NoiseDistribution.Gaussian ? peak / Math.Pow(10, NoiseDB / 20) : 0;
@@ -199,7 +372,10 @@ namespace Fenreria.Source.BeamMaker
                     if (noise > 0)
                         value += noise * Math.Sqrt(-2 * Math.Log(1 - _random.NextDouble())) * Math.Cos(2 * Math.PI * _random.NextDouble());
 
-                    data[y * width + x] = (int)Math.Round(Math.Min(Math.Max(value, 0), FullScale));
+                    value = Math.Max(value * Gain, 0);
+                    if (Gamma != 1)
+                        value = FullScale * Math.Pow(Math.Min(value / FullScale, 1), Gamma);
+                    data[y * width + x] = (int)Math.Round(Math.Min(value + Blacklevel, FullScale));
                 }
             }
 
@@ -207,21 +383,46 @@ namespace Fenreria.Source.BeamMaker
         }
 
         /// <summary>
-        /// Takes camera (IRawDataSourceChange) and noise (INoiseChange) callbacks.
+        /// Takes camera (IRawDataSourceChange), noise (INoiseChange), exposure/gain/black level
+        /// (IEGBChange), gamma (IGammaChange) and trigger (ITriggerChange) callbacks.
         /// </summary>
         public bool AddCallback(IServerChange callback)
         {
-            return _callbacks.AddCallback(callback as IRawDataSourceChange) | _noiseCallbacks.AddCallback(callback as INoiseChange);
+            return _callbacks.AddCallback(callback as IRawDataSourceChange) | _noiseCallbacks.AddCallback(callback as INoiseChange)
+                | _egbCallbacks.AddCallback(callback as IEGBChange) | _gammaCallbacks.AddCallback(callback as IGammaChange)
+                | _triggerCallbacks.AddCallback(callback as ITriggerChange);
         }
 
         public bool RemoveCallback(IServerChange callback)
         {
-            return _callbacks.RemoveCallback(callback as IRawDataSourceChange) | _noiseCallbacks.RemoveCallback(callback as INoiseChange);
+            return _callbacks.RemoveCallback(callback as IRawDataSourceChange) | _noiseCallbacks.RemoveCallback(callback as INoiseChange)
+                | _egbCallbacks.RemoveCallback(callback as IEGBChange) | _gammaCallbacks.RemoveCallback(callback as IGammaChange)
+                | _triggerCallbacks.RemoveCallback(callback as ITriggerChange);
         }
 
         public void EventRefresh(IServerChange callback)
         {
             (callback as IRawDataSourceChange)?.CameraOnlineChanged(this);
+            (callback as IRawDataSourceChange)?.FrameFormatChanged(this);
+            (callback as IGammaChange)?.GammaChanged(this);
+            if (callback is IEGBChange egb)
+            {
+                egb.ExposureRangeChanged(this);
+                egb.ExposureChanged(this);
+                egb.GainChanged(this);
+                egb.BlacklevelChanged(this);
+            }
+
+            if (callback is ITriggerChange trigger)
+            {
+                trigger.TriggerInChanged(this);
+                trigger.TriggerOutChanged(this);
+                trigger.TriggerInPolarityChanged(this);
+                trigger.TriggerInDelayRangeChanged(this);
+                trigger.TriggerInDelayChanged(this);
+                trigger.TriggerOutDelayChanged(this);
+            }
+
             if (callback is INoiseChange noise)
             {
                 noise.NoiseTypeChanged(this);

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using Fenreria.Interfaces;
 using Fenreria.Interfaces.BeamMaker;
 using Fenreria.Interfaces.DataSource;
 using Fenreria.Interfaces.DataSourceManager;
@@ -78,9 +80,64 @@ namespace Fenreria.Profiler.Tests
             Source.RemoveCallback(router);
         }
 
+        /// <summary>
+        /// Copies of the frames the frame computers are handed while it is in use.
+        /// </summary>
+        public FrameRecorder Record()
+        {
+            var recorder = new FrameRecorder(DataSource.GetInterface<IManageFrameComputers>(DataSourceInterfaces.IManageFrameComputers.ToString()));
+            return recorder;
+        }
+
         public void Dispose()
         {
             Trunk.Dispose();
         }
+    }
+
+    /// <summary>
+    /// A frame computer that keeps a copy of each frame it is handed, until disposed.
+    /// </summary>
+    internal sealed class FrameRecorder : IFrameComputer, IDisposable
+    {
+        private readonly IManageFrameComputers _computers;
+        private IFrame _frame;
+
+        public FrameRecorder(IManageFrameComputers computers)
+        {
+            _computers = computers;
+            _computers.AddFrameComputer(this);
+        }
+
+        public List<(int[] Data, int Width, int Height, int Shift, DateTime Time)> Frames { get; } = new List<(int[], int, int, int, DateTime)>();
+
+        public FrameComputingPriority ComputingPriority => FrameComputingPriority.Low;
+
+        public void ReceiveFrame(IFrame frame) => _frame = frame;
+
+        public void ComputeFrame()
+        {
+            lock (Frames)
+                Frames.Add(((int[])_frame.Data.Clone(), _frame.Width, _frame.Height, _frame.NormalizedShift, DateTime.UtcNow));
+        }
+
+        public int Count
+        {
+            get { lock (Frames) return Frames.Count; }
+        }
+
+        /// <summary>
+        /// A pixel of the last frame in raw counts (the data shifted back).
+        /// </summary>
+        public double Pixel(int x, int y)
+        {
+            lock (Frames)
+            {
+                var last = Frames[Frames.Count - 1];
+                return last.Data[y * last.Width + x] / Math.Pow(2, last.Shift);
+            }
+        }
+
+        public void Dispose() => _computers.RemoveFrameComputer(this);
     }
 }

@@ -1,7 +1,7 @@
 namespace Fenreria.Interfaces.RawDataSource.Config
 {
     /// <summary>
-    /// A camera's exposure (with gain and black level, which these parts leave alone).
+    /// A camera's exposure, gain and black level; their changes call <see cref="IEGBChange"/>.
     /// </summary>
     public interface IEGB
     {
@@ -11,5 +11,19 @@ namespace Fenreria.Interfaces.RawDataSource.Config
         /// In the units GetExposureRange gives, clamped to the range.
         /// </summary>
         double Exposure { get; set; }
+
+        void GetGainRange(out double min, out double max, out double defaultValue, out string units);
+
+        /// <summary>
+        /// The factor the signal is amplified by, clamped to its range.
+        /// </summary>
+        double Gain { get; set; }
+
+        void GetBlacklevelRange(out int min, out int max);
+
+        /// <summary>
+        /// Counts added to every pixel, clamped to its range.
+        /// </summary>
+        int Blacklevel { get; set; }
     }
 }
