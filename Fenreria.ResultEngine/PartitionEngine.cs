@@ -7,7 +7,7 @@ namespace Fenreria.ResultEngine
 {
     /// <summary>
     /// The engine the calculations of one partition see: it answers the partition's results, its
-    /// on-axis indicator, aperture and processor, and passes every other key to the trunk.
+    /// on-axis indicator, apertures, cursor and processor, and passes every other key to the trunk.
     /// </summary>
     internal class PartitionEngine : ISupportInterfaceX
     {
@@ -18,6 +18,7 @@ namespace Fenreria.ResultEngine
             _trunk = trunk;
             Partition = partition;
             AxisIndicator = new AxisIndicator(trunk.RecalculateAll);
+            Cursor = new Cursor(trunk.RecalculateAll);
         }
 
         public IPartition Partition { get; }
@@ -27,6 +28,10 @@ namespace Fenreria.ResultEngine
         public AxisIndicator AxisIndicator { get; }
 
         public AutoAperture AutoAperture { get; } = new AutoAperture();
+
+        public ManualAperture ManualAperture { get; } = new ManualAperture();
+
+        public Cursor Cursor { get; }
 
         public IResultProcessor Processor { get; set; }
 
@@ -45,7 +50,8 @@ namespace Fenreria.ResultEngine
         public static bool IsOwn(ResultEngineInterfaces id)
         {
             return id == ResultEngineInterfaces.Results || id == ResultEngineInterfaces.IndicateOnAxis
-                || id == ResultEngineInterfaces.AUTO_APERTURE || id == ResultEngineInterfaces.ResultProcessorInterface;
+                || id == ResultEngineInterfaces.AUTO_APERTURE || id == ResultEngineInterfaces.ResultProcessorInterface
+                || id == ResultEngineInterfaces.ManualAperture || id == ResultEngineInterfaces.Cursor;
         }
 
         /// <summary>
@@ -61,6 +67,10 @@ namespace Fenreria.ResultEngine
                     return AxisIndicator;
                 case ResultEngineInterfaces.AUTO_APERTURE:
                     return AutoAperture;
+                case ResultEngineInterfaces.ManualAperture:
+                    return ManualAperture;
+                case ResultEngineInterfaces.Cursor:
+                    return Cursor;
                 default:
                     return Processor;
             }

@@ -15,18 +15,23 @@ namespace Fenreria.ResultEngine
 {
     /// <summary>
     /// The result engine's trunk. It holds the services the calculations ask for by name
-    /// (settings manager, settings container, energy monitor, crosshair, cursor, legacy orientation, partitions) and,
-    /// for each partition, a set of calculations from the result factory with their own engine and
-    /// result processor, built on the first request for a result or processor. Keys may use any
-    /// spelling of a <see cref="ResultEngineInterfaces"/> member; results are "Results.name"
-    /// (default partition) and per-partition services "Key.partition". It is the core compute of
-    /// the data-source trunk it is made with: each frame goes to every partition's processor.
+    /// (settings manager, settings container, energy monitor, crosshair, legacy orientation,
+    /// partitions, statistics, processing monitor) and, for each partition, a set of calculations
+    /// from the result factory with their own engine, apertures, cursor and result processor,
+    /// built on the first request for a result or processor (a partition created later at once).
+    /// Keys may use any spelling of a <see cref="ResultEngineInterfaces"/> member; results are
+    /// "Results.name" (default partition), per-partition services "Key.partition", and values
+    /// "ResultCurrentValue.result.partition" and "StatisticValue.result.statistic.partition"
+    /// (ResultTranslatorInterfaces). It is the core compute of the data-source trunk it is made
+    /// with: each frame goes to every partition's processor, then to the statistics.
     /// </summary>
     public class ResultEngineCLT : CoreLogicTrunk, IPersistent, IFrameComputer
     {
         private readonly IResultFactory _resultFactory;
         private readonly Dictionary<string, PartitionEngine> _partitionEngines = new Dictionary<string, PartitionEngine>();
         private readonly ProgrammableSettingsManager _settingsManager;
+        private readonly ProcessorMonitor _monitor = new ProcessorMonitor();
+        private readonly MasterStatistic _statistic = new MasterStatistic();
         private bool _built;
         private IFrame _frame;
 
@@ -43,18 +48,25 @@ namespace Fenreria.ResultEngine
             AddInterfaceX(ResultEngineInterfaces.RESULT_SETTINGS.ToString(), _settingsManager);
             AddInterfaceX(ResultEngineInterfaces.EnergyMonitor.ToString(), new EnergyMonitor(RecalculateAll));
             AddInterfaceX(ResultEngineInterfaces.Crosshair.ToString(), new Crosshair(RecalculateAll));
-            AddInterfaceX(ResultEngineInterfaces.Cursor.ToString(), new Cursor(RecalculateAll));
             AddInterfaceX(ResultEngineInterfaces.LEGACY_ORIENTATION.ToString(), new LegacyOrientation());
             AddInterfaceX(ResultEngineInterfaces.PARTITION_MANAGER.ToString(), PartitionManager);
             AddInterfaceX(ResultEngineInterfaces.RESULT_SETTINGS_CONTAINER.ToString(), new CalculationSettingsContainer());
             AddInterfaceX(ResultEngineInterfaces.IResultFactoryTrunk.ToString(), resultFactory);
+            AddInterfaceX(ResultEngineInterfaces.ProcessorMonitor.ToString(), _monitor);
+            AddInterfaceX(ResultEngineInterfaces.IMasterStatistic.ToString(), _statistic);
+            PartitionManager.Added += Added;
+            PartitionManager.Removed += Removed;
             (dsTrunk?.GetInterfaceX(DataSourceInterfaces.FRAME_COMPUTER_MANAGER.ToString()) as IManageFrameComputers)?.AddFrameComputer(this);
+            (dsTrunk?.GetInterfaceX(DataSourceInterfaces.START_STOP_SOURCE.ToString()) as ISupportServerChange)?.AddCallback(_statistic);
         }
 
         public PartitionManager PartitionManager { get; }
 
         public override object GetInterfaceX(string interfaceX)
         {
+            if (InterfaceKeys.TryParse(interfaceX, out ResultTranslatorInterfaces value, out var segments) && segments != null)
+                return GetValue(value, segments.Split('.'));
+
             if (!ResultEngineKeys.TrySplit(interfaceX, out var id, out var rest))
                 return base.GetInterfaceX(interfaceX);
 
@@ -68,6 +80,32 @@ namespace Fenreria.ResultEngine
                 return PartitionManager.GetPartition(rest);
 
             return base.GetInterfaceX(ResultEngineKeys.Canonical(interfaceX));
+        }
+
+        /// <summary>
+        /// A result of a partition ("result.partition") or one of its statistics
+        /// ("result.statistic.partition"), the last segment ".Displayed" taken as the value.
+        /// </summary>
+        private IResult GetValue(ResultTranslatorInterfaces value, string[] segments)
+        {
+            int count = segments.Length;
+            if (count > 1 && segments[count - 1] == ResultTranslatorProperties.Displayed.ToString())
+                count--;
+
+            if (value == ResultTranslatorInterfaces.ResultCurrentValue && count == 2)
+                return Result(segments[1], segments[0]);
+            if (value == ResultTranslatorInterfaces.StatisticValue && count == 3)
+                return _statistic.GetStatistic(segments[2], Result(segments[2], segments[0]), segments[1]);
+            return null;
+        }
+
+        private IResult Result(string partitionId, string name)
+        {
+            lock (_partitionEngines)
+            {
+                GetPartitionEngine(null);
+                return _partitionEngines.TryGetValue(partitionId, out var engine) && engine.Results.TryGetValue(name, out var result) ? result : null;
+            }
         }
 
         public override void AddInterfaceX(string interfaceX, object o)
@@ -98,6 +136,10 @@ namespace Fenreria.ResultEngine
             _frame = frame;
         }
 
+        /// <summary>
+        /// Each partition, in the frame's format, computes the frame; then the statistics take the
+        /// results. The monitor tells listeners of the start and the finish.
+        /// </summary>
         public void ComputeFrame()
         {
             GetPartitionEngine(null);
@@ -105,8 +147,42 @@ namespace Fenreria.ResultEngine
             lock (_partitionEngines)
                 engines = _partitionEngines.Values.ToList();
 
+            _monitor.Started();
+            var time = DateTime.UtcNow;
             foreach (var engine in engines)
+            {
+                engine.Partition.SetFrameFormat(_frame.Width, _frame.Height);
                 engine.Processor.ReceiveFrame(_frame);
+            }
+
+            foreach (var engine in engines)
+                _statistic.Sample(engine.Partition.Id, engine.Results.Values, time);
+            _statistic.FrameDone();
+            _monitor.Finished();
+        }
+
+        private void Added(IPartition partition)
+        {
+            lock (_partitionEngines)
+            {
+                if (_built)
+                    Build(partition);
+            }
+
+            RecalculateAll();
+        }
+
+        private void Removed(IPartition partition)
+        {
+            lock (_partitionEngines)
+            {
+                if (!_partitionEngines.TryGetValue(partition.Id, out var engine))
+                    return;
+
+                _partitionEngines.Remove(partition.Id);
+                foreach (var result in engine.Results.Values.OfType<Result>())
+                    result.IsDead = true;
+            }
         }
 
         /// <summary>

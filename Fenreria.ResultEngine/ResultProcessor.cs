@@ -14,7 +14,7 @@ namespace Fenreria.ResultEngine
     /// calculations that are not current, and those reading their results, are computed one after
     /// another, producers before their readers.
     /// </summary>
-    public class ResultProcessor : IResultProcessor, ISupportServerChange
+    public class ResultProcessor : IResultProcessor, ISupportServerChange, ICalculationInvalidatable
     {
         /// <summary>
         /// Passes per frame or recalculation, for calculations a pass leaves not current.
@@ -24,6 +24,7 @@ namespace Fenreria.ResultEngine
         protected IFrame _currentFrame;
         protected ILineCollection _aperturedLines;
         protected IAutoAperture _autoAperture;
+        protected IManualAperture _manualAperture;
 
         private readonly ISupportInterfaceX _engine;
         private readonly CalculationLocker _locker;
@@ -37,6 +38,7 @@ namespace Fenreria.ResultEngine
             _locker = locker;
             _partition = partition;
             _autoAperture = engine.GetInterfaceX(ResultEngineInterfaces.AUTO_APERTURE + "." + partition.Id) as IAutoAperture;
+            _manualAperture = engine.GetInterfaceX(ResultEngineInterfaces.ManualAperture + "." + partition.Id) as IManualAperture;
         }
 
         public virtual void ReceiveFrame(IFrame frame)
@@ -76,6 +78,22 @@ namespace Fenreria.ResultEngine
                 finally
                 {
                     _calculating = false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Drops the frame and clears every result; the next frame is computed from scratch.
+        /// </summary>
+        public void Reset()
+        {
+            lock (_locker)
+            {
+                _currentFrame = null;
+                foreach (var calculation in Calculations)
+                {
+                    (calculation as Calculation)?.Invalidate();
+                    (calculation as Calculation)?.ClearResultValues();
                 }
             }
         }
@@ -181,19 +199,25 @@ namespace Fenreria.ResultEngine
         }
 
         /// <summary>
-        /// The partition's rectangle, within the auto aperture when that is enabled.
+        /// The partition's rectangle, within the manual and the auto aperture where they are enabled.
         /// </summary>
         private LineCollection ApertureLines(IFrame frame)
         {
             int left = (int)Math.Round(frame.Width * _partition.OffsetX), top = (int)Math.Round(frame.Height * _partition.OffsetY);
             var lines = new LineCollection(frame, left, top,
                 left + (int)Math.Round(frame.Width * _partition.Width) - 1, top + (int)Math.Round(frame.Height * _partition.Height) - 1);
-            if (_autoAperture == null || !_autoAperture.IsEnabled)
-                return lines;
+            if (_manualAperture != null && _manualAperture.IsEnabled)
+                lines = lines + Rectangle(frame, _manualAperture.WidthPercent, _manualAperture.HeightPercent, _manualAperture.CenterXPercent, _manualAperture.CenterYPercent);
+            if (_autoAperture != null && _autoAperture.IsEnabled)
+                lines = lines + Rectangle(frame, _autoAperture.WidthPercent, _autoAperture.HeightPercent, _autoAperture.CenterXPercent, _autoAperture.CenterYPercent);
+            return lines;
+        }
 
-            double width = frame.Width * _autoAperture.WidthPercent, height = frame.Height * _autoAperture.HeightPercent;
-            double centerX = frame.Width * _autoAperture.CenterXPercent, centerY = frame.Height * _autoAperture.CenterYPercent;
-            return lines + new LineCollection(frame, (int)Math.Round(centerX - width / 2), (int)Math.Round(centerY - height / 2),
+        private static LineCollection Rectangle(IFrame frame, double widthPercent, double heightPercent, double centerXPercent, double centerYPercent)
+        {
+            double width = frame.Width * widthPercent, height = frame.Height * heightPercent;
+            double centerX = frame.Width * centerXPercent, centerY = frame.Height * centerYPercent;
+            return new LineCollection(frame, (int)Math.Round(centerX - width / 2), (int)Math.Round(centerY - height / 2),
                 (int)Math.Round(centerX + width / 2) - 1, (int)Math.Round(centerY + height / 2) - 1);
         }
     }

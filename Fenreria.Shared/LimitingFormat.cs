@@ -1,4 +1,5 @@
 using System.Windows;
+using Fenreria.Interfaces.ResultEngine;
 
 namespace Fenreria.Shared
 {
@@ -7,7 +8,7 @@ namespace Fenreria.Shared
     /// centre, turned by the angle (radians, counter-clockwise on screen), or a pair of scan lines
     /// through the centre at the angle.
     /// </summary>
-    public class LimitingFormat
+    public class LimitingFormat : ILimitingFormat
     {
         public LimitingFormat(double width, double height, Point center, LimitingType type, LimitingShape shape, double angle)
         {
