@@ -4,6 +4,7 @@ using EvsaLix.Configuration;
 using Fenreria.DataSource;
 using Fenreria.Interfaces.Applications;
 using Fenreria.Interfaces.DataSource;
+using Fenreria.Interfaces.Logger;
 using Fenreria.Interfaces.ResultEngine;
 using Fenreria.Interfaces.Setup;
 using Fenreria.Remoting;
@@ -20,7 +21,8 @@ namespace Fenreria.Profiler
     /// The profiler's application trunk, the root the shell's composition creates: it builds on
     /// first request the data-source trunk (DataSourceInterfaces.ISupportInterfaceX), the result
     /// engine that computes its frames (ResultEngineInterfaces.RESULT_ENGINE), the result
-    /// translator (ResultEngineInterfaces.ResultTranslatorTrunk) and the settings file
+    /// translator (ResultEngineInterfaces.ResultTranslatorTrunk), the logger's trunk
+    /// (LoggerInterfaces.ILoggerTrunk) and the settings file
     /// (PersisterInterfaces.IPersistSettings), each once. Keys may use any spelling of their
     /// member.
     /// </summary>
@@ -29,6 +31,7 @@ namespace Fenreria.Profiler
         private DataSourceCoreLogicTrunk _dataSourceTrunk;
         private ResultEngineCLT _resultEngine;
         private ResultTranslatorCLT _resultTranslator;
+        private LoggerCoreLogicTrunk _logger;
         private IRemotingChannel _channel;
 
         public ProfilerCoreLogicTrunk()
@@ -48,6 +51,8 @@ namespace Fenreria.Profiler
                     return ResultEngine;
                 if (InterfaceKeys.Names(interfaceX, ResultEngineInterfaces.ResultTranslatorTrunk))
                     return _resultTranslator ?? (_resultTranslator = new ResultTranslatorCLT(ResultEngine));
+                if (InterfaceKeys.Names(interfaceX, LoggerInterfaces.ILoggerTrunk))
+                    return _logger ?? (_logger = new LoggerCoreLogicTrunk(DataSourceTrunk, ResultEngine));
                 if (InterfaceKeys.Names(interfaceX, ApplicationInterfaces.DeviceGUID))
                     return ApplicationInfo;
 

@@ -99,6 +99,19 @@ namespace Fenreria.ResultEngine
             return null;
         }
 
+        /// <summary>
+        /// The results of the partition (by id) in the order its calculations made them; empty for
+        /// a partition that is not there.
+        /// </summary>
+        public IList<IResult> GetResults(string partitionId)
+        {
+            lock (_partitionEngines)
+            {
+                GetPartitionEngine(null);
+                return _partitionEngines.TryGetValue(partitionId, out var engine) ? engine.Results.Values.ToList() : new List<IResult>();
+            }
+        }
+
         private IResult Result(string partitionId, string name)
         {
             lock (_partitionEngines)
