@@ -48,7 +48,16 @@ namespace Fenreria.DataSource
 
         public double OriginalGamma { get; private set; } = 1;
 
-        public long SequenceID { get; private set; }
+        public ulong SequenceID { get; set; }
+
+        public int AllocatedWidth => HasData ? Width : 0;
+
+        public int AllocatedHeight => HasData ? Height : 0;
+
+        /// <summary>
+        /// The form the frame is saved in.
+        /// </summary>
+        public FrameDataType FrameDataStorageType { get; set; }
 
         public bool HasData => Data.Length > 0;
 
@@ -74,7 +83,7 @@ namespace Fenreria.DataSource
             OriginalGamma = gamma;
             NormalizedShift = Math.Max(31 - format.BitsPerPixel - extraBits, 0);
             TimeStamp = DateTime.Now;
-            SequenceID = sequenceId;
+            SequenceID = (ulong)sequenceId;
             ExposureStamp = exposure;
             var data = new int[raw.Length];
             for (int i = 0; i < raw.Length; i++)
@@ -168,7 +177,7 @@ namespace Fenreria.DataSource
             state.TryGetValue(nameof(Comment), out string comment);
             state.TryGetValue(nameof(ExposureStamp), out double exposure);
             state.TryGetValue(nameof(OriginalBitsPerPixel), out int bits);
-            state.TryGetValue(nameof(SequenceID), out long sequenceId);
+            state.TryGetValue(nameof(SequenceID), out ulong sequenceId);
             state.TryGetValue(nameof(AutoX), out ProcessingStatus autoX);
             (Width, Height, NormalizedShift, TimeStamp, BinningX, PixelScaleXum) = (width, height, shift, timeStamp, binning, pixelScale);
             (Comment, ExposureStamp, OriginalBitsPerPixel, SequenceID, AutoX) = (comment ?? string.Empty, exposure, bits, sequenceId, autoX);

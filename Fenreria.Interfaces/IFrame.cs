@@ -1,15 +1,23 @@
 using System;
+using EvsaLix.Configuration;
 
 namespace Fenreria.Interfaces
 {
     /// <summary>
-    /// One frame of camera data.
+    /// One frame of camera data; its state holds all of it, so a saved frame can be read back.
     /// </summary>
-    public interface IFrame
+    public interface IFrame : IPersistent
     {
         int Width { get; }
 
         int Height { get; }
+
+        /// <summary>
+        /// The size its data was taken at; 0 before a frame has been taken.
+        /// </summary>
+        int AllocatedWidth { get; }
+
+        int AllocatedHeight { get; }
 
         /// <summary>
         /// The whole frame, row-major (index y * Width + x), raw counts shifted left by
@@ -49,7 +57,11 @@ namespace Fenreria.Interfaces
 
         double OriginalGamma { get; }
 
-        long SequenceID { get; }
+        /// <summary>
+        /// The frame's number: counted by the data source, or its number in the file it was read
+        /// from.
+        /// </summary>
+        ulong SequenceID { get; set; }
 
         bool HasData { get; }
 

@@ -371,7 +371,7 @@ namespace Fenreria.Profiler
 
                 if (_on[LogType.Image2D])
                 {
-                    using (var stream = File.Create(FileOf(LogType.Image2D, frame.SequenceID)))
+                    using (var stream = File.Create(FileOf(LogType.Image2D, (long)frame.SequenceID)))
                     {
                         var header = Encoding.ASCII.GetBytes($"P5\n{frame.Width} {frame.Height}\n65535\n");
                         stream.Write(header, 0, header.Length);

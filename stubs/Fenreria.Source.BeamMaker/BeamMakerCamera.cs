@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
+using EvsaLix.Configuration;
 using Fenreria.Interfaces.BeamMaker;
 using Fenreria.Interfaces.DataSource;
 using Fenreria.Interfaces.Profiling.Client;
@@ -23,7 +24,7 @@ namespace Fenreria.Source.BeamMaker
     /// The software camera. Its trunk holds it under RAW_DATA_SOURCE, EGB, ITrigger and the
     /// BeamMakerInterfaces keys.
     /// </summary>
-    public class BeamMakerCamera : SingletonRefObject, IRawDataSource, IEGB, ITrigger, IBeamMaker, IHermite, INoise, IBMBeamLocation
+    public class BeamMakerCamera : SingletonRefObject, IRawDataSource, IEGB, ITrigger, IBeamMaker, IHermite, INoise, IBMBeamLocation, IPersistent
     {
         /// <summary>
         /// The exposure (ms) at which the peak is BeamIntensityScale of full scale.
@@ -380,6 +381,47 @@ namespace Fenreria.Source.BeamMaker
             }
 
             return data;
+        }
+
+        /// <summary>
+        /// The camera's settings: frame format, exposure, gain, black level, gamma and trigger.
+        /// </summary>
+        public IPersistentStateDictionary GetState()
+        {
+            return new PersistentStateDictionary
+            {
+                { "FrameFormat", CurrentFrameFormat.Name }, { nameof(Exposure), Exposure }, { nameof(Gain), Gain },
+                { nameof(Blacklevel), Blacklevel }, { nameof(Gamma), Gamma }, { nameof(TriggerIn), TriggerIn },
+                { nameof(TriggerInPolarity), TriggerInPolarity }, { nameof(TriggerInDelay), TriggerInDelay },
+                { nameof(TriggerOut), TriggerOut }, { nameof(TriggerOutDelay), TriggerOutDelay },
+            };
+        }
+
+        /// <summary>
+        /// Takes each setting the state has; a format the camera does not offer is left out.
+        /// </summary>
+        public void SetState(IPersistentStateDictionary state)
+        {
+            if (state.TryGetValue("FrameFormat", out string format) && _formats.ContainsKey(format))
+                SetFrameFormatByName(format);
+            if (state.TryGetValue(nameof(Exposure), out double exposure))
+                Exposure = exposure;
+            if (state.TryGetValue(nameof(Gain), out double gain))
+                Gain = gain;
+            if (state.TryGetValue(nameof(Blacklevel), out int blacklevel))
+                Blacklevel = blacklevel;
+            if (state.TryGetValue(nameof(Gamma), out double gamma))
+                Gamma = gamma;
+            if (state.TryGetValue(nameof(TriggerIn), out bool triggerIn))
+                TriggerIn = triggerIn;
+            if (state.TryGetValue(nameof(TriggerInPolarity), out TriggerPolarity polarity))
+                TriggerInPolarity = polarity;
+            if (state.TryGetValue(nameof(TriggerInDelay), out double inDelay))
+                TriggerInDelay = inDelay;
+            if (state.TryGetValue(nameof(TriggerOut), out bool triggerOut))
+                TriggerOut = triggerOut;
+            if (state.TryGetValue(nameof(TriggerOutDelay), out double outDelay))
+                TriggerOutDelay = outDelay;
         }
 
         /// <summary>

@@ -102,7 +102,7 @@ namespace Fenreria.DataSource.Tests
 
         public ProcessingStatus AutoX { get; }
 
-        public long SequenceID { get; }
+        public ulong SequenceID { get; }
 
         public int Peak => Data.Max();
 

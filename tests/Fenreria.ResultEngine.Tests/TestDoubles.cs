@@ -63,7 +63,17 @@ namespace Fenreria.ResultEngine.Tests
         public int OffsetY { get; set; }
         public int OriginalBitsPerPixel { get; set; } = 12;
         public double OriginalGamma { get; set; } = 1;
-        public long SequenceID { get; set; } = 7;
+        public ulong SequenceID { get; set; } = 7;
+
+        public int AllocatedWidth => Width;
+
+        public int AllocatedHeight => Height;
+
+        public EvsaLix.Configuration.IPersistentStateDictionary GetState() => new EvsaLix.Configuration.PersistentStateDictionary();
+
+        public void SetState(EvsaLix.Configuration.IPersistentStateDictionary state)
+        {
+        }
 
         public TestFrame With<T>(FrameMetadataKey<T> key, T value)
         {
