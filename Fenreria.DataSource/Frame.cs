@@ -48,7 +48,16 @@ namespace Fenreria.DataSource
 
         public double OriginalGamma { get; private set; } = 1;
 
-        public long SequenceID { get; private set; }
+        public ulong SequenceID { get; set; }
+
+        public int AllocatedWidth => HasData ? Width : 0;
+
+        public int AllocatedHeight => HasData ? Height : 0;
+
+        /// <summary>
+        /// The form the frame is saved in.
+        /// </summary>
+        public FrameDataType FrameDataStorageType { get; set; }
 
         public bool HasData => Data.Length > 0;
 
@@ -61,23 +70,25 @@ namespace Fenreria.DataSource
 
         /// <summary>
         /// Takes a camera frame: raw counts of the format, shifted so full scale is about
-        /// int.MaxValue. The metadata of the earlier frame is dropped.
+        /// int.MaxValue. A sum of frames takes extraBits more than the format's bits, so its full
+        /// scale is shifted less. The metadata of the earlier frame is dropped.
         /// </summary>
-        public void Fill(IRawFrame format, int[] raw, long sequenceId, double exposure)
+        public void Fill(IRawFrame format, int[] raw, long sequenceId, double exposure, int extraBits = 0, double gamma = 1)
         {
             Width = format.Width;
             Height = format.Height;
             BinningX = format.BinningX;
             PixelScaleXum = format.PixelScaleXum;
             OriginalBitsPerPixel = format.BitsPerPixel;
-            NormalizedShift = 31 - format.BitsPerPixel;
+            OriginalGamma = gamma;
+            NormalizedShift = Math.Max(31 - format.BitsPerPixel - extraBits, 0);
             TimeStamp = DateTime.Now;
-            SequenceID = sequenceId;
+            SequenceID = (ulong)sequenceId;
             ExposureStamp = exposure;
             var data = new int[raw.Length];
             for (int i = 0; i < raw.Length; i++)
             {
-                data[i] = raw[i] << NormalizedShift;
+                data[i] = (int)Math.Max(Math.Min((long)raw[i] << NormalizedShift, int.MaxValue), int.MinValue);
             }
 
             SetData(data);
@@ -166,7 +177,7 @@ namespace Fenreria.DataSource
             state.TryGetValue(nameof(Comment), out string comment);
             state.TryGetValue(nameof(ExposureStamp), out double exposure);
             state.TryGetValue(nameof(OriginalBitsPerPixel), out int bits);
-            state.TryGetValue(nameof(SequenceID), out long sequenceId);
+            state.TryGetValue(nameof(SequenceID), out ulong sequenceId);
             state.TryGetValue(nameof(AutoX), out ProcessingStatus autoX);
             (Width, Height, NormalizedShift, TimeStamp, BinningX, PixelScaleXum) = (width, height, shift, timeStamp, binning, pixelScale);
             (Comment, ExposureStamp, OriginalBitsPerPixel, SequenceID, AutoX) = (comment ?? string.Empty, exposure, bits, sequenceId, autoX);
