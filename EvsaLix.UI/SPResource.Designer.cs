@@ -111,6 +111,15 @@ namespace EvsaLix.UI {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The file could not be found..
+        /// </summary>
+        public static string FileNotFound {
+            get {
+                return ResourceManager.GetString("FileNotFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Fire.
         /// </summary>
         public static string Fire {

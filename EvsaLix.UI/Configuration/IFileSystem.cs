@@ -6,5 +6,7 @@ namespace EvsaLix.UI.Configuration
     public interface IFileSystem
     {
         IFile File { get; }
+
+        IPath Path { get; }
     }
 }

@@ -17,9 +17,9 @@ namespace EvsaLix.UI.Configuration
 
         /// <summary>
         /// Applies the value stored under the key, or the default, and stores each value the
-        /// source pushes.
+        /// source pushes; disposing the result ends this.
         /// </summary>
-        void Subscribe<T>(string key, IObservable<T> source, Action<T> apply, T defaultValue);
+        IDisposable Subscribe<T>(string key, IObservable<T> source, Action<T> apply, T defaultValue);
 
         /// <summary>
         /// Applies the value stored under the key of the child node at the path, or the default,

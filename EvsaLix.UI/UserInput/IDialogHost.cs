@@ -10,5 +10,10 @@ namespace EvsaLix.UI.UserInput
         ISnackbar Snackbar { get; }
 
         ILightboxLauncher LightboxLauncher { get; }
+
+        /// <summary>
+        /// A progress display of this host, hidden until shown.
+        /// </summary>
+        IProgressUpdater NewProgressUpdater();
     }
 }

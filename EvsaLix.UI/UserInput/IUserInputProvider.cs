@@ -19,6 +19,12 @@ namespace EvsaLix.UI.UserInput
         Task PromptToSaveFileAsync(Action<string> fileSelected, IFileBrowserConfigurer configurer, IOverwriteConfigurer overwriteConfigurer, IFileBrowserSettings settings);
 
         /// <summary>
+        /// Asks for a file to open; the callback gets the chosen path and is not called when the
+        /// user cancels.
+        /// </summary>
+        Task PromptToOpenFileAsync(Action<string> fileSelected, IFileBrowserConfigurer configurer, IFileBrowserSettings settings);
+
+        /// <summary>
         /// Shows the message with a progress indicator until the work has ended.
         /// </summary>
         Task ShowIndeterminateProgressAsync(string message, Func<Task> work);

@@ -1,0 +1,28 @@
+using EvsaLix.IO;
+
+namespace EvsaLix.UI.UserInput
+{
+    /// <summary>
+    /// A request to open a file; <see cref="Prompt"/> asks the user how to open it.
+    /// </summary>
+    public class FileLoadRequest : FileRequest
+    {
+        public FileLoadRequest(string filePath)
+            : this(filePath, false)
+        {
+        }
+
+        public FileLoadRequest(string filePath, bool prompt)
+            : base(filePath)
+        {
+            Prompt = prompt;
+        }
+
+        public FileLoadRequest(FilePath filePath)
+            : this(filePath?.Path)
+        {
+        }
+
+        public bool Prompt { get; }
+    }
+}
