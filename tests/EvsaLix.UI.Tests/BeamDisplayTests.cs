@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using EvsaLix.Composition;
 using EvsaLix.Configuration;
 using EvsaLix.Profiling;
 using EvsaLix.UI.Adapters;
@@ -120,18 +122,22 @@ namespace EvsaLix.UI.Tests.Display
         [Fact]
         public void The_palette_choice_is_kept_in_the_setup_and_read_back()
         {
-            var store = new Store();
-            var settings = new BeamDisplaySettings(store);
+            var broadcaster = new StateBroadcaster();
+            var settings = new BeamDisplaySettings(new PersisterSelector(new JsonAppSettings(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json")), broadcaster));
             var changes = new List<ColorPaletteType>();
             settings.ColorPaletteTypeChange.Subscribe(changes.Add);
             Assert.Equal(ColorPaletteType.Bright, settings.ColorPaletteType);
 
             settings.ChangeColorPalette(ColorPaletteType.Rainbow);
             settings.ChangeColorPalette(ColorPaletteType.Rainbow);
-            store.Save();
+            var setup = new PersistentStateDictionary();
+            broadcaster.StoreState(setup, "Setup");
 
             Assert.Equal(ColorPaletteType.Rainbow, Assert.Single(changes));
-            Assert.Equal(ColorPaletteType.Rainbow, new BeamDisplaySettings(store).ColorPaletteType);
+            var reloaded = new StateBroadcaster();
+            var restored = new BeamDisplaySettings(new PersisterSelector(new JsonAppSettings(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json")), reloaded));
+            reloaded.LoadState(setup, "Setup");
+            Assert.Equal(ColorPaletteType.Rainbow, restored.ColorPaletteType);
         }
 
         private static FrameDisplay Render(IProcessedData data, Func<(int, int), int[]> allocate)
@@ -153,33 +159,6 @@ namespace EvsaLix.UI.Tests.Display
             public SetAdapter(Flows flows) : base(flows, flows, new Translations()) { }
 
             protected override Task<FrameDisplay> CreateFrameDisplay(ProfilingDataSet dataSet, Func<(int width, int height), int[]> allocate) => Task.FromResult(Render(dataSet.ProcessedData, allocate));
-        }
-
-        /// <summary>
-        /// The setup state: applies what it holds (or the default) and stores what the owner gives on Save.
-        /// </summary>
-        private sealed class Store : IPersisterSelector, ISubscribableState
-        {
-            private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
-            private readonly List<Action> _saves = new List<Action>();
-
-            public ISubscribableState Setup => this;
-            public IDirectState AppSettings => null;
-            public IFileSystem FileSystem => null;
-
-            public void Save() => _saves.ForEach(s => s());
-
-            public IDisposable Subscribe<T>(SettingPath path, string key, Func<T> get, Action<T> set, T defaultValue)
-            {
-                var name = path + "/" + key;
-                set(_values.TryGetValue(name, out var value) ? (T)value : defaultValue);
-                _saves.Add(() => _values[name] = get());
-                return this;
-            }
-
-            public ISubscribableState Subscribe(SettingPath path) => throw new NotSupportedException();
-            public void Subscribe<T>(string key, IObservable<T> source, Action<T> apply, T defaultValue) => throw new NotSupportedException();
-            public void Dispose() { }
         }
     }
 }
