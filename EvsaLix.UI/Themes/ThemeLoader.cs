@@ -12,6 +12,15 @@ namespace EvsaLix.UI.Themes
         /// </summary>
         public static event EventHandler ThemeChanged;
 
-        public static Theme ActiveTheme { get; } = new Theme(new ThemeIdentifier(PaperStyle.Light));
+        public static Theme ActiveTheme { get; private set; } = new Theme(new ThemeIdentifier(PaperStyle.Light));
+
+        /// <summary>
+        /// Makes the theme the active one (the shell applies it to its windows).
+        /// </summary>
+        public static void Activate(Theme theme)
+        {
+            ActiveTheme = theme ?? throw new ArgumentNullException(nameof(theme));
+            ThemeChanged?.Invoke(null, EventArgs.Empty);
+        }
     }
 }
