@@ -23,6 +23,18 @@ namespace EvsaLix.UI
             return LazyDispatcher.Value.InvokeAsync(function).Task.Unwrap();
         }
 
+        /// <summary>
+        /// Ends the background thread's dispatcher, if it was started; called once when the
+        /// program ends.
+        /// </summary>
+        public static void DisposeDefaultScheduler()
+        {
+            if (LazyDispatcher.IsValueCreated)
+            {
+                LazyDispatcher.Value.InvokeShutdown();
+            }
+        }
+
         private static Dispatcher StartDispatcherThread()
         {
             Dispatcher dispatcher = null;
