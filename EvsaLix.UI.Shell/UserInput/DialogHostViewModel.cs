@@ -121,6 +121,8 @@ namespace EvsaLix.UI.Shell.UserInput
             }
         }
 
+        public IProgressUpdater NewProgressUpdater() => new ProgressUpdater(this);
+
         private static Dispatcher _dispatcher => ShellDispatcher.Current;
 
         private void Enqueue(ActionLightboxViewModel lightbox)
@@ -139,6 +141,70 @@ namespace EvsaLix.UI.Shell.UserInput
         {
             CurrentLightbox = _waitingLightboxes.Count > 0 ? _waitingLightboxes.Dequeue() : null;
             ClearAutomationEventsHelper.ClearIfTesting();
+        }
+    
+
+        /// <summary>
+        /// Progress shown in the host's progress message from Show until dismissed or disposed.
+        /// </summary>
+        private sealed class ProgressUpdater : IProgressUpdater
+        {
+            private readonly DialogHostViewModel _host;
+            private string _progressMessage;
+            private bool _isShown;
+
+            public ProgressUpdater(DialogHostViewModel host)
+            {
+                _host = host;
+            }
+
+            public event EventHandler Cancelled;
+
+            public bool Indeterminate { get; set; } = true;
+
+            public bool IsCancellable { get; set; }
+
+            public bool IsCancelled { get; private set; }
+
+            public double Progress { get; set; }
+
+            public string ProgressMessage
+            {
+                get => _progressMessage;
+                set
+                {
+                    _progressMessage = value;
+                    if (_isShown)
+                    {
+                        _dispatcher.InvokeAsync(() => _host.ProgressMessage = value);
+                    }
+                }
+            }
+
+            public void Show()
+            {
+                if (_isShown) return;
+                _isShown = true;
+                _dispatcher.InvokeAsync(() =>
+                {
+                    _host._progressCount++;
+                    _host.ProgressMessage = _progressMessage;
+                    _host.NotifyOfPropertyChange(nameof(IsProgressVisible));
+                });
+            }
+
+            public void Dismiss()
+            {
+                if (!_isShown) return;
+                _isShown = false;
+                _dispatcher.InvokeAsync(() =>
+                {
+                    _host._progressCount--;
+                    _host.NotifyOfPropertyChange(nameof(IsProgressVisible));
+                });
+            }
+
+            public void Dispose() => Dismiss();
         }
     }
 }

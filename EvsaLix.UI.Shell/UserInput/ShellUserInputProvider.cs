@@ -47,6 +47,21 @@ namespace EvsaLix.UI.Shell.UserInput
             }
         }
 
+        public async Task PromptToOpenFileAsync(Action<string> fileSelected, IFileBrowserConfigurer configurer, IFileBrowserSettings settings)
+        {
+            if (fileSelected == null) throw new ArgumentNullException(nameof(fileSelected));
+            var filePath = await ShellDispatcher.Current.InvokeAsync(() =>
+            {
+                var dialog = new OpenFileDialog();
+                configurer?.Configure(dialog);
+                return ShowFileDialog(dialog, settings);
+            });
+            if (filePath != null)
+            {
+                fileSelected(filePath);
+            }
+        }
+
         public Task ShowIndeterminateProgressAsync(string message, Func<Task> work)
         {
             return _dialogHost.ShowProgressAsync(message, work);
