@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Fenreria.TreePattern.Interfaces;
 
 namespace Fenreria.Interfaces.PowerMeter
 {
@@ -8,6 +9,22 @@ namespace Fenreria.Interfaces.PowerMeter
     public interface IPowerMeterEnumerator
     {
         IList<IPMInfo> EnumeratePowerMeters();
+    }
+
+    /// <summary>
+    /// Lists the meters attached to the computer and tells its listeners
+    /// (<see cref="IPowerMeterEnumeratorChange"/>) each list it finds.
+    /// </summary>
+    public interface IPowerMeterEnumerator2 : IPowerMeterEnumerator, ISupportServerChange
+    {
+    }
+
+    /// <summary>
+    /// Told the meters an enumeration found; null before the first.
+    /// </summary>
+    public interface IPowerMeterEnumeratorChange : IServerChange
+    {
+        void PowerMetersEnumerated(IList<IPMInfo> powerMeters);
     }
 
     /// <summary>
