@@ -19,7 +19,9 @@ namespace Fenreria.Interfaces.ResultEngine
     {
         CLIP,
         ProgrammableClip = CLIP,
+        LowClipThreshold = CLIP,
         MULTIPLIER,
+        Multiplier = MULTIPLIER,
     }
 
     /// <summary>Keys of the moving-slit settings node.</summary>
@@ -40,5 +42,13 @@ namespace Fenreria.Interfaces.ResultEngine
         BeamWidth,
         BeamWidthBasisType = BeamWidth,
         BeamWidthBasisOption = BeamWidth,
+        Basis = BeamWidth,
+    }
+
+    /// <summary>Keys of the programmable smallest aperture settings node; both spellings name the clip.</summary>
+    public enum SmallestApertureSettings
+    {
+        SmallestApertureValue,
+        Threshold = SmallestApertureValue,
     }
 }

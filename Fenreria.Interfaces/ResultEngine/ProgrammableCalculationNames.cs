@@ -10,6 +10,7 @@ namespace Fenreria.Interfaces.ResultEngine
         PeakPulsePower,
         KNIFE_EDGE,
         KnifeEdge = KNIFE_EDGE,
+        KnifeEdgeSettings = KNIFE_EDGE,
         MOVING_SLIT,
         PercentPeak,
         PercentTotalClip,

@@ -5,10 +5,4 @@ namespace Fenreria.Interfaces.Settings
     {
         PercentTotalClipValue,
     }
-
-    /// <summary>Keys of the programmable smallest aperture settings node.</summary>
-    public enum SmallestApertureSettings
-    {
-        SmallestApertureValue,
-    }
 }

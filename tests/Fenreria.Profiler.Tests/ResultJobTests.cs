@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using EvsaLix.Configuration;
 using Fenreria.DataSource;
 using Fenreria.Interfaces;
 using Fenreria.Interfaces.DataSource;
@@ -93,6 +94,41 @@ namespace Fenreria.Profiler.Tests
 
                 Assert.Equal(new[] { "partitions Full Frame,Left", "partitions Full Frame,Left,Right", "renamed", "active East", "partitions Full Frame,Left", "active Full Frame" }, told);
                 Assert.Null(Value(rig, $"ResultCurrentValue.centroidX.{right.Id}"));
+            }
+        }
+
+        /// <summary>
+        /// J15: settings the client writes in its spelling of nodes and keys are those the
+        /// calculations read, and their changes are told.
+        /// </summary>
+        [Fact]
+        public void Programmable_settings_in_the_clients_spelling_reach_the_calculations()
+        {
+            using (var rig = new ProfilerRig())
+            {
+                var settings = rig.ResultEngine.GetInterface<IManageProgrammableSettings>(ResultEngineInterfaces.IManageProgrammableSettings.ToString());
+                int knifeEdgeChanges = 0;
+                var router = new ProgrammableCalculationChangeRouter();
+                router.KnifeEdgeSettingsChange += _ => knifeEdgeChanges++;
+                settings.AddCallback(router);
+
+                settings.AddSettings(ProgrammableCalculationNames.KnifeEdgeSettings.ToString(), new PersistentStateDictionary
+                {
+                    [KnifeEdgeSettings.LowClipThreshold.ToString()] = 0.2,
+                    [KnifeEdgeSettings.Multiplier.ToString()] = 2.5,
+                });
+                settings.AddSettings(ProgrammableCalculationNames.SmallestAperture.ToString(), new PersistentStateDictionary { [SmallestApertureSettings.Threshold.ToString()] = 0.5 });
+                Dispatch(rig, Spot(100, 50));
+
+                var knifeEdge = settings.GetSettings(ProgrammableCalculationNames.KNIFE_EDGE.ToString());
+                Assert.Equal((0.2, 2.5), ((double)knifeEdge[KnifeEdgeSettings.CLIP.ToString()], (double)knifeEdge[KnifeEdgeSettings.MULTIPLIER.ToString()]));
+                Assert.Equal(1, knifeEdgeChanges);
+                double half = Value(rig, "ResultCurrentValue.smallestAperatureProg.Full Frame").Value.Value;
+                settings.AddSettings(ProgrammableCalculationNames.SmallestAperture.ToString(), new PersistentStateDictionary { [SmallestApertureSettings.Threshold.ToString()] = 0.865 });
+                Dispatch(rig, Spot(100, 50));
+
+                Assert.Equal(Value(rig, "ResultCurrentValue.smallestAperture865.Full Frame").Value.Value, Value(rig, "ResultCurrentValue.smallestAperatureProg.Full Frame").Value.Value, 6);
+                Assert.InRange(half / Value(rig, "ResultCurrentValue.smallestAperture865.Full Frame").Value.Value, 0.5, 0.65);
             }
         }
 
