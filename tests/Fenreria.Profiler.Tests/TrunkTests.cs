@@ -27,7 +27,8 @@ namespace Fenreria.Profiler.Tests
                 Assert.Same(rig.DataSource.GetInterfaceX("CONSUMER"), rig.DataSource.GetInterfaceX(DataSourceInterfaces.IHandleIncoming.ToString()));
                 Assert.Same(rig.ResultEngine, rig.Trunk.GetInterfaceX("RESULT_ENGINE"));
                 Assert.Same(rig.ResultEngine.GetInterfaceX("PARTITION_MANAGER"), rig.ResultEngine.GetInterfaceX(ResultEngineInterfaces.IProcessPartitionManagerTrunkLabel.ToString()));
-                Assert.NotNull(rig.Trunk.GetInterface<ISupportGetInterfaceX>(ResultEngineInterfaces.ResultTranslatorTrunk.ToString()));
+                var translator = rig.Trunk.GetInterface<IResultTranslator>(ResultEngineInterfaces.ResultTranslatorTrunk.ToString());
+                Assert.Same(rig.ResultEngine, translator.GetInterfaceX(ResultTranslatorInterfaces.ResultEngine.ToString()));
                 Assert.NotNull(rig.Trunk.GetInterface<IPersistSettings>(PersisterInterfaces.IPersistSettings.ToString()));
                 Assert.Null(rig.RawTrunk);
 
