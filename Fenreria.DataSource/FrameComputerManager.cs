@@ -9,11 +9,13 @@ namespace Fenreria.DataSource
 {
     /// <summary>
     /// Hands each frame to the frame computers in the order of their priority (then in the order
-    /// they were added): each is handed the frame and then computes, before the next one.
+    /// they were added): each is handed the frame and then computes, before the next one. Those
+    /// added as immediate come before all others.
     /// </summary>
-    public class FrameComputerManager : IManageFrameComputers
+    public class FrameComputerManager : IManageFrameComputers, IManageFrameComputersImmediate
     {
         private readonly List<IFrameComputer> _computers = new List<IFrameComputer>();
+        private readonly List<IFrameComputer> _immediate = new List<IFrameComputer>();
         private readonly ISourceStartStop _source;
 
         public FrameComputerManager(ISupportGetInterfaceX dsTrunk)
@@ -38,6 +40,21 @@ namespace Fenreria.DataSource
                 _computers.Remove(frameComputer);
         }
 
+        public void AddFrameComputerImmediate(IFrameComputer frameComputer)
+        {
+            lock (_computers)
+            {
+                if (frameComputer != null && !_immediate.Contains(frameComputer))
+                    _immediate.Add(frameComputer);
+            }
+        }
+
+        public void RemoveFrameComputerImmediate(IFrameComputer frameComputer)
+        {
+            lock (_computers)
+                _immediate.Remove(frameComputer);
+        }
+
         public void StopFrames()
         {
             _source.Stop();
@@ -51,7 +68,7 @@ namespace Fenreria.DataSource
         {
             List<IFrameComputer> computers;
             lock (_computers)
-                computers = _computers.OrderBy(c => c.ComputingPriority).ToList();
+                computers = _immediate.Concat(_computers.OrderBy(c => c.ComputingPriority)).ToList();
 
             foreach (var computer in computers)
             {

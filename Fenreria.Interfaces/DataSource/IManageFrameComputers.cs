@@ -19,4 +19,15 @@ namespace Fenreria.Interfaces.DataSource
         /// </summary>
         void ComputeFrame(IFrame frame);
     }
+
+    /// <summary>
+    /// Hands each frame first to the computers added as immediate (such as a display), whatever
+    /// their priority, then to the others.
+    /// </summary>
+    public interface IManageFrameComputersImmediate
+    {
+        void AddFrameComputerImmediate(IFrameComputer frameComputer);
+
+        void RemoveFrameComputerImmediate(IFrameComputer frameComputer);
+    }
 }
