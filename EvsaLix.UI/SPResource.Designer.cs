@@ -253,5 +253,14 @@ namespace EvsaLix.UI {
                 return ResourceManager.GetString("Timestamp", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ultracal failed..
+        /// </summary>
+        public static string UltracalFailureMessage {
+            get {
+                return ResourceManager.GetString("UltracalFailureMessage", resourceCulture);
+            }
+        }
     }
 }

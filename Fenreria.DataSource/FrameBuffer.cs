@@ -99,7 +99,7 @@ namespace Fenreria.DataSource
                 _protected.Remove((Frame)GetFrame(frameNum));
         }
 
-        public IReadOnlyList<int> WriteProtectList
+        public IList<int> WriteProtectList
         {
             get
             {

@@ -7,7 +7,7 @@ using Fenreria.TreePattern.Interfaces;
 
 namespace Fenreria.UI.Client
 {
-   public static class RouterExtensions
+   public static partial class RouterExtensions
    {
       /// <summary>
       /// Binds a view-model option-list property to a server setting; the router's observable

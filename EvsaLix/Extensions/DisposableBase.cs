@@ -41,7 +41,7 @@ namespace EvsaLix.Extensions
             }
         }
 
-        internal void AddDisposable(IDisposable disposable)
+        protected internal void AddDisposable(IDisposable disposable)
         {
             lock (_disposables)
             {

@@ -33,7 +33,7 @@ namespace Fenreria.Interfaces.DataSource
         /// <summary>
         /// The numbers of the protected slots.
         /// </summary>
-        IReadOnlyList<int> WriteProtectList { get; }
+        IList<int> WriteProtectList { get; }
 
         /// <summary>
         /// Releases the slot's protection.

@@ -1,3 +1,5 @@
+using EvsaLix.IO;
+
 namespace Fenreria.UI.Client.Configuration
 {
     /// <summary>

@@ -48,7 +48,7 @@ namespace Fenreria.UI.Client.Controllers
             }
 
             var enumValue = ResultEngineInterfaces.ManualAperture.ToString();
-            return _resultEngine.GetInterface<IAutoAperture>($"{enumValue}.{partition.Id}");
+            return _resultEngine.GetInterface<IManualAperture>($"{enumValue}.{partition.Id}");
         }
         #endregion
     }

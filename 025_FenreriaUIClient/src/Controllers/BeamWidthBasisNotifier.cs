@@ -4,7 +4,6 @@ using System.Reactive.Subjects;
 using EvsaLix.Configuration;
 using EvsaLix.Extensions;
 using EvsaLix.Results;
-using Fenreria.Interfaces.Results;
 using Fenreria.Shared.Routers.ResultEngine;
 
 namespace Fenreria.UI.Client.Controllers

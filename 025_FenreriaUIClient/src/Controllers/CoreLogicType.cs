@@ -16,5 +16,6 @@ namespace Fenreria.UI.Client.Controllers
         Logger,
         Automation,
         PowerMeter,
+        Process = Main,
     }
 }

@@ -8,6 +8,7 @@ using EvsaLix.UI.Adapters;
 using EvsaLix.UI.Results;
 using Fenreria.Interfaces.ResultEngine;
 using Fenreria.Shared;
+using Fenreria.Shared.Routers.Result_Engine;
 using Fenreria.TreePattern.Interfaces;
 
 namespace Fenreria.UI.Client.Controllers
@@ -50,7 +51,7 @@ namespace Fenreria.UI.Client.Controllers
             return base.Unsubscribe();
         }
 
-        protected override (Point cursorCenter, double cursorRotation) GetCursorInfo()
+        protected override (Point cursor, double angle) GetCursorInfo()
         {
             return (Cursor.Center, Cursor.Rotation);
         }

@@ -7,6 +7,7 @@ using Fenreria.Interfaces.RawDataSource;
 using Fenreria.Interfaces.RawDataSource.Config;
 using Fenreria.Shared;
 using Fenreria.Shared.Routers;
+using Fenreria.TreePattern.Interfaces;
 
 namespace Fenreria.UI.Client.Controllers
 {

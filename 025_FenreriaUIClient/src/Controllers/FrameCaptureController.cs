@@ -114,6 +114,19 @@ namespace Fenreria.UI.Client.Controllers
 
         public void UnlockFrame(int frameNumber) => _frameBuffer.ReleaseWriteProtect(frameNumber);
 
+        /// <summary>
+        /// The buffer protects only its newest frame, so only that frame can be locked.
+        /// </summary>
+        public void LockFrame(int frameNumber)
+        {
+            if (frameNumber != _frameBuffer.CurrentFrameNum)
+            {
+                throw new ArgumentOutOfRangeException(nameof(frameNumber), frameNumber, "Only the current frame can be locked");
+            }
+
+            _frameBuffer.WriteProtectOn = true;
+        }
+
         public void SetFrameCaptureCount(FrameCount frameCount)
         {
             // A capture count of zero stands for an infinite count, so an infinite FrameCount is

@@ -1,6 +1,7 @@
 using EvsaLix.Extensions;
 using Fenreria.Interfaces.Profiling.Client;
 using Fenreria.Interfaces.RawDataSource;
+using Fenreria.Shared;
 using Fenreria.Shared.Routers;
 using Fenreria.TreePattern.Interfaces;
 using System;

@@ -1,5 +1,4 @@
 using Fenreria.UI.Client.Controllers;
-using Fenreria.UI.Client.ViewModels;
 
 namespace Fenreria.UI.Client.Controllers
 {

@@ -1,7 +1,5 @@
 using EvsaLix.Interfaces;
 using Fenreria.Interfaces.DataSource;
-using Fenreria.Interfaces.DataSourceLoaders;
-using Fenreria.UI.Client.ViewModels;
 using Fenreria.TreePattern.Interfaces;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Fenreria.UI.Client.ViewModels;
 using Fenreria.TreePattern.Interfaces;
 
 namespace Fenreria.UI.Client.Controllers

@@ -12,6 +12,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Runtime.Remoting;
+using IChannelInfo = Fenreria.Interfaces.PowerMeter.IChannelInfo;
 
 namespace Fenreria.UI.Client.Controllers
 {

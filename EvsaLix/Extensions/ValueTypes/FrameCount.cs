@@ -13,5 +13,7 @@ namespace EvsaLix.Extensions.ValueTypes
         public static FrameCount Infinite { get; } = new FrameCount(0);
 
         public int Value { get; }
+
+        public bool IsInfinite => Value == 0;
     }
 }

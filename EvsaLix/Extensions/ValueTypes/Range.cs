@@ -1,0 +1,21 @@
+namespace EvsaLix.Extensions.ValueTypes
+{
+    /// <summary>
+    /// The values a setting may take: from Min to Max in steps of Step.
+    /// </summary>
+    public class Range<T>
+    {
+        public Range(T min, T max, T step)
+        {
+            Min = min;
+            Max = max;
+            Step = step;
+        }
+
+        public T Min { get; }
+
+        public T Max { get; }
+
+        public T Step { get; }
+    }
+}
