@@ -1,0 +1,241 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using EvsaLix.Extensions.ValueTypes;
+using Fenreria.Interfaces.DataSource;
+using Fenreria.Interfaces.DataServer;
+using Fenreria.Interfaces.DataSourceManager;
+using Fenreria.Interfaces.Logger;
+using Fenreria.Interfaces.RawDataSource;
+using Fenreria.Interfaces.RawDataSource.Config;
+using Fenreria.Interfaces.ResultEngine;
+using Fenreria.UI.Client.Controllers;
+using Xunit;
+
+namespace Fenreria.UI.Client.Profiling.Tests
+{
+    /// <summary>
+    /// The client's jobs through its controllers on the profiler trunk with the software camera.
+    /// </summary>
+    public class ControllerJobTests
+    {
+        /// <summary>
+        /// J1, J2: list the cameras, connect one, see it selected and online, disconnect.
+        /// </summary>
+        [Fact]
+        public void A_data_source_is_listed_connected_and_disconnected()
+        {
+            using (var rig = new ControllerRig())
+            using (var controller = rig.NewDataSourceController())
+            {
+                var selected = new List<IDSInfo>();
+                using (controller.DataSourceSelected.Subscribe(selected.Add))
+                {
+                    var source = rig.Connect(controller);
+
+                    Assert.Contains(source, controller.AvailableDataSources);
+                    Assert.Equal(source, controller.CurrentDataSource);
+                    Assert.Equal(source, selected.Last());
+                    Assert.NotNull(controller.RawDataSourceTrunk);
+                    Assert.True(controller.CurrentDataSourceOnline);
+
+                    controller.ConnectToDataSource(null);
+
+                    Assert.Null(controller.CurrentDataSource);
+                    Assert.Null(selected.Last());
+                }
+            }
+        }
+
+        /// <summary>
+        /// J3, J4: a capture of a number of frames, its status, the buffer and its locks.
+        /// </summary>
+        [Fact]
+        public void A_capture_runs_its_frames_into_the_buffer_which_can_be_locked()
+        {
+            using (var rig = new ControllerRig())
+            using (var dataSource = rig.NewDataSourceController())
+            {
+                rig.Connect(dataSource);
+                using (var capture = rig.NewFrameCaptureController())
+                {
+                    var statuses = new List<DataSourceStatus>();
+                    using (dataSource.CurrentDataSourceStatusChange.Subscribe(statuses.Add))
+                    {
+                        capture.FrameBufferSize = 4;
+                        rig.Run(dataSource, capture, 6);
+                    }
+
+                    Assert.Contains(DataSourceStatus.Running, statuses);
+                    Assert.False(capture.IsCapturing);
+                    Assert.Equal(6, capture.FrameCaptureCount.Value);
+                    Assert.Equal(4, capture.FrameBufferSize);
+                    Assert.True(capture.BufferHasData);
+                    Assert.True(capture.GetFrameFromBuffer(capture.CurrentFrameNumber).HasData);
+
+                    capture.LockAllFrames();
+                    Assert.Equal(new[] { 1, 2, 3, 4 }, capture.LockedFrames);
+                    capture.UnlockFrame(2);
+                    Assert.Equal(new[] { 1, 3, 4 }, capture.LockedFrames);
+                }
+            }
+        }
+
+        /// <summary>
+        /// J5: averaging on and off; a change made while processing is off is put back to 1.
+        /// </summary>
+        [Fact]
+        public void Averaging_is_set_on_the_processor_and_reset_when_disabled()
+        {
+            using (var rig = new ControllerRig())
+            {
+                var processor = rig.DS<IProcessor>(DataSourceInterfaces.IDSProcessorTrunk);
+                using (var controller = new FrameProcessingController(processor))
+                {
+                    controller.EnableFrameAveraging(new FrameCount(4));
+                    Assert.Equal(4, processor.FrameAverageCount);
+                    Assert.Equal(4, controller.FrameAveragingCount.Value);
+
+                    controller.DisableFrameAveraging();
+                    Assert.Equal(1, processor.FrameAverageCount);
+
+                    controller.DisableFrameProcessing();
+                    processor.FrameSummingCount = 3;
+                    Assert.Equal(1, processor.FrameSummingCount);
+                }
+            }
+        }
+
+        /// <summary>
+        /// J7, J8: exposure, gain, black level and gamma of the connected camera.
+        /// </summary>
+        [Fact]
+        public void Exposure_gain_black_level_and_gamma_are_set_and_followed()
+        {
+            using (var rig = new ControllerRig())
+            using (var dataSource = rig.NewDataSourceController())
+            {
+                rig.Connect(dataSource);
+                var egb = rig.Raw<IEGB>(RawDataSourceInterfaces.IEGB);
+                using (var controller = new EGBController(egb, rig.DS<IConsumer>(DataSourceInterfaces.IHandleIncoming), rig))
+                using (var gamma = new GammaController(rig.Raw<IRawDataSource>(RawDataSourceInterfaces.IRawDataSourceTrunk)))
+                {
+                    var exposures = new List<double>();
+                    using (controller.ExposureChange.Subscribe(exposures.Add))
+                    {
+                        var exposure = (controller.ExposureRange.Min + controller.ExposureRange.Max) / 2;
+                        controller.Exposure = exposure;
+                        controller.Gain = controller.GainRange.Min;
+                        controller.BlackLevel = controller.BlackLevelRange.Max;
+
+                        Assert.Equal(exposure, egb.Exposure, 6);
+                        Assert.Equal(exposure, exposures.Last(), 6);
+                        Assert.Equal(controller.GainRange.Min, egb.Gain, 6);
+                        Assert.Equal(controller.BlackLevelRange.Max, egb.Blacklevel);
+                    }
+
+                    gamma.ChangeGamma(0.5);
+                    Assert.Equal(0.5, gamma.Gamma, 6);
+                }
+            }
+        }
+
+        /// <summary>
+        /// J14: the statistics mode and its frame count, and a reset.
+        /// </summary>
+        [Fact]
+        public void Statistics_run_over_a_frame_count_and_reset()
+        {
+            using (var rig = new ControllerRig())
+            {
+                var statistic = rig.Engine<IMasterStatistic>(ResultEngineInterfaces.IMasterStatistic);
+                using (var controller = new StatisticsController(statistic))
+                {
+                    int resets = 0;
+                    using (controller.StatisticsReset.Subscribe(_ => resets++))
+                    {
+                        controller.EnableFrameCount(10);
+                        Assert.Equal(10, controller.FrameCount);
+                        Assert.Equal(statistic.Mode, controller.CurrentMode);
+                        Assert.Equal(10, statistic.FrameCount);
+
+                        controller.ResetStatistics();
+                        Assert.True(resets > 0);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// J12: a partition created, renamed, activated and removed.
+        /// </summary>
+        [Fact]
+        public void Partitions_are_created_renamed_activated_and_removed()
+        {
+            using (var rig = new ControllerRig())
+            using (var controller = rig.NewPartitionsController())
+            {
+                var added = new List<IPartitionProxy>();
+                var removed = new List<IPartitionProxy>();
+                using (controller.PartitionAdded.Subscribe(added.Add))
+                using (controller.PartitionRemoved.Subscribe(removed.Add))
+                {
+                    var partition = controller.CreateNewPartition("Left");
+                    Assert.Contains(partition, controller.Partitions);
+                    Assert.Contains(partition, added);
+
+                    controller.RenamePartition(partition, "Right");
+                    Assert.Same(partition, controller.GetPartitionByName("Right"));
+
+                    controller.ActivatePartition(partition);
+                    Assert.Same(partition, controller.ActivePartition);
+
+                    controller.RemovePartition(partition);
+                    Assert.DoesNotContain(partition, controller.Partitions);
+                    Assert.Contains(partition, removed);
+                }
+            }
+        }
+
+        /// <summary>
+        /// J11: a log of a number of frames written while the camera captures.
+        /// </summary>
+        [Fact]
+        public void A_log_of_frames_is_written_during_a_capture()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "ClientLog" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                using (var rig = new ControllerRig())
+                using (var dataSource = rig.NewDataSourceController())
+                {
+                    rig.Connect(dataSource);
+                    using (var capture = rig.NewFrameCaptureController())
+                    using (var partitions = rig.NewPartitionsController())
+                    using (var logging = new LoggingController(rig.Log<ILogger>(LoggerInterfaces.LoggerTrunk), rig.Log<ILoggerSubscription>(LoggerInterfaces.IPipeLoggerSubscriptionTrunkLabel),
+                               rig.Log<IPartitionLogger>(LoggerInterfaces.IPartitionLoggerTrunkLabel), dataSource, partitions))
+                    {
+                        var file = Path.Combine(folder, "run.csv");
+                        var progress = new List<float>();
+                        logging.EnableAllPartitions();
+                        using (logging.EnableLogging(3, new LogConfiguration(file, OverwriteMode.OverwriteAlways, false, LogType.Results)).Subscribe(progress.Add, _ => { }))
+                        {
+                            rig.Run(dataSource, capture, 5);
+                        }
+
+                        // A header and a row for each of the 3 frames of the whole frame.
+                        Assert.Equal(4, File.ReadAllLines(file).Length);
+                        Assert.Equal(0f, progress.First());
+                        Assert.False(logging.IsLogging);
+                    }
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
