@@ -12,7 +12,7 @@ namespace Fenreria.UI.Client.Controllers
         /// <summary>
         /// A null partition name is the default; a name picks the processor for that partition.
         /// </summary>
-        IResultProcessor GetResultProcessor(string partitionName = null);
+        IResultProcessor GetResultProcessor(string partitionName = "Full Frame");
 
         void ResetProcessors();
     }

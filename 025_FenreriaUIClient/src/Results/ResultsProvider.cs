@@ -16,7 +16,7 @@ using System.Reactive.Disposables;
 namespace Fenreria.UI.Client.Results
 {
 	/// <inheritdoc cref="IResultDisplayProvider" />
-	public sealed class ResultsProvider : DisposableBase, IResultsProvider
+	public sealed class ResultsProvider : DisposableBase, IResultsProvider, IResultDisplayInfoProvider2
 	{
 		#region Constructors
 
