@@ -101,29 +101,37 @@ namespace EvsaLix.UI.Shell.UserInput
         public async Task ShowProgressAsync(string message, Func<Task> work)
         {
             if (work == null) throw new ArgumentNullException(nameof(work));
-            await _dispatcher.InvokeAsync(() =>
-            {
-                _progressCount++;
-                ProgressMessage = message;
-                NotifyOfPropertyChange(nameof(IsProgressVisible));
-            });
+            await _dispatcher.InvokeAsync(() => BeginProgress(message));
             try
             {
                 await work().ConfigureAwait(false);
             }
             finally
             {
-                await _dispatcher.InvokeAsync(() =>
-                {
-                    _progressCount--;
-                    NotifyOfPropertyChange(nameof(IsProgressVisible));
-                });
+                await _dispatcher.InvokeAsync(EndProgress);
             }
         }
 
         public IProgressUpdater NewProgressUpdater() => new ProgressUpdater(this);
 
         private static Dispatcher _dispatcher => ShellDispatcher.Current;
+
+        /// <summary>
+        /// Shows the progress indicator with the message; each begin is ended by one EndProgress.
+        /// Called on the dispatcher.
+        /// </summary>
+        private void BeginProgress(string message)
+        {
+            _progressCount++;
+            ProgressMessage = message;
+            NotifyOfPropertyChange(nameof(IsProgressVisible));
+        }
+
+        private void EndProgress()
+        {
+            _progressCount--;
+            NotifyOfPropertyChange(nameof(IsProgressVisible));
+        }
 
         private void Enqueue(ActionLightboxViewModel lightbox)
         {
@@ -185,23 +193,14 @@ namespace EvsaLix.UI.Shell.UserInput
             {
                 if (_isShown) return;
                 _isShown = true;
-                _dispatcher.InvokeAsync(() =>
-                {
-                    _host._progressCount++;
-                    _host.ProgressMessage = _progressMessage;
-                    _host.NotifyOfPropertyChange(nameof(IsProgressVisible));
-                });
+                _dispatcher.InvokeAsync(() => _host.BeginProgress(_progressMessage));
             }
 
             public void Dismiss()
             {
                 if (!_isShown) return;
                 _isShown = false;
-                _dispatcher.InvokeAsync(() =>
-                {
-                    _host._progressCount--;
-                    _host.NotifyOfPropertyChange(nameof(IsProgressVisible));
-                });
+                _dispatcher.InvokeAsync(_host.EndProgress);
             }
 
             public void Dispose() => Dismiss();
