@@ -96,7 +96,7 @@ namespace BeamPeek.UI.Composition
             // picked up without being listed here.
             return hostBuilder
                   .LoadShellAssemblies(new Wildcard("Fenreria.Source.*.UI.dll"))
-                  .UseToolTipBuilder(new ResourceToolTipBuilder(Resource.ResourceManager))
+                  .UseToolTipBuilder(new ResourceToolTipBuilder(Properties.Resources.ResourceManager))
                   .UseOptions<ShellOptions>(
                       option =>
                       {

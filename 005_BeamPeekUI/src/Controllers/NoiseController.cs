@@ -3,7 +3,6 @@
 using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using BeamPeek.Interfaces.Controllers;
 using EvsaLix.Extensions;
 using EvsaLix.Extensions.ValueTypes;
 using Fenreria.Interfaces.BeamMaker;

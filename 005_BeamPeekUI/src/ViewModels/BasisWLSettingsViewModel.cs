@@ -14,7 +14,6 @@ using EvsaLix.UI.BeamDisplay;
 using EvsaLix.UI.UserInput;
 using EvsaLix.UI.ViewModels;
 using ReactiveUI;
-using Fenreria.ArgumentExceptions;
 using BeamPeek.UI.Properties;
 using System.Reactive.Concurrency;
 using static BeamPeek.Interfaces.Events;

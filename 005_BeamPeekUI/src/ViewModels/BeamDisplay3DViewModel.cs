@@ -15,10 +15,6 @@ namespace BeamPeek.UI.ViewModels
     using System.Reactive.Subjects;
     using Fenreria.Interfaces;
     using Fenreria.Interfaces.ResultEngine;
-    using Fenreria.Interfaces.ResultEngine.DataModel;
-    using Fenreria.Shared.Services;
-    using Fenreria.UI.Client.Framework;
-    using Fenreria.UI.Client.Interfaces.DataSource;
     using Fenreria.UI.Client.Results;
     using EvsaLix.Results;
     using EvsaLix.Results.Translation;

@@ -1,5 +1,4 @@
 using BeamPeek.Interfaces.ResultEngine;
-using BeamPeek.UI.Views;
 using EvsaLix.UI;
 using EvsaLix.UI.ViewModels;
 using EvsaLix.UI.Views;

@@ -20,18 +20,13 @@ using ReactiveUI;
 using Fenreria.TreePattern.Interfaces;
 using Fenreria.UI.Client.Controllers;
 using Fenreria.UI.Client.Views;
-using static Fenreria.Interfaces.Console.ConsoleUtilities;
-using Fenreria.Profiling.Interfaces;
 using EvsaLix.UI.UserInput.Results;
 using EvsaLix.Results.UI.Wpf.Controls;
 using System.Windows;
 using System.Windows.Controls;
-using BeamPeek.Interfaces.BeamPeek.Results;
 using System.Reactive.Disposables;
 using BeamPeek.Interfaces.BeamPeek;
 using BeamPeek.Interfaces.Hardware;
-using Fenreria.Server.BeamPeekClient;
-using Fenreria.Server.Client;
 
 namespace BeamPeek.UI.ViewModels
 {

@@ -7,7 +7,6 @@ using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
-using BeamPeek.Interfaces.Enums;
 using BeamPeek.Interfaces.ResultEngine;
 using BeamPeek.UI.Properties;
 using BeamPeekCommon.Routers;

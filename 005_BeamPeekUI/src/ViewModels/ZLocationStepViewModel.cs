@@ -9,7 +9,6 @@ using Fenreria.Interfaces;
 using Fenreria.TreePattern.Interfaces;
 using System.Reactive;
 using System.Threading.Tasks;
-using BeamPeek.Interfaces.Enums;
 using BeamPeek.Interfaces.Hardware;
 using EvsaLix.UI.UserInput;
 

@@ -10,22 +10,24 @@ using DevExpress.XtraPrinting;
 
 namespace DevExpress.Xpf.Charts
 {
-    public class ChartControl : Control
+    public partial class ChartControl : Control
     {
         private const double DEFAULT_DPI = 96;
 
         /// <summary>
-        /// The stand-in has no diagram or series to keep, so nothing is written.
+        /// Writes the diagram's kind and its series' kinds (the stand-in keeps no other layout).
         /// </summary>
         public void SaveToStream(Stream stream)
         {
+            SaveDiagram(stream);
         }
 
         /// <summary>
-        /// Reads what SaveToStream wrote: nothing.
+        /// Reads what SaveToStream wrote: a new diagram with new series of the same kinds.
         /// </summary>
         public void LoadFromStream(Stream stream)
         {
+            LoadDiagram(stream);
         }
 
         /// <summary>
