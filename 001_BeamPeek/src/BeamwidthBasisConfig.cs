@@ -76,7 +76,7 @@ namespace BeamPeek
         /// <summary>
         /// A new list is built on every read.
         /// </summary>
-        public IReadOnlyList<BeamWidthBasisType> AvailableBeamWidthBasis => new List<BeamWidthBasisType> { BeamWidthBasisType.Raw, BeamWidthBasisType.PercentOpticalDensities, BeamWidthBasisType.IsoOpticalDensities } ;
+        public IReadOnlyList<BeamWidthBasisType> AvailableBeamWidthBasis => new List<BeamWidthBasisType> { BeamWidthBasisType.D4Sigma, BeamWidthBasisType.PercentPeak, BeamWidthBasisType.EPSA } ;
 
         private void OnRunStatusChange(object sender)
         {
@@ -95,8 +95,8 @@ namespace BeamPeek
             // A disconnect leaves the stored basis unchanged.
             if (bpConnector.ConnectedDevice == null) return;
             // The device's basis takes over the settings. An Undefined device basis is stored as
-            // Raw.
-            ProgrammableSettingsBasis = _device.BeamwidthBasis != BeamWidthBasisType.Undefined ? _device.BeamwidthBasis : BeamWidthBasisType.Raw;
+            // D4Sigma.
+            ProgrammableSettingsBasis = _device.BeamwidthBasis != BeamWidthBasisType.Undefined ? _device.BeamwidthBasis : BeamWidthBasisType.D4Sigma;
         }
 
         /// <summary>
@@ -192,7 +192,7 @@ namespace BeamPeek
         }
         
         /// <summary>
-        /// If the entry is missing, Raw is stored first and the read is repeated once, so a stored
+        /// If the entry is missing, D4Sigma is stored first and the read is repeated once, so a stored
         /// entry always backs the result.
         /// </summary>
         private BeamWidthBasisType ProgrammableSettingsBasis { 
@@ -200,7 +200,7 @@ namespace BeamPeek
                 var settings = Manager.GetSettings("BEAM_WIDTH_BASIS");
                 if ((settings == null) || !settings.ContainsKey("BEAM_WIDTH_TYPE"))
                 {
-                    Manager.AddSettings("BEAM_WIDTH_BASIS", new PersistentStateDictionary{{"BEAM_WIDTH_TYPE", BeamWidthBasisType.Raw }});
+                    Manager.AddSettings("BEAM_WIDTH_BASIS", new PersistentStateDictionary{{"BEAM_WIDTH_TYPE", BeamWidthBasisType.D4Sigma }});
                     return ProgrammableSettingsBasis;
                 }
                 return (BeamWidthBasisType)settings["BEAM_WIDTH_TYPE"]; 
@@ -211,9 +211,9 @@ namespace BeamPeek
                 if (value == ProgrammableSettingsBasis) return;
                 Manager.AddSettings("BEAM_WIDTH_BASIS", new PersistentStateDictionary{ {"BEAM_WIDTH_TYPE", value }});
                 
-                // Choosing PercentOpticalDensities also resets the percent-peak clip to 0.135 on
+                // Choosing PercentPeak also resets the percent-peak clip to 0.135 on
                 // every switch to that basis.
-                if(value == BeamWidthBasisType.PercentOpticalDensities)
+                if(value == BeamWidthBasisType.PercentPeak)
                     _manager.AddSettings(ProgrammableCalculationNames.PercentPeak.ToString(), new PersistentStateDictionary { { PercentPeakSettings.ClipPercent.ToString(), DEFAULT_PERCENT_PEAK_CLIP } });
                 
             }

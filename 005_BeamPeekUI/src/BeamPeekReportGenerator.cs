@@ -24,6 +24,10 @@ using Fenreria.Shared;
 using Fenreria.TreePattern.Interfaces;
 using System.Reactive.Subjects;
 using Templates;
+using CoreLogicInterfaces = BeamPeekCommon.BeamPeekInterfaces;
+using SharedInterfaces = BeamPeek.Interfaces.DataSource.BeamPeekDataSourceInterfaces;
+using HardwareTrunkInterfaces = BeamPeek.Interfaces.Hardware.BeamPeekHardwareInterfaces;
+using ResultEngineInterfaces = BeamPeek.Interfaces.ResultEngine.BeamPeekResultEngineInterfaces;
 
 /*
  * 2 Entry points into a IReportGenerator

@@ -258,8 +258,8 @@ namespace BeamPeekHardware
 		private Dictionary<BeamWidthBasisType, string> _beamWidthBasisToDeviceString = new Dictionary<BeamWidthBasisType, string>() 
 		{
 			{ BeamWidthBasisType.D4Sigma, "D4Sigma" },
-			{ BeamWidthBasisType.ThreeSigma, "PerPeak" },
-			{ BeamWidthBasisType.SA, "SAProg" },
+			{ BeamWidthBasisType.PercentPeak, "PerPeak" },
+			{ BeamWidthBasisType.EPSA, "SAProg" },
 		};
 
         public  TempIndicator BodyTemperature

@@ -128,9 +128,9 @@ namespace BeamPeekHardware.Tests
             device.Wavelength = "1064";
             Assert.Equal("1064", simulator.Wavelength);
 
-            device.BeamwidthBasis = BeamWidthBasisType.ThreeSigma;
+            device.BeamwidthBasis = BeamWidthBasisType.PercentPeak;
             Assert.Equal("PerPeak", simulator.BWBasis);
-            Assert.Equal(BeamWidthBasisType.ThreeSigma, device.BeamwidthBasis);
+            Assert.Equal(BeamWidthBasisType.PercentPeak, device.BeamwidthBasis);
 
             device.SetXYOffset("4", "-2");
             Assert.Equal(4, simulator.XOffset);

@@ -14,6 +14,7 @@ namespace BeamPeekCommon {
         PERSISTER,
         REPORT_GENERATOR,
         POINT_SELECTOR,
+        RESULT_ENGINE,
     }
 
     /// <summary>

@@ -34,6 +34,8 @@ using Fenreria.UI.Client.BeamDisplay;
 using Fenreria.UI.Client.Controllers;
 using Fenreria.UI.Client.Results;
 
+using BeamPeekResultInterfaces = BeamPeek.Interfaces.ResultEngine.BeamPeekResultEngineInterfaces;
+
 namespace BeamPeek.UI.Composition
 {    
     /// <summary>
@@ -118,7 +120,7 @@ namespace BeamPeek.UI.Composition
             graph.RegisterSingleton<EvsaLix.Results.Translation.ITranslationProvider>(() => { return new BeamPeekTranslationProvider(ResultTranslator as IResultTranslator); });
             
             graph.RegisterSingleton<IPartitionManager>(()=>{ return ResultEngine.GetInterfaceX( ResultEngineInterfaces.PARTITION_MANAGER.ToString()) as IPartitionManager; });
-            graph.RegisterSingleton<IMonitorProcesses>(()=>{ return ResultEngine.GetInterfaceX(  ResultEngineInterfaces.PROCESSOR_MONITOR.ToString()) as IMonitorProcesses; });
+            graph.RegisterSingleton<IMonitorProcesses>(()=>{ return ResultEngine.GetInterfaceX(  ResultEngineInterfaces.ProcessorMonitor.ToString()) as IMonitorProcesses; });
             // One singleton ResultsProvider is shared by the three interfaces added in this
             // callback, so all of them see the same result state.
             graph.AddRegistration<ResultsProvider>(Lifestyle.Singleton, r =>
@@ -133,13 +135,13 @@ namespace BeamPeek.UI.Composition
             // IResultDisplayInfoProvider2 share the inner registration, so they reach the
             // unfiltered instance.
             graph.RegisterDecorator<IResultsProvider, FilteringResultsProvider>(Lifestyle.Singleton);
-            graph.RegisterSingleton<ICursor>(()=>{ return ResultEngine.GetInterface<ICursor>(nameof( ResultEngineInterfaces.CURSOR_CURRENT)); });
-            graph.RegisterSingleton<IAutoAperture>(()=>{ return ResultEngine.GetInterface<IAutoAperture>(nameof(ResultEngineInterfaces.APERTURE_AUTO)); });
-            graph.RegisterSingleton<IManualAperture>(()=>{ return ResultEngine.GetInterface<IManualAperture>(nameof(ResultEngineInterfaces.APERTURE_MANUAL)); });
-            graph.RegisterSingleton<IBeamPeekRunManager>( ()=>{ return ResultEngine.GetInterfaceX( ResultEngineInterfaces.RUN_MANAGER.ToString()) as IBeamPeekRunManager; });
-            graph.RegisterSingleton<ICausticDataManager>( ()=>{ return ResultEngine.GetInterfaceX(  ResultEngineInterfaces.CAUSTIC_DATA_MANAGER.ToString()) as ICausticDataManager; });
+            graph.RegisterSingleton<ICursor>(()=>{ return ResultEngine.GetInterface<ICursor>(nameof( ResultEngineInterfaces.Cursor)); });
+            graph.RegisterSingleton<IAutoAperture>(()=>{ return ResultEngine.GetInterface<IAutoAperture>(nameof(ResultEngineInterfaces.AUTO_APERTURE)); });
+            graph.RegisterSingleton<IManualAperture>(()=>{ return ResultEngine.GetInterface<IManualAperture>(nameof(ResultEngineInterfaces.ManualAperture)); });
+            graph.RegisterSingleton<IBeamPeekRunManager>( ()=>{ return ResultEngine.GetInterfaceX( BeamPeekResultEngineInterfaces.RUN_MANAGER.ToString()) as IBeamPeekRunManager; });
+            graph.RegisterSingleton<ICausticDataManager>( ()=>{ return ResultEngine.GetInterfaceX(  BeamPeekResultEngineInterfaces.CAUSTIC_DATA_MANAGER.ToString()) as ICausticDataManager; });
             graph.RegisterSingleton<IBeamPeekFrameAnalyzer>( ()=>{ return ResultEngine.GetInterfaceX( BeamPeekResultInterfaces.FRAME_ANALYZER.ToString()) as IBeamPeekFrameAnalyzer; });
-            graph.RegisterSingleton<IManageProgrammableSettings>(()=>{ return ResultEngine.GetInterface<IManageProgrammableSettings>(nameof(ResultEngineInterfaces.PARAMETER_MANAGER)); });
+            graph.RegisterSingleton<IManageProgrammableSettings>(()=>{ return ResultEngine.GetInterface<IManageProgrammableSettings>(nameof(ResultEngineInterfaces.RESULT_SETTINGS)); });
             graph.RegisterSingleton<IFrameCapture>( ()=>{ return ResultEngine.GetInterfaceX( BeamPeekResultInterfaces.FRAME_CAPTURE.ToString()) as IFrameCapture; });
             graph.RegisterSingleton<IZGenerator>( ()=>{ return ResultEngine.GetInterfaceX(    BeamPeekResultInterfaces.Z_GENERATOR.ToString()) as IZGenerator; });
             
@@ -234,32 +236,32 @@ namespace BeamPeek.UI.Composition
 
         private void RegisterDataSourceCLT( CompositionGraph graph )
         {
-            graph.RegisterSingleton( () => { return DataSourceCLT.GetInterface<IDataSourceFinder>(nameof( DataSourceInterfaces.GROUP_ENUMERATOR )); } );
+            graph.RegisterSingleton( () => { return DataSourceCLT.GetInterface<IDataSourceFinder>(nameof( DataSourceInterfaces.DS_FINDER )); } );
             graph.RegisterSingleton(() => { return DataSourceCLT.GetInterface<IBeamPeekConnector>(nameof(BeamPeekDataSourceInterfaces.CONNECTOR)); });
             // Registers the DataSourceInfo of the select-connect group, not the group itself, as a
             // singleton; the value is taken once, on first resolution.
-            graph.RegisterSingleton( () => { return DataSourceCLT.GetInterface<ISourceSelectConnect>(nameof(DataSourceInterfaces.GROUP_SELECT_CONNECT)).DataSourceInfo; } );
+            graph.RegisterSingleton( () => { return DataSourceCLT.GetInterface<ISourceSelectConnect>(nameof(DataSourceInterfaces.SOURCE_SELECT_CONNECT)).DataSourceInfo; } );
             // The non-generic overload registers the select-connect group under
             // ISourceSelectConnect; the entry above registers only its DataSourceInfo.
-            graph.RegisterSingleton(typeof(ISourceSelectConnect), () => { return DataSourceCLT.GetInterface<ISourceSelectConnect>(nameof(DataSourceInterfaces.GROUP_SELECT_CONNECT)); }); //GROUP_SELECT_CONNECT
+            graph.RegisterSingleton(typeof(ISourceSelectConnect), () => { return DataSourceCLT.GetInterface<ISourceSelectConnect>(nameof(DataSourceInterfaces.SOURCE_SELECT_CONNECT)); }); //GROUP_SELECT_CONNECT
             // The same frame computer group is exposed both as IManageFrameComputers and as
             // IManageFrameComputersImmediate; the 2D beam display adapter takes the immediate one.
-            graph.RegisterSingleton(()=>{ return DataSourceCLT.GetInterface<IManageFrameComputers>(nameof( DataSourceInterfaces.GROUP_FRAME_COMPUTERS)); });
-            graph.RegisterSingleton(()=>{ return DataSourceCLT.GetInterface<IManageFrameComputersImmediate>(nameof( DataSourceInterfaces.GROUP_FRAME_COMPUTERS)); });
-            graph.RegisterSingleton(()=>{ return DataSourceCLT.GetInterface<ISourceStartStop>(nameof(DataSourceInterfaces.GRP_START_STOP)); });
-            graph.RegisterSingleton(()=>{ return DataSourceCLT.GetInterface<IConsumer>(nameof( DataSourceInterfaces.GROUP_PRODUCER_CONSUMER )); });
-            graph.RegisterSingleton(()=>{ return DataSourceCLT.GetInterface<ICapture>(nameof( DataSourceInterfaces.GROUP_CAPTURE )); });
-            graph.RegisterSingleton(()=>{ return DataSourceCLT.GetInterface<IProcessor>(nameof( DataSourceInterfaces.GROUP_PROCESSOR_CAPTURE_SOURCE )); });
-            graph.RegisterSingleton(()=>{ return DataSourceCLT.GetInterface<IChannelBuilder>(nameof( DataSourceInterfaces.GROUP_CONSOLE_SERVICES )); });            
-            graph.RegisterSingleton(()=>{ return DataSourceCLT.GetInterface<IConsoleChannel>(nameof(DataSourceInterfaces.GROUP_CONSOLE_CHANNEL )); });
-            graph.RegisterSingleton(()=>{ return DataSourceCLT.GetInterface<IFrameBuffer>(nameof( DataSourceInterfaces.GROUP_FRAME_BUFFER )); });
+            graph.RegisterSingleton(()=>{ return DataSourceCLT.GetInterface<IManageFrameComputers>(nameof( DataSourceInterfaces.FRAME_COMPUTER_MANAGER)); });
+            graph.RegisterSingleton(()=>{ return DataSourceCLT.GetInterface<IManageFrameComputersImmediate>(nameof( DataSourceInterfaces.FRAME_COMPUTER_MANAGER)); });
+            graph.RegisterSingleton(()=>{ return DataSourceCLT.GetInterface<ISourceStartStop>(nameof(DataSourceInterfaces.START_STOP_SOURCE)); });
+            graph.RegisterSingleton(()=>{ return DataSourceCLT.GetInterface<IConsumer>(nameof( DataSourceInterfaces.CONSUMER )); });
+            graph.RegisterSingleton(()=>{ return DataSourceCLT.GetInterface<ICapture>(nameof( DataSourceInterfaces.CAPTURE )); });
+            graph.RegisterSingleton(()=>{ return DataSourceCLT.GetInterface<IProcessor>(nameof( DataSourceInterfaces.IDSProcessorTrunk )); });
+            graph.RegisterSingleton(()=>{ return DataSourceCLT.GetInterface<IChannelBuilder>(nameof( DataSourceInterfaces.CHANNEL_BUILDER )); });            
+            graph.RegisterSingleton(()=>{ return DataSourceCLT.GetInterface<IConsoleChannel>(nameof(DataSourceInterfaces.IConsoleChannel )); });
+            graph.RegisterSingleton(()=>{ return DataSourceCLT.GetInterface<IFrameBuffer>(nameof( DataSourceInterfaces.FRAMEBUFFER )); });
 
         }
 
         private void RegisterHardwareCLT( CompositionGraph graph )
         {
-            graph.RegisterSingleton(()=> { return HardwareTrunk.GetInterface<IBPDevice>(nameof(BeamPeekHardwareInterfaces.BP_IDEVICE) ); });
-            graph.RegisterSingleton(()=> { return HardwareTrunk.GetInterface<IBPEnumerator>(nameof(BeamPeekHardwareInterfaces.BP_ENUMERATOR) ); });
+            graph.RegisterSingleton(()=> { return HardwareTrunk.GetInterface<IBPDevice>(nameof(BeamPeekHardwareInterfaces.DEVICE) ); });
+            graph.RegisterSingleton(()=> { return HardwareTrunk.GetInterface<IBPEnumerator>(nameof(BeamPeekHardwareInterfaces.ENUMERATOR) ); });
 
         }
 

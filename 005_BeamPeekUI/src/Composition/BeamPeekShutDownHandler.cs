@@ -34,7 +34,7 @@ namespace BeamPeek.UI.Composition
 
 		public async Task HandleShutdown(ShutdownNotification notification)
 		{
-			await Task.Run(() => _beamPeekConnector.Connect()).ConfigureAwait(false);
+			await Task.Run(() => _beamPeekConnector.Disconnect()).ConfigureAwait(false);
 		}
 
 		/// <summary>

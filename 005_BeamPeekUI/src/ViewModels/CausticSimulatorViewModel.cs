@@ -47,8 +47,8 @@ namespace BeamPeek.UI.ViewModels
         private double _offsetDc;
 
         private OptionDescriptor<NoiseDistribution> _selectedNoiseDistribution;
-        private OptionDescriptor<NoiseDistribution> ND_None = new OptionDescriptor<NoiseDistribution>(NoiseDistribution.nd_None, "None");
-        private OptionDescriptor<NoiseDistribution> ND_Gaussian = new OptionDescriptor<NoiseDistribution>(NoiseDistribution.nd_Gaussian, "Gaussian");
+        private OptionDescriptor<NoiseDistribution> ND_None = new OptionDescriptor<NoiseDistribution>(NoiseDistribution.None, "None");
+        private OptionDescriptor<NoiseDistribution> ND_Gaussian = new OptionDescriptor<NoiseDistribution>(NoiseDistribution.Gaussian, "Gaussian");
 
 
         private readonly ICoreLogicTrunk _bpTrunk;
@@ -69,7 +69,7 @@ namespace BeamPeek.UI.ViewModels
             _bpTrunk = bpTrunk;
 
             var div = _bpTrunk.GetInterface<ISupportInterfaceX>(nameof(BeamPeekInterfaces.DATASOURCE_TRUNK));
-            _sourceSelectConnect = div.GetInterface<ISourceSelectConnect>(nameof(BeamPeekInterfaces.SOURCE_SELECT_CONNECT));
+            _sourceSelectConnect = div.GetInterface<ISourceSelectConnect>(nameof(DataSourceInterfaces.SOURCE_SELECT_CONNECT));
 
             _sourceSelectRouter = new DataSourceChangeRouter();
             _sourceSelectRouter.DSChanged += WhenDataSourceChanges;
@@ -425,7 +425,7 @@ namespace BeamPeek.UI.ViewModels
             public double DyDz;
             public double OffsetDC;
             public double Decibels = 40;
-            public NoiseDistribution SelectedNoiseDistribution = NoiseDistribution.nd_Gaussian;
+            public NoiseDistribution SelectedNoiseDistribution = NoiseDistribution.Gaussian;
         }
     }
 }

@@ -140,9 +140,9 @@ namespace BeamPeek.UI.ViewModels
         {
             switch (basis)
             {
-                case BeamWidthBasisType.PercentOfPeak:
+                case BeamWidthBasisType.PercentPeak:
                     return "percentOfPeak";
-                case BeamWidthBasisType.ApertureDiameter:
+                case BeamWidthBasisType.EPSA:
                     return "smallestAperture865";
                 default:
                     return "d4Sigma";

@@ -20,7 +20,22 @@ namespace BeamPeek.Interfaces.BeamPeek {
         FileFormatUnsupported,
         LoadNotAvailable,
         LoadingUnsupportedSetup,
-        SerialNumberNotFoundInFile
+        SerialNumberNotFoundInFile,
+        // The UI's (005) spellings of the same states.
+        Success = SaveSucceeded,
+        FailedInWriting = SaveFailed,
+        BadFrameData = SAVE_ERROR_FAILED_TO_WRITE_FRAME,
+        FailedToCreateWriteFile = InvalidDestination,
+        NotConnected = SaveNotAvailable,
+        Connected = LoadingSucceeded,
+        Loaded = LoadingSucceeded,
+        FileLoaded = LoadingSucceeded,
+        DataLoaded = LoadingSucceeded,
+        BPSAVELOAD_DONE_SUCCESS = LoadingSucceeded,
+        BadFrameOrData = LOAD_ERROR_FRAME_DOESNT_EXIST,
+        FailedToCreateReadFile = FileNotFound,
+        FailedInReading = FileFormatUnsupported,
+        Run = LoadNotAvailable,
     }
 
     /// <summary>

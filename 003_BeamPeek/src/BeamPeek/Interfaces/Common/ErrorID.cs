@@ -19,5 +19,14 @@ namespace BeamPeek.Interfaces.Common {
         BEAM_WIDTH_BASIS_CONFIGURATION_FAILED,
         WavelengthOutOfRange,
         Generic,
+        // The UI's (005) spellings of the same errors.
+        BP_TIMED_OUT = UNEXPECTED_DISCONNECT,
+        BP_UNAVAILABLE_SN = CLIENT_CONNECT,
+        BP_NO_DISCOVER = BPCONNFAIL,
+        BP_TRANSFER_FAILED = CONNECT_CAMERA,
+        BP_BAD_READ = BPCOMFAIL,
+        BP_BAD_WRITE = DEVICE_ERROR,
+        OutOfRangeWavelength = WavelengthOutOfRange,
+        ERROR = Generic,
     }
 }

@@ -16,6 +16,14 @@ namespace BeamPeek.Interfaces.ResultEngine {
         ApertureOutsideFrame = 1 << 4,
         Noisy = 1 << 5,
         NoAutoX = 1 << 6,
+        // The UI's (005) spellings of the same flags.
+        VALUE_UNKNOWN = Initializing,
+        INVALID_FRAME_TOO_FULL = Saturated,
+        INVALID_FRAME_TOO_DIM = Underfilled,
+        INVALID_FRAME_TOO_BIG_POINTS = ApertureTooBig,
+        INVALID_FRAME_DECENTER = ApertureOutsideFrame,
+        INVALID_FRAME_TOO_SMALL_POINTS = Noisy,
+        INVALID_FRAME_AUTOX = NoAutoX,
     }
 
     public interface IBPCurveFitAvailable : IServerChange, IUniqueKey {

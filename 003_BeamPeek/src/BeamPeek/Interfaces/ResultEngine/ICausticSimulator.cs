@@ -14,13 +14,22 @@ namespace BeamPeek.Interfaces.ResultEngine {
         Finished,
         DataSourceUnavailable,
         Aborted,
-        ERROR
+        ERROR,
+        // The UI's (005) spellings of the same states.
+        Run = Busy,
+        Running = Busy,
+        ImagesPlaying = Busy,
+        Stopped = Finished,
+        NotRunning = Ready,
     }
 
     public enum RunSequenceState {
         None,
         ZLocation,
         ReachingPosition,
+        // The UI's (005) spellings: the frame quality step follows the accepted position.
+        FrameQuality = ReachingPosition,
+        Idle = None,
     }
 
     /// <summary>
@@ -81,7 +90,9 @@ namespace BeamPeek.Interfaces.ResultEngine {
         Off,
         Captured,
         Capturing,
-        ContinuousCapture
+        ContinuousCapture,
+        // The UI's (005) spelling: a captured frame is available.
+        AVAILABLE = Captured,
     }
 
     public interface IFrameCaptureChange : IServerChange, IUniqueKey {
