@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using EvsaLix.Diagnostics;
 using EvsaLix.Extensions;
 using EvsaLix.UI.UserInput;
@@ -12,9 +13,10 @@ namespace EvsaLix.UI.ViewModels
     /// <summary>
     /// Base of the view models: property change notification that ReactiveUI observes
     /// (WhenAnyValue, ToProperty), activation, the user input services, and disposal of what is
-    /// tied to the view model with DisposeWith.
+    /// tied to the view model with DisposeWith. Disposal, whether by Dispose or DisposeAsync, runs
+    /// DisposeAsync(bool) once.
     /// </summary>
-    public abstract class ViewModelBase : DisposableBase, IReactiveObject, IActivatableViewModel
+    public abstract class ViewModelBase : DisposableBase, IReactiveObject, IActivatableViewModel, IAsyncDisposable
     {
         private readonly Dictionary<string, Delegate> _coercions = new Dictionary<string, Delegate>();
         private IAppLogger _logger;
@@ -77,6 +79,32 @@ namespace EvsaLix.UI.ViewModels
             field = value;
             this.RaisePropertyChanged(propertyName);
             return true;
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            if (!TryBeginDispose()) return;
+            await DisposeAsync(true).ConfigureAwait(false);
+            GC.SuppressFinalize(this);
+        }
+
+        /// <summary>
+        /// Disposes what was tied to the view model; overrides add their own clean-up and call the
+        /// base.
+        /// </summary>
+        protected virtual ValueTask DisposeAsync(bool disposing)
+        {
+            base.Dispose(disposing);
+            return default;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            ValueTask disposal = DisposeAsync(disposing);
+            if (!disposal.IsCompletedSuccessfully)
+            {
+                disposal.AsTask().GetAwaiter().GetResult();
+            }
         }
 
         internal void SetCoercion<T>(string propertyName, Func<T, T> coerce)

@@ -7,9 +7,10 @@ namespace EvsaLix.Extensions
 {
     /// <summary>
     /// Base for asynchronously disposable classes: disposes once, and disposes what was tied to it
-    /// with DisposeWith or DisposeAsyncWith, the last added first.
+    /// with DisposeWith or DisposeAsyncWith, the last added first. Dispose blocks until the
+    /// asynchronous disposal has finished.
     /// </summary>
-    public abstract class AsyncDisposableBase : IAsyncDisposable
+    public abstract class AsyncDisposableBase : IAsyncDisposable, IDisposable
     {
         private readonly Stack<object> _disposables = new Stack<object>();
         private int _disposed;
@@ -20,6 +21,13 @@ namespace EvsaLix.Extensions
         {
             if (Interlocked.Exchange(ref _disposed, 1) != 0) return;
             await DisposeAsync(true).ConfigureAwait(false);
+            GC.SuppressFinalize(this);
+        }
+
+        public void Dispose()
+        {
+            if (Interlocked.Exchange(ref _disposed, 1) != 0) return;
+            AsyncHelper.RunSync(() => DisposeAsync(true).AsTask());
             GC.SuppressFinalize(this);
         }
 

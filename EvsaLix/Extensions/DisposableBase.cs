@@ -13,16 +13,31 @@ namespace EvsaLix.Extensions
 
         public bool IsDisposed { get; private set; }
 
+        /// <summary>
+        /// Raised once, after the object has been disposed.
+        /// </summary>
+        public event EventHandler Disposed;
+
         public void Dispose()
         {
-            lock (_disposables)
-            {
-                if (IsDisposed) return;
-                IsDisposed = true;
-            }
+            if (!TryBeginDispose()) return;
 
             Dispose(true);
             GC.SuppressFinalize(this);
+            Disposed?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Marks the object disposed; false when it already was, so disposal runs once.
+        /// </summary>
+        protected bool TryBeginDispose()
+        {
+            lock (_disposables)
+            {
+                if (IsDisposed) return false;
+                IsDisposed = true;
+                return true;
+            }
         }
 
         protected virtual void Dispose(bool disposing)
