@@ -271,5 +271,968 @@ namespace EvsaLix.UI {
                 return ResourceManager.GetString("UltracalFailureMessage", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Activate.
+        /// </summary>
+        public static string Activate {
+            get {
+                return ResourceManager.GetString("Activate", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The frame could not be logged: the image is not valid..
+        /// </summary>
+        public static string BadImageLoggingStatusError {
+            get {
+                return ResourceManager.GetString("BadImageLoggingStatusError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to BeamGage Professional.
+        /// </summary>
+        public static string BeamGageProfessional {
+            get {
+                return ResourceManager.GetString("BeamGageProfessional", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to BeamGage Standard.
+        /// </summary>
+        public static string BeamGageStandard {
+            get {
+                return ResourceManager.GetString("BeamGageStandard", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to BeamMic.
+        /// </summary>
+        public static string BeamMic {
+            get {
+                return ResourceManager.GetString("BeamMic", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to BeamSquared.
+        /// </summary>
+        public static string BeamSquared {
+            get {
+                return ResourceManager.GetString("BeamSquared", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to BeamWatch.
+        /// </summary>
+        public static string BeamWatch {
+            get {
+                return ResourceManager.GetString("BeamWatch", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The camera could not be activated: {0}.
+        /// </summary>
+        public static string CameraActivationFailureFormat {
+            get {
+                return ResourceManager.GetString("CameraActivationFailureFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Camera License.
+        /// </summary>
+        public static string CameraLicense {
+            get {
+                return ResourceManager.GetString("CameraLicense", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Capture frames continuously (CW mode)..
+        /// </summary>
+        public static string CaptureInCWMode {
+            get {
+                return ResourceManager.GetString("CaptureInCWMode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Capture a frame on each external trigger..
+        /// </summary>
+        public static string CaptureInInTriggerMode {
+            get {
+                return ResourceManager.GetString("CaptureInInTriggerMode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Close.
+        /// </summary>
+        public static string Close {
+            get {
+                return ResourceManager.GetString("Close", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Color Theme.
+        /// </summary>
+        public static string ColorTheme {
+            get {
+                return ResourceManager.GetString("ColorTheme", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Connected to {0}.
+        /// </summary>
+        public static string ConnectedToFormatMessage {
+            get {
+                return ResourceManager.GetString("ConnectedToFormatMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Connecting to the device....
+        /// </summary>
+        public static string ConnectingToDevice {
+            get {
+                return ResourceManager.GetString("ConnectingToDevice", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Connecting to {0}....
+        /// </summary>
+        public static string ConnectingToFormatMessage {
+            get {
+                return ResourceManager.GetString("ConnectingToFormatMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Connection Error.
+        /// </summary>
+        public static string ConnectionError {
+            get {
+                return ResourceManager.GetString("ConnectionError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The connection to {0} is offline..
+        /// </summary>
+        public static string ConnectionOfflineMessageFormat {
+            get {
+                return ResourceManager.GetString("ConnectionOfflineMessageFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The connection to {0} has been restored..
+        /// </summary>
+        public static string ConnectionRestoredFormatMessage {
+            get {
+                return ResourceManager.GetString("ConnectionRestoredFormatMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The console service could not be restarted..
+        /// </summary>
+        public static string ConsoleServiceRestartFailedMessage {
+            get {
+                return ResourceManager.GetString("ConsoleServiceRestartFailedMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Continuous.
+        /// </summary>
+        public static string Continuous {
+            get {
+                return ResourceManager.GetString("Continuous", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The log file is corrupt..
+        /// </summary>
+        public static string CorruptLogFileStatusError {
+            get {
+                return ResourceManager.GetString("CorruptLogFileStatusError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Data.
+        /// </summary>
+        public static string Data {
+            get {
+                return ResourceManager.GetString("Data", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Data loaded.
+        /// </summary>
+        public static string DataLoadedMessage {
+            get {
+                return ResourceManager.GetString("DataLoadedMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The data file could not be opened..
+        /// </summary>
+        public static string DataOpenErrorMessage {
+            get {
+                return ResourceManager.GetString("DataOpenErrorMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The data could not be saved..
+        /// </summary>
+        public static string DataSaveErrorMessage {
+            get {
+                return ResourceManager.GetString("DataSaveErrorMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Data saved.
+        /// </summary>
+        public static string DataSavedMessage {
+            get {
+                return ResourceManager.GetString("DataSavedMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The data source could not be disabled..
+        /// </summary>
+        public static string DataSourceDisableErrorMessage {
+            get {
+                return ResourceManager.GetString("DataSourceDisableErrorMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The data source could not be enabled..
+        /// </summary>
+        public static string DataSourceEnableErrorMessage {
+            get {
+                return ResourceManager.GetString("DataSourceEnableErrorMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The data source is in use by {0}..
+        /// </summary>
+        public static string DataSourceInUseMessageFormat {
+            get {
+                return ResourceManager.GetString("DataSourceInUseMessageFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The default setup has been loaded..
+        /// </summary>
+        public static string DefaultSetupLoadedMessage {
+            get {
+                return ResourceManager.GetString("DefaultSetupLoadedMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Details.
+        /// </summary>
+        public static string Details {
+            get {
+                return ResourceManager.GetString("Details", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Disabled.
+        /// </summary>
+        public static string Disabled {
+            get {
+                return ResourceManager.GetString("Disabled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Disconnected from {0}.
+        /// </summary>
+        public static string DisconnectedFromFormatMessage {
+            get {
+                return ResourceManager.GetString("DisconnectedFromFormatMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Disconnecting from {0}....
+        /// </summary>
+        public static string DisconnectingFromFormatMessage {
+            get {
+                return ResourceManager.GetString("DisconnectingFromFormatMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enable.
+        /// </summary>
+        public static string Enable {
+            get {
+                return ResourceManager.GetString("Enable", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to An error occurred while loading the setup..
+        /// </summary>
+        public static string ErrorWhileLoadingSetupMessage {
+            get {
+                return ResourceManager.GetString("ErrorWhileLoadingSetupMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to An error occurred while saving the setup..
+        /// </summary>
+        public static string ErrorWhileSavingSetupMessage {
+            get {
+                return ResourceManager.GetString("ErrorWhileSavingSetupMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The log file is in use by another program..
+        /// </summary>
+        public static string FileInUseLogFileStatusError {
+            get {
+                return ResourceManager.GetString("FileInUseLogFileStatusError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Frame Buffer.
+        /// </summary>
+        public static string FrameBuffer {
+            get {
+                return ResourceManager.GetString("FrameBuffer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The frame at {0} is write protected..
+        /// </summary>
+        public static string FrameWriteProtectedFormatMessage {
+            get {
+                return ResourceManager.GetString("FrameWriteProtectedFormatMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Frames.
+        /// </summary>
+        public static string Frames {
+            get {
+                return ResourceManager.GetString("Frames", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to An error occurred while logging..
+        /// </summary>
+        public static string GenericLogStatusError {
+            get {
+                return ResourceManager.GetString("GenericLogStatusError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to How would you like to open the file?.
+        /// </summary>
+        public static string HowWouldYouLikeToOpenTheFile {
+            get {
+                return ResourceManager.GetString("HowWouldYouLikeToOpenTheFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to In.
+        /// </summary>
+        public static string In {
+            get {
+                return ResourceManager.GetString("In", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The data source could not be reached after several tries..
+        /// </summary>
+        public static string InvalidDataSourceSeveralTriesFailureMessage {
+            get {
+                return ResourceManager.GetString("InvalidDataSourceSeveralTriesFailureMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The log file name is not valid..
+        /// </summary>
+        public static string InvalidFileNameLogStatusError {
+            get {
+                return ResourceManager.GetString("InvalidFileNameLogStatusError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to LBP2 Series.
+        /// </summary>
+        public static string LBP2Series {
+            get {
+                return ResourceManager.GetString("LBP2Series", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to LPF2 3x3.
+        /// </summary>
+        public static string LPF23X3 {
+            get {
+                return ResourceManager.GetString("LPF23X3", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to LPF3 3x3.
+        /// </summary>
+        public static string LPF33X3 {
+            get {
+                return ResourceManager.GetString("LPF33X3", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to LPF 3x3.
+        /// </summary>
+        public static string LPF3X3 {
+            get {
+                return ResourceManager.GetString("LPF3X3", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to LPF 5x5.
+        /// </summary>
+        public static string LPF5X5 {
+            get {
+                return ResourceManager.GetString("LPF5X5", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to LPF 7x7.
+        /// </summary>
+        public static string LPF7X7 {
+            get {
+                return ResourceManager.GetString("LPF7X7", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Loading data frames....
+        /// </summary>
+        public static string LoadingDataFramesMessage {
+            get {
+                return ResourceManager.GetString("LoadingDataFramesMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Loading setup....
+        /// </summary>
+        public static string LoadingSetupMessage {
+            get {
+                return ResourceManager.GetString("LoadingSetupMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Logging Error.
+        /// </summary>
+        public static string LoggingError {
+            get {
+                return ResourceManager.GetString("LoggingError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Log every frame until logging is stopped..
+        /// </summary>
+        public static string LoggingModeContinuousDescription {
+            get {
+                return ResourceManager.GetString("LoggingModeContinuousDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Logging is off..
+        /// </summary>
+        public static string LoggingModeDisabledDescription {
+            get {
+                return ResourceManager.GetString("LoggingModeDisabledDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Log a set number of frames..
+        /// </summary>
+        public static string LoggingModeFramesDescription {
+            get {
+                return ResourceManager.GetString("LoggingModeFramesDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Log frames for a set time..
+        /// </summary>
+        public static string LoggingModeTimeDescription {
+            get {
+                return ResourceManager.GetString("LoggingModeTimeDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Max.
+        /// </summary>
+        public static string Max {
+            get {
+                return ResourceManager.GetString("Max", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Mean.
+        /// </summary>
+        public static string Mean {
+            get {
+                return ResourceManager.GetString("Mean", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Min.
+        /// </summary>
+        public static string Min {
+            get {
+                return ResourceManager.GetString("Min", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ModeCheck.
+        /// </summary>
+        public static string ModeCheck {
+            get {
+                return ResourceManager.GetString("ModeCheck", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Model number: {0}.
+        /// </summary>
+        public static string ModelNumberFormatMessage {
+            get {
+                return ResourceManager.GetString("ModelNumberFormatMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Negative.
+        /// </summary>
+        public static string Negative {
+            get {
+                return ResourceManager.GetString("Negative", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No log file name has been given..
+        /// </summary>
+        public static string NoFileNameLogStatusError {
+            get {
+                return ResourceManager.GetString("NoFileNameLogStatusError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to None.
+        /// </summary>
+        public static string None {
+            get {
+                return ResourceManager.GetString("None", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Off.
+        /// </summary>
+        public static string Off {
+            get {
+                return ResourceManager.GetString("Off", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open.
+        /// </summary>
+        public static string Open {
+            get {
+                return ResourceManager.GetString("Open", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Out.
+        /// </summary>
+        public static string Out {
+            get {
+                return ResourceManager.GetString("Out", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Overwrite.
+        /// </summary>
+        public static string Overwrite {
+            get {
+                return ResourceManager.GetString("Overwrite", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Overwrite Log File.
+        /// </summary>
+        public static string OverwriteLogFile {
+            get {
+                return ResourceManager.GetString("OverwriteLogFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Playback.
+        /// </summary>
+        public static string Playback {
+            get {
+                return ResourceManager.GetString("Playback", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The positional stability data could not be loaded..
+        /// </summary>
+        public static string PositionalStabilityDataLoadFailureErrorMessage {
+            get {
+                return ResourceManager.GetString("PositionalStabilityDataLoadFailureErrorMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The positional stability data could not be saved..
+        /// </summary>
+        public static string PositionalStabilityDataSaveErrorMessage {
+            get {
+                return ResourceManager.GetString("PositionalStabilityDataSaveErrorMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to An error occurred while loading the positional stability data..
+        /// </summary>
+        public static string PositionalStabilityGenericLoadErrorMessage {
+            get {
+                return ResourceManager.GetString("PositionalStabilityGenericLoadErrorMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to An error occurred while saving the positional stability data..
+        /// </summary>
+        public static string PositionalStabilityGenericSaveErrorMessage {
+            get {
+                return ResourceManager.GetString("PositionalStabilityGenericSaveErrorMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file is not in the positional stability data format..
+        /// </summary>
+        public static string PositionalStabilityInvalidFormatErrorMessage {
+            get {
+                return ResourceManager.GetString("PositionalStabilityInvalidFormatErrorMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Positive.
+        /// </summary>
+        public static string Positive {
+            get {
+                return ResourceManager.GetString("Positive", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The log file is read only..
+        /// </summary>
+        public static string ReadOnlyLogFileStatusError {
+            get {
+                return ResourceManager.GetString("ReadOnlyLogFileStatusError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Recent Data Files.
+        /// </summary>
+        public static string RecentDataFiles {
+            get {
+                return ResourceManager.GetString("RecentDataFiles", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Results.
+        /// </summary>
+        public static string Results {
+            get {
+                return ResourceManager.GetString("Results", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Running Window.
+        /// </summary>
+        public static string RunningWindow {
+            get {
+                return ResourceManager.GetString("RunningWindow", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Sample Size.
+        /// </summary>
+        public static string SampleSize {
+            get {
+                return ResourceManager.GetString("SampleSize", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save.
+        /// </summary>
+        public static string Save {
+            get {
+                return ResourceManager.GetString("Save", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The setup has changed. Would you like to save it?.
+        /// </summary>
+        public static string SaveSetupPromptMessage {
+            get {
+                return ResourceManager.GetString("SaveSetupPromptMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Saving data frames....
+        /// </summary>
+        public static string SavingDataFrames {
+            get {
+                return ResourceManager.GetString("SavingDataFrames", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Scanning for data sources....
+        /// </summary>
+        public static string ScanningForDatasources {
+            get {
+                return ResourceManager.GetString("ScanningForDatasources", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select Result.
+        /// </summary>
+        public static string SelectResult {
+            get {
+                return ResourceManager.GetString("SelectResult", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Serial number: {0}.
+        /// </summary>
+        public static string SerialNumberFormatMessage {
+            get {
+                return ResourceManager.GetString("SerialNumberFormatMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The console service is not installed..
+        /// </summary>
+        public static string ServiceNotInstalledErrorMessage {
+            get {
+                return ResourceManager.GetString("ServiceNotInstalledErrorMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Service Unavailable.
+        /// </summary>
+        public static string ServiceUnavailable {
+            get {
+                return ResourceManager.GetString("ServiceUnavailable", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Setup loaded.
+        /// </summary>
+        public static string SetupLoadedSuccessfullyMessage {
+            get {
+                return ResourceManager.GetString("SetupLoadedSuccessfullyMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Setup saved.
+        /// </summary>
+        public static string SetupSaveSuccessfullyMessage {
+            get {
+                return ResourceManager.GetString("SetupSaveSuccessfullyMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Source Info.
+        /// </summary>
+        public static string SourceInfo {
+            get {
+                return ResourceManager.GetString("SourceInfo", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Statistics over every frame since the start..
+        /// </summary>
+        public static string StatisticModeContinuousDescription {
+            get {
+                return ResourceManager.GetString("StatisticModeContinuousDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Statistics over a set number of frames..
+        /// </summary>
+        public static string StatisticModeFramesDescription {
+            get {
+                return ResourceManager.GetString("StatisticModeFramesDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Statistics over a set time..
+        /// </summary>
+        public static string StatisticModeTimeDescription {
+            get {
+                return ResourceManager.GetString("StatisticModeTimeDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Statistics over a running window of the latest frames..
+        /// </summary>
+        public static string StatisticModeWindowDescription {
+            get {
+                return ResourceManager.GetString("StatisticModeWindowDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Std Dev.
+        /// </summary>
+        public static string StdDev {
+            get {
+                return ResourceManager.GetString("StdDev", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Time.
+        /// </summary>
+        public static string Time {
+            get {
+                return ResourceManager.GetString("Time", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The user interface could not be loaded..
+        /// </summary>
+        public static string UILoadFailureMessage {
+            get {
+                return ResourceManager.GetString("UILoadFailureMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unknown application.
+        /// </summary>
+        public static string UnknownApplication {
+            get {
+                return ResourceManager.GetString("UnknownApplication", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to An unknown error occurred while connecting:.
+        /// </summary>
+        public static string UnknownConnectErrorFormat {
+            get {
+                return ResourceManager.GetString("UnknownConnectErrorFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Window Layout.
+        /// </summary>
+        public static string WindowLayout {
+            get {
+                return ResourceManager.GetString("WindowLayout", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file already exists. Would you like to overwrite it?.
+        /// </summary>
+        public static string WouldYouLikeToOvewriteFilePrompt {
+            get {
+                return ResourceManager.GetString("WouldYouLikeToOvewriteFilePrompt", resourceCulture);
+            }
+        }
     }
 }
