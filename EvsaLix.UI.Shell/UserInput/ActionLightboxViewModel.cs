@@ -1,7 +1,10 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Reactive;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
+using System.Windows.Input;
+using EvsaLix.UI.Templating;
 using EvsaLix.UI.UserInput;
 using EvsaLix.UI.ViewModels;
 using ReactiveUI;
@@ -9,20 +12,44 @@ using ReactiveUI;
 namespace EvsaLix.UI.Shell.UserInput
 {
     /// <summary>
-    /// A lightbox over the shell: a text and a row of actions; choosing an action runs it and
-    /// closes the lightbox.
+    /// A lightbox over the shell: a caption, a text or a view, and a row of actions; choosing an
+    /// action runs it and closes the lightbox.
     /// </summary>
     public class ActionLightboxViewModel : ViewModelBase, IActionLightbox
     {
         private readonly TaskCompletionSource<bool> _closed = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+        private string _caption;
         private string _content;
+        private object _contentViewModel;
+        private UITemplate _contentTemplate;
 
         public bool IsDismissed { get; private set; }
+
+        public string Caption
+        {
+            get => _caption;
+            set => UpdateProperty(ref _caption, value);
+        }
 
         public string Content
         {
             get => _content;
             private set => UpdateProperty(ref _content, value);
+        }
+
+        /// <summary>
+        /// The view model shown through <see cref="ContentTemplate"/> in place of the text.
+        /// </summary>
+        public object ContentViewModel
+        {
+            get => _contentViewModel;
+            private set => UpdateProperty(ref _contentViewModel, value);
+        }
+
+        public UITemplate ContentTemplate
+        {
+            get => _contentTemplate;
+            private set => UpdateProperty(ref _contentTemplate, value);
         }
 
         public ObservableCollection<LightboxActionViewModel> Actions { get; } = new ObservableCollection<LightboxActionViewModel>();
@@ -37,12 +64,19 @@ namespace EvsaLix.UI.Shell.UserInput
             Content = content;
         }
 
-        public void AddAction(string text, Action<IActionLightbox> action = null, bool isDefault = false, bool isDismissAction = false)
+        public void SetContent(object viewModel, UITemplate template)
         {
+            ContentTemplate = template;
+            ContentViewModel = viewModel;
+        }
+
+        public void AddAction(string text, Action<IActionLightbox> action = null, bool isDefault = false, bool dismissAction = false, IconDescriptor icon = null, bool addAsCloseButton = false)
+        {
+            var isDismiss = dismissAction || addAsCloseButton;
             var command = ReactiveCommand.Create(() =>
             {
                 if (_closed.Task.IsCompleted) return;
-                IsDismissed = isDismissAction;
+                IsDismissed = isDismiss;
                 try
                 {
                     action?.Invoke(this);
@@ -52,7 +86,33 @@ namespace EvsaLix.UI.Shell.UserInput
                     _closed.TrySetResult(true);
                 }
             });
-            Actions.Add(new LightboxActionViewModel(text, command, isDefault, isDismissAction));
+            Actions.Add(new LightboxActionViewModel(text, command, isDefault, isDismiss));
+        }
+
+        public void AddAction(string text, bool isCancelAction, bool isDefault = false)
+        {
+            AddAction(text, null, isDefault, isCancelAction);
+        }
+
+        public void AddAction(string text, ICommand command)
+        {
+            if (command == null) throw new ArgumentNullException(nameof(command));
+            var canExecute = Observable.FromEventPattern(h => command.CanExecuteChanged += h, h => command.CanExecuteChanged -= h)
+                                       .Select(_ => command.CanExecute(null))
+                                       .StartWith(command.CanExecute(null));
+            var action = ReactiveCommand.Create(() =>
+            {
+                if (_closed.Task.IsCompleted) return;
+                try
+                {
+                    command.Execute(null);
+                }
+                finally
+                {
+                    _closed.TrySetResult(true);
+                }
+            }, canExecute);
+            Actions.Add(new LightboxActionViewModel(text, action, false, false));
         }
     }
 

@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Reactive.Disposables;
 using System.Threading.Tasks;
 using System.Windows.Threading;
+using EvsaLix.Extensions;
 using EvsaLix.UI.UserInput;
 using EvsaLix.UI.ViewModels;
 
@@ -9,13 +13,15 @@ namespace EvsaLix.UI.Shell.UserInput
 {
     /// <summary>
     /// The dialogs of the shell window, shown over its content: one lightbox at a time (the
-    /// others wait their turn), a snackbar message that goes away after a few seconds, and a
+    /// others wait their turn, the higher priorities first), a snackbar message that goes away
+    /// after a few seconds, alerts that stay until taken down (the higher priorities first), and a
     /// progress message while work runs. Every member may be called from any thread.
     /// </summary>
-    public class DialogHostViewModel : ViewModelBase, IDialogHost, ILightboxLauncher, ISnackbar, IMessageBox
+    public class DialogHostViewModel : ViewModelBase, IDialogHost, ILightboxLauncher, ISnackbar, IMessageBox, IAlertBar
     {
         private static readonly TimeSpan SnackbarDuration = TimeSpan.FromSeconds(4);
-        private readonly Queue<ActionLightboxViewModel> _waitingLightboxes = new Queue<ActionLightboxViewModel>();
+        private readonly List<KeyValuePair<UserInputPriority, ActionLightboxViewModel>> _waitingLightboxes = new List<KeyValuePair<UserInputPriority, ActionLightboxViewModel>>();
+        private readonly List<KeyValuePair<UserInputPriority, AlertMessage>> _alerts = new List<KeyValuePair<UserInputPriority, AlertMessage>>();
         private ActionLightboxViewModel _currentLightbox;
         private string _snackbarText;
         private int _snackbarVersion;
@@ -25,6 +31,13 @@ namespace EvsaLix.UI.Shell.UserInput
         public IMessageBox MessageBox => this;
 
         public ISnackbar Snackbar => this;
+
+        public IAlertBar AlertBar => this;
+
+        /// <summary>
+        /// The alerts shown, the highest priority first.
+        /// </summary>
+        public ObservableCollection<AlertMessage> Alerts { get; } = new ObservableCollection<AlertMessage>();
 
         public new ILightboxLauncher LightboxLauncher => this;
 
@@ -48,7 +61,7 @@ namespace EvsaLix.UI.Shell.UserInput
 
         public bool IsProgressVisible => _progressCount > 0;
 
-        public async Task LaunchActionLightbox(Func<IActionLightbox, Task> build, Func<IActionLightbox, Task> closed)
+        public async Task LaunchActionLightbox(Func<IActionLightbox, Task> build, Func<IActionLightbox, Task> closed = null, UserInputPriority priority = UserInputPriority.Normal)
         {
             if (build == null) throw new ArgumentNullException(nameof(build));
             await _dispatcher.InvokeAsync(async () =>
@@ -57,10 +70,10 @@ namespace EvsaLix.UI.Shell.UserInput
                 await build(lightbox);
                 if (lightbox.Actions.Count == 0)
                 {
-                    lightbox.AddAction("OK", isDefault: true, isDismissAction: true);
+                    lightbox.AddAction("OK", isDefault: true, dismissAction: true);
                 }
 
-                Enqueue(lightbox);
+                Enqueue(lightbox, priority);
                 await lightbox.Closed;
                 ShowNext();
                 if (closed != null)
@@ -70,14 +83,41 @@ namespace EvsaLix.UI.Shell.UserInput
             }).Task.Unwrap().ConfigureAwait(false);
         }
 
-        public Task ShowAsync(string message, string caption, MessageBoxChoices choices, MessageBoxIcon icon)
+        public Task ShowAsync(string message, string caption = null, MessageBoxChoices choices = MessageBoxChoices.OK, MessageBoxIcon icon = MessageBoxIcon.None)
         {
             return LaunchActionLightbox(lb =>
             {
-                lb.SetContent(string.IsNullOrEmpty(caption) ? message : caption + Environment.NewLine + Environment.NewLine + message);
-                lb.AddAction("OK", isDefault: true, isDismissAction: true);
+                lb.Caption = caption;
+                lb.SetContent(message);
+                lb.AddAction(choices == MessageBoxChoices.ClosePick ? SPResource.Close : "OK", isDefault: true, dismissAction: true);
                 return Task.CompletedTask;
-            }, null);
+            });
+        }
+
+        public void Show(string message, string caption = null, MessageBoxChoices choices = MessageBoxChoices.OK, MessageBoxIcon icon = MessageBoxIcon.None)
+        {
+            ShowAsync(message, caption, choices, icon).Forget();
+        }
+
+        public IDisposable ShowAlert(AlertMessage message, UserInputPriority priority = UserInputPriority.Normal)
+        {
+            if (message == null) throw new ArgumentNullException(nameof(message));
+            var entry = new KeyValuePair<UserInputPriority, AlertMessage>(priority, message);
+            _dispatcher.InvokeAsync(() =>
+            {
+                // After the alerts of the same or a higher priority.
+                var index = _alerts.FindIndex(a => a.Key < priority);
+                if (index < 0) index = _alerts.Count;
+                _alerts.Insert(index, entry);
+                Alerts.Insert(index, message);
+            });
+            return Disposable.Create(() => _dispatcher.InvokeAsync(() =>
+            {
+                var index = _alerts.IndexOf(entry);
+                if (index < 0) return;
+                _alerts.RemoveAt(index);
+                Alerts.RemoveAt(index);
+            }));
         }
 
         public void ShowSnackbarMessage(SnackbarMessage message)
@@ -133,7 +173,7 @@ namespace EvsaLix.UI.Shell.UserInput
             NotifyOfPropertyChange(nameof(IsProgressVisible));
         }
 
-        private void Enqueue(ActionLightboxViewModel lightbox)
+        private void Enqueue(ActionLightboxViewModel lightbox, UserInputPriority priority)
         {
             if (CurrentLightbox == null)
             {
@@ -141,13 +181,24 @@ namespace EvsaLix.UI.Shell.UserInput
             }
             else
             {
-                _waitingLightboxes.Enqueue(lightbox);
+                // After the waiting lightboxes of the same or a higher priority.
+                var index = _waitingLightboxes.FindIndex(w => w.Key < priority);
+                _waitingLightboxes.Insert(index < 0 ? _waitingLightboxes.Count : index, new KeyValuePair<UserInputPriority, ActionLightboxViewModel>(priority, lightbox));
             }
         }
 
         private void ShowNext()
         {
-            CurrentLightbox = _waitingLightboxes.Count > 0 ? _waitingLightboxes.Dequeue() : null;
+            if (_waitingLightboxes.Count > 0)
+            {
+                CurrentLightbox = _waitingLightboxes[0].Value;
+                _waitingLightboxes.RemoveAt(0);
+            }
+            else
+            {
+                CurrentLightbox = null;
+            }
+
             ClearAutomationEventsHelper.ClearIfTesting();
         }
     

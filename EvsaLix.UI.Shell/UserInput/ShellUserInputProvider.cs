@@ -38,6 +38,10 @@ namespace EvsaLix.UI.Shell.UserInput
                 {
                     dialog.FileName = prefixSettings.Prefix + DateTime.Now.ToString("yyyyMMdd_HHmmss");
                 }
+                else if (settings is SimplePrefixFileBrowserSettings simplePrefixSettings)
+                {
+                    dialog.FileName = simplePrefixSettings.Prefix;
+                }
 
                 return ShowFileDialog(dialog, settings);
             });

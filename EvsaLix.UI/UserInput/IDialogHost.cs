@@ -9,6 +9,8 @@ namespace EvsaLix.UI.UserInput
 
         ISnackbar Snackbar { get; }
 
+        IAlertBar AlertBar { get; }
+
         ILightboxLauncher LightboxLauncher { get; }
 
         /// <summary>

@@ -9,9 +9,9 @@ namespace EvsaLix.UI.UserInput
     public interface ILightboxLauncher
     {
         /// <summary>
-        /// Lets build fill the lightbox, shows it, and calls closed once the user has chosen; the
-        /// task ends after closed.
+        /// Lets build fill the lightbox, shows it (after the waiting ones of the same or a higher
+        /// priority), and calls closed once the user has chosen; the task ends after closed.
         /// </summary>
-        Task LaunchActionLightbox(Func<IActionLightbox, Task> build, Func<IActionLightbox, Task> closed);
+        Task LaunchActionLightbox(Func<IActionLightbox, Task> build, Func<IActionLightbox, Task> closed = null, UserInputPriority priority = UserInputPriority.Normal);
     }
 }

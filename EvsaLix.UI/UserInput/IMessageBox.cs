@@ -7,6 +7,14 @@ namespace EvsaLix.UI.UserInput
     /// </summary>
     public interface IMessageBox
     {
-        Task ShowAsync(string message, string caption, MessageBoxChoices choices, MessageBoxIcon icon);
+        /// <summary>
+        /// Shows the message; the task ends when the user has closed it.
+        /// </summary>
+        Task ShowAsync(string message, string caption = null, MessageBoxChoices choices = MessageBoxChoices.OK, MessageBoxIcon icon = MessageBoxIcon.None);
+
+        /// <summary>
+        /// Shows the message without waiting for the user to close it.
+        /// </summary>
+        void Show(string message, string caption = null, MessageBoxChoices choices = MessageBoxChoices.OK, MessageBoxIcon icon = MessageBoxIcon.None);
     }
 }

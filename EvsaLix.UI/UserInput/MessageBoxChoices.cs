@@ -5,6 +5,7 @@ namespace EvsaLix.UI.UserInput
     /// </summary>
     public enum MessageBoxChoices
     {
-        OK
+        OK,
+        ClosePick
     }
 }

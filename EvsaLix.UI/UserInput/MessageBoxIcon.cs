@@ -5,6 +5,8 @@ namespace EvsaLix.UI.UserInput
     /// </summary>
     public enum MessageBoxIcon
     {
+        None,
+        Warning,
         Error
     }
 }

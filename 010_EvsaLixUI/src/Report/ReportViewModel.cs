@@ -92,7 +92,7 @@ namespace EvsaLix.UI.Report
 
                         lb.SetContent(message);
                         lb.AddAction(SPResource.Continue);
-                        lb.AddAction(SPResource.Cancel, isDismissAction: true);
+                        lb.AddAction(SPResource.Cancel, dismissAction: true);
                         return Task.CompletedTask;
                     },
                     lb =>

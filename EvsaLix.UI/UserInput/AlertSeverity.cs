@@ -1,0 +1,8 @@
+namespace EvsaLix.UI.UserInput
+{
+    public enum AlertSeverity
+    {
+        Warning,
+        Error
+    }
+}
