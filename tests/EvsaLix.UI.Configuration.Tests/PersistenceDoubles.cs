@@ -52,6 +52,8 @@ namespace EvsaLix.UI.Configuration.Tests
 
         public ISnackbar Snackbar => null;
 
+        public IAlertBar AlertBar => null;
+
         public ILightboxLauncher LightboxLauncher => null;
 
         public IProgressUpdater NewProgressUpdater() => new SilentProgress();
