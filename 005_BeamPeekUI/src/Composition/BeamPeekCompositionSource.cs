@@ -169,6 +169,7 @@ namespace BeamPeek.UI.Composition
             // Registered with the container's default lifestyle, not as a singleton like the other
             // services here.
             graph.Register<IDataSourceController, DataSourceController>();
+            graph.RegisterSingleton<ITrunkFactory>(() => new BeamPeekTrunkFactory(graph.GetInstance<ICoreLogicTrunk>()));
             
             graph.Collection.Append<IUILoaderElement, CausticSimulatorGroupLoader>();
             graph.Collection.Append<IUILoaderElement, BeamMakerUILoader>();
