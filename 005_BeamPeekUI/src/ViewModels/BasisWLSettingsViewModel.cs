@@ -13,6 +13,7 @@ using EvsaLix.UI;
 using EvsaLix.UI.BeamDisplay;
 using EvsaLix.UI.UserInput;
 using EvsaLix.UI.ViewModels;
+using EvsaLix.Extensions;
 using ReactiveUI;
 using BeamPeek.UI.Properties;
 using System.Reactive.Concurrency;

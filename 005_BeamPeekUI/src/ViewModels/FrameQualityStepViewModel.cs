@@ -8,6 +8,7 @@ using System.Reactive;
 using System.Threading.Tasks;
 using BeamPeek.Interfaces.Common.Routers;
 using EvsaLix.UI.ViewModels;
+using EvsaLix.Extensions;
 
 namespace BeamPeek.UI.ViewModels
 {
@@ -160,7 +161,7 @@ namespace BeamPeek.UI.ViewModels
                 // Start continuous mode for capturing the current frame.
                 await Task.Run(() =>
                 {
-                    this._frameCapture.StartContinousCapture(sourceIsRunning: false);
+                    this._frameCapture.StartContinousCapture(autoStop: false);
                 }).ConfigureAwait(false);
             }
         }

@@ -1,7 +1,6 @@
 using BeamPeek.Interfaces.ResultEngine;
 using BeamPeekCommon.Routers;
 using EvsaLix.UI;
-using EvsaLix.UI.Viewables;
 using EvsaLix.UI.ViewModels;
 using ReactiveUI;
 using Fenreria.Interfaces;
@@ -13,7 +12,6 @@ using System;
 using System.Linq;
 using System.Reactive;
 using System.Threading.Tasks;
-using EvsaLix.Extensions.Conversions;
 using BeamPeek.UI.Properties;
 
 namespace BeamPeek.UI.ViewModels

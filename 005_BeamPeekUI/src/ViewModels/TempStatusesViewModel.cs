@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using BeamPeekCommon.Routers;
 using EvsaLix.UI;
-using EvsaLix.UI.Viewables;
 using EvsaLix.UI.ViewModels;
 using EvsaLix.UI.UserInput;
 using Fenreria.TreePattern.Interfaces;
