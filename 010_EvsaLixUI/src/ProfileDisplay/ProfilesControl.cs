@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using EvsaLix.IO;
 using EvsaLix.Results;
 using EvsaLix.UI.Charts;
+using EvsaLix.UI.ViewModels;
 
 namespace EvsaLix.UI.ProfileDisplay
 {

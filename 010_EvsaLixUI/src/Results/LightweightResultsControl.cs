@@ -23,6 +23,7 @@ using EvsaLix.Extensions;
 using EvsaLix.Extensions.ValueTypes;
 using EvsaLix.Results;
 using EvsaLix.UI.Controls;
+using EvsaLix.UI.ViewModels;
 using DynamicData;
 using DynamicData.Binding;
 using GongSolutions.Wpf.DragDrop;

@@ -8,6 +8,7 @@ namespace EvsaLix.UI.Results
     using System.Reactive.Linq;
     using System.Threading.Tasks;
     using EvsaLix.Results;
+    using EvsaLix.UI.ViewModels;
     using DynamicData;
     using DynamicData.Binding;
     using DynamicData.Kernel;

@@ -4,8 +4,11 @@ using System.Collections.Specialized;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 
-namespace EvsaLix.UI
+namespace EvsaLix.UI.ViewModels
 {
+    /// <summary>
+    /// Rx helpers of the view models: the UI thread, user input debouncing, collection counts.
+    /// </summary>
     public static class UIObservableExtensions
     {
         private static readonly TimeSpan UserInputDebounceTime = TimeSpan.FromMilliseconds(300);
