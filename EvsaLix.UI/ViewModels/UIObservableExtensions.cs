@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
+using EvsaLix.Diagnostics;
 
 namespace EvsaLix.UI.ViewModels
 {
@@ -12,6 +13,15 @@ namespace EvsaLix.UI.ViewModels
     public static class UIObservableExtensions
     {
         private static readonly TimeSpan UserInputDebounceTime = TimeSpan.FromMilliseconds(300);
+        private static readonly Lazy<IAppLogger> Logger = new Lazy<IAppLogger>(() => AppLogger.DefaultFactory.CreateLogger<ViewModelBase>());
+
+        /// <summary>
+        /// Logs each exception as an error and passes it on (e.g. a command's ThrownExceptions).
+        /// </summary>
+        public static IObservable<Exception> LogException(this IObservable<Exception> source)
+        {
+            return source.Do(ex => Logger.Value.Error(ex, ex.Message));
+        }
 
         public static IObservable<T> ObserveOnUIScheduler<T>(this IObservable<T> source)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Reactive.Disposables;
@@ -11,6 +12,14 @@ namespace EvsaLix.UI.ViewModels
 {
     public static class ViewModelExtensions
     {
+        /// <summary>
+        /// Whether a validation found no errors (the errors of INotifyDataErrorInfo.GetErrors).
+        /// </summary>
+        public static bool IsEmpty(this IEnumerable errors)
+        {
+            return errors == null || !errors.GetEnumerator().MoveNext();
+        }
+
         /// <summary>
         /// Disposes the item when the view model is disposed, and returns the item.
         /// </summary>

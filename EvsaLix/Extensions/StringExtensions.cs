@@ -15,5 +15,13 @@ namespace EvsaLix.Extensions
                 .Replace("\\n", Environment.NewLine)
                 .Replace("\\t", "\t");
         }
+
+        /// <summary>
+        /// Whether the texts are equal, ignoring case (ordinal comparison).
+        /// </summary>
+        public static bool CaseInsensitiveEquals(this string text, string other)
+        {
+            return string.Equals(text, other, StringComparison.OrdinalIgnoreCase);
+        }
     }
 }

@@ -6,6 +6,7 @@ namespace EvsaLix.UI.ProfileDisplay
     public enum ProfileFitMode
     {
         Linear,
-        Logarithmic
+        Logarithmic,
+        ComputeFromData
     }
 }

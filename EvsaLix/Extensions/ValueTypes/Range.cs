@@ -1,7 +1,7 @@
 namespace EvsaLix.Extensions.ValueTypes
 {
     /// <summary>
-    /// The values a setting may take: from Min to Max in steps of Step.
+    /// The values a setting may take: from Min to Max in steps of Increment.
     /// </summary>
     public class Range<T>
     {
@@ -9,13 +9,13 @@ namespace EvsaLix.Extensions.ValueTypes
         {
             Min = min;
             Max = max;
-            Step = step;
+            Increment = step;
         }
 
         public T Min { get; }
 
         public T Max { get; }
 
-        public T Step { get; }
+        public T Increment { get; }
     }
 }
