@@ -42,6 +42,7 @@ namespace EvsaLix.UI.Shell.Composition
                 graph.RegisterSingleton<RibbonShell>();
                 graph.RegisterSingleton<IShell>(() => graph.GetInstance<RibbonShell>());
                 graph.RegisterSingleton<IShellRunner, RibbonShellRunner>();
+                graph.RegisterSingleton<IStepFactory>(() => new GraphStepFactory(graph));
                 graph.RegisterInitializer<ViewModelBase>(vm =>
                 {
                     if (vm.UserInputProvider == null && !(vm is DialogHostViewModel))
