@@ -10,6 +10,7 @@ using EvsaLix.Extensions;
 using EvsaLix.UI;
 using EvsaLix.UI.Configuration;
 using EvsaLix.UI.Report;
+using EvsaLix.UI.ViewModels;
 using ReactiveUI;
 using Fenreria.TreePattern.Interfaces;
 

@@ -1,9 +1,7 @@
 using BeamPeek.UI.ViewModels;
 using DevExpress.Xpf.Bars;
 using EvsaLix.UI.Views;
-using EvsaLix.Results.UI.Wpf.Styles;
 using System.Windows;
-using EvsaLix.UI.Results.Presentation.Views;
 using System.Windows.Input;
 
 namespace BeamPeek.UI.Source.Views
