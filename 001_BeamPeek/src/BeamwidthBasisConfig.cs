@@ -76,7 +76,7 @@ namespace BeamPeek
         /// <summary>
         /// A new list is built on every read.
         /// </summary>
-        public IReadOnlyList<BeamWidthBasisType> AvailableBeamWidthBasis => new List<BeamWidthBasisType> { BeamWidthBasisType.D4Sigma, BeamWidthBasisType.PercentPeak, BeamWidthBasisType.EPSA } ;
+        public IReadOnlyList<BeamWidthBasisType> AvailableBeamWidthBasis => new List<BeamWidthBasisType> { BeamWidthBasisType.D4Sigma, BeamWidthBasisType.PercentOfPeak, BeamWidthBasisType.SmallestSlit } ;
 
         private void OnRunStatusChange(object sender)
         {
@@ -197,23 +197,23 @@ namespace BeamPeek
         /// </summary>
         private BeamWidthBasisType ProgrammableSettingsBasis { 
             get {
-                var settings = Manager.GetSettings("BEAM_WIDTH_BASIS");
-                if ((settings == null) || !settings.ContainsKey("BEAM_WIDTH_TYPE"))
+                var settings = Manager.GetSettings(ProgrammableCalculationNames.BeamWidthBasis.ToString());
+                if ((settings == null) || !settings.ContainsKey(BeamWidthBasisSettings.Basis.ToString()))
                 {
-                    Manager.AddSettings("BEAM_WIDTH_BASIS", new PersistentStateDictionary{{"BEAM_WIDTH_TYPE", BeamWidthBasisType.D4Sigma }});
+                    Manager.AddSettings(ProgrammableCalculationNames.BeamWidthBasis.ToString(), new PersistentStateDictionary{{BeamWidthBasisSettings.Basis.ToString(), BeamWidthBasisType.D4Sigma }});
                     return ProgrammableSettingsBasis;
                 }
-                return (BeamWidthBasisType)settings["BEAM_WIDTH_TYPE"]; 
+                return (BeamWidthBasisType)settings[BeamWidthBasisSettings.Basis.ToString()]; 
             }
             set
             {
                 // An unchanged value writes nothing and raises no settings change.
                 if (value == ProgrammableSettingsBasis) return;
-                Manager.AddSettings("BEAM_WIDTH_BASIS", new PersistentStateDictionary{ {"BEAM_WIDTH_TYPE", value }});
+                Manager.AddSettings(ProgrammableCalculationNames.BeamWidthBasis.ToString(), new PersistentStateDictionary{ {BeamWidthBasisSettings.Basis.ToString(), value }});
                 
-                // Choosing PercentPeak also resets the percent-peak clip to 0.135 on
+                // Choosing PercentOfPeak also resets the percent-peak clip to 0.135 on
                 // every switch to that basis.
-                if(value == BeamWidthBasisType.PercentPeak)
+                if(value == BeamWidthBasisType.PercentOfPeak)
                     _manager.AddSettings(ProgrammableCalculationNames.PercentPeak.ToString(), new PersistentStateDictionary { { PercentPeakSettings.ClipPercent.ToString(), DEFAULT_PERCENT_PEAK_CLIP } });
                 
             }

@@ -258,8 +258,8 @@ namespace BeamPeekHardware
 		private Dictionary<BeamWidthBasisType, string> _beamWidthBasisToDeviceString = new Dictionary<BeamWidthBasisType, string>() 
 		{
 			{ BeamWidthBasisType.D4Sigma, "D4Sigma" },
-			{ BeamWidthBasisType.PercentPeak, "PerPeak" },
-			{ BeamWidthBasisType.EPSA, "SAProg" },
+			{ BeamWidthBasisType.PercentOfPeak, "PerPeak" },
+			{ BeamWidthBasisType.SmallestSlit, "SAProg" },
 		};
 
         public  TempIndicator BodyTemperature

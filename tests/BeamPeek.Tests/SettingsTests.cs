@@ -100,9 +100,9 @@ namespace BeamPeek.Tests
                 Assert.Equal(BeamWidthBasisType.D4Sigma, config.BeamwidthBasis);
                 Assert.True(config.ConfigurationIsAvailable);
 
-                config.BeamwidthBasis = BeamWidthBasisType.PercentPeak;
+                config.BeamwidthBasis = BeamWidthBasisType.PercentOfPeak;
 
-                Assert.Equal(BeamWidthBasisType.PercentPeak, config.BeamwidthBasis);
+                Assert.Equal(BeamWidthBasisType.PercentOfPeak, config.BeamwidthBasis);
                 Assert.Equal(1, changes);
                 Assert.Equal(0.135, rig.Settings.GetSettings(ProgrammableCalculationNames.PercentPeak.ToString())[PercentPeakSettings.ClipPercent.ToString()]);
             }

@@ -128,9 +128,9 @@ namespace BeamPeekHardware.Tests
             device.Wavelength = "1064";
             Assert.Equal("1064", simulator.Wavelength);
 
-            device.BeamwidthBasis = BeamWidthBasisType.PercentPeak;
+            device.BeamwidthBasis = BeamWidthBasisType.PercentOfPeak;
             Assert.Equal("PerPeak", simulator.BWBasis);
-            Assert.Equal(BeamWidthBasisType.PercentPeak, device.BeamwidthBasis);
+            Assert.Equal(BeamWidthBasisType.PercentOfPeak, device.BeamwidthBasis);
 
             device.SetXYOffset("4", "-2");
             Assert.Equal(4, simulator.XOffset);

@@ -358,10 +358,10 @@ namespace BeamPeek.UI.ViewModels
                     case BeamWidthBasisType.D4Sigma:
                         BasisOptions.Add(new OptionDescriptor<BeamWidthBasisType>(type, Resources.D4Sigma));
                         break;
-                    case BeamWidthBasisType.PercentPeak:
+                    case BeamWidthBasisType.PercentOfPeak:
                         BasisOptions.Add(new OptionDescriptor<BeamWidthBasisType>(type, Resources.PercentPeak));
                         break;
-                    case BeamWidthBasisType.EPSA:
+                    case BeamWidthBasisType.SmallestSlit:
                         BasisOptions.Add(new OptionDescriptor<BeamWidthBasisType>(type, Resources.EPSA));
                         break;
                     default:

@@ -140,9 +140,9 @@ namespace BeamPeek.UI.ViewModels
         {
             switch (basis)
             {
-                case BeamWidthBasisType.PercentPeak:
+                case BeamWidthBasisType.PercentOfPeak:
                     return "percentOfPeak";
-                case BeamWidthBasisType.EPSA:
+                case BeamWidthBasisType.SmallestSlit:
                     return "smallestAperture865";
                 default:
                     return "d4Sigma";
