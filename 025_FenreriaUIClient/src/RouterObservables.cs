@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reactive.Linq;
 using EvsaLix.Extensions.ValueTypes;
 using Fenreria.Interfaces;
 using Fenreria.Interfaces.DataSource;
 using Fenreria.Interfaces.DataSourceManager;
+using Fenreria.Interfaces.PowerMeter;
 using Fenreria.Interfaces.RawDataSource;
 using Fenreria.Interfaces.RawDataSource.Config;
 using Fenreria.Shared;
@@ -181,5 +184,39 @@ namespace Fenreria.UI.Client
         /// </summary>
         public static IObservable<object> ObserveFormatChange(this PartitionChangeRouter router) =>
             Observable.FromEvent<Fenreria.Interfaces.Events.Void_Object, object>(h => router.FormatChange += h, h => router.FormatChange -= h);
+
+        // Power meters
+
+        /// <summary>
+        /// The meter the select-connect has now (null when none), on each of its changes.
+        /// </summary>
+        public static IObservable<IPMInfo> ObserveChanged(this PowerMeterChangeRouter router) =>
+            Observable.FromEvent<Fenreria.Interfaces.Events.Void_Object, object>(h => router.PMChanged += h, h => router.PMChanged -= h)
+                .Select(s => ((IPowerMeterSelectConnect)s).SelectedPowerMeterInfo);
+
+        public static IObservable<string> ObserveWavelengthChange(this PowerMeterChangeRouter router) =>
+            Observable.FromEvent<Fenreria.Interfaces.Events.Void_Object, object>(h => router.WavelengthChange += h, h => router.WavelengthChange -= h)
+                .Select(s => ((IPowerMeterConfig)s).WaveLength);
+
+        public static IObservable<string> ObserveRangeChange(this PowerMeterChangeRouter router) =>
+            Observable.FromEvent<Fenreria.Interfaces.Events.Void_Object, object>(h => router.RangeChange += h, h => router.RangeChange -= h)
+                .Select(s => ((IPowerMeterConfig)s).Range);
+
+        /// <summary>
+        /// The channel in use of the selected meter (its IDString "Ch" and the channel's one-digit
+        /// number from 1), null with none.
+        /// </summary>
+        public static IObservable<IChannelInfo> ObserveChannelChange(this PowerMeterChannelChangeRouter router) =>
+            Observable.FromEvent<Fenreria.Interfaces.Events.Void_Object, object>(h => router.ChannelChange += h, h => router.ChannelChange -= h)
+                .Select(s =>
+                {
+                    var selectConnect = (IPowerMeterSelectConnect)s;
+                    var meter = selectConnect.SelectedPowerMeter;
+                    return meter == null ? null : selectConnect.SelectedPowerMeterInfo?.ChannelInfo?.FirstOrDefault(c => c.IDString.Substring(2, 1) == (meter.Channel + 1).ToString());
+                });
+
+        public static IObservable<IReadOnlyList<IPMInfo>> ObservePowerMetersEnumerated(this PowerMeterEnumeratorChangeRouter router) =>
+            Observable.FromEvent<IList<IPMInfo>>(h => router.PowerMetersEnumerated += h, h => router.PowerMetersEnumerated -= h)
+                .Select(m => (IReadOnlyList<IPMInfo>)m?.ToList());
     }
 }
