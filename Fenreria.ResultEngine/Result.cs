@@ -16,6 +16,7 @@ namespace Fenreria.ResultEngine
         private object _oValue;
         private bool _iso;
         private string _isoReference;
+        private PassFail _passed = PassFail.NotSet;
 
         public Result(string name, ResultType resultType, Calculation calculation)
         {
@@ -91,6 +92,16 @@ namespace Fenreria.ResultEngine
 
         public bool PassFailEnabled { get; set; }
 
+        public PassFail Passed
+        {
+            get => _passed;
+            set
+            {
+                _passed = value;
+                _callbacks.CallAll(c => c.PassedChange(this));
+            }
+        }
+
         public bool AddCallback(IServerChange callback)
         {
             return _callbacks.AddCallback(callback as IResultChange);
@@ -102,7 +113,7 @@ namespace Fenreria.ResultEngine
         }
 
         /// <summary>
-        /// Sends the value, the object value and the ISO state.
+        /// Sends the value, the object value, the ISO state and the pass/fail state.
         /// </summary>
         public void EventRefresh(IServerChange callback)
         {
@@ -111,6 +122,7 @@ namespace Fenreria.ResultEngine
                 change.ResultChange(_value);
                 change.OResultChange(_oValue);
                 change.IsoChange(this);
+                change.PassedChange(this);
             }
         }
     }

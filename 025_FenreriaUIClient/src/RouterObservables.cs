@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive;
 using System.Reactive.Linq;
 using EvsaLix.Extensions.ValueTypes;
 using Fenreria.Interfaces;
@@ -184,6 +185,16 @@ namespace Fenreria.UI.Client
         /// </summary>
         public static IObservable<object> ObserveFormatChange(this PartitionChangeRouter router) =>
             Observable.FromEvent<Fenreria.Interfaces.Events.Void_Object, object>(h => router.FormatChange += h, h => router.FormatChange -= h);
+
+        // Result processing
+
+        public static IObservable<Unit> ObserveProcessingStart(this ResultProcessingChangeRouter router) =>
+            Observable.FromEvent<Fenreria.Interfaces.Events.Void_Object, object>(h => router.ProcessingStart += h, h => router.ProcessingStart -= h)
+                .Select(_ => Unit.Default);
+
+        public static IObservable<Unit> ObserveProcessingFinish(this ResultProcessingChangeRouter router) =>
+            Observable.FromEvent<Fenreria.Interfaces.Events.Void_Object, object>(h => router.ProcessingFinish += h, h => router.ProcessingFinish -= h)
+                .Select(_ => Unit.Default);
 
         // Power meters
 

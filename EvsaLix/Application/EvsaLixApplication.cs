@@ -15,7 +15,7 @@ namespace EvsaLix.Application
         public static IApplicationInfo FindApplicationInfo(ApplicationTypes unmarkedType = ApplicationTypes.Undefined)
         {
             var marked = AppDomain.CurrentDomain.GetAssemblies()
-                .FirstOrDefault(a => a.IsDefined(typeof(ApplicationTypeAttribute), false));
+                .FirstOrDefault(IsMarked);
             var assembly = marked ?? Assembly.GetEntryAssembly() ?? typeof(EvsaLixApplication).Assembly;
             var version = assembly.GetName().Version;
             var fileVersion = assembly.GetCustomAttribute<AssemblyFileVersionAttribute>()?.Version;
@@ -31,6 +31,22 @@ namespace EvsaLix.Application
         /// <summary>
         /// BeamPeek saves its runs as ".bpd" files; a program without its own files has none.
         /// </summary>
+        /// <summary>
+        /// An assembly whose attributes cannot be read (one naming a library this platform lacks,
+        /// such as WPF's under Mono) is not the marked one.
+        /// </summary>
+        private static bool IsMarked(Assembly assembly)
+        {
+            try
+            {
+                return assembly.IsDefined(typeof(ApplicationTypeAttribute), false);
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                return false;
+            }
+        }
+
         private static ApplicationFileInfo DataFileOf(ApplicationTypes applicationType)
         {
             switch (applicationType)

@@ -11,5 +11,6 @@ namespace EvsaLix.Results
         Disabled,
         Pass,
         Fail,
+        Undefined = None,
     }
 }

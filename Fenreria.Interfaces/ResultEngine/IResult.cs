@@ -46,5 +46,10 @@ namespace Fenreria.Interfaces.ResultEngine
         double Max { get; set; }
 
         bool PassFailEnabled { get; set; }
+
+        /// <summary>
+        /// Whether the value passed its limits; setting it notifies the callbacks.
+        /// </summary>
+        PassFail Passed { get; set; }
     }
 }

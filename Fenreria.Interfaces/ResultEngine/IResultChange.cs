@@ -12,5 +12,10 @@ namespace Fenreria.Interfaces.ResultEngine
         void OResultChange(object value);
 
         void IsoChange(object sender);
+
+        /// <summary>
+        /// The sender is the result; its Passed changed.
+        /// </summary>
+        void PassedChange(object sender);
     }
 }

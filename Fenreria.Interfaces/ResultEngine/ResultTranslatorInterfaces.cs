@@ -11,7 +11,22 @@ namespace Fenreria.Interfaces.ResultEngine
         RESULT_ENGINE,
         ResultCurrentValue,
         StatisticValue,
+        /// <summary>The results by group with their names (IEnumerateResultNames).</summary>
+        ENUMERATOR,
+        /// <summary>The units chosen (TranslationSettings).</summary>
+        ITranslationSettingsTrunkLabel,
+        LengthTranslator,
+        DistanceTranslator,
+        AngleTranslator,
+        XCoordTranslator,
+        YCoordTranslator,
         ResultEngine = RESULT_ENGINE,
+        IEnumerateResultNamesTrunkLabel = ENUMERATOR,
+        Length = LengthTranslator,
+        Distance = DistanceTranslator,
+        Angle = AngleTranslator,
+        XCoordinateTranslator = XCoordTranslator,
+        YCoordinateTranslator = YCoordTranslator,
     }
 
     /// <summary>

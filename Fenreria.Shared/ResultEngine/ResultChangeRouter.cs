@@ -12,9 +12,11 @@ namespace Fenreria.Shared.ResultEngine
         public event Void_NullableDouble ResultChange;
         public event Void_Object OResultChange;
         public event Void_Object IsoChange;
+        public event Void_Object PassedChange;
 
         void IResultChange.ResultChange(double? value) => ResultChange?.Invoke(value);
         void IResultChange.OResultChange(object value) => OResultChange?.Invoke(value);
         void IResultChange.IsoChange(object sender) => IsoChange?.Invoke(sender);
+        void IResultChange.PassedChange(object sender) => PassedChange?.Invoke(sender);
     }
 }

@@ -61,9 +61,9 @@ namespace Fenreria.UI.Client.Results
 			_enableChangeSubject = new BehaviorSubject<bool>(false).DisposeWith(this);
 
 			// Disposal disables the listener first, so the subclass can release its result.
-			// Disable throws once IsDisposed is set, so this ordering relies on the flag being set
-			// after these disposables run.
-			AddDisposable(Disposable.Create(Disable));
+			// Disable throws once IsDisposed is set, which the base sets before these disposables
+			// run, so the disabling is done here without that check.
+			AddDisposable(Disposable.Create(() => { lock (_gate) { if (IsEnabled) { DisableInternal(); IsEnabled = false; } } }));
 			// Sets an initial failure message holder, so FailureMessage is null rather than
 			// failing before any pass/fail update.
 			UpdatePassFail(PassFail.Undefined, null);

@@ -2,7 +2,6 @@ using EvsaLix.Extensions;
 using EvsaLix.Results;
 using EvsaLix.Results.Translation;
 using EvsaLix.UI.Results;
-using EvsaLix.UI.Results.Extensions;
 using Fenreria.Interfaces.ResultEngine;
 using Fenreria.Shared.Routers;
 using Fenreria.Shared.Routers.ResultEngine;

@@ -20,5 +20,7 @@ namespace EvsaLix.Results.Apertures
         public override int GetHashCode() => Value.GetHashCode();
 
         public override string ToString() => Value;
+
+        public static implicit operator string(ApertureName name) => name?.Value;
     }
 }

@@ -1,28 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EvsaLix.Results;
+using EvsaLix.Results.Translation;
 using Fenreria.Interfaces.ResultEngine;
+using Fenreria.ResultEngine;
 using Fenreria.TreePattern;
 using Fenreria.TreePattern.Interfaces;
 
 namespace Fenreria.Result.Translator
 {
     /// <summary>
-    /// The result translator's trunk over a result engine, which it holds under RESULT_ENGINE.
-    /// Keys may use any spelling of a <see cref="ResultTranslatorInterfaces"/> member.
+    /// The result translator's trunk over a result engine, which it holds under RESULT_ENGINE,
+    /// with the unit settings, the length and distance translators and the result names. A value
+    /// key ("ResultCurrentValue..." or "StatisticValue...") gives the engine's result translated
+    /// (lengths and sizes by the length translator, distances by the distance translator, other
+    /// results as they are), one object per key. Keys may use any spelling of a
+    /// <see cref="ResultTranslatorInterfaces"/> member.
     /// </summary>
     public class ResultTranslatorCLT : CoreLogicTrunk, IResultTranslator
     {
+        private readonly Dictionary<string, ITranslatedResult> _translated = new Dictionary<string, ITranslatedResult>();
+
         public ResultTranslatorCLT(ISupportInterfaceX resultEngine)
         {
+            var settings = new TranslationSettings();
             AddInterfaceX("RESULT_ENGINE", resultEngine);
+            AddInterfaceX(ResultTranslatorInterfaces.ITranslationSettingsTrunkLabel.ToString(), settings);
+            AddInterfaceX(ResultTranslatorInterfaces.LengthTranslator.ToString(), new LengthTranslator(settings));
+            AddInterfaceX(ResultTranslatorInterfaces.DistanceTranslator.ToString(), new DistanceTranslator(settings));
+            if (resultEngine is ResultEngineCLT engine)
+                AddInterfaceX(ResultTranslatorInterfaces.ENUMERATOR.ToString(), new ResultNameEnumerator(engine));
         }
 
         public override object GetInterfaceX(string interfaceX)
         {
+            if (InterfaceKeys.TryParse(interfaceX, out ResultTranslatorInterfaces value, out var rest) && rest != null
+                && (value == ResultTranslatorInterfaces.ResultCurrentValue || value == ResultTranslatorInterfaces.StatisticValue))
+                return GetTranslated(value + "." + rest);
+
             return base.GetInterfaceX(InterfaceKeys.Canonical<ResultTranslatorInterfaces>(interfaceX));
         }
 
         public override void AddInterfaceX(string interfaceX, object o)
         {
             base.AddInterfaceX(InterfaceKeys.Canonical<ResultTranslatorInterfaces>(interfaceX), o);
+        }
+
+        /// <summary>
+        /// Null when the engine has no such result.
+        /// </summary>
+        private ITranslatedResult GetTranslated(string key)
+        {
+            lock (_translated)
+            {
+                if (_translated.TryGetValue(key, out var translated) && !translated.Result.IsDead)
+                    return translated;
+
+                var engine = (ISupportGetInterfaceX)base.GetInterfaceX(ResultTranslatorInterfaces.RESULT_ENGINE.ToString());
+                if (!(engine?.GetInterfaceX(key) is IResult result))
+                    return null;
+
+                var names = base.GetInterfaceX(ResultTranslatorInterfaces.ENUMERATOR.ToString()) as IEnumerateResultNames;
+                // A statistic's sample size is a count, whatever its result measures.
+                var isCount = key.Split('.').Any(s => string.Equals(s, "SampleSize", StringComparison.OrdinalIgnoreCase));
+                translated = new TranslatedResult(result, isCount ? null : TranslatorFor(result.ResultType), names?.GetDisplayName(result.Name) ?? result.Name);
+                _translated[key] = translated;
+                return translated;
+            }
+        }
+
+        private IResultValueTranslator TranslatorFor(ResultType resultType)
+        {
+            switch (resultType)
+            {
+                case ResultType.LENGTH:
+                case ResultType.LinearDimension1D:
+                case ResultType.Size:
+                case ResultType.Spatial:
+                case ResultType.dX:
+                case ResultType.dY:
+                    return (IResultValueTranslator)base.GetInterfaceX(ResultTranslatorInterfaces.LengthTranslator.ToString());
+                case ResultType.Distance:
+                    return (IResultValueTranslator)base.GetInterfaceX(ResultTranslatorInterfaces.DistanceTranslator.ToString());
+                default:
+                    return null;
+            }
         }
     }
 }

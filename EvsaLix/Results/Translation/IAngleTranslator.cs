@@ -1,0 +1,9 @@
+namespace EvsaLix.Results.Translation
+{
+    /// <summary>
+    /// Translates angles.
+    /// </summary>
+    public interface IAngleTranslator : IResultValueTranslator
+    {
+    }
+}

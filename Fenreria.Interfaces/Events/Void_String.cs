@@ -1,0 +1,4 @@
+namespace Fenreria.Interfaces.Events
+{
+    public delegate void Void_String(string value);
+}
