@@ -8,7 +8,6 @@ using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using DevExpress.XtraReports.UI;
-using Extensions;
 using EvsaLix.UI;
 using EvsaLix.UI.Report;
 using EvsaLix.UI.ViewModels;
