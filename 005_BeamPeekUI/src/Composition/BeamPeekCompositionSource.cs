@@ -99,6 +99,11 @@ namespace BeamPeek.UI.Composition
 
         private void RegisterPersistence( CompositionGraph graph )
         {
+            // The persistence services the shell does not register: state broadcasting, the
+            // persister selector (which the host builder decorates) and the disk.
+            graph.RegisterSingleton<IStateBroadcaster, StateBroadcaster>();
+            graph.RegisterSingleton<IPersisterSelector, PersisterSelector>();
+            graph.RegisterInstance<IFileSystem>(System.IO.FileSystem.Default);
             graph.RegisterSingleton<IFileOperationHandler, BeamPeekDataPlaybackFileOperationHandler>();
             graph.RegisterSingleton<IFileProxy, BeamPeekPersistenceManager>();
             // FileTracker is built with the same IFileProxy singleton registered just above and
