@@ -1,5 +1,3 @@
-using EvsaLix.IO;
-
 namespace EvsaLix.UI.UserInput
 {
     /// <summary>
@@ -16,11 +14,6 @@ namespace EvsaLix.UI.UserInput
             : base(filePath)
         {
             Prompt = prompt;
-        }
-
-        public FileLoadRequest(FilePath filePath)
-            : this(filePath?.Path)
-        {
         }
 
         public bool Prompt { get; }

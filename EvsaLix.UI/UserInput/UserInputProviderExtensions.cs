@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using EvsaLix.Extensions;
 
 namespace EvsaLix.UI.UserInput
@@ -12,6 +13,21 @@ namespace EvsaLix.UI.UserInput
         public static void PromptToSaveFile(this IUserInputProvider provider, Action<string> fileSelected, IFileBrowserConfigurer configurer, IOverwriteConfigurer overwriteConfigurer, IFileBrowserSettings settings)
         {
             AsyncHelper.RunSync(() => provider.PromptToSaveFileAsync(fileSelected, configurer, overwriteConfigurer, settings));
+        }
+
+        /// <summary>
+        /// Asks for a file to open; the task ends when fileSelected, run only when a file was
+        /// chosen, has ended.
+        /// </summary>
+        public static async Task PromptToOpenFileAsync(this IUserInputProvider provider, Func<string, Task> fileSelected, IFileBrowserConfigurer configurer, IFileBrowserSettings settings)
+        {
+            if (fileSelected == null) throw new ArgumentNullException(nameof(fileSelected));
+            string chosen = null;
+            await provider.PromptToOpenFileAsync(path => chosen = path, configurer, settings).ConfigureAwait(false);
+            if (chosen != null)
+            {
+                await fileSelected(chosen).ConfigureAwait(false);
+            }
         }
     }
 }

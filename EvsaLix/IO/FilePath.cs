@@ -27,5 +27,10 @@ namespace EvsaLix.IO
         public string FileName { get; }
 
         public override string ToString() => Path;
+
+        /// <summary>
+        /// The path as text, for the calls that take a path string.
+        /// </summary>
+        public static implicit operator string(FilePath filePath) => filePath?.Path;
     }
 }

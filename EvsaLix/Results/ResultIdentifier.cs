@@ -17,6 +17,16 @@ namespace EvsaLix.Results
         /// </summary>
         public ResultValueIdentifier ForAperture(ApertureName apertureName) => new ResultValueIdentifier(this, apertureName);
 
+        /// <summary>
+        /// This result in the full frame.
+        /// </summary>
+        public ResultValueIdentifier ForFullAperture() => ForAperture(ApertureName.Full);
+
+        /// <summary>
+        /// A result named by its text, as the result engines name them.
+        /// </summary>
+        public static implicit operator ResultIdentifier(string name) => name == null ? null : new ResultIdentifier(name);
+
         public bool Equals(ResultIdentifier other) => other is not null && Name == other.Name;
 
         public override bool Equals(object obj) => Equals(obj as ResultIdentifier);

@@ -15,6 +15,14 @@ namespace EvsaLix.Results
             ApertureName = apertureName ?? throw new ArgumentNullException(nameof(apertureName));
         }
 
+        /// <summary>
+        /// The result in the full frame.
+        /// </summary>
+        public ResultValueIdentifier(ResultIdentifier resultIdentifier)
+            : this(resultIdentifier, ApertureName.Full)
+        {
+        }
+
         public ResultIdentifier ResultIdentifier { get; }
 
         public ApertureName ApertureName { get; }

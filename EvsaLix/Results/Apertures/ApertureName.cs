@@ -20,5 +20,10 @@ namespace EvsaLix.Results.Apertures
         public override int GetHashCode() => Value.GetHashCode();
 
         public override string ToString() => Value;
+
+        /// <summary>
+        /// The name as text, e.g. for a display name.
+        /// </summary>
+        public static implicit operator string(ApertureName name) => name?.Value;
     }
 }
