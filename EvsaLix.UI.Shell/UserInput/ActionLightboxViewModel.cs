@@ -70,9 +70,14 @@ namespace EvsaLix.UI.Shell.UserInput
             ContentViewModel = viewModel;
         }
 
-        public void AddAction(string text, Action<IActionLightbox> action = null, bool isDefault = false, bool dismissAction = false, IconDescriptor icon = null, bool addAsCloseButton = false)
+        public void AddAction(string text, Action<IActionLightbox> action = null, bool isDefault = false, bool dismissAction = false, IconDescriptor icon = null, bool addAsCloseButton = false, bool primaryAction = false, bool isFocused = false)
         {
-            var isDismiss = dismissAction || addAsCloseButton;
+            AddAction(text, action, null, isDefault || primaryAction || isFocused, dismissAction || addAsCloseButton);
+        }
+
+        public void AddAction(string text, Action<IActionLightbox> action, IObservable<bool> canExecute, bool isDefault = false, bool dismissAction = false)
+        {
+            var isDismiss = dismissAction;
             var command = ReactiveCommand.Create(() =>
             {
                 if (_closed.Task.IsCompleted) return;
@@ -85,7 +90,7 @@ namespace EvsaLix.UI.Shell.UserInput
                 {
                     _closed.TrySetResult(true);
                 }
-            });
+            }, canExecute);
             Actions.Add(new LightboxActionViewModel(text, command, isDefault, isDismiss));
         }
 

@@ -25,9 +25,15 @@ namespace EvsaLix.UI.UserInput
 
         /// <summary>
         /// Adds a button; choosing it closes the lightbox after running the action. A dismiss
-        /// action (or the one added as the close button) marks the lightbox dismissed.
+        /// action (or the one added as the close button) marks the lightbox dismissed. The default
+        /// button (isDefault, primaryAction or isFocused) is the one Enter chooses.
         /// </summary>
-        void AddAction(string text, Action<IActionLightbox> action = null, bool isDefault = false, bool dismissAction = false, IconDescriptor icon = null, bool addAsCloseButton = false);
+        void AddAction(string text, Action<IActionLightbox> action = null, bool isDefault = false, bool dismissAction = false, IconDescriptor icon = null, bool addAsCloseButton = false, bool primaryAction = false, bool isFocused = false);
+
+        /// <summary>
+        /// Adds a button like the other AddAction, enabled only while canExecute last gave true.
+        /// </summary>
+        void AddAction(string text, Action<IActionLightbox> action, IObservable<bool> canExecute, bool isDefault = false, bool dismissAction = false);
 
         /// <summary>
         /// Adds a button that only closes the lightbox; a cancel action marks it dismissed.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Reactive.Concurrency;
@@ -55,6 +56,18 @@ namespace EvsaLix.UI.ViewModels
         public static IObservable<int> ObserveReadOnlyCount<T>(this ReadOnlyObservableCollection<T> collection)
         {
             return ObserveChanges(collection).Select(_ => collection.Count);
+        }
+
+        /// <summary>
+        /// The list's count now and after each change, when the list tells its changes (e.g. an
+        /// observable collection behind a read-only list); otherwise only the count now.
+        /// </summary>
+        public static IObservable<int> ObserveReadOnlyCount<T>(this IReadOnlyList<T> list)
+        {
+            var changes = list is INotifyCollectionChanged notifying
+                ? ObserveChanges(notifying).Select(_ => list.Count)
+                : Observable.Empty<int>();
+            return changes.StartWith(list.Count);
         }
 
         private static IObservable<NotifyCollectionChangedEventArgs> ObserveChanges(INotifyCollectionChanged collection)

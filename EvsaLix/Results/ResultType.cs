@@ -16,6 +16,7 @@ namespace EvsaLix.Results
         CoordinateY,
         DateTime,
         Decibel,
+        Diameter,
         Distance,
         Double,
         DoublePrecision,
