@@ -186,6 +186,14 @@ namespace Fenreria.UI.Client
         public static IObservable<object> ObserveFormatChange(this PartitionChangeRouter router) =>
             Observable.FromEvent<Fenreria.Interfaces.Events.Void_Object, object>(h => router.FormatChange += h, h => router.FormatChange -= h);
 
+        // Programmable settings
+
+        public static IObservable<object> ObserveBeamWidthBasisSettingChange(this ProgrammableCalculationChangeRouter router) =>
+            Observable.FromEvent<Fenreria.Interfaces.Events.Void_Object, object>(h => router.BeamWidthBasisSettingsChange += h, h => router.BeamWidthBasisSettingsChange -= h);
+
+        public static IObservable<object> ObserveKnifeEdgeSettingChange(this ProgrammableCalculationChangeRouter router) =>
+            Observable.FromEvent<Fenreria.Interfaces.Events.Void_Object, object>(h => router.KnifeEdgeSettingsChange += h, h => router.KnifeEdgeSettingsChange -= h);
+
         // Result processing
 
         public static IObservable<Unit> ObserveProcessingStart(this ResultProcessingChangeRouter router) =>

@@ -38,11 +38,11 @@ namespace EvsaLix.Results
         MovingSlit,
         SmallestSlit,
         SmallestAperture,
-        SMALLEST_APERTURE,
         ApertureDiameter,
         GaussianBoundingBox,
         LocalGaussian,
         AfnorBest2Sigma,
         AfnorBest4Sigma,
+        SMALLEST_APERTURE = PercentClip,
     }
 }

@@ -10,6 +10,11 @@ namespace Fenreria.Interfaces.ResultEngine
     {
         Point Center { get; }
 
+        /// <summary>
+        /// The angle of the cursor's axes.
+        /// </summary>
+        double Rotation { get; }
+
         CrosshairTracking Tracking { get; }
     }
 }

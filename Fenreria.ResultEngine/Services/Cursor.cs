@@ -7,7 +7,7 @@ using Fenreria.TreePattern.Interfaces;
 namespace Fenreria.ResultEngine.Services
 {
     /// <summary>
-    /// The cursor; off at start. Only a change of tracking is notified.
+    /// The cursor; off at start. A change of tracking, center or rotation is notified.
     /// </summary>
     public class Cursor : MarshalByRefObject, ICursor
     {
@@ -20,7 +20,28 @@ namespace Fenreria.ResultEngine.Services
             _changed = changed;
         }
 
-        public Point Center { get; set; }
+        private Point _center;
+        private double _rotation;
+
+        public Point Center
+        {
+            get => _center;
+            set
+            {
+                _center = value;
+                _callbacks.CallAll(c => c.CursorPositionChange(_center, _rotation));
+            }
+        }
+
+        public double Rotation
+        {
+            get => _rotation;
+            set
+            {
+                _rotation = value;
+                _callbacks.CallAll(c => c.CursorPositionChange(_center, _rotation));
+            }
+        }
 
         public CrosshairTracking Tracking
         {
@@ -46,6 +67,7 @@ namespace Fenreria.ResultEngine.Services
         public void EventRefresh(IServerChange callback)
         {
             (callback as ICursorChange)?.CursorTrackingChange(this);
+            (callback as ICursorChange)?.CursorPositionChange(_center, _rotation);
         }
     }
 }

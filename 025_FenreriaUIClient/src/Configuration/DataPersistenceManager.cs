@@ -13,6 +13,7 @@ namespace Fenreria.UI.Client.Configuration
     using Fenreria.Interfaces;
     using Fenreria.Interfaces.DataSourceManager;
     using Fenreria.Interfaces.Setup;
+    using Fenreria.DataSource;
     using Fenreria.Shared;
     using Fenreria.UI.Client.Controllers;
 
@@ -446,15 +447,13 @@ namespace Fenreria.UI.Client.Configuration
                                 throw exception;
                             }
 
-                            // The buffer wrap here sits inside the saved-frame branch, so it only
-                            // happens when the frame at the last slot was saved.
-                            if (startingBufferLocation == this.FrameCaptureController.FrameBufferSize)
-                            {
-                                startingBufferLocation = 0;
-                            }
-
                             progressUpdater.Progress = (index + 1) / (double)numberOfFrames;
                             currentPersistedSequenceId++;
+                        }
+                        // The buffer wraps after its last slot whether or not that frame was saved.
+                        if (startingBufferLocation == this.FrameCaptureController.FrameBufferSize)
+                        {
+                            startingBufferLocation = 0;
                         }
                         startingBufferLocation++;
                     }

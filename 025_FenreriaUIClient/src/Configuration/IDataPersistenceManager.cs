@@ -3,10 +3,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using EvsaLix.Results;
 using EvsaLix.UI.UserInput;
-using EvsaLix.Results.ExtensibleLogger;
 using Fenreria.Interfaces.ConsoleService;
-using Fenreria.Interfaces.ConsoleService.Models;
-using static EvsaLix.Results.ExtensibleLogger.LogReportConsts;
 
 namespace Fenreria.UI.Client.Configuration
 {

@@ -1,11 +1,7 @@
-using EvsaLix.Logging;
 using EvsaLix.Results;
-using EvsaLix.Results.Layers;
 using EvsaLix.UI.Configuration;
-using EvsaLix.UI.Layers;
 using EvsaLix.UI.UserInput;
 using Fenreria.UI.Client.Controllers;
-using Fenreria.UI.Client.Layers;
 
 namespace Fenreria.UI.Client.Configuration
 {

@@ -4,6 +4,7 @@ using System.Reactive.Subjects;
 using EvsaLix.Configuration;
 using EvsaLix.Extensions;
 using EvsaLix.Results;
+using Fenreria.Interfaces.ResultEngine;
 using Fenreria.Shared.Routers.ResultEngine;
 
 namespace Fenreria.UI.Client.Controllers

@@ -11,6 +11,13 @@ namespace Fenreria.Shared.Routers.Result_Engine
     {
         public event Void_Object CursorTrackingChange;
 
+        /// <summary>
+        /// The cursor's center and rotation, on each move.
+        /// </summary>
+        public event Action<System.Windows.Point, double> CursorPositionChange;
+
         void ICursorChange.CursorTrackingChange(object sender) => CursorTrackingChange?.Invoke(sender);
+
+        void ICursorChange.CursorPositionChange(System.Windows.Point center, double rotation) => CursorPositionChange?.Invoke(center, rotation);
     }
 }
