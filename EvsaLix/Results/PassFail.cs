@@ -11,6 +11,5 @@ namespace EvsaLix.Results
         Disabled,
         Pass,
         Fail,
-        Undefined = None,
     }
 }

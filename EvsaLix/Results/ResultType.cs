@@ -48,9 +48,5 @@ namespace EvsaLix.Results
         dX,
         dY,
         uJ,
-        /// <summary>A pass/fail judgement, its text in the object value.</summary>
-        Pass,
-        /// <summary>A value that is an object (e.g. a point or a line set).</summary>
-        OptimizedObject,
     }
 }
