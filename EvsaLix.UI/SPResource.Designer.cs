@@ -444,6 +444,15 @@ namespace EvsaLix.UI {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The console service is not running. Enable it now? This needs administrator rights..
+        /// </summary>
+        public static string ConsoleServiceNotRunningPrompt {
+            get {
+                return ResourceManager.GetString("ConsoleServiceNotRunningPrompt", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The console service could not be restarted..
         /// </summary>
         public static string ConsoleServiceRestartFailedMessage {

@@ -23,5 +23,13 @@ namespace EvsaLix.Extensions
         {
             return string.Equals(text, other, StringComparison.OrdinalIgnoreCase);
         }
+
+        /// <summary>
+        /// Whether the text holds the other, ignoring case (ordinal comparison).
+        /// </summary>
+        public static bool CaseInsensitiveContains(this string text, string other)
+        {
+            return text.IndexOf(other, StringComparison.OrdinalIgnoreCase) >= 0;
+        }
     }
 }

@@ -27,5 +27,7 @@ namespace EvsaLix.IO
         public string FileName { get; }
 
         public override string ToString() => Path;
+
+        public static implicit operator string(FilePath path) => path?.Path;
     }
 }

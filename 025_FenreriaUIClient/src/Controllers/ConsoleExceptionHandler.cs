@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using EvsaLix.Extensions;
 using EvsaLix.UI;
 using EvsaLix.UI.Icons;
 using EvsaLix.UI.UserInput;
