@@ -25,6 +25,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
     {
         public ControllerRig()
         {
+            MonoTexts.Use();
             Trunk = new ProfilerCoreLogicTrunk();
         }
 

@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using EvsaLix.Configuration;
+using EvsaLix.UI.Configuration;
+using EvsaLix.UI.UserInput;
+using Fenreria.Interfaces.RawDataSource;
+using Fenreria.Interfaces.RawDataSource.Config;
+using Fenreria.Interfaces.Setup;
+using Fenreria.Setup;
+using Fenreria.TreePattern.Interfaces;
+using Fenreria.UI.Client.Configuration;
+using Xunit;
+
+namespace Fenreria.UI.Client.Profiling.Tests
+{
+    /// <summary>
+    /// Setup and data files through the client's persistence managers on the profiler trunk's
+    /// settings file.
+    /// </summary>
+    public class PersistenceControllerTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "ClientFiles" + Guid.NewGuid().ToString("N"));
+
+        public PersistenceControllerTests()
+        {
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_folder, true);
+        }
+
+        private Persister PersisterOf(ControllerRig rig)
+        {
+            var persister = rig.Trunk.GetInterface<Persister>(PersisterInterfaces.IPersistSettings.ToString());
+            persister.DataSourceFolder = Path.Combine(_folder, "DataSources");
+            return persister;
+        }
+
+        /// <summary>
+        /// J19: a setup file written through the manager holds what the application's parts store
+        /// under "Setup" and gives it back when read; the camera's own settings are kept when
+        /// another camera is chosen and brought back when it is chosen again.
+        /// </summary>
+        [Fact]
+        public void A_setup_file_is_read_back_and_the_cameras_settings_follow_it()
+        {
+            var file = Path.Combine(_folder, "a.setup");
+            using (var rig = new ControllerRig())
+            using (var dataSource = rig.NewDataSourceController())
+            using (var broadcaster = new StateBroadcaster())
+            using (var setup = new SetupPersistenceManager(new Files(), PersisterOf(rig), dataSource, broadcaster))
+            {
+                var units = "mm";
+                broadcaster.StoreStateForKey("Setup").Subscribe(n => n.State["Units"] = units);
+                broadcaster.LoadStateForKey("Setup").Subscribe(n => units = (string)n.State["Units"]);
+                rig.Connect(dataSource);
+                var egb = ((ICoreLogicTrunk)dataSource.RawDataSourceTrunk).GetInterface<IEGB>(RawDataSourceInterfaces.IEGB.ToString());
+                egb.Exposure = 3;
+
+                setup.Save(file, true, new NoProgress());
+                units = "in";
+                setup.Load(file, new NoProgress());
+
+                Assert.Equal("mm", units);
+
+                dataSource.ConnectToDataSource(null);
+                egb.Exposure = 1;
+                rig.Connect(dataSource);
+                egb = ((ICoreLogicTrunk)dataSource.RawDataSourceTrunk).GetInterface<IEGB>(RawDataSourceInterfaces.IEGB.ToString());
+
+                Assert.Equal(3.0, egb.Exposure);
+                dataSource.ConnectToDataSource(null);
+            }
+        }
+
+        /// <summary>
+        /// J20: the buffered frames saved to a data file with the settings are counted in it and
+        /// loaded back into the buffer over later frames.
+        /// </summary>
+        [Fact]
+        public void Buffered_frames_are_saved_to_a_data_file_and_loaded_back()
+        {
+            var file = Path.Combine(_folder, "frames.data");
+            using (var rig = new ControllerRig())
+            using (var dataSource = rig.NewDataSourceController())
+            using (var capture = rig.NewFrameCaptureController())
+            using (var broadcaster = new StateBroadcaster())
+            using (var setup = new SetupPersistenceManager(new Files(), PersisterOf(rig), dataSource, broadcaster))
+            using (var data = new DataPersistenceManager(new Files(), setup, capture, PersisterOf(rig), dataSource, broadcaster))
+            {
+                rig.Connect(dataSource);
+                capture.FrameBufferSize = 3;
+                rig.Run(dataSource, capture, 3);
+                var saved = Enumerable.Range(1, 3).Select(n => (int[])capture.GetFrameFromBuffer(n).Data.Clone()).ToList();
+
+                data.Save(file, DataPersistenceConfiguration.ForSave(3, 1, true, true), new NoProgress());
+
+                Assert.Equal(3, data.GetDataFileDetails(file).FrameCount);
+                ((ICoreLogicTrunk)dataSource.RawDataSourceTrunk).GetInterface<IEGB>(RawDataSourceInterfaces.IEGB.ToString()).Exposure /= 2;
+                rig.Run(dataSource, capture, 3);
+                Assert.NotEqual(saved[0], capture.GetFrameFromBuffer(1).Data);
+
+                data.Load(file, DataPersistenceConfiguration.ForLoad(1, 3, 1, false, false), new NoProgress());
+
+                Assert.Equal(saved, Enumerable.Range(1, 3).Select(n => capture.GetFrameFromBuffer(n).Data));
+                dataSource.ConnectToDataSource(null);
+            }
+        }
+
+        /// <summary>
+        /// Setup and data files on the disk, with no prompts.
+        /// </summary>
+        private sealed class Files : IPersistenceFactory
+        {
+            public IFileSystem GetFileSystem(PersistenceType persistenceType) => System.IO.FileSystem.Default;
+
+            public IFileProxy GetFileProxy(PersistenceType persistenceType) => throw new NotSupportedException();
+
+            public IFileTracker GetFileTracker(PersistenceType persistenceType) => throw new NotSupportedException();
+
+            public IFileOperationHandler GetFileOperationHandler(PersistenceType persistenceType) => null;
+        }
+
+        private sealed class NoProgress : IProgressUpdater
+        {
+            public bool Indeterminate { get; set; }
+
+            public bool IsCancellable { get; set; }
+
+            public bool IsCancelled => false;
+
+            public double Progress { get; set; }
+
+            public string ProgressMessage { get; set; }
+
+            public event EventHandler Cancelled { add { } remove { } }
+
+            public void Show()
+            {
+            }
+
+            public void Dismiss()
+            {
+            }
+
+            public void Dispose()
+            {
+            }
+        }
+    }
+}
