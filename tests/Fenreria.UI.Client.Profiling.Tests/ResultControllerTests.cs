@@ -20,7 +20,8 @@ namespace Fenreria.UI.Client.Profiling.Tests
         /// <summary>
         /// J16: after a capture the listeners of a beam width hold the engine's value, the
         /// translated one in the beam-width units (µm, then mm once chosen) and a statistic's
-        /// sample size; the results are listed by group and the calculation is told.
+        /// sample size; the results are listed by group and the calculation is told; a listener
+        /// tells when it is enabled and names its partition once when asked.
         /// </summary>
         [Fact]
         public void Result_values_and_their_translations_reach_the_listeners()
@@ -47,7 +48,9 @@ namespace Fenreria.UI.Client.Profiling.Tests
                     using (var count = provider.GetTranslatedListener(samples, false))
                     {
                         var units = new List<string>();
+                        var enabled = new List<bool>();
                         shown.UnitsChange.Subscribe(units.Add);
+                        shown.IsEnabledChange.Subscribe(enabled.Add);
                         raw.Enable();
                         shown.Enable();
                         count.Enable();
@@ -60,6 +63,12 @@ namespace Fenreria.UI.Client.Profiling.Tests
                         Assert.Equal(engineValue, raw.Value);
                         Assert.Equal(engineValue, shown.Value);
                         Assert.Equal("µm", shown.Units);
+                        Assert.Equal("BeamWidthX", shown.DisplayName);
+                        Assert.Equal(new[] { false, true }, enabled);
+                        shown.IncludeParitionInDisplayName = true;
+                        shown.IncludeParitionInDisplayName = true;
+                        Assert.Equal("BeamWidthX Full Frame", shown.DisplayName);
+                        shown.IncludeParitionInDisplayName = false;
                         Assert.Equal("BeamWidthX", shown.DisplayName);
                         Assert.Equal(4, count.Value);
 

@@ -37,6 +37,7 @@ namespace Fenreria.UI.Client.Results
 		private readonly Subject<double?> _valueObservable;
 		private Lazy<string> _failureMessage;
 		private bool _includeParitionInDisplayName;
+		private string _displayName;
 
 		#endregion
 
@@ -107,6 +108,7 @@ namespace Fenreria.UI.Client.Results
 				// The flag is set only after EnableInternal returns. If it throws, the listener
 				// stays disabled and a later Enable retries.
 				IsEnabled = true;
+				_enableChangeSubject.OnNext(true);
 			}
 		}
 
@@ -122,6 +124,7 @@ namespace Fenreria.UI.Client.Results
 
 				DisableInternal();
 				IsEnabled = false;
+				_enableChangeSubject.OnNext(false);
 			}
 		}
 
@@ -167,9 +170,9 @@ namespace Fenreria.UI.Client.Results
 			set
 			{
 				_includeParitionInDisplayName = value;
-				// The current DisplayName is passed back in. If it already has the aperture name
-				// appended, setting this to true twice appends it again.
-				UpdateDisplayName(DisplayName);
+				// The name without the aperture is passed back in, so the suffix is added once or
+				// taken off.
+				UpdateDisplayName(_displayName ?? DisplayName);
 			}
 		}
 
@@ -177,6 +180,7 @@ namespace Fenreria.UI.Client.Results
 
 		protected void UpdateDisplayName(string displayName)
 		{
+			_displayName = displayName;
 			DisplayName = IncludeParitionInDisplayName ? displayName + " " + ApertureName : displayName;
 			// Subscribers get the name without the aperture suffix, while DisplayName may carry
 			// it.
