@@ -47,8 +47,8 @@ public class BeamPeekResultsFilter : IResultFilter
         // OfType drops every definition that is not a GroupedResultDefinition, so untransformed
         // results vanish from the sorted output.
         var sortedResults = results.OfType<GroupedResultDefinition>()
-            .OrderBy(r => r, Compare.WithComparison((a, b) => GetGroupSortOrder(a).CompareTo(GetGroupSortOrder(b))))
-            .ThenBy(r => r, Compare.WithComparison((a, b) => GetResultSortOrder(a).CompareTo(GetResultSortOrder(b))))
+            .OrderBy(r => r, Compare.WithComparison<GroupedResultDefinition>((a, b) => GetGroupSortOrder(a).CompareTo(GetGroupSortOrder(b))))
+            .ThenBy(r => r, Compare.WithComparison<GroupedResultDefinition>((a, b) => GetResultSortOrder(a).CompareTo(GetResultSortOrder(b))))
             .ToList();
 
         return sortedResults;

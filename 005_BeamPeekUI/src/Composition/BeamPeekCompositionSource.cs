@@ -30,7 +30,9 @@ using Fenreria.Interfaces.Setup;
 using Fenreria.TreePattern;
 using Fenreria.TreePattern.Interfaces;
 using Fenreria.UI.Client;
+#if BEAM_DISPLAY_ADAPTER
 using Fenreria.UI.Client.BeamDisplay;
+#endif
 using Fenreria.UI.Client.Controllers;
 using Fenreria.UI.Client.Results;
 
@@ -116,7 +118,7 @@ namespace BeamPeek.UI.Composition
         {
             graph.RegisterSingleton<IResultTranslator>(()=> { return ResultTranslator as IResultTranslator; });
             graph.RegisterSingleton<IEnumerateResultNames>(() => { return ResultTranslator.GetInterfaceX(ResultTranslatorInterfaces.ENUMERATOR.ToString()) as IEnumerateResultNames; });
-            graph.RegisterSingleton<EvsaLix.Results.Translation.TranslationSettings>(()=> { return ResultTranslator.GetInterface<EvsaLix.Results.Translation.TranslationSettings>(ResultTranslatorInterfaces.SUBSET_MANAGER.ToString()); });
+            graph.RegisterSingleton<EvsaLix.Results.Translation.TranslationSettings>(()=> { return ResultTranslator.GetInterface<EvsaLix.Results.Translation.TranslationSettings>(ResultTranslatorInterfaces.ITranslationSettingsTrunkLabel.ToString()); });
             // Shares the subset manager lookup with TranslationSettings above, so both
             // registrations ask the translator for the same group.
             graph.RegisterSingleton<ITranslatorState>(()=> { return ResultTranslator.GetInterface<ITranslatorState>(nameof(ResultTranslatorInterfaces.SUBSET_MANAGER)); });
@@ -224,6 +226,9 @@ namespace BeamPeek.UI.Composition
             // The adapter is built by hand from five registered services, so the data source and
             // result engine registrations must be able to supply each of them when it first
             // resolves.
+            // The client's frame computer adapter (025 src/BeamDisplay) is not built yet: the
+            // result engine lacks the aperture shape callbacks it needs (BEAM_DISPLAY_ADAPTER).
+#if BEAM_DISPLAY_ADAPTER
             graph.RegisterSingleton<IBeamDisplayAdapter>(() =>
             {
                 return new FrameComputerBeamDisplayAdapter
@@ -235,6 +240,7 @@ namespace BeamPeek.UI.Composition
                     graph.GetInstance<IManualAperture>()
                 );
             });
+#endif
             graph.RegisterSingleton<IBeamDisplaySettings, BeamDisplaySettings>();
             graph.RegisterSingleton<BeamDisplay2DViewModel>();
             graph.RegisterSingleton<BeamDisplay3DViewModel>();

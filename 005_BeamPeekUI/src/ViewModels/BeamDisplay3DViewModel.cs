@@ -18,6 +18,7 @@ namespace BeamPeek.UI.ViewModels
     using Fenreria.UI.Client.Results;
     using EvsaLix.Results;
     using EvsaLix.Results.Translation;
+    using EvsaLix.Extensions;
 
     public class BeamDisplay3DViewModel : ThreeDimensionalBeamDisplayViewModel, ICarouselStreamer
     {

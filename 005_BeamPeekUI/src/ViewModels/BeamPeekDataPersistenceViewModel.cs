@@ -6,6 +6,7 @@ using EvsaLix.UI.UserInput;
 using Fenreria.UI.Client.ViewModels;
 using System;
 using System.Threading.Tasks;
+using System.Reactive.Linq;
 using BeamPeek.Interfaces.ResultEngine;
 
 namespace BeamPeek.UI.ViewModels

@@ -6,7 +6,6 @@ using System.Windows.Media.Imaging;
 using EvsaLix.Extensions;
 using EvsaLix.UI;
 using EvsaLix.UI.Images;
-using EvsaLix.UI.Resources;
 using EvsaLix.UI.ViewModels;
 using EvsaLix.UI.Views;
 using BeamPeek.Interfaces.ResultEngine;

@@ -18,7 +18,6 @@ using DynamicData;
 using ReactiveUI;
 using Fenreria.TreePattern.Interfaces;
 using Fenreria.UI.Client.Controllers;
-using Fenreria.UI.Client.Views;
 using System.Windows;
 using System.Windows.Controls;
 using System.Reactive.Disposables;

@@ -10,8 +10,6 @@ using DynamicData;
 using System;
 using System.Linq;
 using System.Reactive;
-using EvsaLix.Formatting;
-using EvsaLix.UI.Results.Native;
 using Fenreria.UI.Client.Results;
 using BeamPeek.Interfaces.ResultEngine;
 using System.Windows;
@@ -19,7 +17,6 @@ using EvsaLix.Composition;
 using Fenreria.Interfaces.ResultEngine;
 using Fenreria.Interfaces;
 using Fenreria.Interfaces.DataSource;
-using EvsaLix.EventAggregation;
 using BeamPeek.Interfaces.BeamPeek;
 using System.Reactive.Linq;
 using Fenreria.UI.Client.Controllers;
@@ -57,7 +54,7 @@ namespace BeamPeek.UI.ViewModels
 
             // The returned value is discarded, so this line only makes the provider request the
             // full-aperture BeamWidth result.
-            resultsProvider.GetResult(new ResultValueIdentifier(ResultNames.BeamWidth, EvsaLix.Results.Apertures.ApertureName.Full));
+            resultsProvider.GetResult(new ResultValueIdentifier(ResultNames.BeamWidth, EvsaLix.Results.Apertures.ApertureName.Full), false);
             // StartWith pushes the current basis through the handler at once, and later basis
             // changes arrive through the same handler. The subscription is not kept or disposed.
             beamWidthBasisNotifier.CurrentBasisChange.StartWith(beamWidthBasisNotifier.CurrentBasis).Subscribe(ConfigureEnabledWidthResults);

@@ -7,6 +7,7 @@ using EvsaLix.Application;
 using EvsaLix.Configuration;
 using EvsaLix.UI.Configuration;
 using EvsaLix.UI.UserInput;
+using EvsaLix.UI.ViewModels;
 using Fenreria.UI.Client;
 using Fenreria.UI.Client.Configuration;
 
