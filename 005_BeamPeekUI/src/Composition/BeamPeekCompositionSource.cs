@@ -78,7 +78,11 @@ namespace BeamPeek.UI.Composition
             {
                 return _bpTrunk.GetInterfaceX(  "SAVE_LOAD") as IBeamPeekSaveLoad;
             }); 
+            // The results panel, and the report that reads it, wait for the fluence translators and
+            // the report's OptionListViewModel (RESULTS_PANEL).
+#if RESULTS_PANEL
             graph.RegisterSingleton<IReportGenerator, BeamPeekReportGenerator>();
+#endif
             graph.RegisterSingleton<IErrorLog>(() =>
             {
                 return _bpTrunk.GetInterfaceX( "ERROR_LOG") as IErrorLog;
@@ -119,12 +123,17 @@ namespace BeamPeek.UI.Composition
             graph.RegisterSingleton<IResultTranslator>(()=> { return ResultTranslator as IResultTranslator; });
             graph.RegisterSingleton<IEnumerateResultNames>(() => { return ResultTranslator.GetInterfaceX(ResultTranslatorInterfaces.ENUMERATOR.ToString()) as IEnumerateResultNames; });
             graph.RegisterSingleton<EvsaLix.Results.Translation.TranslationSettings>(()=> { return ResultTranslator.GetInterface<EvsaLix.Results.Translation.TranslationSettings>(ResultTranslatorInterfaces.ITranslationSettingsTrunkLabel.ToString()); });
+            // ITranslatorState is nowhere in the tree (a second name of the translation settings), and
+            // the unit translators BeamPeekTranslationProvider asks for by key are not served yet
+            // (TRANSLATION_PROVIDER).
+#if TRANSLATION_PROVIDER
             // Shares the subset manager lookup with TranslationSettings above, so both
             // registrations ask the translator for the same group.
             graph.RegisterSingleton<ITranslatorState>(()=> { return ResultTranslator.GetInterface<ITranslatorState>(nameof(ResultTranslatorInterfaces.SUBSET_MANAGER)); });
             // The provider wraps the translator directly instead of taking the registered
             // IResultTranslator, so it does not depend on that registration.
             graph.RegisterSingleton<EvsaLix.Results.Translation.ITranslationProvider>(() => { return new BeamPeekTranslationProvider(ResultTranslator as IResultTranslator); });
+#endif
             
             graph.RegisterSingleton<IPartitionManager>(()=>{ return ResultEngine.GetInterfaceX( ResultEngineInterfaces.PARTITION_MANAGER.ToString()) as IPartitionManager; });
             graph.RegisterSingleton<IMonitorProcesses>(()=>{ return ResultEngine.GetInterfaceX(  ResultEngineInterfaces.ProcessorMonitor.ToString()) as IMonitorProcesses; });
@@ -165,11 +174,18 @@ namespace BeamPeek.UI.Composition
         {
             graph.Collection.Append<IUILoaderElement, RibbonLoader>();
             graph.Collection.Append<IUILoaderElement, StatusItemsLoader>();
+#if RESULTS_PANEL
             graph.Collection.Append<IUILoaderElement, ViewsLoader>();
+#endif
             graph.Collection.Append<IUILoaderElement, BeamDisplayLoader>();
+            // The run steps workspace waits for the steps' IsActive/IsComplete (RUN_WORKSPACE).
+#if RUN_WORKSPACE
             graph.Collection.Append<IUILoaderElement, RunDisplayLoader>();
+#endif
             graph.Collection.Append<IUILoaderElement, PersistenceBackstageLoader>();
+#if RESULTS_PANEL
             graph.Collection.Append<IUILoaderElement, BeamPeekReportGroupLoader>();
+#endif
             graph.Collection.Append<IUILoaderElement, OptionsUILoader>();
             graph.Collection.Append<IUILoaderElement, HelpUILoader>();
             
@@ -194,7 +210,9 @@ namespace BeamPeek.UI.Composition
             graph.RegisterSingleton<IBeamWidthBasisNotifier, BeamWidthBasisNotifier>();
 
             //Results
+#if RESULTS_PANEL
             graph.RegisterSingleton<ResultsViewModel>();
+#endif
 
             // Displays
 
@@ -204,7 +222,9 @@ namespace BeamPeek.UI.Composition
             graph.RegisterSingleton< CausticDisplayViewModel>();
             // Run Ribbon Panel
             graph.RegisterSingleton<RunRibbonPanelViewModel>();
+#if RUN_WORKSPACE
             graph.RegisterSingleton<RunViewModel>();
+#endif
             graph.RegisterSingleton<ZLocationStepViewModel>();
             graph.RegisterSingleton<FrameQualityStepViewModel>();
             graph.RegisterSingleton<CausticSimulatorViewModel>();
