@@ -113,6 +113,30 @@ namespace Fenreria.UI.Client.Profiling.Tests
         }
 
         /// <summary>
+        /// J21: when the program is asked to close, a running capture is stopped and the close
+        /// goes on.
+        /// </summary>
+        [Fact]
+        public void Closing_the_program_stops_the_capture()
+        {
+            using (var rig = new ControllerRig())
+            using (var dataSource = rig.NewDataSourceController())
+            using (var capture = rig.NewFrameCaptureController())
+            {
+                rig.Connect(dataSource);
+                capture.SetFrameCaptureCount(EvsaLix.Extensions.ValueTypes.FrameCount.Infinite);
+                dataSource.EnableCapture();
+                Assert.True(capture.IsCapturing);
+
+                var cancel = new DataSourceStopShutdownHandler(dataSource).ShouldCancelShutdown(new EvsaLix.UI.ShutdownNotification(null, default(EvsaLix.UI.ShutdownCause))).Result;
+
+                Assert.False(cancel);
+                Assert.False(capture.IsCapturing);
+                dataSource.ConnectToDataSource(null);
+            }
+        }
+
+        /// <summary>
         /// Setup and data files on the disk, with no prompts.
         /// </summary>
         private sealed class Files : IPersistenceFactory
