@@ -194,6 +194,9 @@ namespace Fenreria.UI.Client
         public static IObservable<object> ObserveKnifeEdgeSettingChange(this ProgrammableCalculationChangeRouter router) =>
             Observable.FromEvent<Fenreria.Interfaces.Events.Void_Object, object>(h => router.KnifeEdgeSettingsChange += h, h => router.KnifeEdgeSettingsChange -= h);
 
+        public static IObservable<object> ObserveSmallestApertureSettingChange(this ProgrammableCalculationChangeRouter router) =>
+            Observable.FromEvent<Fenreria.Interfaces.Events.Void_Object, object>(h => router.SmallestApertureSettingsChange += h, h => router.SmallestApertureSettingsChange -= h);
+
         // Result processing
 
         public static IObservable<Unit> ObserveProcessingStart(this ResultProcessingChangeRouter router) =>

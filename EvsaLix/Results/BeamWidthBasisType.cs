@@ -25,13 +25,11 @@ namespace EvsaLix.Results
         PercentOfPeak,
         PercentOfMaximum,
         PercentAboveMaximum,
-        PercentClip,
         PercentTotal,
         PercentIntegrated,
         PercentIntegratedLine,
         PercentOpticalDensities,
         IsoOpticalDensities,
-        KnifeEdge,
         KnifeEdge1090,
         KnifeEdge1684,
         KnifeEdgeProgrammable,
@@ -43,6 +41,10 @@ namespace EvsaLix.Results
         LocalGaussian,
         AfnorBest2Sigma,
         AfnorBest4Sigma,
-        SMALLEST_APERTURE = PercentClip,
+        /// <summary>The client's knife edge basis: the result libraries' programmable knife edge.</summary>
+        KnifeEdge = KnifeEdgeProgrammable,
+        /// <summary>The client's percent clip basis: the libraries' programmable smallest aperture.</summary>
+        PercentClip = SmallestAperture,
+        SMALLEST_APERTURE = SmallestAperture,
     }
 }

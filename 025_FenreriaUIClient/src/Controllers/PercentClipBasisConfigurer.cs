@@ -53,7 +53,7 @@ namespace Fenreria.UI.Client.Controllers
             switch (BasisType)
             {
                 case BeamWidthBasisType.SMALLEST_APERTURE:
-                    return router.ObserveKnifeEdgeSettingChange().Select(_ =>
+                    return router.ObserveSmallestApertureSettingChange().Select(_ =>
                     {
                         var programmableSettings = programmableSettingsManager.GetSettings(GetSettingNodeName());
                         // The stored value is scaled by 100. For example, a stored 0.135 becomes a
