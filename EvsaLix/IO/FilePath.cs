@@ -28,6 +28,9 @@ namespace EvsaLix.IO
 
         public override string ToString() => Path;
 
-        public static implicit operator string(FilePath path) => path?.Path;
+        /// <summary>
+        /// The path as text, for the calls that take a path string.
+        /// </summary>
+        public static implicit operator string(FilePath filePath) => filePath?.Path;
     }
 }

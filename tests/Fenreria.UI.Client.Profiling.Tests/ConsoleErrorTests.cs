@@ -139,11 +139,13 @@ namespace Fenreria.UI.Client.Profiling.Tests
 
             public void SetContent(object viewModel, UITemplate template) => throw new NotSupportedException();
 
-            public void AddAction(string text, Action<IActionLightbox> action = null, bool isDefault = false, bool dismissAction = false, IconDescriptor icon = null, bool addAsCloseButton = false)
+            public void AddAction(string text, Action<IActionLightbox> action = null, bool isDefault = false, bool dismissAction = false, IconDescriptor icon = null, bool addAsCloseButton = false, bool primaryAction = false, bool isFocused = false)
             {
                 Actions.Add(text);
                 _actions.Add(action);
             }
+
+            public void AddAction(string text, Action<IActionLightbox> action, IObservable<bool> canExecute, bool isDefault = false, bool dismissAction = false) => AddAction(text, action, isDefault, dismissAction);
 
             public void AddAction(string text, bool isCancelAction, bool isDefault = false) => AddAction(text, null, isDefault, isCancelAction);
 
