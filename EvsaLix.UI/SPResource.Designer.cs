@@ -1234,5 +1234,14 @@ namespace EvsaLix.UI {
                 return ResourceManager.GetString("WouldYouLikeToOvewriteFilePrompt", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The console service is not running. Would you like to enable it?.
+        /// </summary>
+        public static string ConsoleServiceNotRunningPrompt {
+            get {
+                return ResourceManager.GetString("ConsoleServiceNotRunningPrompt", resourceCulture);
+            }
+        }
     }
 }

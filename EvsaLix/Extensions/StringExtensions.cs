@@ -23,5 +23,13 @@ namespace EvsaLix.Extensions
         {
             return string.Equals(text, other, StringComparison.OrdinalIgnoreCase);
         }
+
+        /// <summary>
+        /// Whether the text holds the part, ignoring case (ordinal comparison).
+        /// </summary>
+        public static bool CaseInsensitiveContains(this string text, string part)
+        {
+            return text != null && text.IndexOf(part, StringComparison.OrdinalIgnoreCase) >= 0;
+        }
     }
 }
