@@ -25,11 +25,11 @@ namespace EvsaLix.Extensions
         }
 
         /// <summary>
-        /// Whether the text holds the other, ignoring case (ordinal comparison).
+        /// Whether the text holds the part, ignoring case (ordinal comparison).
         /// </summary>
-        public static bool CaseInsensitiveContains(this string text, string other)
+        public static bool CaseInsensitiveContains(this string text, string part)
         {
-            return text.IndexOf(other, StringComparison.OrdinalIgnoreCase) >= 0;
+            return text != null && text.IndexOf(part, StringComparison.OrdinalIgnoreCase) >= 0;
         }
     }
 }
