@@ -13,7 +13,6 @@ using EvsaLix.UI;
 using EvsaLix.UI.BeamDisplay;
 using EvsaLix.UI.UserInput;
 using EvsaLix.UI.ViewModels;
-using EvsaLix.Extensions;
 using ReactiveUI;
 using BeamPeek.UI.Properties;
 using System.Reactive.Concurrency;
