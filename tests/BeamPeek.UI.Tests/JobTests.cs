@@ -1,0 +1,248 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+using BeamPeek.Interfaces.BeamPeek;
+using BeamPeek.Interfaces.Common;
+using BeamPeek.Interfaces.DataSource;
+using BeamPeek.Interfaces.Hardware;
+using BeamPeek.Interfaces.ResultEngine;
+using BeamPeek.UI.Composition;
+using BeamPeek.UI.Properties;
+using BeamPeek.UI.ViewModels;
+using EvsaLix.Composition;
+using EvsaLix.UI;
+using EvsaLix.UI.Report;
+using Fenreria.Interfaces.CausticSimulator;
+using Fenreria.TreePattern.Interfaces;
+using Xunit;
+
+namespace BeamPeek.UI.Tests
+{
+    /// <summary>
+    /// The jobs of BeamPeek's window, through its view models as the composition builds them on the
+    /// instrument simulator and the software camera.
+    /// </summary>
+    [Collection("BeamPeek trunk")]
+    public class JobTests
+    {
+        private static IBeamPeekConnector Connector(BeamPeekUIRig rig) => rig.Get<IBeamPeekConnector>();
+
+        [Fact]
+        public async Task The_devices_found_are_listed_and_the_one_chosen_is_connected()
+        {
+            using (var rig = new BeamPeekUIRig())
+            {
+                var devices = rig.Get<DeviceSelectionViewModel>();
+                Connector(rig).Disconnect();
+                BeamPeekUIRig.WaitFor(() => !devices.IsConnected, "the disconnect");
+
+                await devices.EnumerateCamerasCommand.Execute();
+                var simulator = Assert.Single(devices.AvailableDevices);
+                await devices.ConnectCommand.Execute(simulator);
+
+                BeamPeekUIRig.WaitFor(() => devices.IsConnected, "the connection");
+                Assert.Equal(BeamPeekConnectionStatus.CONNECTED, devices.Status);
+                Assert.Equal(simulator.SerialNumber, Connector(rig).ConnectedDevice.SN);
+            }
+        }
+
+        [Fact]
+        public async Task An_alias_of_1_to_20_letters_or_digits_is_saved_to_the_device_and_another_refused()
+        {
+            using (var rig = new BeamPeekUIRig())
+            {
+                var devices = rig.Get<DeviceSelectionViewModel>();
+                var device = rig.Get<IBPDevice>();
+
+                devices.AliasName = "Lab 2";
+                Assert.False(devices.AliasIsValid);
+                devices.AliasName = new string('A', 21);
+                Assert.False(devices.AliasIsValid);
+
+                rig.User.Answer(SPResource.SourceInfo, SPResource.Save, () => devices.AliasName = "Lab2");
+                await devices.ShowSourceInfoCommand.Execute();
+
+                Assert.True(devices.AliasIsValid);
+                Assert.Equal("Lab2", device.ID);
+            }
+        }
+
+        [Fact]
+        public void A_wavelength_out_of_range_is_refused_with_an_alert_and_the_last_one_restored()
+        {
+            using (var rig = new BeamPeekUIRig())
+            {
+                var settings = rig.Get<BasisWLSettingsViewModel>();
+                var config = rig.Get<IWavelengthConfig>();
+                BeamPeekUIRig.WaitFor(() => settings.WavelengthEnabled, "the wavelength setting");
+                var before = settings.Wavelength;
+
+                settings.Wavelength = 900;
+
+                BeamPeekUIRig.WaitFor(() => rig.User.Alerts.Count == 1, "the alert");
+                Assert.Equal(before, settings.Wavelength);
+                Assert.Equal(before, config.Wavelength);
+            }
+        }
+
+        /// <summary>
+        /// The simulated beam for a run (noise off, a centred beam), as the caustic simulator panel
+        /// sets it.
+        /// </summary>
+        private static CausticSimulatorViewModel Beam(BeamPeekUIRig rig)
+        {
+            var panel = rig.Get<CausticSimulatorViewModel>();
+            // The panel shows for the software camera and then puts its first settings on it.
+            BeamPeekUIRig.WaitFor(() => panel.IsVisible && panel.WaistWidth == 70 && panel.Decibels == 40, "the caustic simulator panel");
+            panel.SelectedNoiseDistribution = panel.NoiseDistributions.First(n => n.Option == Fenreria.Interfaces.BeamMaker.NoiseDistribution.None);
+            panel.WaistWidth = 100;
+            panel.WaistLocation = 20;
+            panel.XLocation = panel.YLocation = 160;
+            panel.Intensity = 85;
+            return panel;
+        }
+
+        /// <summary>
+        /// One point of a run through the steps: the z accepted in the z step, a frame captured
+        /// and accepted in the frame quality step.
+        /// </summary>
+        private static void MeasurePoint(BeamPeekUIRig rig, CausticSimulatorViewModel panel, double z)
+        {
+            var runManager = rig.Get<IBeamPeekRunManager>();
+            var zStep = rig.Get<ZLocationStepViewModel>();
+            var frameStep = rig.Get<FrameQualityStepViewModel>();
+            BeamPeekUIRig.WaitFor(() => runManager.SequenceState == RunSequenceState.ZLocation, "the z step");
+            panel.ZLocation = z;
+            zStep.ZLocation = z;
+            zStep.AcceptZLocationCommand.Execute().Wait();
+            var capture = rig.Get<IFrameCapture>();
+            BeamPeekUIRig.WaitFor(() => runManager.SequenceState == RunSequenceState.FrameQuality && capture.Status == FrameCaptureStatus.AVAILABLE && frameStep.IsFrameAvailable, "a captured frame at " + z);
+            frameStep.AcceptFrameCommand.Execute().Wait();
+            BeamPeekUIRig.WaitFor(() => rig.Get<ICausticDataManager>().ZLocations.Contains(z), "the point at " + z);
+        }
+
+        [Fact]
+        public void A_run_starts_after_the_checklist_and_is_aborted_or_finished_from_the_ribbon()
+        {
+            using (var rig = new BeamPeekUIRig())
+            {
+                var panel = Beam(rig);
+                var ribbon = rig.Get<RunRibbonPanelViewModel>();
+                var runManager = rig.Get<IBeamPeekRunManager>();
+
+                rig.User.Answer("Pre-Run Checklist", "Cancel");
+                ribbon.StartRunCommand.Execute().Wait();
+                Assert.Equal(RunStatus.Ready, runManager.Status);
+
+                rig.User.Answer("Pre-Run Checklist", "Continue");
+                ribbon.StartRunCommand.Execute().Subscribe();
+                BeamPeekUIRig.WaitFor(() => ribbon.AbortRunAvailable, "the run");
+                ribbon.AbortCommand.Execute().Wait();
+                BeamPeekUIRig.WaitFor(() => runManager.Status == RunStatus.Ready, "the abort");
+
+                ribbon.StartRunCommand.Execute().Subscribe();
+                foreach (var z in new double[] { 10, 15, 20, 25, 30 })
+                    MeasurePoint(rig, panel, z);
+                BeamPeekUIRig.WaitFor(() => ribbon.FinishRunAvailable, "finishing");
+                ribbon.FinishRunCommand.Execute().Wait();
+
+                BeamPeekUIRig.WaitFor(() => runManager.Status == RunStatus.Finished, "the finish");
+                Assert.Equal(5, rig.Get<ICausticDataManager>().ZLocations.Count);
+            }
+        }
+
+        [Fact]
+        public void The_z_step_offers_the_next_z_and_accepting_it_moves_the_run_to_frame_quality()
+        {
+            using (var rig = new BeamPeekUIRig())
+            {
+                Beam(rig);
+                var runManager = rig.Get<IBeamPeekRunManager>();
+                var zStep = rig.Get<ZLocationStepViewModel>();
+                runManager.StartRun();
+                BeamPeekUIRig.WaitFor(() => runManager.SequenceState == RunSequenceState.ZLocation, "the z step");
+                Assert.Equal(rig.Get<IZGenerator>().ZRecomendation, zStep.SuggestedZLocation);
+
+                zStep.ZLocation = 12.5;
+                zStep.AcceptZLocationCommand.Execute().Wait();
+
+                BeamPeekUIRig.WaitFor(() => runManager.SequenceState == RunSequenceState.FrameQuality, "the frame quality step");
+                Assert.Equal(12.5, runManager.AcceptedZLocation);
+                runManager.AbortRun();
+            }
+        }
+
+        [Fact]
+        public void A_run_saved_as_a_file_opens_again_with_its_points()
+        {
+            using (var rig = new BeamPeekUIRig())
+            {
+                var panel = Beam(rig);
+                var runManager = rig.Get<IBeamPeekRunManager>();
+                runManager.StartRun();
+                foreach (var z in new double[] { 10, 15, 20, 25, 30 })
+                    MeasurePoint(rig, panel, z);
+                runManager.FinishRun();
+                var persistence = rig.Get<BeamPeekDataPersistenceViewModel>();
+                var saveLoad = rig.Get<IBeamPeekSaveLoad>();
+                var file = rig.File("run." + rig.Get<EvsaLix.Application.IApplicationInfo>().DataFileInfo.PrimaryExtension);
+
+                rig.User.FileToChoose = file;
+                persistence.SaveAsCommand.Execute().Wait();
+                Assert.True(File.Exists(file));
+                Assert.False(saveLoad.HasUnsavedData);
+
+                runManager.StartRun();
+                runManager.AbortRun();
+                persistence.OpenCommand.Execute().Wait();
+
+                Assert.Equal(BPSaveLoadStatus.LoadingSucceeded, saveLoad.Status);
+                Assert.Equal(5, rig.Get<ICausticDataManager>().ZLocations.Count);
+                Assert.Contains(file, rig.Get<EvsaLix.UI.Configuration.IFileTracker>().RecentFiles.RecentFiles);
+            }
+        }
+
+        [Fact]
+        public async Task Closing_with_unsaved_run_data_asks_and_Cancel_keeps_the_program_open()
+        {
+            using (var rig = new BeamPeekUIRig())
+            {
+                var panel = Beam(rig);
+                var runManager = rig.Get<IBeamPeekRunManager>();
+                runManager.StartRun();
+                foreach (var z in new double[] { 10, 15, 20, 25, 30 })
+                    MeasurePoint(rig, panel, z);
+                runManager.FinishRun();
+                var handler = rig.Get<BeamPeekShutDownHandler>();
+                var closing = new ShutdownNotification(rig.Get<ApplicationArguments>(), ShutdownCause.WindowClosed);
+
+                rig.User.Answer(Resources.UnsavedRunData, SPResource.Cancel);
+                Assert.True(await handler.ShouldCancelShutdown(closing));
+
+                rig.User.Answer(Resources.UnsavedRunData, Resources.Discard);
+                Assert.False(await handler.ShouldCancelShutdown(closing));
+                await handler.HandleShutdown(closing);
+                Assert.Null(Connector(rig).ConnectedDevice);
+            }
+        }
+
+        [Fact]
+        public void The_caustic_simulator_panel_sets_the_beam_the_camera_frames_show()
+        {
+            using (var rig = new BeamPeekUIRig())
+            {
+                var panel = Beam(rig);
+                var simulator = ((ISupportGetInterfaceX)rig.Trunk).GetInterface<ICausticSimulator>("CAUSTIC_SIMULATOR");
+
+                panel.WaistWidth = 150;
+                panel.ZLocation = 20;
+
+                Assert.Equal(150, simulator.W0);
+                var width = rig.FromTrunk<Fenreria.Interfaces.ResultEngine.IResult>("RESULT_ENGINE", "Results.d4Sigma");
+                BeamPeekUIRig.WaitFor(() => width.Value.HasValue && Math.Abs(width.Value.Value - 150) < 10, "a frame of the wider beam");
+            }
+        }
+    }
+}
