@@ -1,4 +1,3 @@
-using Fenreria.Interfaces.BufferInterfaces;
 using EvsaLix.UI.ViewModels;
 
 namespace Fenreria.UI.Client.ViewModels

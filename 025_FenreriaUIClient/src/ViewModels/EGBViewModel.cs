@@ -2,8 +2,7 @@ using System;
 using System.Reactive.Linq;
 using EvsaLix.Extensions.ValueTypes;
 using EvsaLix.Interfaces;
-using EvsaLix.UI.Commands;
-using EvsaLix.UI.Editors;
+using EvsaLix.UI;
 using EvsaLix.UI.ViewModels;
 using ReactiveUI;
 

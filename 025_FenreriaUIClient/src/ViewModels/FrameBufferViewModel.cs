@@ -3,7 +3,7 @@ using System.Reactive;
 using System.Reactive.Linq;
 using EvsaLix.Interfaces;
 using EvsaLix.UI.Configuration;
-using EvsaLix.UI.Dialogs;
+using EvsaLix.UI;
 using EvsaLix.UI.ViewModels;
 using ReactiveUI;
 
@@ -58,7 +58,7 @@ namespace Fenreria.UI.Client.ViewModels
 
             // Seeded with the controller's current capture state, so IsCapturing is correct before
             // the first change event.
-            _isCapturing = frameCaptureController.IsCapturingChange.ToProperty(this, x => x.IsCapturing, frameCaptureController.IsCapturing).DisposeWith(this);
+            _isCapturing = frameCaptureController.IsCapturingChange.ToProperty(this, x => x.IsCapturing, initialValue: frameCaptureController.IsCapturing).DisposeWith(this);
 
             // IsFrameResizingEnabled depends on IsCapturing, so its binding must be refreshed
             // whenever capture starts or stops.

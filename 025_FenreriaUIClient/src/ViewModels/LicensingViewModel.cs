@@ -1,10 +1,8 @@
 using EvsaLix.UI;
-using EvsaLix.UI.Controllers;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Fenreria.Interfaces.DataSource;
-using EvsaLix.UI.Commands;
 using ReactiveUI;
 using System.Linq;
 using System;

@@ -7,7 +7,6 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using EvsaLix.UI;
 using EvsaLix.UI.Configuration;
-using EvsaLix.UI.Serializer;
 using EvsaLix.UI.UserInput;
 using EvsaLix.UI.ViewModels;
 using JetBrains.Annotations;

@@ -1,5 +1,4 @@
 using EvsaLix.UI.ViewModels;
-using EvsaLix.UI.Wiring;
 using System;
 using Fenreria.UI.Client.Controllers;
 using JetBrains.Annotations;

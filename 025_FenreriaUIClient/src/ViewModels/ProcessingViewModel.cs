@@ -102,7 +102,7 @@ namespace Fenreria.UI.Client.ViewModels
 
             _isProcessingEnabled =
                 controller.IsProcessingEnabledChange
-                          .ToProperty(this, x => x.IsProcessingEnabled, _controller.IsProcessingEnabled)
+                          .ToProperty(this, x => x.IsProcessingEnabled, initialValue: _controller.IsProcessingEnabled)
                           .DisposeWith(this);
             // The Allow flags are set last, after all subscriptions exist.
             AllowConvolution = true;

@@ -2,7 +2,6 @@ using EvsaLix.Extensions.ValueTypes;
 using EvsaLix.Results;
 using EvsaLix.UI;
 using EvsaLix.UI.Configuration;
-using EvsaLix.UI.DynamicData;
 using EvsaLix.UI.Results;
 using EvsaLix.UI.ViewModels;
 using DynamicData;

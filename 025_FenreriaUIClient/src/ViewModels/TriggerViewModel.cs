@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reactive.Linq;
 using EvsaLix.Extensions.ValueTypes;
 using EvsaLix.UI;
-using EvsaLix.UI.Editors;
 using EvsaLix.UI.ViewModels;
 using ReactiveUI;
 using Fenreria.Interfaces.RawDataSource.Config;

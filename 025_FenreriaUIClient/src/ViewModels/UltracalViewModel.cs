@@ -1,4 +1,5 @@
 using EvsaLix;
+using EvsaLix.UI;
 using EvsaLix.UI.ViewModels;
 using ReactiveUI;
 using Fenreria.UI.Client.Controllers;

@@ -1,9 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
-using EvsaLix.Collections.Generic;
 using EvsaLix.Extensions;
-using EvsaLix.UI.Controllers;
-using EvsaLix.UI.Extensions;
 using EvsaLix.UI.Views;
 using Fenreria.Interfaces.RawDataSource;
 using Fenreria.TreePattern.Interfaces;
@@ -22,6 +21,33 @@ namespace Fenreria.UI.Client.Views.DataSource
         private readonly IDataSourceController _dataSourceController;
         private readonly IDataSourceTaskFactory _dataSourceTaskFactory;
         private readonly ILicensingController _licensingController;
+
+        /// <summary>
+        /// Loads the screens of each data source as it is selected (one selection after the
+        /// other), and locks or unlocks them as the licence changes.
+        /// </summary>
+        public DataSourceUIBuilder(IDataSourceController dataSourceController, IDataSourceTaskFactory dataSourceTaskFactory, ILicensingController licensingController)
+        {
+            _dataSourceController = dataSourceController ?? throw new ArgumentNullException(nameof(dataSourceController));
+            _dataSourceTaskFactory = dataSourceTaskFactory ?? throw new ArgumentNullException(nameof(dataSourceTaskFactory));
+            _licensingController = licensingController ?? throw new ArgumentNullException(nameof(licensingController));
+            _dataSourceController.DataSourceSelected
+                .Select(ds => Observable.FromAsync(() => LoadUIForDataSource(ds)))
+                .Concat()
+                .Subscribe();
+            _licensingController.LicenseChange.Subscribe(_ =>
+            {
+                bool? licensed = _licensingController.IsLicensed();
+                if (licensed == true)
+                {
+                    UnlockUI();
+                }
+                else if (licensed == false)
+                {
+                    LockUI();
+                }
+            });
+        }
 
         /// <summary>
         /// The licence check runs after the base load so every loader that was just loaded gets

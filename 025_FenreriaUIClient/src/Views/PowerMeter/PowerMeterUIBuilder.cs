@@ -1,9 +1,8 @@
 using System.Reactive;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using EvsaLix.Extensions;
-using EvsaLix.UI.Controllers;
-using EvsaLix.UI.Resources;
 using EvsaLix.UI.Views;
 using Fenreria.Interfaces.PowerMeter;
 using Fenreria.UI.Client.Controllers;
@@ -19,13 +18,39 @@ namespace Fenreria.UI.Client.Views.PowerMeter
       private readonly ILicensingController _licensingController;
       private readonly IPowerMeterController _powerMeterController;
 
+      /// <summary>
+      /// Loads the screens of each power meter as it is selected (one selection after the other),
+      /// and locks or unlocks them as the licence changes.
+      /// </summary>
+      public PowerMeterUIBuilder(IPowerMeterController powerMeterController, ILicensingController licensingController)
+      {
+         _powerMeterController = powerMeterController ?? throw new System.ArgumentNullException(nameof(powerMeterController));
+         _licensingController = licensingController ?? throw new System.ArgumentNullException(nameof(licensingController));
+         _powerMeterController.PowerMeterSelected
+            .Select(pm => Observable.FromAsync(() => LoadUIForPowerMeter(pm)))
+            .Concat()
+            .Subscribe();
+         _licensingController.LicenseChange.Subscribe(_ =>
+         {
+            bool? licensed = _licensingController.IsLicensed();
+            if(licensed == true)
+            {
+               UnlockUI();
+            }
+            else if(licensed == false)
+            {
+               LockUI();
+            }
+         });
+      }
+
 
       // Overrides:
       protected override bool IncludeLoader(PowerMeterUILoaderAttribute attribute)
       {
          // With no power meter trunk, null reaches Matches, which reads the type of its argument.
          var powerMeter = _powerMeterController.PowerMeterTrunk?.GetInterface<IPowerMeter>(PowerMeterInterfaces.PowerMeter.ToString());
-         return attribute.Matches(powerMeter);
+         return powerMeter != null && attribute.Matches(powerMeter);
       }
 
 
