@@ -54,9 +54,9 @@ namespace Fenreria.UI.Shell.Composition
             public DataSourceViewModel GetViewModel(IDSInfo dsInfo)
             {
                 DataSourceViewModel viewModel;
-                if (_customTypes.ContainsKey(dsInfo.DataSourceName))
+                if (_customTypes.ContainsKey(dsInfo.ModelNumber))
                 {
-                    viewModel = _compositionGraph.GetInstance(_customTypes[dsInfo.DataSourceName]) as DataSourceViewModel;
+                    viewModel = _compositionGraph.GetInstance(_customTypes[dsInfo.ModelNumber]) as DataSourceViewModel;
                 }
                 else
                 {

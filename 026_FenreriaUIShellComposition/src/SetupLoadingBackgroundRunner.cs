@@ -103,7 +103,7 @@ namespace Fenreria.UI.Shell.Composition
             {
                 // A snapshot path is also passed here, so the setup tracker is given the file if
                 // it exists; with neither, the last or default setup is loaded.
-                await Task.Run(() => LoadSetup(setupLoadProgress, incomingSetup ?? incomingFile), cancellationToken).ConfigureAwait(false);
+                await Task.Run(() => LoadSetup(setupLoadProgress, incomingSetup), cancellationToken).ConfigureAwait(false);
 
                 // The file must be loaded after config in case it is JDXA with instructions
                 await Task.Run(() => LoadFileAsync(incomingFile), cancellationToken).ConfigureAwait(false);
@@ -130,7 +130,7 @@ namespace Fenreria.UI.Shell.Composition
                     return;
                 }
 
-                _startupSetupLoader.Connect();
+                _startupSetupLoader.Connect(null);
             }
         }
 

@@ -117,6 +117,7 @@ namespace Fenreria.UI.Shell.Composition
             ConfigureResultEngineServices(compositionGraph);
             ConfigureResultTranslatorServices(compositionGraph);
             ConfigureLoggerServices(compositionGraph);
+            ConfigurePowerMeterServices(compositionGraph);
         }
 
         /// <summary>
