@@ -56,7 +56,7 @@ namespace Fenreria.UI.Client.ViewModels
             ActivateCommand = ReactiveCommand.CreateFromTask(async ct => await Activate(), isLicenseKeyValid);
 
 
-            _serialNumber = dataSourceController.CurrentDS
+            _serialNumber = dataSourceController.DataSourceSelected.StartWith(dataSourceController.CurrentDataSource)
                 .Select(ds => ds?.SerialNumber)
                 .ToProperty(this, x => x.SerialNumber);
 
@@ -65,7 +65,7 @@ namespace Fenreria.UI.Client.ViewModels
             {
                 // The command parameter is ignored; the current SerialNumber, which is null when
                 // there is no data source, is always copied.
-                System.Windows.Clipboard.SetText(SerialNumber);
+                System.Windows.Clipboard.SetText(SerialNumber ?? string.Empty);
             });
 
             LicenseCommand = ReactiveCommand.CreateFromTask(async ct => await ShowLicenseDialog());
@@ -116,7 +116,7 @@ namespace Fenreria.UI.Client.ViewModels
 
         private readonly ObservableAsPropertyHelper<bool> _isUnlicensed;
 
-        public bool IsUnlicensed { get => _isUnlicensed.Value; }
+        public bool IsUnlicensed { get => _isUnlicensed?.Value ?? IsVisible; }
 
         public ReactiveCommand<Unit, Unit> ActivateCommand { get; }
 
