@@ -16,7 +16,6 @@ using SimpleInjector;
 using EvsaLix.Results;
 using EvsaLix.Results.Translation;
 using System.Runtime.CompilerServices;
-using Fenreria.UI.Client.Controllers.Dto;
 using Microsoft.Extensions.Configuration;
 using ISupportGetInterfaceX = Fenreria.TreePattern.Interfaces.ISupportGetInterfaceX;
 
