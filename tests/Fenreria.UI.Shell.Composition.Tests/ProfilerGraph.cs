@@ -96,6 +96,8 @@ namespace Fenreria.UI.Shell.Composition.Tests
 
         public ISnackbar Snackbar => null;
 
+        public IAlertBar AlertBar => null;
+
         public ILightboxLauncher LightboxLauncher => null;
 
         public IProgressUpdater NewProgressUpdater() => new SilentProgress();
