@@ -52,7 +52,7 @@ namespace Fenreria.UI.Client.ViewModels
             // first status change arrives.
             _isCapturing = dataSourceController.CurrentDataSourceStatusChange.Select(status => status == DataSourceStatus.Capturing).ToProperty(this,
                                                                                                                                                  x => x.IsCapturing,
-                                                                                                                                                 dataSourceController.CurrentDataSourceStatus == DataSourceStatus.Capturing)
+                                                                                                                                                 initialValue: dataSourceController.CurrentDataSourceStatus == DataSourceStatus.Capturing)
                                        .DisposeWith(this);
             // A time of zero or less becomes one second, so Time mode never starts with an empty
             // or negative duration.
@@ -73,7 +73,7 @@ namespace Fenreria.UI.Client.ViewModels
             // be true.
             _isLoggingEnabled =
                 this.WhenAnyValue(x => x.SelectedMode).Select(m => m != null && m.Option != LoggingMode.Disabled)
-                    .ToProperty(this, x => x.IsLoggingEnabled, SelectedMode != null && SelectedMode.Option != LoggingMode.Disabled);
+                    .ToProperty(this, x => x.IsLoggingEnabled, initialValue: SelectedMode != null && SelectedMode.Option != LoggingMode.Disabled);
             AddDisposable(_isLoggingEnabled);
 
             SetupLoggingController();

@@ -9,7 +9,9 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using EvsaLix;
 using EvsaLix.Extensions;
+using EvsaLix.IO;
 using EvsaLix.Results;
+using EvsaLix.UI;
 using EvsaLix.UI.Configuration;
 using EvsaLix.UI.UserInput;
 using DynamicData;
@@ -172,7 +174,7 @@ namespace Fenreria.UI.Client.ViewModels
                         {
                             // A null path passes Open's existence and support checks and is handed
                             // straight to the handler.
-                            request = new FileLoadRequest(null);
+                            request = new FileLoadRequest((string)null);
                         }
 
                         _fileOpening.OnNext(request);
