@@ -1,7 +1,6 @@
 using System;
 using System.Reactive;
 using System.Reactive.Linq;
-using EvsaLix;
 using EvsaLix.Configuration;
 using EvsaLix.Extensions;
 using EvsaLix.UI.Charts;

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using EvsaLix.Extensions;
 using EvsaLix.UI;
 using EvsaLix.UI.Configuration;
 using EvsaLix.UI.UserInput;

@@ -2,7 +2,6 @@ using System;
 using System.Reactive.Linq;
 using EvsaLix.Extensions.ValueTypes;
 using EvsaLix.Interfaces;
-using EvsaLix.UI;
 using EvsaLix.UI.ViewModels;
 using ReactiveUI;
 

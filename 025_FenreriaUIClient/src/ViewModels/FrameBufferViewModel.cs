@@ -3,7 +3,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using EvsaLix.Interfaces;
 using EvsaLix.UI.Configuration;
-using EvsaLix.UI;
 using EvsaLix.UI.ViewModels;
 using ReactiveUI;
 

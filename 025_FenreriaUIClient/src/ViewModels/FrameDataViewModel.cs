@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Reactive.Linq;
 using System.Windows.Media.Imaging;
 using EvsaLix.Configuration;
-using EvsaLix.UI;
 using EvsaLix.UI.Configuration;
 using EvsaLix.UI.UserInput;
 using EvsaLix.Results;

@@ -11,7 +11,6 @@ using EvsaLix;
 using EvsaLix.Extensions;
 using EvsaLix.IO;
 using EvsaLix.Results;
-using EvsaLix.UI;
 using EvsaLix.UI.Configuration;
 using EvsaLix.UI.UserInput;
 using DynamicData;

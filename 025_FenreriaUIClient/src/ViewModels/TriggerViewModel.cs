@@ -250,7 +250,7 @@ namespace Fenreria.UI.Client.ViewModels
 
             triggerController.VideoTriggerLevelChange.StartWith(triggerController.VideoTriggerLevel).Subscribe(l =>
             {
-                SelectedVideoTriggerLevelOption = VideoTriggerLevelOptions.FirstOrDefault(o => o.Option == l);
+                SelectedVideoTriggerLevelOption = VideoTriggerLevelOptions.FirstOrDefault(o => o.Option.Equals(l));
             }).DisposeWith(this);
 
             // Null selections are filtered out, so a device level missing from the list leaves the
@@ -258,7 +258,7 @@ namespace Fenreria.UI.Client.ViewModels
             // level.
             this.WhenAnyValue(x => x.SelectedVideoTriggerLevelOption).Where(v => v != null).ObserveOnTaskScheduler().Subscribe(l =>
             {
-                if (l.Option == VideoTriggerLevel.Off)
+                if (l.Option.Equals(VideoTriggerLevel.Off))
                 {
                     triggerController.DisableVideoTrigger();
                 }

@@ -1,5 +1,4 @@
 using EvsaLix;
-using EvsaLix.UI;
 using EvsaLix.UI.ViewModels;
 using ReactiveUI;
 using Fenreria.UI.Client.Controllers;
