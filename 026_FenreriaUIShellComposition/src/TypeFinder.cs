@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using EvsaLix.Extensions;
 using Fenreria.UI.Client.Views.DataSource;
 
 namespace Fenreria.UI.Shell.Composition
