@@ -1,10 +1,13 @@
 namespace Fenreria.Interfaces
 {
     /// <summary>
-    /// The form a frame is saved in: RAW keeps its counts.
+    /// The form a frame is saved in: RAW (the default) keeps its counts, TiffFileImage is a TIFF
+    /// file's bytes.
     /// </summary>
     public enum FrameDataType
     {
         RAW,
+        TiffFileImage,
+        Default = RAW,
     }
 }

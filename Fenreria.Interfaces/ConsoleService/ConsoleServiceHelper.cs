@@ -23,6 +23,23 @@ namespace Fenreria.Interfaces.ConsoleService
         /// </summary>
         public static ConsoleServiceStatus RestartConsoleService()
         {
+            return RunConsoleService("--restart");
+        }
+
+        /// <summary>
+        /// Installs, starts, stops or uninstalls the service through its program (run elevated
+        /// with --install, --start, --stop or --uninstall, as --restart); the status once done.
+        /// </summary>
+        public static ConsoleServiceStatus InstallConsoleService() => RunConsoleService("--install");
+
+        public static ConsoleServiceStatus StartConsoleService() => RunConsoleService("--start");
+
+        public static ConsoleServiceStatus StopConsoleService() => RunConsoleService("--stop");
+
+        public static ConsoleServiceStatus UninstallConsoleService() => RunConsoleService("--uninstall");
+
+        private static ConsoleServiceStatus RunConsoleService(string arguments)
+        {
             var path = FindConsoleServicePath();
             if (path == null)
                 throw new FileNotFoundException("The console service could not be found", ConsoleServiceExe);
@@ -30,7 +47,7 @@ namespace Fenreria.Interfaces.ConsoleService
             using (var process = new Process())
             {
                 process.StartInfo.FileName = path;
-                process.StartInfo.Arguments = "--restart";
+                process.StartInfo.Arguments = arguments;
                 process.StartInfo.UseShellExecute = true;
                 process.StartInfo.Verb = "runas";
                 process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -46,7 +63,7 @@ namespace Fenreria.Interfaces.ConsoleService
         /// Installed when its program is where the registry says; running when a process of that
         /// program runs.
         /// </summary>
-        private static ConsoleServiceStatus GetStatus()
+        internal static ConsoleServiceStatus GetStatus()
         {
             var path = FindConsoleServicePath();
             var running = path != null && Process.GetProcessesByName(Path.GetFileNameWithoutExtension(ConsoleServiceExe)).Any();

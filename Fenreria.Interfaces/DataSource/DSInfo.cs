@@ -24,6 +24,8 @@ namespace Fenreria.Interfaces.DataSource
         /// </summary>
         public string ModelNumber => DataSourceName;
 
+        public string DisplayName(bool withSerialNumber) => withSerialNumber && !string.IsNullOrEmpty(SerialNumber) ? ToString() : DataSourceName;
+
         public override bool Equals(object obj)
         {
             return obj is IDSInfo other && other.DataSourceName == DataSourceName && other.SerialNumber == SerialNumber;

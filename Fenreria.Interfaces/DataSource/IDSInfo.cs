@@ -13,5 +13,10 @@ namespace Fenreria.Interfaces.DataSource
         string ModelNumber { get; }
 
         string SerialNumber { get; }
+
+        /// <summary>
+        /// The name it is shown by (tile, window caption), with its serial number when asked.
+        /// </summary>
+        string DisplayName(bool withSerialNumber);
     }
 }

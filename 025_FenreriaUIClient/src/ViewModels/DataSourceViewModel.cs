@@ -432,7 +432,7 @@ namespace Fenreria.UI.Client.ViewModels
             // StartWith replays the current status so IsCapturing is correct before the first
             // status change arrives; the initial value passed to ToProperty covers the moment
             // before that replay is observed.
-            this._capturing = this.DataSourceController.CurrentDataSourceStatusChange.StartWith(new[] { this.DataSourceController.CurrentDataSourceStatus }).Select(s => s == DataSourceStatus.Capture).ToProperty(this, x => x.IsCapturing, this.DataSourceController.CurrentDataSourceStatus == DataSourceStatus.Capture).DisposeWith(this);
+            this._capturing = this.DataSourceController.CurrentDataSourceStatusChange.StartWith(new[] { this.DataSourceController.CurrentDataSourceStatus }).Select(s => s == DataSourceStatus.Capture).ToProperty(this, x => x.IsCapturing, initialValue: this.DataSourceController.CurrentDataSourceStatus == DataSourceStatus.Capture).DisposeWith(this);
             this.WhenAnyValue(x => x.IsCapturing).Where(c => c).Subscribe(_ => this.AfterStartingCapture()).DisposeWith(this);
             this.WhenAnyValue(x => x.IsCapturing).Where(c => !c).Subscribe(_ => this.AfterStoppingCapture()).DisposeWith(this);
             // These are bound to IsEnabled, so Connected fires for the initial value only if it is
@@ -451,7 +451,7 @@ namespace Fenreria.UI.Client.ViewModels
             // to false. The subject starts with null, so the first value is computed at
             // construction, when DataSourceInfo is still null and the result is false.
             this._isEnabled = Observable.Merge(this.DataSourceController.DataSourceSelected.Merge(this._dsChangeObservable).Select(_ => this.IsThisDataSourceEnabled()), this.DataSourceController.DataSourceSelectionFail.Select(_ => false)).ToProperty(this, x => x.IsEnabled).DisposeWith(this);
-            this._isOnline = this.DataSourceController.CurrentDataSourceOnlineChange.ToProperty(this, x => x.IsOnline, this.DataSourceController.CurrentDataSourceOnline).DisposeWith(this);
+            this._isOnline = this.DataSourceController.CurrentDataSourceOnlineChange.ToProperty(this, x => x.IsOnline, initialValue: this.DataSourceController.CurrentDataSourceOnline).DisposeWith(this);
 
             // Subscribed after _isEnabled exists; subscribing earlier would read IsEnabled while
             // its helper is null, which the property guards by reporting false.

@@ -1,4 +1,6 @@
+using EvsaLix.Extensions;
 using EvsaLix.UI;
+using EvsaLix.UI.Controllers;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
@@ -76,7 +78,7 @@ namespace Fenreria.UI.Client.ViewModels
 
             // Each licensing change recomputes the state; an unknown licence result counts as
             // licensed, so the view stays hidden and no dialog opens.
-            var ignore2 = licensingController.LicensingChange
+            var ignore2 = licensingController.LicenseChange
                 .Select(_ => (!licensingController.IsLicensed()) ?? false)
                 .Subscribe(unlicensed => 
                 { 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using EvsaLix.Extensions;
+using EvsaLix.UI.Controllers;
 using EvsaLix.UI.Views;
 using Fenreria.Interfaces.RawDataSource;
 using Fenreria.TreePattern.Interfaces;

@@ -1,10 +1,13 @@
+using System;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using EvsaLix.Extensions;
+using EvsaLix.UI.Controllers;
 using EvsaLix.UI.Views;
 using Fenreria.Interfaces.PowerMeter;
+using Fenreria.TreePattern.Interfaces;
 using Fenreria.UI.Client.Controllers;
 
 namespace Fenreria.UI.Client.Views.PowerMeter
