@@ -1,6 +1,7 @@
 using System;
 using EvsaLix.Composition;
 using EvsaLix.UI.Charts;
+using EvsaLix.UI.Controllers;
 using EvsaLix.UI.Results;
 using EvsaLix.UI.Shell.Composition;
 using EvsaLix.UI.Views;
