@@ -8,6 +8,7 @@ using Fenreria.Interfaces.PowerMeter;
 using Fenreria.Interfaces.RawDataSource;
 using Fenreria.Interfaces.RawDataSource.Config;
 using Fenreria.Interfaces.ResultEngine;
+using Fenreria.ResultEngine;
 using Fenreria.Interfaces.Setup;
 using Fenreria.TreePattern.Interfaces;
 using Fenreria.UI.Client;
@@ -193,11 +194,8 @@ namespace Fenreria.UI.Shell.Composition
             // raw data source services follow that lifestyle's scope. Each resolution re-reads
             // RawDataSourceTrunk, which is itself uncached.
             compositionGraph.Register<IEGB>(() => RawDataSourceTrunk.GetInterface<IEGB>(RawDataSourceInterfaces.IEGB.ToString()), DataSourceLifestyle.Current);
-            compositionGraph.Register<IEGBServer>(() => RawDataSourceTrunk.GetInterface<IEGBServer>(RawDataSourceInterfaces.IEGBServer.ToString()), DataSourceLifestyle.Current);
             compositionGraph.Register<IRawDataSourceLicense>(() => RawDataSourceTrunk.GetInterface<IRawDataSourceLicense>(RawDataSourceInterfaces.IRawDataSourceLicense.ToString()), DataSourceLifestyle.Current);
             compositionGraph.Register<IRawDataSource>(() => RawDataSourceTrunk.GetInterface<IRawDataSource>(RawDataSourceInterfaces.IRawDataSourceTrunk.ToString()), DataSourceLifestyle.Current);
-            compositionGraph.Register<IBinning>(() => RawDataSourceTrunk.GetInterface<IBinning>(RawDataSourceInterfaces.IBinning.ToString()), DataSourceLifestyle.Current);
-            compositionGraph.Register<IBitsPerPixel>(() => RawDataSourceTrunk.GetInterface<IBitsPerPixel>(RawDataSourceInterfaces.IBitsPerPixel.ToString()), DataSourceLifestyle.Current);
             compositionGraph.Register<ITrigger>(() => RawDataSourceTrunk.GetInterface<ITrigger>(RawDataSourceInterfaces.ITrigger.ToString()), DataSourceLifestyle.Current);
         }
 
@@ -209,7 +207,6 @@ namespace Fenreria.UI.Shell.Composition
             // are expected to be views of one settings object, each cast to its own interface.
             compositionGraph.RegisterSingleton<IProgrammableSettingsContainer>(() => ResultEngineTrunk.GetInterface<IProgrammableSettingsContainer>(ResultEngineInterfaces.ICalculationSettings.ToString()));
             compositionGraph.RegisterSingleton<ICalculationSettingsContainer>(() => ResultEngineTrunk.GetInterface<ICalculationSettingsContainer>(ResultEngineInterfaces.ICalculationSettings.ToString()));
-            compositionGraph.RegisterSingleton<IReadOnlyCalculationSettings>(() => ResultEngineTrunk.GetInterface<IReadOnlyCalculationSettings>(ResultEngineInterfaces.ICalculationSettings.ToString()));
             compositionGraph.RegisterSingleton<IMasterStatistic>(() => ResultEngineTrunk.GetInterface<IMasterStatistic>(ResultEngineInterfaces.IMasterStatistic.ToString()));
             compositionGraph.RegisterSingleton<IMonitorProcesses>(() => ResultEngineTrunk.GetInterface<IMonitorProcesses>(ResultEngineInterfaces.IMonitorProcesses.ToString()));
             compositionGraph.RegisterSingleton<IManageProgrammableSettings>(() => ResultEngineTrunk.GetInterface<IManageProgrammableSettings>(ResultEngineInterfaces.IManageProgrammableSettings.ToString()));
@@ -224,16 +221,13 @@ namespace Fenreria.UI.Shell.Composition
             // label has to implement it. Otherwise resolution throws InvalidCastException.
             compositionGraph.RegisterSingleton<IResultTranslator>(() => (IResultTranslator)ResultTranslatorTrunk);
             compositionGraph.RegisterSingleton<IEnumerateResultNames>(() => ResultTranslatorTrunk.GetInterface<IEnumerateResultNames>(ResultTranslatorInterfaces.IEnumerateResultNamesTrunkLabel.ToString()));
-            compositionGraph.RegisterSingleton<IOpticalScale>(() => ResultTranslatorTrunk.GetInterface<IOpticalScale>(ResultTranslatorInterfaces.ITranslationOpticalScaleTrunkLabel.ToString()));
             // Registered by its concrete type TranslationSettings. The registration type is
             // inferred from the lambda's return type.
             compositionGraph.RegisterSingleton(() => ResultTranslatorTrunk.GetInterface<TranslationSettings>(ResultTranslatorInterfaces.ITranslationSettingsTrunkLabel.ToString()));
             // Shares the translation settings label, so ITranslatorState is expected from the same
             // object as TranslationSettings.
-            compositionGraph.RegisterSingleton<ITranslatorState>(() => ResultTranslatorTrunk.GetInterface<ITranslatorState>(ResultTranslatorInterfaces.ITranslationSettingsTrunkLabel.ToString()));
             // Wraps the same cast translator trunk. This needs the same IResultTranslator
             // implementation as the registration above.
-            compositionGraph.RegisterSingleton<ITranslationProvider>(() => new TrunkTranslationProvider((IResultTranslator)ResultTranslatorTrunk));
         }
     }
 }
