@@ -1,4 +1,5 @@
 using EvsaLix.UI;
+using EvsaLix.UI.Controllers;
 using EvsaLix.UI.Icons;
 using Fenreria.Interfaces.BeamMaker;
 using Fenreria.Profiler.UI;

@@ -12,6 +12,7 @@ using Fenreria.UI.Client.Configuration;
 using Fenreria.UI.Client.Views.DataSource;
 using Fenreria.UI.Client.Views.PowerMeter;
 using Fenreria.UI.Shell.Composition;
+using Serilog;
 using Serilog.Events;
 using SimpleInjector;
 
