@@ -109,6 +109,7 @@ namespace Fenreria.Profiler.UI
                 .UseShutdownHandler<DataSourceStopShutdownHandler>()
                 .Compose((graph, _) =>
                 {
+                    graph.RegisterSingleton<SetupOptions>();
                     graph.RegisterSingleton<IStateBroadcaster, StateBroadcaster>();
                     graph.RegisterSingleton<IPersisterSelector, PersisterSelector>();
                     graph.RegisterSingleton<IChartsController, ChartsController>();

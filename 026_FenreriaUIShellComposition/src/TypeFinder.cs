@@ -25,13 +25,13 @@ namespace Fenreria.UI.Shell.Composition
 			// add nothing and the list may be empty.
 			InternalDataSourceViewModelTypes = new Lazy<IReadOnlyList<Type>>(() => ExternalUIAssemblies
 				.SelectMany(assembly => assembly
-					.GetCustomAttributes<DataSourceViewModelAttribute>()
+					.ReadAttributes<DataSourceViewModelAttribute>()
 					.Select(attribute => attribute.Type))
 				.ToList());
 
 			InternalDataSourceLoadTaskTypes = new Lazy<IReadOnlyList<EvsaLix.UI.Shell.Composition.AttributeTypePair<DataSourceLoadTaskAttribute>>>(() => ExternalUIAssemblies
 				.SelectMany(assembly => assembly
-					.GetCustomAttributes<DataSourceLoadTaskAttribute>()
+					.ReadAttributes<DataSourceLoadTaskAttribute>()
 					.Select(a => new EvsaLix.UI.Shell.Composition.AttributeTypePair<DataSourceLoadTaskAttribute>(a, a.TaskType)))
 				.ToList());
 		}
@@ -93,6 +93,22 @@ namespace Fenreria.UI.Shell.Composition
 				.ToList();
 
 			return retValue;
+		}
+
+		/// <summary>
+		/// The assembly's attributes of this type; none when its attributes cannot be read (an
+		/// attribute whose assembly is missing, e.g. WPF's under Mono).
+		/// </summary>
+		private static IEnumerable<T> ReadAttributes<T>(this Assembly assembly) where T : Attribute
+		{
+			try
+			{
+				return assembly.GetCustomAttributes<T>().ToList();
+			}
+			catch (FileNotFoundException)
+			{
+				return Enumerable.Empty<T>();
+			}
 		}
 	}
 }

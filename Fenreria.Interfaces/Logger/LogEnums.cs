@@ -30,7 +30,7 @@ namespace Fenreria.Interfaces.Logger
     /// What a log holds: Results the results of the logged partitions (comma separated), ASCII the
     /// frames as text, Binary the frames as numbers, Image2D an image of each frame, Image3D a 3D
     /// view, Cursor the profiles through the cursor, Summing the sum of the frames logged.
-    /// NonBinary is ASCII.
+    /// NonBinary is ASCII; SpatialCalibration (the profiler's logging screen) is Results.
     /// </summary>
     public enum LogType
     {
@@ -41,8 +41,8 @@ namespace Fenreria.Interfaces.Logger
         Summing,
         Image2D,
         Image3D,
-        SpatialCalibration,
         NonBinary = ASCII,
+        SpatialCalibration = Results,
     }
 
     /// <summary>

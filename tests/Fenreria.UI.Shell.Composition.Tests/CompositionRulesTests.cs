@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EvsaLix.UI.Charts;
+using EvsaLix.UI.Controllers;
 using EvsaLix.UI.Configuration;
 using Fenreria.Interfaces.RawDataSource;
 using Fenreria.Profiler;

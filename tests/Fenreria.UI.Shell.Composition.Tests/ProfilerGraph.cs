@@ -65,6 +65,7 @@ namespace Fenreria.UI.Shell.Composition.Tests
 
         private static CompositionHost Build()
         {
+            MonoTexts.Use();
             var builder = new CompositionHostBuilder(ProfilerCompositionHostBuilder.HostName, new string[0]);
             builder.UseApplicationInfo()
                    .UseJsonAppSettings()

@@ -7,6 +7,7 @@ using Fenreria.Interfaces.ResultEngine;
 using Fenreria.UI.Client.Controllers;
 using Fenreria.UI.Client.ViewModels;
 using Fenreria.UI.Shell.Composition;
+using EvsaLix;
 using EvsaLix.Composition;
 using Xunit;
 
@@ -33,27 +34,32 @@ namespace Fenreria.UI.Shell.Composition.Tests
             ProfilerGraph.WaitFor(() => Math.Abs(controller.Gain - gain) < 0.05, "the gain did not reach the camera");
         }
 
+        /// <summary>
+        /// The log file comes from the controller here: the screen's file dialog is WPF's.
+        /// </summary>
         [Fact]
-        public void LoggingStartsALog()
+        public void LoggingStartsAFrameCountLog()
         {
             ProfilerGraph.ConnectBeamMaker();
             var controller = ProfilerGraph.Get<ILoggingController>();
             var viewModel = ProfilerGraph.Get<LoggingViewModel>();
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
-            ProfilerGraph.UserInput.NextFile = file;
             try
             {
-                viewModel.SelectedMode = viewModel.Modes.Single(m => m.Option == LoggingMode.Continuous);
+                controller.EnableLogging(new LogConfiguration(file, OverwriteMode.Append, true, Fenreria.Interfaces.Logger.LogType.SpatialCalibration));
+                ProfilerGraph.WaitFor(() => viewModel.LoggingFile?.FilePath == file && viewModel.SelectedMode.Option == LoggingMode.Continuous, "the screen did not follow the log");
 
-                ProfilerGraph.WaitFor(() => controller.Mode == LoggingMode.Continuous, "logging did not start");
+                viewModel.FrameCount = 7;
+                viewModel.SelectedMode = viewModel.Modes.Single(m => m.Option == LoggingMode.Frames);
+
+                ProfilerGraph.WaitFor(() => controller.Mode == LoggingMode.Frames && controller.FrameCount == 7, "the frame-count log did not start");
                 Assert.Equal(file, controller.CurrentConfiguration.FileName);
-                Assert.Equal(file, viewModel.LoggingFile.FilePath);
+                Assert.True(controller.CurrentConfiguration.EnableResultsLogging);
             }
             finally
             {
                 viewModel.SelectedMode = viewModel.Modes.Single(m => m.Option == LoggingMode.Disabled);
                 ProfilerGraph.WaitFor(() => controller.Mode == LoggingMode.Disabled, "logging did not stop");
-                ProfilerGraph.UserInput.NextFile = null;
                 File.Delete(file);
             }
         }
