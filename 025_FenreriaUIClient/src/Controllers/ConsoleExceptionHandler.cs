@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using EvsaLix.Extensions;
 using EvsaLix.UI;
 using EvsaLix.UI.Icons;
 using EvsaLix.UI.UserInput;
