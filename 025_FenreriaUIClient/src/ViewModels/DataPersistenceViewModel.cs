@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using EvsaLix.Extensions;
 using EvsaLix.UI;
 using EvsaLix.UI.Configuration;
 using EvsaLix.UI.UserInput;

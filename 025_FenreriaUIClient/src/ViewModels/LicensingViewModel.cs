@@ -1,4 +1,3 @@
-using EvsaLix.Extensions;
 using EvsaLix.UI;
 using EvsaLix.UI.Controllers;
 using System.Reactive;

@@ -1,6 +1,5 @@
 using System;
 using EvsaLix.Diagnostics;
-using EvsaLix.Extensions;
 using EvsaLix.UI;
 using EvsaLix.UI.UserInput;
 using Fenreria.UI.Client.Views.DataSource;
