@@ -53,6 +53,8 @@ namespace EvsaLix.Application
             {
                 case ApplicationTypes.BeamPeek:
                     return new ApplicationFileInfo("BeamPeek Data", "bpd");
+                case ApplicationTypes.BeamGage:
+                    return new ApplicationFileInfo("BeamGage Data", "bgd");
                 default:
                     return new ApplicationFileInfo(null);
             }
@@ -64,6 +66,8 @@ namespace EvsaLix.Application
             {
                 case ApplicationTypes.BeamPeek:
                     return new ApplicationFileInfo("BeamPeek Setup", "bpsetup");
+                case ApplicationTypes.BeamGage:
+                    return new ApplicationFileInfo("BeamGage Setup", "bgsetup");
                 default:
                     return new ApplicationFileInfo(null);
             }

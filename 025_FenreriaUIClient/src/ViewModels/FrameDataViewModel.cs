@@ -53,7 +53,7 @@ namespace Fenreria.UI.Client.ViewModels
                     var frame = frameCaptureController.GetFrameFromBuffer(frameCaptureController.CurrentFrameNumber);
                     // A null frame passes this check, so only a present frame with no data gets
                     // the message.
-                    if (frame != null && !frame.HasData)
+                    if (frame == null || !frame.HasData)
                     {
                         UserInputProvider.MainDialogHost.MessageBox.Show("The frame doesn't have any data");
                         return;
