@@ -36,11 +36,17 @@ namespace Fenreria.UI.Shell.Composition.Tests
                          typeof(IStartupSetupLoader), typeof(ISetupTracker), typeof(IPersistenceFactory),
                          typeof(FrameBufferViewModel), typeof(StatisticsViewModel), typeof(ProcessingViewModel),
                          typeof(UltracalViewModel), typeof(LoggingViewModel), typeof(DataPersistenceViewModel),
-                         typeof(SetupPersistenceViewModel),
+                         typeof(SetupPersistenceViewModel), typeof(FrameExportOptionsViewModel), typeof(LicensingViewModel),
+                         typeof(DataSourceUIBuilder), typeof(Fenreria.UI.Client.Views.PowerMeter.PowerMeterUIBuilder),
+                         typeof(IDataSourceTaskFactory), typeof(IDataSourceViewModelFactory), typeof(IPowerMeterController),
                      })
             {
                 Assert.NotNull(graph.GetInstance(type));
             }
+
+            Assert.Contains(graph.GetAllInstances<EvsaLix.UI.IShutdownHandler>(), h => h is SetupSaveShutdownHandler);
+            Assert.Contains(graph.GetAllInstances<EvsaLix.UI.IShutdownHandler>(), h => h is DataSourceStopShutdownHandler);
+            Assert.Contains(graph.GetAllInstances<EvsaLix.UI.Views.IWindowAttachment>(), a => a is DataSourceCaptionWindowAttachment);
 
             // One setup tracker, whether asked for by its interface or its class (slip 9).
             Assert.Same(graph.GetInstance<ISetupTracker>(), graph.GetInstance<ProfilerSetupTracker>());
