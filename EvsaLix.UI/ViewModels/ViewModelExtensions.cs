@@ -97,7 +97,7 @@ namespace EvsaLix.UI.ViewModels
             }
         }
 
-        private static string GetPropertyName<TViewModel, T>(Expression<Func<TViewModel, T>> property)
+        internal static string GetPropertyName<TViewModel, T>(Expression<Func<TViewModel, T>> property)
         {
             if (property?.Body is MemberExpression member)
             {
