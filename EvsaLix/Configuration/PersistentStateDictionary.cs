@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
@@ -6,7 +7,9 @@ namespace EvsaLix.Configuration
 {
     /// <summary>
     /// A string-keyed dictionary of state values. It is serializable so a state can cross a
-    /// remoting boundary or be written to a file.
+    /// remoting boundary or be written to a file. Two states are equal when they hold the same
+    /// keys with equal values, nested dictionaries and sequences compared by content (a setup read
+    /// from a file against the current one).
     /// </summary>
     [Serializable]
     public class PersistentStateDictionary : Dictionary<string, object>, IPersistentStateDictionary
@@ -40,6 +43,110 @@ namespace EvsaLix.Configuration
 
             value = default(T);
             return false;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is IDictionary<string, object> other && DictionariesEqual(this, other);
+        }
+
+        /// <summary>
+        /// From the keys only, so that states equal by content hash alike.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            var hash = Count;
+            foreach (var key in Keys)
+            {
+                hash ^= key.GetHashCode();
+            }
+
+            return hash;
+        }
+
+        private static bool DictionariesEqual(IDictionary<string, object> first, IDictionary<string, object> second)
+        {
+            if (ReferenceEquals(first, second))
+            {
+                return true;
+            }
+
+            if (first.Count != second.Count)
+            {
+                return false;
+            }
+
+            foreach (var entry in first)
+            {
+                if (!second.TryGetValue(entry.Key, out var value) || !ValuesEqual(entry.Value, value))
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        private static bool ValuesEqual(object first, object second)
+        {
+            if (ReferenceEquals(first, second))
+            {
+                return true;
+            }
+
+            if (first == null || second == null)
+            {
+                return false;
+            }
+
+            if (first is IDictionary<string, object> firstState && second is IDictionary<string, object> secondState)
+            {
+                return DictionariesEqual(firstState, secondState);
+            }
+
+            if (first is IDictionary firstMap && second is IDictionary secondMap)
+            {
+                if (firstMap.Count != secondMap.Count)
+                {
+                    return false;
+                }
+
+                foreach (DictionaryEntry entry in firstMap)
+                {
+                    if (!secondMap.Contains(entry.Key) || !ValuesEqual(entry.Value, secondMap[entry.Key]))
+                    {
+                        return false;
+                    }
+                }
+
+                return true;
+            }
+
+            if (!(first is string) && first is IEnumerable firstItems && !(second is string) && second is IEnumerable secondItems)
+            {
+                var firstEnumerator = firstItems.GetEnumerator();
+                var secondEnumerator = secondItems.GetEnumerator();
+                while (true)
+                {
+                    var firstHasNext = firstEnumerator.MoveNext();
+                    if (firstHasNext != secondEnumerator.MoveNext())
+                    {
+                        return false;
+                    }
+
+                    if (!firstHasNext)
+                    {
+                        return true;
+                    }
+
+                    if (!ValuesEqual(firstEnumerator.Current, secondEnumerator.Current))
+                    {
+                        return false;
+                    }
+                }
+            }
+
+            return first.Equals(second);
         }
     }
 }

@@ -79,6 +79,53 @@ namespace Fenreria.UI.Client.Profiling.Tests
         }
 
         /// <summary>
+        /// A setup just saved has no changes; changing a camera setting gives it changes, and
+        /// loading the file again takes them away. The setup holds the trunk's state, as the
+        /// shell stores it, and the camera's settings.
+        /// </summary>
+        [Fact]
+        public void The_setup_has_changes_after_a_camera_setting_changes_but_not_after_a_save_or_load()
+        {
+            var file = Path.Combine(_folder, "b.setup");
+            using (var rig = new ControllerRig())
+            using (var dataSource = rig.NewDataSourceController())
+            using (var broadcaster = new StateBroadcaster())
+            using (var setup = new SetupPersistenceManager(new Files(), PersisterOf(rig), dataSource, broadcaster))
+            using (var selector = new PersisterSelector(new NoAppSettings(), broadcaster))
+            using (var tracker = new Tracker(setup, selector, broadcaster))
+            {
+                rig.Connect(dataSource);
+                var camera = (IPersistent)dataSource.RawDataSourceTrunk;
+                broadcaster.StoreStateForKey("Setup").Subscribe(n =>
+                {
+                    foreach (var entry in rig.Trunk.GetState())
+                    {
+                        n.State.Add(entry.Key, entry.Value);
+                    }
+
+                    n.State["Camera"] = camera.GetState();
+                });
+                broadcaster.LoadStateForKey("Setup").Subscribe(n => camera.SetState((IPersistentStateDictionary)n.State["Camera"]));
+                var egb = ((ICoreLogicTrunk)dataSource.RawDataSourceTrunk).GetInterface<IEGB>(RawDataSourceInterfaces.IEGB.ToString());
+                egb.Exposure = 3;
+
+                tracker.Save(file, true, new NoProgress());
+
+                Assert.False(tracker.HasChanges);
+
+                egb.Exposure = 4;
+
+                Assert.True(tracker.HasChanges);
+
+                tracker.Load(file, new NoProgress());
+
+                Assert.Equal(3.0, egb.Exposure);
+                Assert.False(tracker.HasChanges);
+                dataSource.ConnectToDataSource(null);
+            }
+        }
+
+        /// <summary>
         /// J20: the buffered frames saved to a data file with the settings are counted in it and
         /// loaded back into the buffer over later frames.
         /// </summary>
@@ -134,6 +181,59 @@ namespace Fenreria.UI.Client.Profiling.Tests
                 Assert.False(capture.IsCapturing);
                 dataSource.ConnectToDataSource(null);
             }
+        }
+
+        /// <summary>
+        /// The setup tracker of a program with no default setup and no auto-save.
+        /// </summary>
+        private sealed class Tracker : SetupTracker
+        {
+            public Tracker(ISetupPersistenceManager setupManager, IPersisterSelector persisterSelector, IStateBroadcaster stateBroadcaster)
+                : base(setupManager, persisterSelector, new NoUser(), EvsaLix.Diagnostics.AppLogger.DefaultFactory.CreateLogger<Tracker>(), stateBroadcaster)
+            {
+            }
+
+            public override bool AutoSave => false;
+
+            protected override string GetDefaultPath() => null;
+        }
+
+        /// <summary>
+        /// Application settings that hold nothing.
+        /// </summary>
+        private sealed class NoAppSettings : IAppSettings
+        {
+            public bool HasChanges => false;
+
+            public bool TryGetValue<T>(SettingPath path, string key, out T value)
+            {
+                value = default(T);
+                return false;
+            }
+
+            public void SetValue<T>(SettingPath path, string key, T value)
+            {
+            }
+
+            public void Persist()
+            {
+            }
+        }
+
+        /// <summary>
+        /// A user who is never asked anything.
+        /// </summary>
+        private sealed class NoUser : IUserInputProvider
+        {
+            public IDialogHost MainDialogHost => throw new NotSupportedException();
+
+            public Task PromptToSaveFileAsync(Action<string> fileSelected, IFileBrowserConfigurer configurer, IOverwriteConfigurer overwriteConfigurer, IFileBrowserSettings settings) => throw new NotSupportedException();
+
+            public Task PromptToOpenFileAsync(Action<string> fileSelected, IFileBrowserConfigurer configurer, IFileBrowserSettings settings) => throw new NotSupportedException();
+
+            public Task ShowIndeterminateProgressAsync(string message, Func<Task> work) => throw new NotSupportedException();
+
+            public Task ShowFriendlyIOErrorMessage(string message, IOException exception) => throw new NotSupportedException();
         }
 
         /// <summary>
