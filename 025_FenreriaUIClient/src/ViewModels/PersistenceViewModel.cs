@@ -173,7 +173,7 @@ namespace Fenreria.UI.Client.ViewModels
                         {
                             // A null path passes Open's existence and support checks and is handed
                             // straight to the handler.
-                            request = new FileLoadRequest((string)null);
+                            request = new FileLoadRequest(null);
                         }
 
                         _fileOpening.OnNext(request);
