@@ -28,7 +28,7 @@ namespace Fenreria.Profiler.UI
         /// The host's name: the application type the program is (UseApplicationInfo), and the
         /// folder of its settings and log.
         /// </summary>
-        public const string HostName = "BeamGage";
+        public const string HostName = "Profiler";
 
         /// <summary>
         /// The whole program: what <see cref="UseProfilerComposition"/> composes, with the log and

@@ -1,4 +1,4 @@
 using EvsaLix.Application;
 
-// The profiler is the BeamGage application: its licence checks, setup and data files.
+// The profiler's application type: its licence checks, setup and data files.
 [assembly: ApplicationType(ApplicationTypes.BeamGage)]

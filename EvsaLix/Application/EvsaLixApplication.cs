@@ -54,7 +54,7 @@ namespace EvsaLix.Application
                 case ApplicationTypes.BeamPeek:
                     return new ApplicationFileInfo("BeamPeek Data", "bpd");
                 case ApplicationTypes.BeamGage:
-                    return new ApplicationFileInfo("BeamGage Data", "bgd");
+                    return new ApplicationFileInfo("Profiler Data", "pfd");
                 default:
                     return new ApplicationFileInfo(null);
             }
@@ -67,7 +67,7 @@ namespace EvsaLix.Application
                 case ApplicationTypes.BeamPeek:
                     return new ApplicationFileInfo("BeamPeek Setup", "bpsetup");
                 case ApplicationTypes.BeamGage:
-                    return new ApplicationFileInfo("BeamGage Setup", "bgsetup");
+                    return new ApplicationFileInfo("Profiler Setup", "pfsetup");
                 default:
                     return new ApplicationFileInfo(null);
             }
