@@ -4,7 +4,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Fenreria.Interfaces.DataSource;
-using EvsaLix.UI.Commands;
 using ReactiveUI;
 using System.Linq;
 using System;
@@ -58,7 +57,7 @@ namespace Fenreria.UI.Client.ViewModels
             ActivateCommand = ReactiveCommand.CreateFromTask(async ct => await Activate(), isLicenseKeyValid);
 
 
-            _serialNumber = dataSourceController.CurrentDS
+            _serialNumber = dataSourceController.DataSourceSelected.StartWith(dataSourceController.CurrentDataSource)
                 .Select(ds => ds?.SerialNumber)
                 .ToProperty(this, x => x.SerialNumber);
 
@@ -67,7 +66,7 @@ namespace Fenreria.UI.Client.ViewModels
             {
                 // The command parameter is ignored; the current SerialNumber, which is null when
                 // there is no data source, is always copied.
-                System.Windows.Clipboard.SetText(SerialNumber);
+                System.Windows.Clipboard.SetText(SerialNumber ?? string.Empty);
             });
 
             LicenseCommand = ReactiveCommand.CreateFromTask(async ct => await ShowLicenseDialog());
@@ -78,7 +77,7 @@ namespace Fenreria.UI.Client.ViewModels
 
             // Each licensing change recomputes the state; an unknown licence result counts as
             // licensed, so the view stays hidden and no dialog opens.
-            var ignore2 = licensingController.LicensingChange
+            var ignore2 = licensingController.LicenseChange
                 .Select(_ => (!licensingController.IsLicensed()) ?? false)
                 .Subscribe(unlicensed => 
                 { 
@@ -118,7 +117,7 @@ namespace Fenreria.UI.Client.ViewModels
 
         private readonly ObservableAsPropertyHelper<bool> _isUnlicensed;
 
-        public bool IsUnlicensed { get => _isUnlicensed.Value; }
+        public bool IsUnlicensed { get => _isUnlicensed?.Value ?? IsVisible; }
 
         public ReactiveCommand<Unit, Unit> ActivateCommand { get; }
 
