@@ -102,6 +102,9 @@ namespace BeamPeek.UI.Tests
 
         public void Dispose()
         {
+            // A run left open by a failed test would go on capturing from the shared camera.
+            if (Get<BeamPeek.Interfaces.ResultEngine.IBeamPeekRunManager>().Status == BeamPeek.Interfaces.ResultEngine.RunStatus.Busy)
+                Get<BeamPeek.Interfaces.ResultEngine.IBeamPeekRunManager>().AbortRun();
             FromTrunk<IBeamPeekConnector>("DATASOURCE_TRUNK", BeamPeekDataSourceInterfaces.CONNECTOR.ToString()).Disconnect();
             ((IDisposable)Trunk.GetInterfaceX("DATASOURCE_TRUNK")).Dispose();
             _host.Dispose();

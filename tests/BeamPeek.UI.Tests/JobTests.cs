@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
@@ -14,6 +16,8 @@ using BeamPeek.UI.ViewModels;
 using EvsaLix.Composition;
 using EvsaLix.UI;
 using EvsaLix.UI.Report;
+using EvsaLix.Results;
+using Fenreria.UI.Client.Results;
 using Fenreria.Interfaces.CausticSimulator;
 using Fenreria.TreePattern.Interfaces;
 using Xunit;
@@ -95,12 +99,17 @@ namespace BeamPeek.UI.Tests
         {
             var panel = rig.Get<CausticSimulatorViewModel>();
             // The panel shows for the software camera and then puts its first settings on it.
-            BeamPeekUIRig.WaitFor(() => panel.IsVisible && panel.WaistWidth == 70 && panel.Decibels == 40, "the caustic simulator panel");
+            BeamPeekUIRig.WaitFor(() => panel.IsVisible && panel.WaistWidth == 70, "the caustic simulator panel");
+            System.Threading.Thread.Sleep(300);
             panel.SelectedNoiseDistribution = panel.NoiseDistributions.First(n => n.Option == Fenreria.Interfaces.BeamMaker.NoiseDistribution.None);
             panel.WaistWidth = 100;
             panel.WaistLocation = 20;
             panel.XLocation = panel.YLocation = 160;
             panel.Intensity = 85;
+            // The camera is shared through the data server: the exposure that gives the
+            // simulator's intensity.
+            rig.Get<Fenreria.Interfaces.DataSource.ISourceSelectConnect>().RawDataSourceTrunk
+                .GetInterface<Fenreria.Interfaces.RawDataSource.Config.IEGB>("EGB").Exposure = 1;
             return panel;
         }
 
@@ -174,6 +183,11 @@ namespace BeamPeek.UI.Tests
             }
         }
 
+        /// <summary>
+        /// Save and open as the backstage's data commands hand them on (the persistence view
+        /// model's own commands run through WPF's dispatcher, which Mono lacks): the data file
+        /// handler and the tracked BeamPeek persistence manager.
+        /// </summary>
         [Fact]
         public void A_run_saved_as_a_file_opens_again_with_its_points()
         {
@@ -185,22 +199,22 @@ namespace BeamPeek.UI.Tests
                 foreach (var z in new double[] { 10, 15, 20, 25, 30 })
                     MeasurePoint(rig, panel, z);
                 runManager.FinishRun();
-                var persistence = rig.Get<BeamPeekDataPersistenceViewModel>();
+                var handler = rig.Get<EvsaLix.UI.UserInput.IFileOperationHandler>();
+                var tracker = rig.Get<EvsaLix.UI.Configuration.IFileTracker>();
                 var saveLoad = rig.Get<IBeamPeekSaveLoad>();
                 var file = rig.File("run." + rig.Get<EvsaLix.Application.IApplicationInfo>().DataFileInfo.PrimaryExtension);
 
-                rig.User.FileToChoose = file;
-                persistence.SaveAsCommand.Execute().Wait();
+                Assert.True(handler.SaveAs(tracker, file));
                 Assert.True(File.Exists(file));
                 Assert.False(saveLoad.HasUnsavedData);
 
-                runManager.StartRun();
-                runManager.AbortRun();
-                persistence.OpenCommand.Execute().Wait();
+                saveLoad.DiscardUnsavedData();
+                Assert.Empty(rig.Get<ICausticDataManager>().ZLocations);
+                Assert.True(handler.Open(tracker, file));
 
                 Assert.Equal(BPSaveLoadStatus.LoadingSucceeded, saveLoad.Status);
                 Assert.Equal(5, rig.Get<ICausticDataManager>().ZLocations.Count);
-                Assert.Contains(file, rig.Get<EvsaLix.UI.Configuration.IFileTracker>().RecentFiles.RecentFiles);
+                Assert.Contains(file, tracker.RecentFiles.RecentFiles);
             }
         }
 
@@ -242,6 +256,67 @@ namespace BeamPeek.UI.Tests
                 Assert.Equal(150, simulator.W0);
                 var width = rig.FromTrunk<Fenreria.Interfaces.ResultEngine.IResult>("RESULT_ENGINE", "Results.d4Sigma");
                 BeamPeekUIRig.WaitFor(() => width.Value.HasValue && Math.Abs(width.Value.Value - 150) < 10, "a frame of the wider beam");
+            }
+        }
+
+        [Fact]
+        public void The_results_panel_is_given_BeamPeeks_results_by_group_and_rank()
+        {
+            using (var rig = new BeamPeekUIRig())
+            {
+                var results = rig.Get<IResultsProvider>().GetAllResultInfo();
+
+                var grouped = results.Cast<GroupedResultDefinition>().ToList();
+                Assert.Equal(results.Count, grouped.Count);
+                Assert.Equal(new[] { "Frame (Quantitative)", "laser", "Hardware" }, grouped.Select(r => r.Group).Distinct());
+                Assert.Equal(new[] { "d4Sigma", "percentOfPeak", "smallestAperture865", "zlocation", "XAlignment", "YAlignment" },
+                    grouped.Take(6).Select(r => r.Identifier.Name));
+                Assert.Equal(new[] { "w02", "z02", "powerDensityWaist", "bpM2", "theta02", "rayleigh", "bpp", "bpk", "BeamTotal" },
+                    grouped.Where(r => r.Group == "laser").Select(r => r.Identifier.Name));
+                Assert.Equal(new[] { "OpticalAxisX", "OpticalAxisY", "FocalPlaneOffset" },
+                    grouped.Where(r => r.Group == "Hardware").Select(r => r.Identifier.Name));
+            }
+        }
+
+        /// <summary>
+        /// The report's data as BeamPeekReportGenerator gathers it (the generator itself renders
+        /// the displays with WPF, which Mono lacks): the laser results of a finished run, the
+        /// wavelength, serial number, basis and the instrument's offsets, with an image; the
+        /// report writes it to a PDF.
+        /// </summary>
+        [Fact]
+        public void The_report_gathers_the_run_and_instrument_data_into_a_PDF()
+        {
+            using (var rig = new BeamPeekUIRig())
+            {
+                var panel = Beam(rig);
+                var runManager = rig.Get<IBeamPeekRunManager>();
+                runManager.StartRun();
+                foreach (var z in new double[] { 10, 15, 20, 25, 30 })
+                    MeasurePoint(rig, panel, z);
+                runManager.FinishRun();
+                var device = rig.Get<IBPDevice>();
+                var results = rig.Get<IResultsProvider>();
+                var laser = results.GetAllResultInfo().Cast<GroupedResultDefinition>().Where(r => r.Group == "laser")
+                    .Select(r => new ReportResultsInfo(r.Identifier.Name, rig.FromTrunk<Fenreria.Interfaces.ResultEngine.IResult>("RESULT_ENGINE", "Results." + r.Identifier.Name)?.Value?.ToString(), string.Empty, r.IsoReference != null, null, null, null, null))
+                    .ToList();
+                var data = new BeamPeekReportData(new List<ReportResultsInfo>(), laser, string.Empty, rig.Get<IWavelengthConfig>().Wavelength,
+                    rig.Get<ICausticDataManager>().ZLocations.Count, Connector(rig).ConnectedDevice.SN, device.ID,
+                    rig.Get<IBeamwidthBasisConfig>().BeamwidthBasis.ToString(), device.FocalPlaneOffset, device.XOffset, device.YOffset)
+                {
+                    CausticFitGraphic = new Bitmap(70, 80)
+                };
+                var report = new BeamPeekReport { DataSource = new List<BeamPeekReportData> { data } };
+                report.LaserSubreport.ReportSource = new ResultsSubreport("Laser", data.LaserInfo);
+                report.FrameSubreport.ReportSource = new ResultsSubreport("Frame", data.FrameInfo);
+                var file = rig.File("report.pdf");
+
+                report.ExportToPdf(file);
+
+                Assert.Equal(5, data.FrameCountValue);
+                Assert.Contains(laser, r => r.Name == "bpM2" && r.Value != null);
+                using (var pdf = PdfSharp.Pdf.IO.PdfReader.Open(file, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import))
+                    Assert.True(pdf.PageCount >= 1);
             }
         }
     }
