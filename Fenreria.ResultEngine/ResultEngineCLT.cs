@@ -144,6 +144,11 @@ namespace Fenreria.ResultEngine
         /// </summary>
         public FrameComputingPriority ComputingPriority => FrameComputingPriority.High;
 
+        /// <summary>
+        /// The frame computed last, or being computed; null before the first.
+        /// </summary>
+        public IFrame Frame => _frame;
+
         public void ReceiveFrame(IFrame frame)
         {
             _frame = frame;

@@ -228,6 +228,7 @@ namespace Fenreria.UI.Shell.Composition
             // object as TranslationSettings.
             // Wraps the same cast translator trunk. This needs the same IResultTranslator
             // implementation as the registration above.
+            compositionGraph.RegisterSingleton<ITranslationProvider>(() => new TrunkTranslationProvider((IResultTranslator)ResultTranslatorTrunk));
         }
     }
 }

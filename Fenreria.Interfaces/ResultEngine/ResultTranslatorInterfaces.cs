@@ -20,6 +20,17 @@ namespace Fenreria.Interfaces.ResultEngine
         AngleTranslator,
         XCoordTranslator,
         YCoordTranslator,
+        /// <summary>Pixel intensities in the camera's counts (ITranslateResults).</summary>
+        Intensity,
+        /// <summary>Result groups whose values are shown as they are: no translator is served.</summary>
+        BeamMode,
+        Misc,
+        RayMatrix,
+        /// <summary>BeamPeek's energy, power and percent results (no translator is served).</summary>
+        RESULT_TRANSLATOR_ENERGY,
+        RESULT_TRANSLATOR_ENERGYDENSITY,
+        RESULT_TRANSLATOR_PERCENT,
+        RESULT_TRANSLATOR_POWER,
         ResultEngine = RESULT_ENGINE,
         IEnumerateResultNamesTrunkLabel = ENUMERATOR,
         Length = LengthTranslator,
@@ -27,6 +38,11 @@ namespace Fenreria.Interfaces.ResultEngine
         Angle = AngleTranslator,
         XCoordinateTranslator = XCoordTranslator,
         YCoordinateTranslator = YCoordTranslator,
+        /// <summary>Aperture sizes and positions are lengths on the frame.</summary>
+        Aperture = LengthTranslator,
+        RESULT_TRANSLATOR_MICRON = LengthTranslator,
+        /// <summary>Wavefront radii of curvature are distances along the beam.</summary>
+        Wavefront = DistanceTranslator,
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using EvsaLix.Configuration;
 
 namespace EvsaLix.Results.Translation
 {
@@ -37,5 +38,31 @@ namespace EvsaLix.Results.Translation
         public IObservable<LengthUnits> ObserveDistanceUnits() => _distanceUnits.DistinctUntilChanged();
 
         public IObservable<LengthUnits> ObserveBeamWidthUnits() => _beamWidthUnits.DistinctUntilChanged();
+
+        /// <summary>
+        /// The three units, each under its property's name.
+        /// </summary>
+        public IPersistentStateDictionary GetState()
+        {
+            return new PersistentStateDictionary
+            {
+                { nameof(PowerUnits), PowerUnits },
+                { nameof(DistanceUnits), DistanceUnits },
+                { nameof(BeamWidthUnits), BeamWidthUnits },
+            };
+        }
+
+        /// <summary>
+        /// Takes the units the state holds; a unit it lacks stays as it is.
+        /// </summary>
+        public void SetState(IPersistentStateDictionary state)
+        {
+            if (state.TryGetValue(nameof(PowerUnits), out PowerUnits powerUnits))
+                PowerUnits = powerUnits;
+            if (state.TryGetValue(nameof(DistanceUnits), out LengthUnits distanceUnits))
+                DistanceUnits = distanceUnits;
+            if (state.TryGetValue(nameof(BeamWidthUnits), out LengthUnits beamWidthUnits))
+                BeamWidthUnits = beamWidthUnits;
+        }
     }
 }

@@ -12,7 +12,7 @@ namespace Fenreria.Result.Translator
 {
     /// <summary>
     /// The result translator's trunk over a result engine, which it holds under RESULT_ENGINE,
-    /// with the unit settings, the length and distance translators and the result names. A value
+    /// with the unit settings, the length, distance and intensity translators and the result names. A value
     /// key ("ResultCurrentValue..." or "StatisticValue...") gives the engine's result translated
     /// (lengths and sizes by the length translator, distances by the distance translator, other
     /// results as they are), one object per key. Keys may use any spelling of a
@@ -30,7 +30,10 @@ namespace Fenreria.Result.Translator
             AddInterfaceX(ResultTranslatorInterfaces.LengthTranslator.ToString(), new LengthTranslator(settings));
             AddInterfaceX(ResultTranslatorInterfaces.DistanceTranslator.ToString(), new DistanceTranslator(settings));
             if (resultEngine is ResultEngineCLT engine)
+            {
                 AddInterfaceX(ResultTranslatorInterfaces.ENUMERATOR.ToString(), new ResultNameEnumerator(engine));
+                AddInterfaceX(ResultTranslatorInterfaces.Intensity.ToString(), new IntensityTranslator(engine));
+            }
         }
 
         public override object GetInterfaceX(string interfaceX)
