@@ -1,8 +1,6 @@
-using EvsaLix.ComponentModel;
 using EvsaLix.Interfaces;
 using EvsaLix.Results;
 using EvsaLix.UI.ViewModels;
-using EvsaLix.UI.ViewModels.Patterns;
 using FluentValidation;
 using ReactiveUI;
 
