@@ -12,10 +12,10 @@ namespace Fenreria.Result.Translator
 {
     /// <summary>
     /// The result translator's trunk over a result engine, which it holds under RESULT_ENGINE,
-    /// with the unit settings, the length, distance and intensity translators and the result names. A value
-    /// key ("ResultCurrentValue..." or "StatisticValue...") gives the engine's result translated
-    /// (lengths and sizes by the length translator, distances by the distance translator, other
-    /// results as they are), one object per key. Keys may use any spelling of a
+    /// with the unit settings, the length, distance and intensity translators and the result
+    /// names. A value key ("ResultCurrentValue..." or "StatisticValue...") gives the engine's
+    /// result translated (lengths and sizes by the length translator, distances by the distance
+    /// translator, other results as they are), one object per key. Keys may use any spelling of a
     /// <see cref="ResultTranslatorInterfaces"/> member.
     /// </summary>
     public class ResultTranslatorCLT : CoreLogicTrunk, IResultTranslator
