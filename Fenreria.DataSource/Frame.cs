@@ -12,7 +12,7 @@ namespace Fenreria.DataSource
     /// </summary>
     public class Frame : IFrame, IFrameMetadata, IPersistent
     {
-        private const string DataKey = "Data", MetadataKey = "Metadata";
+        private const string DataKey = "Data", DataTypeKey = "DataType", MetadataKey = "Metadata";
 
         private readonly Dictionary<string, object> _metadata = new Dictionary<string, object>();
 
@@ -55,7 +55,7 @@ namespace Fenreria.DataSource
         public int AllocatedHeight => HasData ? Height : 0;
 
         /// <summary>
-        /// The form the frame is saved in.
+        /// The form the frame is saved in: its counts (RAW), or a TIFF image of them.
         /// </summary>
         public FrameDataType FrameDataStorageType { get; set; }
 
@@ -152,9 +152,15 @@ namespace Fenreria.DataSource
                     metadata.Add(entry.Key, entry.Value);
             }
 
+            object data = Data;
+            if (FrameDataStorageType == FrameDataType.TiffFileImage && HasData)
+                data = FrameTiff.Write(Width, Height, Data, NormalizedShift);
+            else if (FrameDataStorageType == FrameDataType.TiffFileImage)
+                data = new byte[0];
+
             return new PersistentStateDictionary
             {
-                { nameof(Width), Width }, { nameof(Height), Height }, { DataKey, Data },
+                { nameof(Width), Width }, { nameof(Height), Height }, { DataKey, data }, { DataTypeKey, FrameDataStorageType },
                 { nameof(NormalizedShift), NormalizedShift }, { nameof(TimeStamp), TimeStamp },
                 { nameof(BinningX), BinningX }, { nameof(PixelScaleXum), PixelScaleXum },
                 { nameof(Comment), Comment }, { nameof(ExposureStamp), ExposureStamp },
@@ -163,9 +169,20 @@ namespace Fenreria.DataSource
             };
         }
 
+        /// <summary>
+        /// Reads a frame's state back; a TIFF image as its data (DataType TiffFileImage, e.g. an
+        /// imported file's bytes) gives the frame the image's size, counts and scale.
+        /// </summary>
         public void SetState(IPersistentStateDictionary state)
         {
-            if (state == null || !state.TryGetValue(DataKey, out int[] data))
+            if (state == null)
+                return;
+
+            int[] data;
+            int tiffWidth = 0, tiffHeight = 0, tiffBits = 0;
+            if (state.TryGetValue(DataTypeKey, out FrameDataType dataType) && dataType == FrameDataType.TiffFileImage && state.TryGetValue(DataKey, out byte[] image))
+                data = image.Length == 0 ? new int[0] : FrameTiff.Read(image, out tiffWidth, out tiffHeight, out tiffBits);
+            else if (!state.TryGetValue(DataKey, out data))
                 return;
 
             state.TryGetValue(nameof(Width), out int width);
@@ -181,6 +198,13 @@ namespace Fenreria.DataSource
             state.TryGetValue(nameof(AutoX), out ProcessingStatus autoX);
             (Width, Height, NormalizedShift, TimeStamp, BinningX, PixelScaleXum) = (width, height, shift, timeStamp, binning, pixelScale);
             (Comment, ExposureStamp, OriginalBitsPerPixel, SequenceID, AutoX) = (comment ?? string.Empty, exposure, bits, sequenceId, autoX);
+            if (tiffBits > 0)
+            {
+                (Width, Height, OriginalBitsPerPixel, NormalizedShift) = (tiffWidth, tiffHeight, tiffBits, 31 - tiffBits);
+                for (int i = 0; i < data.Length; i++)
+                    data[i] <<= NormalizedShift;
+            }
+
             SetData(data);
             ClearMetadata();
             if (state.TryGetValue(MetadataKey, out IPersistentStateDictionary metadata))
