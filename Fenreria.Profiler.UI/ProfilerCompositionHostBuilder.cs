@@ -81,7 +81,7 @@ namespace Fenreria.Profiler.UI
         /// and view models (026's UseProfilerShellConfiguration), and what 026 leaves to the host:
         /// the state broadcaster and persister selector, the charts controller, the result filter,
         /// the start-up loader, the caption attachment, the shutdown handlers and the ribbon's
-        /// loaders.
+        /// loaders (the data sources' tiles first).
         /// </summary>
         public static ICompositionHostBuilder UseProfilerComposition(this ICompositionHostBuilder hostBuilder)
         {
@@ -116,6 +116,8 @@ namespace Fenreria.Profiler.UI
                     graph.RegisterSingleton<IChartDataBuilder, ChartDataBuilder>();
                     graph.RegisterSingleton<IResultFilter, ProfilerResultFilter>();
                     graph.RegisterSingleton<IStartupSetupLoader, ProfilerStartupSetupLoader>();
+                    graph.RegisterSingleton<DataSourceTilesViewModel>();
+                    graph.Collection.Append<IUILoaderElement, DataSourceTilesLoader>(Lifestyle.Singleton);
                     graph.Collection.Append<IUILoaderElement, ProfilerRibbonLoader>(Lifestyle.Singleton);
                     graph.Collection.Append<IUILoaderElement, ProfilerBackstageLoader>(Lifestyle.Singleton);
                 });

@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+using EvsaLix.UI.UserInput;
+using Fenreria.Interfaces.BeamMaker;
+using Fenreria.Profiler.UI;
+using Fenreria.UI.Client.Controllers;
+using Xunit;
+
+namespace Fenreria.UI.Shell.Composition.Tests
+{
+    /// <summary>
+    /// The data sources' tiles (the ribbon's first group, DataSourceTilesLoader): the software
+    /// camera's tile connects and disconnects it, and tells so.
+    /// </summary>
+    [Collection(ProfilerGraphCollection.Name)]
+    public class DataSourceTileTests
+    {
+        [Fact]
+        public void TheSoftwareCamerasTileConnectsItAndASecondRunDisconnectsIt()
+        {
+            var controller = ProfilerGraph.Get<IDataSourceController>();
+            if (controller.CurrentDataSource != null)
+            {
+                controller.ConnectToDataSource(null);
+            }
+
+            controller.RefreshDataSources();
+            var tiles = ProfilerGraph.Get<DataSourceTilesViewModel>();
+            ProfilerGraph.WaitFor(() => tiles.Tiles.Any(t => t.DataSourceInfo.IsBeamMaker()), "the software camera has no tile");
+            var tile = Assert.IsType<BeamMakerDataSourceViewModel>(tiles.Tiles.Single(t => t.DataSourceInfo.IsBeamMaker()));
+            var notices = new NoticeRecorder();
+            tile.UserInputProvider = notices;
+            Assert.False(tile.IsEnabled);
+
+            tile.EnableCommand.Execute().Wait();
+
+            ProfilerGraph.WaitFor(() => tile.IsEnabled && tile.IsOnline, "the tile did not show the camera connected and online");
+            Assert.True(controller.CurrentDataSource.IsBeamMaker());
+            Assert.Contains(notices.Snackbar, m => m.Contains(tile.Name));
+
+            tile.EnableCommand.Execute().Wait();
+
+            ProfilerGraph.WaitFor(() => !tile.IsEnabled && !tile.IsOnline, "the tile did not show the camera disconnected");
+            Assert.Null(controller.CurrentDataSource);
+            Assert.Equal(2, notices.Snackbar.Count);
+            Assert.Empty(notices.Alerts);
+
+            // The same tile stays while the camera is listed.
+            controller.RefreshDataSources();
+            Assert.Same(tile, tiles.Tiles.Single(t => t.DataSourceInfo.IsBeamMaker()));
+        }
+
+        /// <summary>
+        /// Records the tile's snackbar messages and alerts.
+        /// </summary>
+        private sealed class NoticeRecorder : IUserInputProvider, IDialogHost, ISnackbar, IAlertBar
+        {
+            public List<string> Snackbar { get; } = new List<string>();
+
+            public List<string> Alerts { get; } = new List<string>();
+
+            public IDialogHost MainDialogHost => this;
+
+            public IMessageBox MessageBox => null;
+
+            ISnackbar IDialogHost.Snackbar => this;
+
+            public IAlertBar AlertBar => this;
+
+            public ILightboxLauncher LightboxLauncher => null;
+
+            public IProgressUpdater NewProgressUpdater() => new SilentProgress();
+
+            public void ShowSnackbarMessage(SnackbarMessage message)
+            {
+                lock (Snackbar)
+                {
+                    Snackbar.Add(message.Text);
+                }
+            }
+
+            public IDisposable ShowAlert(AlertMessage message, UserInputPriority priority = UserInputPriority.Normal)
+            {
+                lock (Alerts)
+                {
+                    Alerts.Add(message.ToString());
+                }
+
+                return System.Reactive.Disposables.Disposable.Empty;
+            }
+
+            public Task PromptToSaveFileAsync(Action<string> fileSelected, IFileBrowserConfigurer configurer, IOverwriteConfigurer overwriteConfigurer, IFileBrowserSettings settings) => Task.CompletedTask;
+
+            public Task PromptToOpenFileAsync(Action<string> fileSelected, IFileBrowserConfigurer configurer, IFileBrowserSettings settings) => Task.CompletedTask;
+
+            public Task ShowIndeterminateProgressAsync(string message, Func<Task> work) => work();
+
+            public Task ShowFriendlyIOErrorMessage(string message, IOException exception) => Task.CompletedTask;
+        }
+    }
+}
