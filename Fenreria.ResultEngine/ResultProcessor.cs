@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Fenreria.Interfaces;
 using Fenreria.Interfaces.ResultEngine;
+using Fenreria.ResultEngine.Services;
 using Fenreria.Shared;
 using Fenreria.TreePattern.Interfaces;
 
@@ -46,6 +47,8 @@ namespace Fenreria.ResultEngine
             lock (_locker)
             {
                 _currentFrame = frame;
+                (_autoAperture as Aperture)?.SetFrameSize(frame.Width, frame.Height);
+                (_manualAperture as Aperture)?.SetFrameSize(frame.Width, frame.Height);
                 _aperturedLines = ApertureLines(frame);
                 foreach (var calculation in Calculations)
                 {

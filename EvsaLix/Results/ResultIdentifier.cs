@@ -33,6 +33,11 @@ namespace EvsaLix.Results
 
         public override int GetHashCode() => Name.GetHashCode();
 
+        /// <summary>
+        /// The name, as keys built from an identifier spell it.
+        /// </summary>
+        public override string ToString() => Name;
+
         public static bool operator ==(ResultIdentifier left, ResultIdentifier right) => Equals(left, right);
 
         public static bool operator !=(ResultIdentifier left, ResultIdentifier right) => !Equals(left, right);

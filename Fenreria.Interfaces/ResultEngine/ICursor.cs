@@ -8,13 +8,13 @@ namespace Fenreria.Interfaces.ResultEngine
     /// </summary>
     public interface ICursor : ISupportServerChange
     {
-        Point Center { get; }
+        Point Center { get; set; }
 
         /// <summary>
         /// The angle of the cursor's axes.
         /// </summary>
         double Rotation { get; }
 
-        CrosshairTracking Tracking { get; }
+        CrosshairTracking Tracking { get; set; }
     }
 }

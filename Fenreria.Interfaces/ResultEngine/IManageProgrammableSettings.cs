@@ -15,8 +15,8 @@ namespace Fenreria.Interfaces.ResultEngine
         IPersistentStateDictionary GetSettings(string node);
 
         /// <summary>
-        /// Merges the settings into the node.
+        /// Merges the settings into the node; with none, only notifies the node's change.
         /// </summary>
-        void AddSettings(string node, IPersistentStateDictionary settings);
+        void AddSettings(string node, IPersistentStateDictionary settings = null);
     }
 }

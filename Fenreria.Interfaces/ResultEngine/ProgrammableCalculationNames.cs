@@ -17,5 +17,11 @@ namespace Fenreria.Interfaces.ResultEngine
         SmallestAperture,
         BeamWidthBasis,
         Beamwidth = BeamWidthBasis,
+        /// <summary>Adding settings (none needed) starts the positional stability over.</summary>
+        PositionalStability,
+        /// <summary>Adding settings has the positional stability put its Points and Frame in this node.</summary>
+        WriteToFile,
+        /// <summary>Settings added (PositionalStabilitySettings) replace the positional stability's data.</summary>
+        ReadFromFile,
     }
 }

@@ -20,6 +20,8 @@ namespace Fenreria.Interfaces.ResultEngine
         AngleTranslator,
         XCoordTranslator,
         YCoordTranslator,
+        /// <summary>Pixel values in the camera's intensity units (IPETranslator).</summary>
+        PETranslator,
         ResultEngine = RESULT_ENGINE,
         IEnumerateResultNamesTrunkLabel = ENUMERATOR,
         Length = LengthTranslator,
@@ -27,6 +29,10 @@ namespace Fenreria.Interfaces.ResultEngine
         Angle = AngleTranslator,
         XCoordinateTranslator = XCoordTranslator,
         YCoordinateTranslator = YCoordTranslator,
+        DegreesTranslator = AngleTranslator,
+        /// <summary>"XCoordinate.result": the X coordinate translator for that result.</summary>
+        XCoordinate = XCoordTranslator,
+        YCoordinate = YCoordTranslator,
     }
 
     /// <summary>

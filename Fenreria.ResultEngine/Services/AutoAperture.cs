@@ -1,22 +1,11 @@
-using System;
 using Fenreria.Interfaces.ResultEngine;
 
 namespace Fenreria.ResultEngine.Services
 {
     /// <summary>
-    /// A rectangular aperture within the partition, in fractions of the frame (as the
-    /// frame analyzer reads it); off at start.
+    /// A rectangular aperture within the partition that follows the beam while enabled; off at start.
     /// </summary>
-    public class AutoAperture : MarshalByRefObject, IAutoAperture
+    public class AutoAperture : Aperture, IAutoAperture
     {
-        public bool IsEnabled { get; set; }
-
-        public double WidthPercent { get; set; } = 1;
-
-        public double HeightPercent { get; set; } = 1;
-
-        public double CenterXPercent { get; set; } = 0.5;
-
-        public double CenterYPercent { get; set; } = 0.5;
     }
 }

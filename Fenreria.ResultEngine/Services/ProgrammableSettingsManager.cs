@@ -59,14 +59,14 @@ namespace Fenreria.ResultEngine.Services
                 return _nodes.TryGetValue(node, out var settings) ? settings : new PersistentStateDictionary();
         }
 
-        public void AddSettings(string node, IPersistentStateDictionary settings)
+        public void AddSettings(string node, IPersistentStateDictionary settings = null)
         {
             lock (_nodes)
             {
                 if (!_nodes.TryGetValue(node, out var stored))
                     _nodes[node] = stored = new PersistentStateDictionary();
 
-                foreach (var setting in settings)
+                foreach (var setting in settings ?? new PersistentStateDictionary())
                     stored[setting.Key] = setting.Value;
             }
 

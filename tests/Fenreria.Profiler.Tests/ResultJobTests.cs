@@ -10,6 +10,7 @@ using Fenreria.Shared.Routers.Result_Engine;
 using Fenreria.Shared.Routers.ResultEngine;
 using Fenreria.TreePattern.Interfaces;
 using Xunit;
+using Fenreria.Shared;
 
 namespace Fenreria.Profiler.Tests
 {

@@ -45,7 +45,7 @@ namespace Fenreria.UI.Client.PositionalStability
             _programmableSettingsManager = programmableSettingsManager ?? throw new ArgumentNullException("programmableSettingsManager");
             _dataFileBuilder = dataFileBuilder ?? throw new ArgumentNullException("dataFileBuilder");
 
-            _degreeTranslator = resultsProvider.GetTranslator<ITranslateResults>(ResultTranslatorInterfaces.Results.ToString());
+            _degreeTranslator = resultsProvider.GetTranslator<ITranslateResults>(ResultTranslatorInterfaces.DegreesTranslator.ToString());
             _centroidXTranslator = resultsProvider.GetTranslator<IXCoordTranslator>(
                     $"{ResultTranslatorInterfaces.XCoordinate}.{PositionalStabilityResultNames.PositionalStabilityCentroidMeanXDisplayed}");
             _centroidYTranslator = resultsProvider.GetTranslator<IYCoordTranslator>(

@@ -278,7 +278,7 @@ namespace Fenreria.UI.Client.PositionalStability
 					ThrowInvalidFileError();
 				}
 
-				IFrame frame = new Frame(width, height);
+				var frame = new Frame(width, height);
 				frame.PixelScaleXum = pixelPitch;
 				frame.PixelScaleYum = pixelPitch;
 				frame.HasData = true;

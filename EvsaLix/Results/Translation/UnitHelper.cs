@@ -44,5 +44,22 @@ namespace EvsaLix.Results.Translation
                     throw new ArgumentOutOfRangeException(nameof(units), units, null);
             }
         }
+
+        /// <summary>
+        /// The units whose text (<see cref="GetLengthUnitString"/>) the text is, ignoring spaces
+        /// around it.
+        /// </summary>
+        public static LengthUnits GetLengthUnitFromString(string units)
+        {
+            foreach (LengthUnits value in Enum.GetValues(typeof(LengthUnits)))
+            {
+                if (GetLengthUnitString(value) == units?.Trim())
+                {
+                    return value;
+                }
+            }
+
+            throw new ArgumentOutOfRangeException(nameof(units), units, null);
+        }
     }
 }

@@ -4,17 +4,41 @@ using EvsaLix.Configuration;
 using Fenreria.Interfaces;
 using Fenreria.Interfaces.RawDataSource;
 
-namespace Fenreria.DataSource
+namespace Fenreria.Shared
 {
     /// <summary>
     /// A frame buffer slot: the last frame written to it, its auto-exposure state and its
     /// metadata. Its state holds all of these, so a saved frame can be read back into a slot.
+    /// A frame may also stand for a format alone (a size, a pixel pitch), as a saved file gives it back.
     /// </summary>
     public class Frame : IFrame, IFrameMetadata, IPersistent
     {
         private const string DataKey = "Data", MetadataKey = "Metadata";
 
         private readonly Dictionary<string, object> _metadata = new Dictionary<string, object>();
+        private bool? _hasData;
+
+        public Frame()
+        {
+        }
+
+        /// <summary>
+        /// A frame of the size without data.
+        /// </summary>
+        public Frame(int width, int height)
+        {
+            Width = width;
+            Height = height;
+        }
+
+        /// <summary>
+        /// A frame of the size holding the data (row-major), taken now.
+        /// </summary>
+        public Frame(int width, int height, int[] data) : this(width, height)
+        {
+            TimeStamp = DateTime.Now;
+            SetData(data);
+        }
 
         public int Width { get; private set; }
 
@@ -30,7 +54,9 @@ namespace Fenreria.DataSource
 
         public int BinningX { get; private set; } = 1;
 
-        public double PixelScaleXum { get; private set; }
+        public double PixelScaleXum { get; set; }
+
+        public double PixelScaleYum { get; set; }
 
         public string Comment { get; private set; } = string.Empty;
 
@@ -59,7 +85,14 @@ namespace Fenreria.DataSource
         /// </summary>
         public FrameDataType FrameDataStorageType { get; set; }
 
-        public bool HasData => Data.Length > 0;
+        /// <summary>
+        /// Whether it has data; may be set for a frame that stands for a format.
+        /// </summary>
+        public bool HasData
+        {
+            get => _hasData ?? Data.Length > 0;
+            set => _hasData = value;
+        }
 
         public ProcessingStatus AutoX { get; set; }
 

@@ -2,7 +2,7 @@ using System;
 using Fenreria.Interfaces.Events;
 using Fenreria.Interfaces.ResultEngine;
 
-namespace Fenreria.Shared.Routers
+namespace Fenreria.Shared.Routers.Result_Engine
 {
     /// <summary>
     /// Raises each state change of a translator as an event; the translator is the sender.
