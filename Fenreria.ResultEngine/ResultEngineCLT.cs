@@ -54,6 +54,7 @@ namespace Fenreria.ResultEngine
             AddInterfaceX(ResultEngineInterfaces.IResultFactoryTrunk.ToString(), resultFactory);
             AddInterfaceX(ResultEngineInterfaces.ProcessorMonitor.ToString(), _monitor);
             AddInterfaceX(ResultEngineInterfaces.IMasterStatistic.ToString(), _statistic);
+            AddInterfaceX(ResultEngineInterfaces.OpticalScale.ToString(), new OpticalScale());
             PartitionManager.Added += Added;
             PartitionManager.Removed += Removed;
             (dsTrunk?.GetInterfaceX(DataSourceInterfaces.FRAME_COMPUTER_MANAGER.ToString()) as IManageFrameComputers)?.AddFrameComputer(this);
@@ -258,7 +259,8 @@ namespace Fenreria.ResultEngine
             partitionEngine.Processor = CreateResultProcessor(partition.Id, partition);
 
             var calculations = new List<Calculation>();
-            foreach (var calculation in _resultFactory.CreateCalculations())
+            // Besides the libraries' calculations, the engine's own: the positional stability.
+            foreach (var calculation in _resultFactory.CreateCalculations().Append(new PositionalStabilityCalculation()))
             {
                 if (calculation.Results.Keys.Any(partitionEngine.Results.ContainsKey))
                 {

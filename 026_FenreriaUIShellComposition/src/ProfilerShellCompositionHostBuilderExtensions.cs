@@ -92,8 +92,8 @@ namespace Fenreria.UI.Shell.Composition
                     graph.RegisterSingleton<ConsoleServiceDiagnosticsViewModel>();
                     graph.RegisterSingleton<FrameDataViewModel>();
                     graph.RegisterDataSource<TriggerViewModel>();
-                    // graph.RegisterSingleton<IPositionalStabilityAdapter, PositionalStabilityAdapter>(); (out of the build: no aperture callbacks, optical scale or positional stability calculation in the core)
-                    // graph.RegisterSingleton<IPositionalStabilityDataFileBuilder, PositionalStabilityDataFileBuilder>();
+                    graph.RegisterSingleton<IPositionalStabilityAdapter, PositionalStabilityAdapter>();
+                    graph.RegisterSingleton<IPositionalStabilityDataFileBuilder, PositionalStabilityDataFileBuilder>();
                     graph.RegisterSingleton<IApertureProvider, ApertureProvider>();
                     graph.RegisterSingleton<ICursorProvider, CursorProvider>();
                     graph.RegisterSingleton<IResultProcessorProvider, ResultProcessorProvider>();

@@ -211,6 +211,7 @@ namespace Fenreria.UI.Shell.Composition
             compositionGraph.RegisterSingleton<IMonitorProcesses>(() => ResultEngineTrunk.GetInterface<IMonitorProcesses>(ResultEngineInterfaces.IMonitorProcesses.ToString()));
             compositionGraph.RegisterSingleton<IManageProgrammableSettings>(() => ResultEngineTrunk.GetInterface<IManageProgrammableSettings>(ResultEngineInterfaces.IManageProgrammableSettings.ToString()));
             compositionGraph.RegisterSingleton<ICursor>(() => ResultEngineTrunk.GetInterface<ICursor>(ResultEngineInterfaces.ICursorTrunk.ToString()));
+            compositionGraph.RegisterSingleton<IOpticalScale>(() => ResultEngineTrunk.GetInterface<IOpticalScale>(ResultEngineInterfaces.IOpticalScale.ToString()));
             compositionGraph.RegisterSingleton<IAutoAperture>(() => ResultEngineTrunk.GetInterface<IAutoAperture>(ResultEngineInterfaces.IAutoApertureTrunk.ToString()));
             compositionGraph.RegisterSingleton<IManualAperture>(() => ResultEngineTrunk.GetInterface<IManualAperture>(ResultEngineInterfaces.IManualAperture.ToString()));
         }

@@ -28,6 +28,12 @@ namespace Fenreria.Interfaces.ResultEngine
 
         void CalibrationOffsetSettingsChange(object sender);
 
+        void PositionalStabilitySettingsChange(object sender);
+
+        void WriteToFileSettingsChange(object sender);
+
+        void ReadFromFileSettingsChange(object sender);
+
         /// <summary>
         /// Follows the node's change once every callback has had it.
         /// </summary>

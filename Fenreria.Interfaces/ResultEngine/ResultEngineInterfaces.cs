@@ -75,5 +75,8 @@ namespace Fenreria.Interfaces.ResultEngine
         /// <summary>The manual aperture of a partition (IManualAperture), "Key.partition".</summary>
         ManualAperture = 18,
         IManualAperture = ManualAperture,
+        /// <summary>The optical scale (IOpticalScale).</summary>
+        OpticalScale = 19,
+        IOpticalScale = OpticalScale,
     }
 }

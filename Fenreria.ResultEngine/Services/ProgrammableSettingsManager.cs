@@ -29,6 +29,9 @@ namespace Fenreria.ResultEngine.Services
                 [ProgrammableCalculationNames.PercentPeak.ToString()] = (c, s) => c.PercentPeakSettingsChange(s),
                 [ProgrammableCalculationNames.PercentTotalClip.ToString()] = (c, s) => c.PercentTotalSettingsChange(s),
                 [ProgrammableCalculationNames.SmallestAperture.ToString()] = (c, s) => c.SmallestApertureSettingsChange(s),
+                [ProgrammableCalculationNames.PositionalStability.ToString()] = (c, s) => c.PositionalStabilitySettingsChange(s),
+                [ProgrammableCalculationNames.WriteToFile.ToString()] = (c, s) => c.WriteToFileSettingsChange(s),
+                [ProgrammableCalculationNames.ReadFromFile.ToString()] = (c, s) => c.ReadFromFileSettingsChange(s),
                 ["CALIBRATION_OFFSETS"] = (c, s) => c.CalibrationOffsetSettingsChange(s),
                 ["BEAM_WIDTH_BASIS"] = (c, s) => c.BeamWidthBasisSettingsChange(s),
             };

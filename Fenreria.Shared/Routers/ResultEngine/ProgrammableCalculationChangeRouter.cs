@@ -19,6 +19,9 @@ namespace Fenreria.Shared.Routers.ResultEngine
         public event Void_Object PercentTotalSettingsChange;
         public event Void_Object SmallestApertureSettingsChange;
         public event Void_Object CalibrationOffsetSettingsChange;
+        public event Void_Object PositionalStabilitySettingsChange;
+        public event Void_Object WriteToFileSettingsChange;
+        public event Void_Object ReadFromFileSettingsChange;
         public event Action SettingsDistribute;
 
         void IProgrammableCalculationChange.PulseRateSettingsChange(object sender) => PulseRateSettingsChange?.Invoke(sender);
@@ -31,6 +34,9 @@ namespace Fenreria.Shared.Routers.ResultEngine
         void IProgrammableCalculationChange.PercentTotalSettingsChange(object sender) => PercentTotalSettingsChange?.Invoke(sender);
         void IProgrammableCalculationChange.SmallestApertureSettingsChange(object sender) => SmallestApertureSettingsChange?.Invoke(sender);
         void IProgrammableCalculationChange.CalibrationOffsetSettingsChange(object sender) => CalibrationOffsetSettingsChange?.Invoke(sender);
+        void IProgrammableCalculationChange.PositionalStabilitySettingsChange(object sender) => PositionalStabilitySettingsChange?.Invoke(sender);
+        void IProgrammableCalculationChange.WriteToFileSettingsChange(object sender) => WriteToFileSettingsChange?.Invoke(sender);
+        void IProgrammableCalculationChange.ReadFromFileSettingsChange(object sender) => ReadFromFileSettingsChange?.Invoke(sender);
         void IProgrammableCalculationChange.SettingsDistribute() => SettingsDistribute?.Invoke();
     }
 }
