@@ -3,11 +3,11 @@ using System;
 namespace EvsaLix.Results.Apertures
 {
     /// <summary>
-    /// The name of an aperture; <see cref="Full"/> is the whole frame.
+    /// The name of an aperture; <see cref="Full"/> is the whole frame, named as the partitions name it.
     /// </summary>
     public sealed class ApertureName : IEquatable<ApertureName>
     {
-        public static readonly ApertureName Full = new ApertureName("Full");
+        public static readonly ApertureName Full = new ApertureName("Full Frame");
 
         public ApertureName(string value) => Value = value ?? throw new ArgumentNullException(nameof(value));
 
