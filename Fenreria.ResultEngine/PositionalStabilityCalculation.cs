@@ -42,6 +42,8 @@ namespace Fenreria.ResultEngine
         private IManageProgrammableSettings _settingsManager;
         private IFrame _currentFrame;
         private IFrame _sampledFrame;
+        private ulong _sampledSequence;
+        private DateTime _sampledTime;
         private int _width;
         private int _height;
         private int[] _counts = new int[0];
@@ -87,16 +89,16 @@ namespace Fenreria.ResultEngine
 
         /// <summary>
         /// Takes the frame's centroid once per frame (a recalculation of the same frame adds
-        /// nothing), then publishes.
+        /// nothing; a buffer slot filled again is a new frame), then publishes.
         /// </summary>
         public override void Calculate()
         {
             lock (_gate)
             {
                 var frame = _currentFrame;
-                if (frame != null && !ReferenceEquals(frame, _sampledFrame))
+                if (frame != null && (!ReferenceEquals(frame, _sampledFrame) || frame.SequenceID != _sampledSequence || frame.TimeStamp != _sampledTime))
                 {
-                    _sampledFrame = frame;
+                    (_sampledFrame, _sampledSequence, _sampledTime) = (frame, frame.SequenceID, frame.TimeStamp);
                     if (frame.Width != _width || frame.Height != _height)
                         Restart(frame.Width, frame.Height);
 
