@@ -46,11 +46,16 @@ namespace EvsaLix.Results.Translation
         }
 
         /// <summary>
-        /// The units whose text (<see cref="GetLengthUnitString"/>) the text is, ignoring spaces
-        /// around it.
+        /// The units whose name or text (<see cref="GetLengthUnitString"/>) the text is, ignoring
+        /// spaces around it.
         /// </summary>
         public static LengthUnits GetLengthUnitFromString(string units)
         {
+            if (Enum.TryParse(units?.Trim(), out LengthUnits named) && Enum.IsDefined(typeof(LengthUnits), named))
+            {
+                return named;
+            }
+
             foreach (LengthUnits value in Enum.GetValues(typeof(LengthUnits)))
             {
                 if (GetLengthUnitString(value) == units?.Trim())
