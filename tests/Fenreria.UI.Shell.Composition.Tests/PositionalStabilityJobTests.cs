@@ -2,17 +2,21 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using EvsaLix.UI.BeamDisplay;
+using EvsaLix.Results;
+using Fenreria.Interfaces;
 using Fenreria.Interfaces.ResultEngine;
 using Fenreria.UI.Client.Controllers;
 using Fenreria.UI.Client.PositionalStability;
+using Fenreria.UI.Client.Results;
 using Xunit;
 
 namespace Fenreria.UI.Shell.Composition.Tests
 {
     /// <summary>
-    /// The positional stability map (the view model's Reset, Save and Load go to its adapter),
-    /// through the program's composition to the software camera.
+    /// The positional stability map, through the program's composition to the software camera:
+    /// reset as the adapter resets it (the PositionalStability settings node), saved to and
+    /// loaded from CSV by the file builder the adapter hands its streams to. The adapter itself
+    /// does not load here: its aperture overlay has a WPF colour.
     /// </summary>
     [Collection(ProfilerGraphCollection.Name)]
     public class PositionalStabilityJobTests
@@ -26,46 +30,64 @@ namespace Fenreria.UI.Shell.Composition.Tests
         {
             ProfilerGraph.ConnectBeamMaker();
             var controller = ProfilerGraph.Get<IDataSourceController>();
-            var adapter = ProfilerGraph.Get<IPositionalStabilityAdapter>();
-            BeamDisplayApertureOverlay aperture = null;
-            adapter.AutoApertureChanged.Subscribe(a => aperture = a);
+            var settings = ProfilerGraph.Get<IManageProgrammableSettings>();
+            var builder = ProfilerGraph.Get<IPositionalStabilityDataFileBuilder>();
+            var results = ProfilerGraph.Get<IResultsProvider>();
+            var map = Listen(results, PositionalStabilityResultNames.PositionalStabilityFrame);
+            var peak = Listen(results, PositionalStabilityResultNames.PositionalStabilityPeak);
+            var meanX = Listen(results, PositionalStabilityResultNames.PositionalStabilityCentroidMeanX);
+            var meanY = Listen(results, PositionalStabilityResultNames.PositionalStabilityCentroidMeanY);
+            var spreadX = Listen(results, PositionalStabilityResultNames.PositionalStabilityD4SigmaX);
+            int[] Counts() => (map.OValue as IFrame)?.Data.ToArray() ?? new int[0];
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
-            await adapter.Subscribe();
             try
             {
-                adapter.Reset();
+                settings.AddSettings(ProgrammableCalculationNames.PositionalStability.ToString());
                 controller.EnableCapture();
-                ProfilerGraph.WaitFor(() => adapter.CurrentFrame?.GetData().Sum() >= 3, "no centroids were taken");
+                ProfilerGraph.WaitFor(() => Counts().Sum() >= 3, "no centroids were taken");
                 controller.DisableCapture();
                 await Task.Delay(500);
 
-                var counts = adapter.CurrentFrame.GetData().ToArray();
-                var peak = adapter.Peak;
-                var center = aperture.Center;
+                var counts = Counts();
+                var (peakBefore, meanXBefore, meanYBefore, spreadXBefore) = (peak.Value, meanX.Value, meanY.Value, spreadX.Value);
                 using (var stream = File.Create(file))
                 {
-                    adapter.Save(stream);
+                    builder.WriteData(stream);
                 }
 
-                adapter.Reset();
-                Assert.Equal(0, adapter.Peak);
-                Assert.Equal(0, adapter.CurrentFrame.GetData().Sum());
+                settings.AddSettings(ProgrammableCalculationNames.PositionalStability.ToString());
+                Assert.Equal(0, peak.Value);
+                Assert.Null(meanX.Value);
+                Assert.Equal(0, Counts().Sum());
 
                 using (var stream = File.OpenRead(file))
                 {
-                    adapter.Load(stream);
+                    builder.ReadData(stream);
                 }
 
-                Assert.Equal(peak, adapter.Peak);
-                Assert.Equal(counts, adapter.CurrentFrame.GetData());
-                Assert.Equal(center.X, aperture.Center.X, 6);
-                Assert.Equal(center.Y, aperture.Center.Y, 6);
+                Assert.Equal(counts, Counts());
+                Assert.Equal(peakBefore, peak.Value);
+                Assert.Equal(meanXBefore.Value, meanX.Value.Value, 6);
+                Assert.Equal(meanYBefore.Value, meanY.Value.Value, 6);
+                Assert.Equal(spreadXBefore.Value, spreadX.Value.Value, 6);
             }
             finally
             {
-                await adapter.Unsubscribe();
+                controller.DisableCapture();
+                foreach (var listener in new[] { map, peak, meanX, meanY, spreadX })
+                {
+                    listener.Dispose();
+                }
+
                 File.Delete(file);
             }
+        }
+
+        private static EvsaLix.UI.Results.IResultListener Listen(IResultsProvider results, ResultIdentifier name)
+        {
+            var listener = results.GetListener(name.ForFullAperture(), false);
+            listener.Enable();
+            return listener;
         }
     }
 }
