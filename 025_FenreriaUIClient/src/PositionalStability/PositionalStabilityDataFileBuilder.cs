@@ -332,8 +332,8 @@ namespace Fenreria.UI.Client.PositionalStability
 				}
 
 				line = reader.ReadLine();
-				// The azimuth is stored as read, without conversion back to base.
-				var angle = double.Parse(this.CleanLine(line, lineitem));
+				// The azimuth is converted back to base, as it was translated when written.
+				var angle = this._angleTranslator.TranslateToBase(double.Parse(this.CleanLine(line, lineitem)));
 
 				try
 				{
