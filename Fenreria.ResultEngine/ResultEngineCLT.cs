@@ -200,12 +200,22 @@ namespace Fenreria.ResultEngine
         }
 
         /// <summary>
-        /// A copy of the settings of every node, so the state keeps the values it was taken with.
+        /// The positional stability's nodes are requests (reset, file data), not settings.
+        /// </summary>
+        private static readonly string[] RequestNodes =
+        {
+            ProgrammableCalculationNames.PositionalStability.ToString(), ProgrammableCalculationNames.WriteToFile.ToString(),
+            ProgrammableCalculationNames.ReadFromFile.ToString(),
+        };
+
+        /// <summary>
+        /// A copy of the settings of every node but the requests, so the state keeps the values it
+        /// was taken with.
         /// </summary>
         public IPersistentStateDictionary GetState()
         {
             var state = new PersistentStateDictionary();
-            foreach (var node in _settingsManager.Nodes)
+            foreach (var node in _settingsManager.Nodes.Except(RequestNodes))
             {
                 var settings = new PersistentStateDictionary();
                 foreach (var setting in _settingsManager.GetSettings(node))
