@@ -36,6 +36,10 @@ namespace Fenreria.UI.Shell.Composition
                     return _resultTranslator.GetInterfaceX(ResultTranslatorInterfaces.Misc.ToString()) as IResultValueTranslator;
                 case EvsaLix.Results.ResultType.WaveFront:
                     return _resultTranslator.GetInterfaceX(ResultTranslatorInterfaces.Wavefront.ToString()) as IResultValueTranslator;
+                case EvsaLix.Results.ResultType.XCoord:
+                    return _resultTranslator.GetInterfaceX(ResultTranslatorInterfaces.XCoordinateTranslator.ToString()) as IResultValueTranslator;
+                case EvsaLix.Results.ResultType.YCoord:
+                    return _resultTranslator.GetInterfaceX(ResultTranslatorInterfaces.YCoordinateTranslator.ToString()) as IResultValueTranslator;
                 case EvsaLix.Results.ResultType.RayMatrix:
                     return _resultTranslator.GetInterfaceX(ResultTranslatorInterfaces.RayMatrix.ToString()) as IResultValueTranslator;
                 // Result types without a mapping throw, so adding a ResultType needs a case here.
