@@ -39,6 +39,7 @@ namespace Fenreria.UI.Shell.Composition.Tests
                          typeof(SetupPersistenceViewModel), typeof(FrameExportOptionsViewModel), typeof(LicensingViewModel),
                          typeof(DataSourceUIBuilder), typeof(Fenreria.UI.Client.Views.PowerMeter.PowerMeterUIBuilder),
                          typeof(IDataSourceTaskFactory), typeof(IDataSourceViewModelFactory), typeof(IPowerMeterController),
+                         typeof(Fenreria.UI.Client.PositionalStability.IPositionalStabilityDataFileBuilder),
                      })
             {
                 Assert.NotNull(graph.GetInstance(type));
