@@ -20,6 +20,8 @@ namespace Fenreria.Interfaces.ResultEngine
         AngleTranslator,
         XCoordTranslator,
         YCoordTranslator,
+        /// <summary>Pixel values in the camera's intensity units (IPETranslator).</summary>
+        PETranslator,
         /// <summary>Pixel intensities in the camera's counts (ITranslateResults).</summary>
         Intensity,
         /// <summary>Result groups whose values are shown as they are: no translator is served.</summary>
@@ -38,6 +40,10 @@ namespace Fenreria.Interfaces.ResultEngine
         Angle = AngleTranslator,
         XCoordinateTranslator = XCoordTranslator,
         YCoordinateTranslator = YCoordTranslator,
+        DegreesTranslator = AngleTranslator,
+        /// <summary>"XCoordinate.result": the X coordinate translator for that result.</summary>
+        XCoordinate = XCoordTranslator,
+        YCoordinate = YCoordTranslator,
         /// <summary>Aperture sizes and positions are lengths on the frame.</summary>
         Aperture = LengthTranslator,
         RESULT_TRANSLATOR_MICRON = LengthTranslator,
