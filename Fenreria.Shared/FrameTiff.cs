@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using BitMiracle.LibTiff.Classic;
 
-namespace Fenreria.DataSource
+namespace Fenreria.Shared
 {
     /// <summary>
     /// A frame's counts as a grey TIFF image (LibTiff): 8-bit samples when the counts fit, else
