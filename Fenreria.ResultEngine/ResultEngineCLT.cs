@@ -54,6 +54,7 @@ namespace Fenreria.ResultEngine
             AddInterfaceX(ResultEngineInterfaces.IResultFactoryTrunk.ToString(), resultFactory);
             AddInterfaceX(ResultEngineInterfaces.ProcessorMonitor.ToString(), _monitor);
             AddInterfaceX(ResultEngineInterfaces.IMasterStatistic.ToString(), _statistic);
+            AddInterfaceX(ResultEngineInterfaces.OpticalScale.ToString(), new OpticalScale());
             PartitionManager.Added += Added;
             PartitionManager.Removed += Removed;
             (dsTrunk?.GetInterfaceX(DataSourceInterfaces.FRAME_COMPUTER_MANAGER.ToString()) as IManageFrameComputers)?.AddFrameComputer(this);
@@ -144,6 +145,11 @@ namespace Fenreria.ResultEngine
         /// </summary>
         public FrameComputingPriority ComputingPriority => FrameComputingPriority.High;
 
+        /// <summary>
+        /// The frame computed last, or being computed; null before the first.
+        /// </summary>
+        public IFrame Frame => _frame;
+
         public void ReceiveFrame(IFrame frame)
         {
             _frame = frame;
@@ -199,12 +205,22 @@ namespace Fenreria.ResultEngine
         }
 
         /// <summary>
-        /// A copy of the settings of every node, so the state keeps the values it was taken with.
+        /// The positional stability's nodes are requests (reset, file data), not settings.
+        /// </summary>
+        private static readonly string[] RequestNodes =
+        {
+            ProgrammableCalculationNames.PositionalStability.ToString(), ProgrammableCalculationNames.WriteToFile.ToString(),
+            ProgrammableCalculationNames.ReadFromFile.ToString(),
+        };
+
+        /// <summary>
+        /// A copy of the settings of every node but the requests, so the state keeps the values it
+        /// was taken with.
         /// </summary>
         public IPersistentStateDictionary GetState()
         {
             var state = new PersistentStateDictionary();
-            foreach (var node in _settingsManager.Nodes)
+            foreach (var node in _settingsManager.Nodes.Except(RequestNodes))
             {
                 var settings = new PersistentStateDictionary();
                 foreach (var setting in _settingsManager.GetSettings(node))
@@ -258,7 +274,8 @@ namespace Fenreria.ResultEngine
             partitionEngine.Processor = CreateResultProcessor(partition.Id, partition);
 
             var calculations = new List<Calculation>();
-            foreach (var calculation in _resultFactory.CreateCalculations())
+            // Besides the libraries' calculations, the engine's own: the positional stability.
+            foreach (var calculation in _resultFactory.CreateCalculations().Append(new PositionalStabilityCalculation()))
             {
                 if (calculation.Results.Keys.Any(partitionEngine.Results.ContainsKey))
                 {
