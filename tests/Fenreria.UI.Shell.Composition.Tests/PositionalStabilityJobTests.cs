@@ -25,7 +25,7 @@ namespace Fenreria.UI.Shell.Composition.Tests
         /// The CSV file holds the coordinates translated: it needs the result translator's X and Y
         /// coordinate and angle translators and the translation provider's XCoord/YCoord (slip 4).
         /// </summary>
-        [Fact(Skip = "Needs the X/Y coordinate and angle translators of the result translator and TrunkTranslationProvider's XCoord/YCoord")]
+        [Fact]
         public async Task SavedMapLoadsBackAfterAReset()
         {
             ProfilerGraph.ConnectBeamMaker();

@@ -12,10 +12,12 @@ namespace Fenreria.Result.Translator
 {
     /// <summary>
     /// The result translator's trunk over a result engine, which it holds under RESULT_ENGINE,
-    /// with the unit settings, the length, distance and intensity translators and the result
-    /// names. A value key ("ResultCurrentValue..." or "StatisticValue...") gives the engine's
-    /// result translated (lengths and sizes by the length translator, distances by the distance
-    /// translator, other results as they are), one object per key. Keys may use any spelling of a
+    /// with the unit settings, the length, distance, angle, X and Y coordinate, power/energy and
+    /// intensity translators and the result names ("XCoordinate.result" and "YCoordinate.result"
+    /// give the coordinate translators). A value key ("ResultCurrentValue..." or
+    /// "StatisticValue...") gives the engine's result translated (lengths and sizes by the length
+    /// translator, distances by the distance translator, other results as they are), one object
+    /// per key. Keys may use any spelling of a
     /// <see cref="ResultTranslatorInterfaces"/> member.
     /// </summary>
     public class ResultTranslatorCLT : CoreLogicTrunk, IResultTranslator
@@ -29,10 +31,14 @@ namespace Fenreria.Result.Translator
             AddInterfaceX(ResultTranslatorInterfaces.ITranslationSettingsTrunkLabel.ToString(), settings);
             AddInterfaceX(ResultTranslatorInterfaces.LengthTranslator.ToString(), new LengthTranslator(settings));
             AddInterfaceX(ResultTranslatorInterfaces.DistanceTranslator.ToString(), new DistanceTranslator(settings));
+            AddInterfaceX(ResultTranslatorInterfaces.AngleTranslator.ToString(), new AngleTranslator());
             if (resultEngine is ResultEngineCLT engine)
             {
                 AddInterfaceX(ResultTranslatorInterfaces.ENUMERATOR.ToString(), new ResultNameEnumerator(engine));
                 AddInterfaceX(ResultTranslatorInterfaces.Intensity.ToString(), new IntensityTranslator(engine));
+                AddInterfaceX(ResultTranslatorInterfaces.XCoordTranslator.ToString(), new XCoordTranslator(engine, settings));
+                AddInterfaceX(ResultTranslatorInterfaces.YCoordTranslator.ToString(), new YCoordTranslator(engine, settings));
+                AddInterfaceX(ResultTranslatorInterfaces.PETranslator.ToString(), new PETranslator(engine, settings));
             }
         }
 
@@ -41,6 +47,10 @@ namespace Fenreria.Result.Translator
             if (InterfaceKeys.TryParse(interfaceX, out ResultTranslatorInterfaces value, out var rest) && rest != null
                 && (value == ResultTranslatorInterfaces.ResultCurrentValue || value == ResultTranslatorInterfaces.StatisticValue))
                 return GetTranslated(value + "." + rest);
+
+            // "XCoordinate.result": every result's positions share the frame's coordinate translator.
+            if (rest != null && (value == ResultTranslatorInterfaces.XCoordTranslator || value == ResultTranslatorInterfaces.YCoordTranslator))
+                return base.GetInterfaceX(value.ToString());
 
             return base.GetInterfaceX(InterfaceKeys.Canonical<ResultTranslatorInterfaces>(interfaceX));
         }

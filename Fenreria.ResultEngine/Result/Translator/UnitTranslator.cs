@@ -31,13 +31,15 @@ namespace Fenreria.Result.Translator
         /// <summary>
         /// Four significant digits for the usual sizes in the units shown.
         /// </summary>
-        public string DefaultFormat => _units == LengthUnits.Micrometers ? "F1" : _units == LengthUnits.Millimeters ? "F3" : "F5";
+        public string DefaultFormat => FormatFor(_units);
 
         public double Translate(double value) => value * _baseMeters / Meters(_units);
 
         public double TranslateToBase(double value) => value * Meters(_units) / _baseMeters;
 
-        protected static double Meters(LengthUnits units)
+        internal static string FormatFor(LengthUnits units) => units == LengthUnits.Micrometers ? "F1" : units == LengthUnits.Millimeters ? "F3" : "F5";
+
+        internal static double Meters(LengthUnits units)
         {
             switch (units)
             {
