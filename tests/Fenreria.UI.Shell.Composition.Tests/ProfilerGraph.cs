@@ -79,7 +79,12 @@ namespace Fenreria.UI.Shell.Composition.Tests
                 graph.RegisterInitializer<ViewModelBase>(vm => vm.UserInputProvider = vm.UserInputProvider ?? graph.GetInstance<IUserInputProvider>());
             });
             builder.UseProfilerComposition();
-            return builder.Build();
+            var host = builder.Build();
+            // The cameras' saved settings (a leftover gain, say) go to a folder of this run's own,
+            // not the user's.
+            var persister = (Fenreria.Setup.Persister)host.Graph.GetInstance<Fenreria.Interfaces.Setup.IPersistSettings>();
+            persister.DataSourceFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            return host;
         }
     }
 
