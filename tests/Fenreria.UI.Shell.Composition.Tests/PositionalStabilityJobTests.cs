@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using EvsaLix.Results;
+using EvsaLix.Results.Translation;
 using Fenreria.Interfaces;
 using Fenreria.Interfaces.ResultEngine;
 using Fenreria.UI.Client.Controllers;
@@ -81,6 +82,35 @@ namespace Fenreria.UI.Shell.Composition.Tests
 
                 File.Delete(file);
             }
+        }
+
+        /// <summary>
+        /// The software camera's frames are 640 × 480 pixels of 3.45 µm: X counts from the first
+        /// column, Y upwards from the last row, in the beam-width units (µm at start).
+        /// </summary>
+        [Fact]
+        public void CoordinatesAreLengthsFromTheBottomLeftPixel()
+        {
+            ProfilerGraph.ConnectBeamMaker();
+            var controller = ProfilerGraph.Get<IDataSourceController>();
+            var results = ProfilerGraph.Get<IResultsProvider>();
+            var x = results.GetTranslator<IXCoordTranslator>(null);
+            var y = results.GetTranslator<IYCoordTranslator>(null);
+            try
+            {
+                controller.EnableCapture();
+                ProfilerGraph.WaitFor(() => Math.Abs(y.Translate(0) - 479 * 3.45) < 1e-6, "the Y origin did not follow the frame");
+            }
+            finally
+            {
+                controller.DisableCapture();
+            }
+
+            Assert.Equal("µm", x.Units);
+            Assert.Equal(10 * 3.45, x.Translate(10), 6);
+            Assert.Equal(0, y.Translate(479), 6);
+            Assert.Equal(10, y.TranslateToBase(y.Translate(10)), 6);
+            Assert.Equal(90, results.GetTranslator<IAngleTranslator>(null).Translate(Math.PI / 2), 6);
         }
 
         private static EvsaLix.UI.Results.IResultListener Listen(IResultsProvider results, ResultIdentifier name)
