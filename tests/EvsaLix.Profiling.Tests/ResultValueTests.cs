@@ -21,7 +21,7 @@ namespace EvsaLix.Profiling.Tests
             var width = new ResultIdentifier("Width");
             var full = width.ForAperture(ApertureName.Full);
 
-            Assert.True(full == new ResultIdentifier("Width").ForAperture(new ApertureName("Full")));
+            Assert.True(full == new ResultIdentifier("Width").ForAperture(new ApertureName("Full Frame")));
             Assert.True(width == new ResultIdentifier("Width"));
             Assert.False(full == width.ForAperture(new ApertureName("A1")));
 
