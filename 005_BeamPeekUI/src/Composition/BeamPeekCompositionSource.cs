@@ -30,9 +30,7 @@ using Fenreria.Interfaces.Setup;
 using Fenreria.TreePattern;
 using Fenreria.TreePattern.Interfaces;
 using Fenreria.UI.Client;
-#if BEAM_DISPLAY_ADAPTER
 using Fenreria.UI.Client.BeamDisplay;
-#endif
 using Fenreria.UI.Client.Controllers;
 using Fenreria.UI.Client.Results;
 
@@ -246,9 +244,6 @@ namespace BeamPeek.UI.Composition
             // The adapter is built by hand from five registered services, so the data source and
             // result engine registrations must be able to supply each of them when it first
             // resolves.
-            // The client's frame computer adapter (025 src/BeamDisplay) is not built yet: the
-            // result engine lacks the aperture shape callbacks it needs (BEAM_DISPLAY_ADAPTER).
-#if BEAM_DISPLAY_ADAPTER
             graph.RegisterSingleton<IBeamDisplayAdapter>(() =>
             {
                 return new FrameComputerBeamDisplayAdapter
@@ -260,7 +255,6 @@ namespace BeamPeek.UI.Composition
                     graph.GetInstance<IManualAperture>()
                 );
             });
-#endif
             graph.RegisterSingleton<IBeamDisplaySettings, BeamDisplaySettings>();
             graph.RegisterSingleton<BeamDisplay2DViewModel>();
             graph.RegisterSingleton<BeamDisplay3DViewModel>();
