@@ -28,7 +28,7 @@ namespace Fenreria.Interfaces.ResultEngine
         BeamMode,
         Misc,
         RayMatrix,
-        /// <summary>BeamPeek's energy, power and percent results (no translator is served).</summary>
+        /// <summary>BeamPeek's energy, energy-density, percent and power results.</summary>
         RESULT_TRANSLATOR_ENERGY,
         RESULT_TRANSLATOR_ENERGYDENSITY,
         RESULT_TRANSLATOR_PERCENT,

@@ -33,5 +33,35 @@ namespace BeamPeek.UI.Tests
             Assert.True(BeamPeekResultsFilter.IsEnabledByDefault("w02"));
             Assert.False(BeamPeekResultsFilter.IsEnabledByDefault("Ellipticity"));
         }
+
+        [Fact]
+        public void Each_result_type_is_translated_into_the_units_chosen()
+        {
+            using (var rig = new BeamPeekUIRig())
+            {
+                var provider = rig.Get<ITranslationProvider>();
+                var settings = rig.Get<TranslationSettings>();
+
+                var length = provider.GetTranslator(ResultType.Diameter);
+                Assert.Equal("µm", length.Units);
+                Assert.Equal(1500, length.Translate(1500), 6);
+                settings.BeamWidthUnits = LengthUnits.Millimeters;
+                Assert.Equal("mm", length.Units);
+                Assert.Equal(1.5, length.Translate(1500), 6);
+
+                var energy = provider.GetTranslator(ResultType.Energy);
+                var power = provider.GetTranslator(ResultType.Power);
+                Assert.Equal("J", energy.Units);
+                Assert.Equal("W", power.Units);
+                settings.PowerUnits = PowerUnits.Milliwatts;
+                Assert.Equal("mJ", energy.Units);
+                Assert.Equal("mW", power.Units);
+                Assert.Equal(2, power.Translate(0.002), 6);
+                Assert.Equal(0.002, power.TranslateToBase(2), 6);
+                Assert.Equal("mJ/cm²", provider.GetTranslator(ResultType.PowerDensity).Units);
+                Assert.Equal("%", provider.GetTranslator(ResultType.Percent).Units);
+                Assert.Throws<System.ArgumentOutOfRangeException>(() => provider.GetTranslator(ResultType.Double));
+            }
+        }
     }
 }

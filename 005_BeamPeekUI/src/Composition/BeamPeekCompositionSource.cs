@@ -121,17 +121,11 @@ namespace BeamPeek.UI.Composition
             graph.RegisterSingleton<IResultTranslator>(()=> { return ResultTranslator as IResultTranslator; });
             graph.RegisterSingleton<IEnumerateResultNames>(() => { return ResultTranslator.GetInterfaceX(ResultTranslatorInterfaces.ENUMERATOR.ToString()) as IEnumerateResultNames; });
             graph.RegisterSingleton<EvsaLix.Results.Translation.TranslationSettings>(()=> { return ResultTranslator.GetInterface<EvsaLix.Results.Translation.TranslationSettings>(ResultTranslatorInterfaces.ITranslationSettingsTrunkLabel.ToString()); });
-            // ITranslatorState is nowhere in the tree (a second name of the translation settings), and
-            // the unit translators BeamPeekTranslationProvider asks for by key are not served yet
-            // (TRANSLATION_PROVIDER).
-#if TRANSLATION_PROVIDER
-            // Shares the subset manager lookup with TranslationSettings above, so both
-            // registrations ask the translator for the same group.
-            graph.RegisterSingleton<ITranslatorState>(()=> { return ResultTranslator.GetInterface<ITranslatorState>(nameof(ResultTranslatorInterfaces.SUBSET_MANAGER)); });
+            // ITranslatorState (a second name of the translation settings) is nowhere in the tree and
+            // nothing takes it: not registered (as in 026's TrunkDependencyConfigurator).
             // The provider wraps the translator directly instead of taking the registered
             // IResultTranslator, so it does not depend on that registration.
             graph.RegisterSingleton<EvsaLix.Results.Translation.ITranslationProvider>(() => { return new BeamPeekTranslationProvider(ResultTranslator as IResultTranslator); });
-#endif
             
             graph.RegisterSingleton<IPartitionManager>(()=>{ return ResultEngine.GetInterfaceX( ResultEngineInterfaces.PARTITION_MANAGER.ToString()) as IPartitionManager; });
             graph.RegisterSingleton<IMonitorProcesses>(()=>{ return ResultEngine.GetInterfaceX(  ResultEngineInterfaces.ProcessorMonitor.ToString()) as IMonitorProcesses; });

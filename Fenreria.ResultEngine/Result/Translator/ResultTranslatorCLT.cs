@@ -12,8 +12,8 @@ namespace Fenreria.Result.Translator
 {
     /// <summary>
     /// The result translator's trunk over a result engine, which it holds under RESULT_ENGINE,
-    /// with the unit settings, the length, distance, angle, X and Y coordinate, power/energy and
-    /// intensity translators and the result names ("XCoordinate.result" and "YCoordinate.result"
+    /// with the unit settings, the length, distance, angle, X and Y coordinate, power/energy,
+    /// BeamPeek's power, energy, energy-density and percent, and intensity translators and the result names ("XCoordinate.result" and "YCoordinate.result"
     /// give the coordinate translators). A value key ("ResultCurrentValue..." or
     /// "StatisticValue...") gives the engine's result translated (lengths and sizes by the length
     /// translator, distances by the distance translator, other results as they are), one object
@@ -32,6 +32,10 @@ namespace Fenreria.Result.Translator
             AddInterfaceX(ResultTranslatorInterfaces.LengthTranslator.ToString(), new LengthTranslator(settings));
             AddInterfaceX(ResultTranslatorInterfaces.DistanceTranslator.ToString(), new DistanceTranslator(settings));
             AddInterfaceX(ResultTranslatorInterfaces.AngleTranslator.ToString(), new AngleTranslator());
+            AddInterfaceX(ResultTranslatorInterfaces.RESULT_TRANSLATOR_POWER.ToString(), new PowerEnergyTranslator(settings, "W"));
+            AddInterfaceX(ResultTranslatorInterfaces.RESULT_TRANSLATOR_ENERGY.ToString(), new PowerEnergyTranslator(settings, "J"));
+            AddInterfaceX(ResultTranslatorInterfaces.RESULT_TRANSLATOR_ENERGYDENSITY.ToString(), new PowerEnergyTranslator(settings, "J/cm²"));
+            AddInterfaceX(ResultTranslatorInterfaces.RESULT_TRANSLATOR_PERCENT.ToString(), new PercentTranslator());
             if (resultEngine is ResultEngineCLT engine)
             {
                 AddInterfaceX(ResultTranslatorInterfaces.ENUMERATOR.ToString(), new ResultNameEnumerator(engine));

@@ -1,0 +1,62 @@
+using System;
+using EvsaLix.Results.Translation;
+
+namespace Fenreria.Result.Translator
+{
+    /// <summary>
+    /// Powers and energies: the engine's watts (or joules) in the power units chosen in the
+    /// translation settings, the unit's prefix put before the symbol (mW, mJ, mJ/cm²).
+    /// </summary>
+    public class PowerEnergyTranslator : MarshalByRefObject, ITranslateResults
+    {
+        private readonly string _symbol;
+        private PowerUnits _units;
+
+        public PowerEnergyTranslator(TranslationSettings settings, string symbol)
+        {
+            _symbol = symbol;
+            settings.ObservePowerUnits().Subscribe(u => _units = u);
+        }
+
+        public string Units => UnitHelper.GetPowerUnitString(_units).TrimEnd('W') + _symbol;
+
+        public string DefaultFormat => "G4";
+
+        public double Translate(double value) => value / Watts(_units);
+
+        public double TranslateToBase(double value) => value * Watts(_units);
+
+        private static double Watts(PowerUnits units)
+        {
+            switch (units)
+            {
+                case PowerUnits.Nanowatts:
+                    return 1e-9;
+                case PowerUnits.Microwatts:
+                    return 1e-6;
+                case PowerUnits.Milliwatts:
+                    return 1e-3;
+                case PowerUnits.Watts:
+                    return 1;
+                case PowerUnits.Kilowatts:
+                    return 1e3;
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(units), units, null);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Percentages, shown as they are.
+    /// </summary>
+    public class PercentTranslator : MarshalByRefObject, ITranslateResults
+    {
+        public string Units => "%";
+
+        public string DefaultFormat => "F1";
+
+        public double Translate(double value) => value;
+
+        public double TranslateToBase(double value) => value;
+    }
+}
