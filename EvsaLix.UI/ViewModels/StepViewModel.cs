@@ -6,6 +6,8 @@ namespace EvsaLix.UI.ViewModels
     public abstract class StepViewModel : ViewModelBase
     {
         private string _name;
+        private bool _isActive;
+        private bool _isComplete;
 
         /// <summary>
         /// The step's name as the user sees it.
@@ -14,6 +16,24 @@ namespace EvsaLix.UI.ViewModels
         {
             get => _name;
             protected set => UpdateProperty(ref _name, value);
+        }
+
+        /// <summary>
+        /// Whether the step is the one the user is on now.
+        /// </summary>
+        public bool IsActive
+        {
+            get => _isActive;
+            set => UpdateProperty(ref _isActive, value);
+        }
+
+        /// <summary>
+        /// Whether the user has finished the step.
+        /// </summary>
+        public bool IsComplete
+        {
+            get => _isComplete;
+            set => UpdateProperty(ref _isComplete, value);
         }
     }
 }

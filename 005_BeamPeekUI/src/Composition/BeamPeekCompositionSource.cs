@@ -170,10 +170,7 @@ namespace BeamPeek.UI.Composition
             graph.Collection.Append<IUILoaderElement, ViewsLoader>();
 #endif
             graph.Collection.Append<IUILoaderElement, BeamDisplayLoader>();
-            // The run steps workspace waits for the steps' IsActive/IsComplete (RUN_WORKSPACE).
-#if RUN_WORKSPACE
             graph.Collection.Append<IUILoaderElement, RunDisplayLoader>();
-#endif
             graph.Collection.Append<IUILoaderElement, PersistenceBackstageLoader>();
 #if RESULTS_PANEL
             graph.Collection.Append<IUILoaderElement, BeamPeekReportGroupLoader>();
@@ -214,9 +211,7 @@ namespace BeamPeek.UI.Composition
             graph.RegisterSingleton< CausticDisplayViewModel>();
             // Run Ribbon Panel
             graph.RegisterSingleton<RunRibbonPanelViewModel>();
-#if RUN_WORKSPACE
             graph.RegisterSingleton<RunViewModel>();
-#endif
             graph.RegisterSingleton<ZLocationStepViewModel>();
             graph.RegisterSingleton<FrameQualityStepViewModel>();
             graph.RegisterSingleton<CausticSimulatorViewModel>();
