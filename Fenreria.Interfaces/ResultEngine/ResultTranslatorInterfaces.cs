@@ -33,6 +33,8 @@ namespace Fenreria.Interfaces.ResultEngine
         RESULT_TRANSLATOR_ENERGYDENSITY,
         RESULT_TRANSLATOR_PERCENT,
         RESULT_TRANSLATOR_POWER,
+        /// <summary>"IFluenceTranslator.result": that result's fluence translator.</summary>
+        IFluenceTranslator,
         ResultEngine = RESULT_ENGINE,
         IEnumerateResultNamesTrunkLabel = ENUMERATOR,
         Length = LengthTranslator,

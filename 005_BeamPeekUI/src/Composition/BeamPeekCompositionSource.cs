@@ -76,11 +76,7 @@ namespace BeamPeek.UI.Composition
             {
                 return _bpTrunk.GetInterfaceX(  "SAVE_LOAD") as IBeamPeekSaveLoad;
             }); 
-            // The results panel, and the report that reads it, wait for the fluence translators and
-            // the report's OptionListViewModel (RESULTS_PANEL).
-#if RESULTS_PANEL
             graph.RegisterSingleton<IReportGenerator, BeamPeekReportGenerator>();
-#endif
             graph.RegisterSingleton<IErrorLog>(() =>
             {
                 return _bpTrunk.GetInterfaceX( "ERROR_LOG") as IErrorLog;
@@ -166,15 +162,11 @@ namespace BeamPeek.UI.Composition
         {
             graph.Collection.Append<IUILoaderElement, RibbonLoader>();
             graph.Collection.Append<IUILoaderElement, StatusItemsLoader>();
-#if RESULTS_PANEL
             graph.Collection.Append<IUILoaderElement, ViewsLoader>();
-#endif
             graph.Collection.Append<IUILoaderElement, BeamDisplayLoader>();
             graph.Collection.Append<IUILoaderElement, RunDisplayLoader>();
             graph.Collection.Append<IUILoaderElement, PersistenceBackstageLoader>();
-#if RESULTS_PANEL
             graph.Collection.Append<IUILoaderElement, BeamPeekReportGroupLoader>();
-#endif
             graph.Collection.Append<IUILoaderElement, OptionsUILoader>();
             graph.Collection.Append<IUILoaderElement, HelpUILoader>();
             
@@ -199,9 +191,7 @@ namespace BeamPeek.UI.Composition
             graph.RegisterSingleton<IBeamWidthBasisNotifier, BeamWidthBasisNotifier>();
 
             //Results
-#if RESULTS_PANEL
             graph.RegisterSingleton<ResultsViewModel>();
-#endif
 
             // Displays
 

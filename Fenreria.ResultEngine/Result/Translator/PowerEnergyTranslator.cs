@@ -18,13 +18,18 @@ namespace Fenreria.Result.Translator
             settings.ObservePowerUnits().Subscribe(u => _units = u);
         }
 
-        public string Units => UnitHelper.GetPowerUnitString(_units).TrimEnd('W') + _symbol;
+        public string Units => UnitHelper.GetPowerUnitString(Scale).TrimEnd('W') + _symbol;
 
         public string DefaultFormat => "G4";
 
-        public double Translate(double value) => value / Watts(_units);
+        /// <summary>
+        /// The units whose prefix values are shown with.
+        /// </summary>
+        protected virtual PowerUnits Scale => _units;
 
-        public double TranslateToBase(double value) => value * Watts(_units);
+        public double Translate(double value) => value / Watts(Scale);
+
+        public double TranslateToBase(double value) => value * Watts(Scale);
 
         private static double Watts(PowerUnits units)
         {
@@ -44,6 +49,22 @@ namespace Fenreria.Result.Translator
                     throw new ArgumentOutOfRangeException(nameof(units), units, null);
             }
         }
+    }
+
+    /// <summary>
+    /// One result's fluences in J/cm², prefixed as the power units are unless an override says
+    /// otherwise (<see cref="EnergyUnitQuantifier.None"/>: no prefix).
+    /// </summary>
+    public class FluenceTranslator : PowerEnergyTranslator, IFluenceTranslator
+    {
+        public FluenceTranslator(TranslationSettings settings)
+            : base(settings, "J/cm²")
+        {
+        }
+
+        public EnergyUnitQuantifier? QuantifierOverride { get; set; }
+
+        protected override PowerUnits Scale => QuantifierOverride == EnergyUnitQuantifier.None ? PowerUnits.Watts : base.Scale;
     }
 
     /// <summary>

@@ -13,7 +13,8 @@ namespace Fenreria.Result.Translator
     /// <summary>
     /// The result translator's trunk over a result engine, which it holds under RESULT_ENGINE,
     /// with the unit settings, the length, distance, angle, X and Y coordinate, power/energy,
-    /// BeamPeek's power, energy, energy-density and percent, and intensity translators and the result names ("XCoordinate.result" and "YCoordinate.result"
+    /// BeamPeek's power, energy, energy-density and percent, one fluence translator per result
+    /// ("IFluenceTranslator.result"), and intensity translators and the result names ("XCoordinate.result" and "YCoordinate.result"
     /// give the coordinate translators). A value key ("ResultCurrentValue..." or
     /// "StatisticValue...") gives the engine's result translated (lengths and sizes by the length
     /// translator, distances by the distance translator, other results as they are), one object
@@ -23,10 +24,12 @@ namespace Fenreria.Result.Translator
     public class ResultTranslatorCLT : CoreLogicTrunk, IResultTranslator
     {
         private readonly Dictionary<string, ITranslatedResult> _translated = new Dictionary<string, ITranslatedResult>();
+        private readonly Dictionary<string, FluenceTranslator> _fluence = new Dictionary<string, FluenceTranslator>();
+        private readonly TranslationSettings _settings;
 
         public ResultTranslatorCLT(ISupportInterfaceX resultEngine)
         {
-            var settings = new TranslationSettings();
+            var settings = _settings = new TranslationSettings();
             AddInterfaceX("RESULT_ENGINE", resultEngine);
             AddInterfaceX(ResultTranslatorInterfaces.ITranslationSettingsTrunkLabel.ToString(), settings);
             AddInterfaceX(ResultTranslatorInterfaces.LengthTranslator.ToString(), new LengthTranslator(settings));
@@ -51,6 +54,17 @@ namespace Fenreria.Result.Translator
             if (InterfaceKeys.TryParse(interfaceX, out ResultTranslatorInterfaces value, out var rest) && rest != null
                 && (value == ResultTranslatorInterfaces.ResultCurrentValue || value == ResultTranslatorInterfaces.StatisticValue))
                 return GetTranslated(value + "." + rest);
+
+            // "IFluenceTranslator.result": each result has its own, as its quantifier may be overridden.
+            if (rest != null && value == ResultTranslatorInterfaces.IFluenceTranslator)
+            {
+                lock (_fluence)
+                {
+                    if (!_fluence.TryGetValue(rest, out var fluence))
+                        _fluence[rest] = fluence = new FluenceTranslator(_settings);
+                    return fluence;
+                }
+            }
 
             // "XCoordinate.result": every result's positions share the frame's coordinate translator.
             if (rest != null && (value == ResultTranslatorInterfaces.XCoordTranslator || value == ResultTranslatorInterfaces.YCoordTranslator))
