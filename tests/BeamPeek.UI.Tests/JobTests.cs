@@ -278,6 +278,24 @@ namespace BeamPeek.UI.Tests
             }
         }
 
+        [Fact]
+        public void The_results_panel_shows_the_groups_in_order_with_only_the_width_of_the_current_basis()
+        {
+            using (var rig = new BeamPeekUIRig())
+            {
+                var panel = rig.Get<ResultsViewModel>();
+
+                Assert.Equal(new[] { "Frame (Quantitative)", "laser", "Hardware" }, panel.Groups.Select(g => g.GroupName));
+                var widths = new[] { "d4Sigma", "percentOfPeak", "smallestAperture865" };
+                var frame = panel.Groups[0];
+                Assert.Equal(widths, frame.AllResults.Take(3).Select(r => r.Identifier.ResultIdentifier.Name));
+                var shown = frame.AllResults.Where(r => r.IsEnabled && r.IsVisible).Select(r => r.Identifier.ResultIdentifier.Name).ToList();
+                Assert.Single(shown.Intersect(widths));
+                Assert.Contains("zlocation", shown);
+                Assert.False(frame.AllResults.Single(r => r.Identifier.ResultIdentifier.Name == shown[0]).AllowToggle);
+            }
+        }
+
         /// <summary>
         /// The report's data as BeamPeekReportGenerator gathers it (the generator itself renders
         /// the displays with WPF, which Mono lacks): the laser results of a finished run, the
