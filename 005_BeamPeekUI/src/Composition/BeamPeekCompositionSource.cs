@@ -30,9 +30,7 @@ using Fenreria.Interfaces.Setup;
 using Fenreria.TreePattern;
 using Fenreria.TreePattern.Interfaces;
 using Fenreria.UI.Client;
-#if BEAM_DISPLAY_ADAPTER
 using Fenreria.UI.Client.BeamDisplay;
-#endif
 using Fenreria.UI.Client.Controllers;
 using Fenreria.UI.Client.Results;
 
@@ -78,11 +76,7 @@ namespace BeamPeek.UI.Composition
             {
                 return _bpTrunk.GetInterfaceX(  "SAVE_LOAD") as IBeamPeekSaveLoad;
             }); 
-            // The results panel, and the report that reads it, wait for the fluence translators and
-            // the report's OptionListViewModel (RESULTS_PANEL).
-#if RESULTS_PANEL
             graph.RegisterSingleton<IReportGenerator, BeamPeekReportGenerator>();
-#endif
             graph.RegisterSingleton<IErrorLog>(() =>
             {
                 return _bpTrunk.GetInterfaceX( "ERROR_LOG") as IErrorLog;
@@ -123,17 +117,11 @@ namespace BeamPeek.UI.Composition
             graph.RegisterSingleton<IResultTranslator>(()=> { return ResultTranslator as IResultTranslator; });
             graph.RegisterSingleton<IEnumerateResultNames>(() => { return ResultTranslator.GetInterfaceX(ResultTranslatorInterfaces.ENUMERATOR.ToString()) as IEnumerateResultNames; });
             graph.RegisterSingleton<EvsaLix.Results.Translation.TranslationSettings>(()=> { return ResultTranslator.GetInterface<EvsaLix.Results.Translation.TranslationSettings>(ResultTranslatorInterfaces.ITranslationSettingsTrunkLabel.ToString()); });
-            // ITranslatorState is nowhere in the tree (a second name of the translation settings), and
-            // the unit translators BeamPeekTranslationProvider asks for by key are not served yet
-            // (TRANSLATION_PROVIDER).
-#if TRANSLATION_PROVIDER
-            // Shares the subset manager lookup with TranslationSettings above, so both
-            // registrations ask the translator for the same group.
-            graph.RegisterSingleton<ITranslatorState>(()=> { return ResultTranslator.GetInterface<ITranslatorState>(nameof(ResultTranslatorInterfaces.SUBSET_MANAGER)); });
+            // ITranslatorState (a second name of the translation settings) is nowhere in the tree and
+            // nothing takes it: not registered (as in 026's TrunkDependencyConfigurator).
             // The provider wraps the translator directly instead of taking the registered
             // IResultTranslator, so it does not depend on that registration.
             graph.RegisterSingleton<EvsaLix.Results.Translation.ITranslationProvider>(() => { return new BeamPeekTranslationProvider(ResultTranslator as IResultTranslator); });
-#endif
             
             graph.RegisterSingleton<IPartitionManager>(()=>{ return ResultEngine.GetInterfaceX( ResultEngineInterfaces.PARTITION_MANAGER.ToString()) as IPartitionManager; });
             graph.RegisterSingleton<IMonitorProcesses>(()=>{ return ResultEngine.GetInterfaceX(  ResultEngineInterfaces.ProcessorMonitor.ToString()) as IMonitorProcesses; });
@@ -174,18 +162,11 @@ namespace BeamPeek.UI.Composition
         {
             graph.Collection.Append<IUILoaderElement, RibbonLoader>();
             graph.Collection.Append<IUILoaderElement, StatusItemsLoader>();
-#if RESULTS_PANEL
             graph.Collection.Append<IUILoaderElement, ViewsLoader>();
-#endif
             graph.Collection.Append<IUILoaderElement, BeamDisplayLoader>();
-            // The run steps workspace waits for the steps' IsActive/IsComplete (RUN_WORKSPACE).
-#if RUN_WORKSPACE
             graph.Collection.Append<IUILoaderElement, RunDisplayLoader>();
-#endif
             graph.Collection.Append<IUILoaderElement, PersistenceBackstageLoader>();
-#if RESULTS_PANEL
             graph.Collection.Append<IUILoaderElement, BeamPeekReportGroupLoader>();
-#endif
             graph.Collection.Append<IUILoaderElement, OptionsUILoader>();
             graph.Collection.Append<IUILoaderElement, HelpUILoader>();
             
@@ -210,9 +191,7 @@ namespace BeamPeek.UI.Composition
             graph.RegisterSingleton<IBeamWidthBasisNotifier, BeamWidthBasisNotifier>();
 
             //Results
-#if RESULTS_PANEL
             graph.RegisterSingleton<ResultsViewModel>();
-#endif
 
             // Displays
 
@@ -222,9 +201,7 @@ namespace BeamPeek.UI.Composition
             graph.RegisterSingleton< CausticDisplayViewModel>();
             // Run Ribbon Panel
             graph.RegisterSingleton<RunRibbonPanelViewModel>();
-#if RUN_WORKSPACE
             graph.RegisterSingleton<RunViewModel>();
-#endif
             graph.RegisterSingleton<ZLocationStepViewModel>();
             graph.RegisterSingleton<FrameQualityStepViewModel>();
             graph.RegisterSingleton<CausticSimulatorViewModel>();
@@ -246,9 +223,6 @@ namespace BeamPeek.UI.Composition
             // The adapter is built by hand from five registered services, so the data source and
             // result engine registrations must be able to supply each of them when it first
             // resolves.
-            // The client's frame computer adapter (025 src/BeamDisplay) is not built yet: the
-            // result engine lacks the aperture shape callbacks it needs (BEAM_DISPLAY_ADAPTER).
-#if BEAM_DISPLAY_ADAPTER
             graph.RegisterSingleton<IBeamDisplayAdapter>(() =>
             {
                 return new FrameComputerBeamDisplayAdapter
@@ -260,7 +234,6 @@ namespace BeamPeek.UI.Composition
                     graph.GetInstance<IManualAperture>()
                 );
             });
-#endif
             graph.RegisterSingleton<IBeamDisplaySettings, BeamDisplaySettings>();
             graph.RegisterSingleton<BeamDisplay2DViewModel>();
             graph.RegisterSingleton<BeamDisplay3DViewModel>();
