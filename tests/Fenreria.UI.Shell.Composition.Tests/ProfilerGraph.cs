@@ -12,6 +12,7 @@ using Fenreria.Interfaces.BeamMaker;
 using Fenreria.Interfaces.DataSource;
 using Fenreria.Profiler.UI;
 using Fenreria.UI.Client.Controllers;
+using Fenreria.UI.Client.Profiling.Tests;
 using Xunit;
 
 namespace Fenreria.UI.Shell.Composition.Tests

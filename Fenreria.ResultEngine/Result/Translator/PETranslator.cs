@@ -32,27 +32,8 @@ namespace Fenreria.Result.Translator
 
         public string DefaultFormat => "G4";
 
-        public double Translate(double value) => value * (_energyMonitor?.Multiplier ?? 1) / Watts(_settings.PowerUnits);
+        public double Translate(double value) => value * (_energyMonitor?.Multiplier ?? 1) / PowerEnergyTranslator.Watts(_settings.PowerUnits);
 
-        public double TranslateToBase(double value) => value * Watts(_settings.PowerUnits) / (_energyMonitor?.Multiplier ?? 1);
-
-        private static double Watts(PowerUnits units)
-        {
-            switch (units)
-            {
-                case PowerUnits.Nanowatts:
-                    return 1e-9;
-                case PowerUnits.Microwatts:
-                    return 1e-6;
-                case PowerUnits.Milliwatts:
-                    return 1e-3;
-                case PowerUnits.Watts:
-                    return 1;
-                case PowerUnits.Kilowatts:
-                    return 1e3;
-                default:
-                    throw new ArgumentOutOfRangeException(nameof(units), units, null);
-            }
-        }
+        public double TranslateToBase(double value) => value * PowerEnergyTranslator.Watts(_settings.PowerUnits) / (_energyMonitor?.Multiplier ?? 1);
     }
 }

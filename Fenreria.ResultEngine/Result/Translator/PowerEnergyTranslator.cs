@@ -31,7 +31,7 @@ namespace Fenreria.Result.Translator
 
         public double TranslateToBase(double value) => value * Watts(Scale);
 
-        private static double Watts(PowerUnits units)
+        internal static double Watts(PowerUnits units)
         {
             switch (units)
             {
