@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using EvsaLix.UI.Configuration.Tests;
 using EvsaLix.UI;
 using EvsaLix.UI.Templating;
 using EvsaLix.UI.UserInput;
@@ -171,33 +172,6 @@ namespace BeamPeek.UI.Tests
 
         private sealed class Gone : IDisposable
         {
-            public void Dispose()
-            {
-            }
-        }
-
-        private sealed class SilentProgress : IProgressUpdater
-        {
-            public bool Indeterminate { get; set; }
-
-            public bool IsCancellable { get; set; }
-
-            public bool IsCancelled => false;
-
-            public double Progress { get; set; }
-
-            public string ProgressMessage { get; set; }
-
-            public event EventHandler Cancelled { add { } remove { } }
-
-            public void Show()
-            {
-            }
-
-            public void Dismiss()
-            {
-            }
-
             public void Dispose()
             {
             }

@@ -67,33 +67,6 @@ namespace EvsaLix.UI.Configuration.Tests
         public Task ShowFriendlyIOErrorMessage(string message, IOException exception) => Task.CompletedTask;
     }
 
-    internal sealed class SilentProgress : IProgressUpdater
-    {
-        public bool Indeterminate { get; set; }
-
-        public bool IsCancellable { get; set; }
-
-        public bool IsCancelled => false;
-
-        public double Progress { get; set; }
-
-        public string ProgressMessage { get; set; }
-
-        public event EventHandler Cancelled { add { } remove { } }
-
-        public void Show()
-        {
-        }
-
-        public void Dismiss()
-        {
-        }
-
-        public void Dispose()
-        {
-        }
-    }
-
     /// <summary>
     /// A folder of its own under the temp folder, deleted after the test.
     /// </summary>

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using EvsaLix.Configuration;
+using EvsaLix.UI.Configuration.Tests;
 using EvsaLix.UI.Configuration;
 using EvsaLix.UI.UserInput;
 using Fenreria.Interfaces.RawDataSource;
@@ -62,9 +63,9 @@ namespace Fenreria.UI.Client.Profiling.Tests
                 var egb = ((ICoreLogicTrunk)dataSource.RawDataSourceTrunk).GetInterface<IEGB>(RawDataSourceInterfaces.IEGB.ToString());
                 egb.Exposure = 3;
 
-                setup.Save(file, true, new NoProgress());
+                setup.Save(file, true, new SilentProgress());
                 units = "in";
-                setup.Load(file, new NoProgress());
+                setup.Load(file, new SilentProgress());
 
                 Assert.Equal("mm", units);
 
@@ -109,7 +110,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
                 var egb = ((ICoreLogicTrunk)dataSource.RawDataSourceTrunk).GetInterface<IEGB>(RawDataSourceInterfaces.IEGB.ToString());
                 egb.Exposure = 3;
 
-                tracker.Save(file, true, new NoProgress());
+                tracker.Save(file, true, new SilentProgress());
 
                 Assert.False(tracker.HasChanges);
 
@@ -117,7 +118,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
 
                 Assert.True(tracker.HasChanges);
 
-                tracker.Load(file, new NoProgress());
+                tracker.Load(file, new SilentProgress());
 
                 Assert.Equal(3.0, egb.Exposure);
                 Assert.False(tracker.HasChanges);
@@ -145,14 +146,14 @@ namespace Fenreria.UI.Client.Profiling.Tests
                 rig.Run(dataSource, capture, 3);
                 var saved = Enumerable.Range(1, 3).Select(n => (int[])capture.GetFrameFromBuffer(n).Data.Clone()).ToList();
 
-                data.Save(file, DataPersistenceConfiguration.ForSave(3, 1, true, true), new NoProgress());
+                data.Save(file, DataPersistenceConfiguration.ForSave(3, 1, true, true), new SilentProgress());
 
                 Assert.Equal(3, data.GetDataFileDetails(file).FrameCount);
                 ((ICoreLogicTrunk)dataSource.RawDataSourceTrunk).GetInterface<IEGB>(RawDataSourceInterfaces.IEGB.ToString()).Exposure /= 2;
                 rig.Run(dataSource, capture, 3);
                 Assert.NotEqual(saved[0], capture.GetFrameFromBuffer(1).Data);
 
-                data.Load(file, DataPersistenceConfiguration.ForLoad(1, 3, 1, false, false), new NoProgress());
+                data.Load(file, DataPersistenceConfiguration.ForLoad(1, 3, 1, false, false), new SilentProgress());
 
                 Assert.Equal(saved, Enumerable.Range(1, 3).Select(n => capture.GetFrameFromBuffer(n).Data));
                 dataSource.ConnectToDataSource(null);
@@ -248,33 +249,6 @@ namespace Fenreria.UI.Client.Profiling.Tests
             public IFileTracker GetFileTracker(PersistenceType persistenceType) => throw new NotSupportedException();
 
             public IFileOperationHandler GetFileOperationHandler(PersistenceType persistenceType) => null;
-        }
-
-        private sealed class NoProgress : IProgressUpdater
-        {
-            public bool Indeterminate { get; set; }
-
-            public bool IsCancellable { get; set; }
-
-            public bool IsCancelled => false;
-
-            public double Progress { get; set; }
-
-            public string ProgressMessage { get; set; }
-
-            public event EventHandler Cancelled { add { } remove { } }
-
-            public void Show()
-            {
-            }
-
-            public void Dismiss()
-            {
-            }
-
-            public void Dispose()
-            {
-            }
         }
     }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using EvsaLix.UI.Configuration.Tests;
 using EvsaLix.UI.UserInput;
 using Fenreria.Interfaces.BeamMaker;
 using Fenreria.Profiler.UI;

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using EvsaLix.UI.Configuration.Tests;
 using EvsaLix;
 using EvsaLix.Composition;
 using EvsaLix.UI;
@@ -127,37 +128,5 @@ namespace Fenreria.UI.Shell.Composition.Tests
         public Task ShowIndeterminateProgressAsync(string message, Func<Task> work) => work();
 
         public Task ShowFriendlyIOErrorMessage(string message, IOException exception) => Task.CompletedTask;
-    }
-
-    internal sealed class SilentProgress : IProgressUpdater, IProgressChangeHandler
-    {
-        public bool Indeterminate { get; set; }
-
-        public bool IsCancellable { get; set; }
-
-        public bool IsCancelled => false;
-
-        public double Progress { get; set; }
-
-        public string ProgressMessage { get; set; }
-
-        public event EventHandler Cancelled { add { } remove { } }
-
-        public void Show()
-        {
-        }
-
-        public void Dismiss()
-        {
-        }
-
-        public void Dispose()
-        {
-        }
-
-        public void HandleProgressChange(EvsaLix.Progress progress)
-        {
-            Progress = progress.Percentage;
-        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using EvsaLix.UI.Configuration.Tests;
 using Fenreria.Interfaces.BeamMaker;
 using Fenreria.Interfaces.ResultEngine;
 using Fenreria.UI.Client.Controllers;
