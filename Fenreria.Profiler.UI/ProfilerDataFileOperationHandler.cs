@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using EvsaLix.Application;
 using EvsaLix.Configuration;
-using EvsaLix.UI.Configuration;
 using EvsaLix.UI.UserInput;
 
 namespace Fenreria.Profiler.UI
@@ -28,16 +27,6 @@ namespace Fenreria.Profiler.UI
         protected override IReadOnlyList<FileFilter> GetSaveFilters()
         {
             return _applicationInfo.GetPrimaryDataFileFilters();
-        }
-
-        protected override FileOperationHandlerPreparation PrepareForOpening(IFileProxy proxy, string path, IProgressUpdater progressUpdater)
-        {
-            return FileOperationHandlerPreparation.Continue;
-        }
-
-        protected override FileOperationHandlerPreparation PrepareForSaving(IFileProxy proxy, string path, IProgressUpdater progressUpdater)
-        {
-            return FileOperationHandlerPreparation.Continue;
         }
     }
 }

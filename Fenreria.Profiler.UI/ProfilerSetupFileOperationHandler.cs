@@ -1,7 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
 using EvsaLix.Application;
 using EvsaLix.Configuration;
-using EvsaLix.UI.Configuration;
 using EvsaLix.UI.UserInput;
 
 namespace Fenreria.Profiler.UI
@@ -21,7 +21,7 @@ namespace Fenreria.Profiler.UI
                 throw new System.ArgumentNullException(nameof(applicationInfo));
             }
 
-            _filters = new[] { new FileFilter(applicationInfo.SetupFileInfo.Description, new List<string>(applicationInfo.SetupFileInfo.Extensions).ToArray()) };
+            _filters = new[] { new FileFilter(applicationInfo.SetupFileInfo.Description, applicationInfo.SetupFileInfo.Extensions.ToArray()) };
         }
 
         protected override IReadOnlyList<FileFilter> GetOpenFilters()
@@ -32,16 +32,6 @@ namespace Fenreria.Profiler.UI
         protected override IReadOnlyList<FileFilter> GetSaveFilters()
         {
             return _filters;
-        }
-
-        protected override FileOperationHandlerPreparation PrepareForOpening(IFileProxy proxy, string path, IProgressUpdater progressUpdater)
-        {
-            return FileOperationHandlerPreparation.Continue;
-        }
-
-        protected override FileOperationHandlerPreparation PrepareForSaving(IFileProxy proxy, string path, IProgressUpdater progressUpdater)
-        {
-            return FileOperationHandlerPreparation.Continue;
         }
     }
 }

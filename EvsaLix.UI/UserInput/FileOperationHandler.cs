@@ -133,9 +133,15 @@ namespace EvsaLix.UI.UserInput
 
         protected abstract IReadOnlyList<FileFilter> GetSaveFilters();
 
-        protected abstract FileOperationHandlerPreparation PrepareForOpening(IFileProxy proxy, string path, IProgressUpdater progressUpdater);
+        /// <summary>
+        /// Asked before a file is opened; a handler that needs no preparation continues.
+        /// </summary>
+        protected virtual FileOperationHandlerPreparation PrepareForOpening(IFileProxy proxy, string path, IProgressUpdater progressUpdater) => FileOperationHandlerPreparation.Continue;
 
-        protected abstract FileOperationHandlerPreparation PrepareForSaving(IFileProxy proxy, string path, IProgressUpdater progressUpdater);
+        /// <summary>
+        /// Asked before a file is saved; a handler that needs no preparation continues.
+        /// </summary>
+        protected virtual FileOperationHandlerPreparation PrepareForSaving(IFileProxy proxy, string path, IProgressUpdater progressUpdater) => FileOperationHandlerPreparation.Continue;
 
         private bool CanOpenFile(IFileSystem fileSystem, string path)
         {
