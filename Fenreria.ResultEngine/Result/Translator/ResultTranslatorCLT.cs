@@ -12,13 +12,13 @@ namespace Fenreria.Result.Translator
 {
     /// <summary>
     /// The result translator's trunk over a result engine, which it holds under RESULT_ENGINE,
-    /// with the unit settings, the length, distance, angle, X and Y coordinate, power/energy,
-    /// BeamPeek's power, energy, energy-density and percent, one fluence translator per result
-    /// ("IFluenceTranslator.result"), and intensity translators and the result names ("XCoordinate.result" and "YCoordinate.result"
-    /// give the coordinate translators). A value key ("ResultCurrentValue..." or
-    /// "StatisticValue...") gives the engine's result translated (lengths and sizes by the length
-    /// translator, distances by the distance translator, other results as they are), one object
-    /// per key. Keys may use any spelling of a
+    /// with the unit settings and the translators: length, distance, angle, power, energy,
+    /// energy density, percent, and over a <see cref="ResultEngineCLT"/> also intensity, X and Y
+    /// coordinates, PE and the result names. "IFluenceTranslator.result" gives each result its own
+    /// fluence translator; "XCoordinate.result" and "YCoordinate.result" give the shared coordinate
+    /// translators. A value key ("ResultCurrentValue..." or "StatisticValue...") gives the engine's
+    /// result translated (lengths and sizes by the length translator, distances by the distance
+    /// translator, other results as they are), one object per key. Keys may use any spelling of a
     /// <see cref="ResultTranslatorInterfaces"/> member.
     /// </summary>
     public class ResultTranslatorCLT : CoreLogicTrunk, IResultTranslator
