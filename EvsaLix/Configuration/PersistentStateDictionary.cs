@@ -47,7 +47,7 @@ namespace EvsaLix.Configuration
 
         public override bool Equals(object obj)
         {
-            return obj is IDictionary<string, object> other && DictionariesEqual(this, other);
+            return obj is IDictionary other && ValuesEqual(this, other);
         }
 
         /// <summary>
@@ -64,29 +64,6 @@ namespace EvsaLix.Configuration
             return hash;
         }
 
-        private static bool DictionariesEqual(IDictionary<string, object> first, IDictionary<string, object> second)
-        {
-            if (ReferenceEquals(first, second))
-            {
-                return true;
-            }
-
-            if (first.Count != second.Count)
-            {
-                return false;
-            }
-
-            foreach (var entry in first)
-            {
-                if (!second.TryGetValue(entry.Key, out var value) || !ValuesEqual(entry.Value, value))
-                {
-                    return false;
-                }
-            }
-
-            return true;
-        }
-
         private static bool ValuesEqual(object first, object second)
         {
             if (ReferenceEquals(first, second))
@@ -97,11 +74,6 @@ namespace EvsaLix.Configuration
             if (first == null || second == null)
             {
                 return false;
-            }
-
-            if (first is IDictionary<string, object> firstState && second is IDictionary<string, object> secondState)
-            {
-                return DictionariesEqual(firstState, secondState);
             }
 
             if (first is IDictionary firstMap && second is IDictionary secondMap)
