@@ -18,7 +18,8 @@ namespace Fenreria.ResultEngine
     public class ResultProcessor : IResultProcessor, ISupportServerChange, ICalculationInvalidatable
     {
         /// <summary>
-        /// Passes per frame or recalculation, for calculations a pass leaves not current.
+        /// Passes per frame or recalculation, for calculations a pass leaves not current; passes of
+        /// a frame within an auto aperture that moved.
         /// </summary>
         private const int MaxPasses = 3;
 
@@ -49,14 +50,23 @@ namespace Fenreria.ResultEngine
                 _currentFrame = frame;
                 (_autoAperture as Aperture)?.SetFrameSize(frame.Width, frame.Height);
                 (_manualAperture as Aperture)?.SetFrameSize(frame.Width, frame.Height);
-                _aperturedLines = ApertureLines(frame);
-                foreach (var calculation in Calculations)
+                // A frame is measured within the auto aperture it sets itself: computed again while
+                // following the beam moves the aperture's pixels (as after another beam's frame,
+                // when a stored frame is computed again).
+                for (var pass = 0; pass < MaxPasses; pass++)
                 {
-                    calculation.ReceiveData(frame, _aperturedLines);
-                    (calculation as Calculation)?.Invalidate();
-                }
+                    var bounds = AutoApertureBounds(frame);
+                    _aperturedLines = ApertureLines(frame);
+                    foreach (var calculation in Calculations)
+                    {
+                        calculation.ReceiveData(frame, _aperturedLines);
+                        (calculation as Calculation)?.Invalidate();
+                    }
 
-                Recalculate();
+                    Recalculate();
+                    if (AutoApertureBounds(frame).Equals(bounds))
+                        break;
+                }
             }
         }
 
@@ -218,10 +228,23 @@ namespace Fenreria.ResultEngine
 
         private static LineCollection Rectangle(IFrame frame, double widthPercent, double heightPercent, double centerXPercent, double centerYPercent)
         {
+            var (left, top, right, bottom) = Bounds(frame, widthPercent, heightPercent, centerXPercent, centerYPercent);
+            return new LineCollection(frame, left, top, right, bottom);
+        }
+
+        private static (int, int, int, int) Bounds(IFrame frame, double widthPercent, double heightPercent, double centerXPercent, double centerYPercent)
+        {
             double width = frame.Width * widthPercent, height = frame.Height * heightPercent;
             double centerX = frame.Width * centerXPercent, centerY = frame.Height * centerYPercent;
-            return new LineCollection(frame, (int)Math.Round(centerX - width / 2), (int)Math.Round(centerY - height / 2),
+            return ((int)Math.Round(centerX - width / 2), (int)Math.Round(centerY - height / 2),
                 (int)Math.Round(centerX + width / 2) - 1, (int)Math.Round(centerY + height / 2) - 1);
         }
+
+        /// <summary>
+        /// The auto aperture's pixels on the frame; none while it is off.
+        /// </summary>
+        private (int, int, int, int) AutoApertureBounds(IFrame frame) => _autoAperture != null && _autoAperture.IsEnabled
+            ? Bounds(frame, _autoAperture.WidthPercent, _autoAperture.HeightPercent, _autoAperture.CenterXPercent, _autoAperture.CenterYPercent)
+            : default;
     }
 }

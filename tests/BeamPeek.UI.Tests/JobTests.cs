@@ -33,6 +33,9 @@ namespace BeamPeek.UI.Tests
     {
         private static IBeamPeekConnector Connector(BeamPeekUIRig rig) => rig.Get<IBeamPeekConnector>();
 
+        private static Fenreria.Interfaces.ResultEngine.IResult Result(BeamPeekUIRig rig, string name) =>
+            rig.FromTrunk<Fenreria.Interfaces.ResultEngine.IResult>("RESULT_ENGINE", "Results." + name);
+
         [Fact]
         public async Task The_devices_found_are_listed_and_the_one_chosen_is_connected()
         {
@@ -186,14 +189,18 @@ namespace BeamPeek.UI.Tests
         /// <summary>
         /// Save and open as the backstage's data commands hand them on (the persistence view
         /// model's own commands run through WPF's dispatcher, which Mono lacks): the data file
-        /// handler and the tracked BeamPeek persistence manager.
+        /// handler and the tracked BeamPeek persistence manager. Saved with the waist point
+        /// selected, the run reopens with each point measured as saved and the same fit.
         /// </summary>
         [Fact]
-        public void A_run_saved_as_a_file_opens_again_with_its_points()
+        public void A_run_saved_as_a_file_opens_again_with_its_points_and_fit()
         {
             using (var rig = new BeamPeekUIRig())
             {
                 var panel = Beam(rig);
+                var settings = rig.Get<BasisWLSettingsViewModel>();
+                BeamPeekUIRig.WaitFor(() => settings.WavelengthEnabled, "the wavelength setting");
+                settings.Wavelength = 1064;
                 var runManager = rig.Get<IBeamPeekRunManager>();
                 runManager.StartRun();
                 foreach (var z in new double[] { 10, 15, 20, 25, 30 })
@@ -202,6 +209,9 @@ namespace BeamPeek.UI.Tests
                 var handler = rig.Get<EvsaLix.UI.UserInput.IFileOperationHandler>();
                 var tracker = rig.Get<EvsaLix.UI.Configuration.IFileTracker>();
                 var saveLoad = rig.Get<IBeamPeekSaveLoad>();
+                var fit = new[] { "bpM2", "w02", "z02" };
+                var points = ((List<CausticDataPoint>)Result(rig, "BPRun").OValue).ToList();
+                var fitted = fit.Select(n => Result(rig, n).Value.Value).ToList();
                 var file = rig.File("run." + rig.Get<EvsaLix.Application.IApplicationInfo>().DataFileInfo.PrimaryExtension);
 
                 Assert.True(handler.SaveAs(tracker, file));
@@ -213,7 +223,10 @@ namespace BeamPeek.UI.Tests
                 Assert.True(handler.Open(tracker, file));
 
                 Assert.Equal(BPSaveLoadStatus.LoadingSucceeded, saveLoad.Status);
-                Assert.Equal(5, rig.Get<ICausticDataManager>().ZLocations.Count);
+                var opened = (List<CausticDataPoint>)Result(rig, "BPRun").OValue;
+                Assert.Equal(points.Select(p => p.ZLocation), opened.Select(p => p.ZLocation));
+                Assert.Equal(points.Select(p => Math.Round(p.BeamWidth, 2)), opened.Select(p => Math.Round(p.BeamWidth, 2)));
+                Assert.Equal(fitted.Select(v => Math.Round(v, 4)), fit.Select(n => Math.Round(Result(rig, n).Value.Value, 4)));
                 Assert.Contains(file, tracker.RecentFiles.RecentFiles);
             }
         }
