@@ -56,5 +56,6 @@ namespace EvsaLix.Results
         dX,
         dY,
         uJ,
+        Angle,
     }
 }

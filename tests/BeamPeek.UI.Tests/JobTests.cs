@@ -135,6 +135,18 @@ namespace BeamPeek.UI.Tests
             BeamPeekUIRig.WaitFor(() => rig.Get<ICausticDataManager>().ZLocations.Contains(z), "the point at " + z);
         }
 
+        /// <summary>
+        /// A run of five points from z 10 to 30 mm, finished.
+        /// </summary>
+        private static void Run(BeamPeekUIRig rig, CausticSimulatorViewModel panel)
+        {
+            var runManager = rig.Get<IBeamPeekRunManager>();
+            runManager.StartRun();
+            foreach (var z in new double[] { 10, 15, 20, 25, 30 })
+                MeasurePoint(rig, panel, z);
+            runManager.FinishRun();
+        }
+
         [Fact]
         public void A_run_starts_after_the_checklist_and_is_aborted_or_finished_from_the_ribbon()
         {
@@ -201,11 +213,7 @@ namespace BeamPeek.UI.Tests
                 var settings = rig.Get<BasisWLSettingsViewModel>();
                 BeamPeekUIRig.WaitFor(() => settings.WavelengthEnabled, "the wavelength setting");
                 settings.Wavelength = 1064;
-                var runManager = rig.Get<IBeamPeekRunManager>();
-                runManager.StartRun();
-                foreach (var z in new double[] { 10, 15, 20, 25, 30 })
-                    MeasurePoint(rig, panel, z);
-                runManager.FinishRun();
+                Run(rig, panel);
                 var handler = rig.Get<EvsaLix.UI.UserInput.IFileOperationHandler>();
                 var tracker = rig.Get<EvsaLix.UI.Configuration.IFileTracker>();
                 var saveLoad = rig.Get<IBeamPeekSaveLoad>();
@@ -237,11 +245,7 @@ namespace BeamPeek.UI.Tests
             using (var rig = new BeamPeekUIRig())
             {
                 var panel = Beam(rig);
-                var runManager = rig.Get<IBeamPeekRunManager>();
-                runManager.StartRun();
-                foreach (var z in new double[] { 10, 15, 20, 25, 30 })
-                    MeasurePoint(rig, panel, z);
-                runManager.FinishRun();
+                Run(rig, panel);
                 var handler = rig.Get<BeamPeekShutDownHandler>();
                 var closing = new ShutdownNotification(rig.Get<ApplicationArguments>(), ShutdownCause.WindowClosed);
 
@@ -310,6 +314,30 @@ namespace BeamPeek.UI.Tests
         }
 
         /// <summary>
+        /// After a run the panel shows each result in its unit: widths in µm by the camera's pixel
+        /// pitch (D4σ of the waist point selected), z locations and the Rayleigh length in mm, the
+        /// divergence as an angle and the power density per cm².
+        /// </summary>
+        [Fact]
+        public void After_a_run_the_results_panel_shows_each_result_in_its_unit()
+        {
+            using (var rig = new BeamPeekUIRig())
+            {
+                var panel = Beam(rig);
+                var results = rig.Get<ResultsViewModel>();
+                Run(rig, panel);
+
+                var shown = results.Groups.SelectMany(g => g.AllResults).ToDictionary(r => r.Identifier.ResultIdentifier.Name);
+                BeamPeekUIRig.WaitFor(() => double.TryParse(shown["z02"].Value.Value, out var z02) && Math.Abs(z02 - 20) < 0.1, "the fit");
+                var names = new[] { "d4Sigma", "zlocation", "w02", "z02", "rayleigh", "theta02", "powerDensityWaist" };
+                Assert.Equal(new[] { "µm", "mm", "µm", "mm", "mm", "°", "J/cm²" }, names.Select(n => shown[n].Units));
+                Assert.Equal(100, double.Parse(shown["d4Sigma"].Value.Value), 0);
+                Assert.Equal(20, double.Parse(shown["zlocation"].Value.Value), 3);
+                Assert.Equal(100, double.Parse(shown["w02"].Value.Value), 0);
+            }
+        }
+
+        /// <summary>
         /// The report's data as BeamPeekReportGenerator gathers it (the generator itself renders
         /// the displays with WPF, which Mono lacks): the laser results of a finished run, the
         /// wavelength, serial number, basis and the instrument's offsets, with an image; the
@@ -321,11 +349,7 @@ namespace BeamPeek.UI.Tests
             using (var rig = new BeamPeekUIRig())
             {
                 var panel = Beam(rig);
-                var runManager = rig.Get<IBeamPeekRunManager>();
-                runManager.StartRun();
-                foreach (var z in new double[] { 10, 15, 20, 25, 30 })
-                    MeasurePoint(rig, panel, z);
-                runManager.FinishRun();
+                Run(rig, panel);
                 var device = rig.Get<IBPDevice>();
                 var results = rig.Get<IResultsProvider>();
                 var laser = results.GetAllResultInfo().Cast<GroupedResultDefinition>().Where(r => r.Group == "laser")

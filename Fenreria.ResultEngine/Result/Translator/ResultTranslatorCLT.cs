@@ -17,9 +17,10 @@ namespace Fenreria.Result.Translator
     /// coordinates, PE and the result names. "IFluenceTranslator.result" gives each result its own
     /// fluence translator; "XCoordinate.result" and "YCoordinate.result" give the shared coordinate
     /// translators. A value key ("ResultCurrentValue..." or "StatisticValue...") gives the engine's
-    /// result translated (lengths and sizes by the length translator, distances by the distance
-    /// translator, other results as they are), one object per key. Keys may use any spelling of a
-    /// <see cref="ResultTranslatorInterfaces"/> member.
+    /// result translated (lengths by the length translator, widths in pixels by the X coordinate
+    /// translator, distances by the distance translator, angles by the angle translator, a power
+    /// density by its fluence translator, other results as they are), one object per key. Keys may
+    /// use any spelling of a <see cref="ResultTranslatorInterfaces"/> member.
     /// </summary>
     public class ResultTranslatorCLT : CoreLogicTrunk, IResultTranslator
     {
@@ -95,25 +96,32 @@ namespace Fenreria.Result.Translator
                 var names = base.GetInterfaceX(ResultTranslatorInterfaces.ENUMERATOR.ToString()) as IEnumerateResultNames;
                 // A statistic's sample size is a count, whatever its result measures.
                 var isCount = key.Split('.').Any(s => string.Equals(s, "SampleSize", StringComparison.OrdinalIgnoreCase));
-                translated = new TranslatedResult(result, isCount ? null : TranslatorFor(result.ResultType), names?.GetDisplayName(result.Name) ?? result.Name);
+                translated = new TranslatedResult(result, isCount ? null : TranslatorFor(result), names?.GetDisplayName(result.Name) ?? result.Name);
                 _translated[key] = translated;
                 return translated;
             }
         }
 
-        private IResultValueTranslator TranslatorFor(ResultType resultType)
+        private IResultValueTranslator TranslatorFor(IResult result)
         {
-            switch (resultType)
+            switch (result.ResultType)
             {
                 case ResultType.LENGTH:
                 case ResultType.LinearDimension1D:
-                case ResultType.Size:
                 case ResultType.Spatial:
                 case ResultType.dX:
                 case ResultType.dY:
                     return (IResultValueTranslator)base.GetInterfaceX(ResultTranslatorInterfaces.LengthTranslator.ToString());
+                case ResultType.Size:
+                case ResultType.Center:
+                case ResultType.DoublePrecision:
+                    return (IResultValueTranslator)base.GetInterfaceX(ResultTranslatorInterfaces.XCoordTranslator.ToString());
                 case ResultType.Distance:
                     return (IResultValueTranslator)base.GetInterfaceX(ResultTranslatorInterfaces.DistanceTranslator.ToString());
+                case ResultType.Angle:
+                    return (IResultValueTranslator)base.GetInterfaceX(ResultTranslatorInterfaces.AngleTranslator.ToString());
+                case ResultType.PowerDensity:
+                    return (IResultValueTranslator)GetInterfaceX(ResultTranslatorInterfaces.IFluenceTranslator + "." + result.Name);
                 default:
                     return null;
             }

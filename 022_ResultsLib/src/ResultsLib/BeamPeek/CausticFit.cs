@@ -36,9 +36,9 @@ namespace ResultsLib.BeamPeek
             Name = "Caustic Fit";
             DefaultGroup = "laser";
             _waistWidth = AddResult(BPResultNames.WAIST_DIAMETER, ResultType.Spatial);
-            _waistLocation = AddResult(BPResultNames.WAIST_LOCATION, ResultType.LENGTH);
-            _divergence = AddResult(BPResultNames.THETA_02, ResultType.Scalar);
-            _rayleigh = AddResult(BPResultNames.RAYLEIGH_LENGTH, ResultType.LENGTH);
+            _waistLocation = AddResult(BPResultNames.WAIST_LOCATION, ResultType.Distance);
+            _divergence = AddResult(BPResultNames.THETA_02, ResultType.Angle);
+            _rayleigh = AddResult(BPResultNames.RAYLEIGH_LENGTH, ResultType.Distance);
             _bpp = AddResult(BPResultNames.BPP, ResultType.Scalar);
             _m2 = AddResult(BPResultNames.BP_M2, ResultType.Unitless);
             _k = AddResult(BPResultNames.BP_K, ResultType.Unitless);

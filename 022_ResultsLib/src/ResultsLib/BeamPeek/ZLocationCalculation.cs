@@ -17,7 +17,7 @@ namespace ResultsLib.BeamPeek
         public ZLocationCalculation()
         {
             DefaultGroup = "Frame (Quantitative)";
-            _zLocResult = AddResult("zlocation", ResultType.Scalar);
+            _zLocResult = AddResult("zlocation", ResultType.Distance);
             _zLocResult.ISO = false;
         }
 
