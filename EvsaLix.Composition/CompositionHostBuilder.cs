@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using EvsaLix.Extensions;
 using Microsoft.Extensions.Configuration;
 
 namespace EvsaLix.Composition
@@ -41,6 +42,8 @@ namespace EvsaLix.Composition
             if (_host != null) return _host;
 
             var graph = new CompositionGraph();
+            // Every program's host starts processes, e.g. to open a written report as a document.
+            graph.RegisterSingleton<IProcessExecutor, ProcessExecutor>();
             var configuration = new ConfigurationBuilder().Build();
             foreach (var source in _sources)
             {

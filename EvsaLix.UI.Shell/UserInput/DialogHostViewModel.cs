@@ -26,6 +26,8 @@ namespace EvsaLix.UI.Shell.UserInput
         private string _snackbarText;
         private int _snackbarVersion;
         private string _progressMessage;
+        private bool _isProgressIndeterminate = true;
+        private double _progressValue;
         private int _progressCount;
 
         public IMessageBox MessageBox => this;
@@ -57,6 +59,24 @@ namespace EvsaLix.UI.Shell.UserInput
         {
             get => _progressMessage;
             private set => UpdateProperty(ref _progressMessage, value);
+        }
+
+        /// <summary>
+        /// The progress shows no share done, only that work runs.
+        /// </summary>
+        public bool IsProgressIndeterminate
+        {
+            get => _isProgressIndeterminate;
+            private set => UpdateProperty(ref _isProgressIndeterminate, value);
+        }
+
+        /// <summary>
+        /// The share done, from 0 to 1, while the progress is not indeterminate.
+        /// </summary>
+        public double ProgressValue
+        {
+            get => _progressValue;
+            private set => UpdateProperty(ref _progressValue, value);
         }
 
         public bool IsProgressVisible => _progressCount > 0;
@@ -160,10 +180,12 @@ namespace EvsaLix.UI.Shell.UserInput
         /// Shows the progress indicator with the message; each begin is ended by one EndProgress.
         /// Called on the dispatcher.
         /// </summary>
-        private void BeginProgress(string message)
+        private void BeginProgress(string message, bool indeterminate = true, double progress = 0)
         {
             _progressCount++;
             ProgressMessage = message;
+            IsProgressIndeterminate = indeterminate;
+            ProgressValue = progress;
             NotifyOfPropertyChange(nameof(IsProgressVisible));
         }
 
@@ -210,6 +232,8 @@ namespace EvsaLix.UI.Shell.UserInput
         {
             private readonly DialogHostViewModel _host;
             private string _progressMessage;
+            private bool _indeterminate = true;
+            private double _progress;
             private bool _isShown;
 
             public ProgressUpdater(DialogHostViewModel host)
@@ -219,13 +243,29 @@ namespace EvsaLix.UI.Shell.UserInput
 
             public event EventHandler Cancelled;
 
-            public bool Indeterminate { get; set; } = true;
+            public bool Indeterminate
+            {
+                get => _indeterminate;
+                set
+                {
+                    _indeterminate = value;
+                    UpdateShown(host => host.IsProgressIndeterminate = value);
+                }
+            }
 
             public bool IsCancellable { get; set; }
 
             public bool IsCancelled { get; private set; }
 
-            public double Progress { get; set; }
+            public double Progress
+            {
+                get => _progress;
+                set
+                {
+                    _progress = value;
+                    UpdateShown(host => host.ProgressValue = value);
+                }
+            }
 
             public string ProgressMessage
             {
@@ -233,10 +273,7 @@ namespace EvsaLix.UI.Shell.UserInput
                 set
                 {
                     _progressMessage = value;
-                    if (_isShown)
-                    {
-                        _dispatcher.InvokeAsync(() => _host.ProgressMessage = value);
-                    }
+                    UpdateShown(host => host.ProgressMessage = value);
                 }
             }
 
@@ -244,7 +281,7 @@ namespace EvsaLix.UI.Shell.UserInput
             {
                 if (_isShown) return;
                 _isShown = true;
-                _dispatcher.InvokeAsync(() => _host.BeginProgress(_progressMessage));
+                _dispatcher.InvokeAsync(() => _host.BeginProgress(_progressMessage, _indeterminate, _progress));
             }
 
             public void Dismiss()
@@ -255,6 +292,14 @@ namespace EvsaLix.UI.Shell.UserInput
             }
 
             public void Dispose() => Dismiss();
+
+            private void UpdateShown(Action<DialogHostViewModel> update)
+            {
+                if (_isShown)
+                {
+                    _dispatcher.InvokeAsync(() => update(_host));
+                }
+            }
         }
     }
 }

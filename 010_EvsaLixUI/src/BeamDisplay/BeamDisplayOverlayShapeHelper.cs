@@ -21,6 +21,7 @@ namespace EvsaLix.UI.BeamDisplay
 		{
 			Shape = shape;
 			Overlay = overlay;
+			AdjustmentFactor = 1;
 
 			// Tooltip delays and duration are in milliseconds.
 			ToolTipService.SetPlacement(shape, PlacementMode.Mouse);
@@ -40,8 +41,6 @@ namespace EvsaLix.UI.BeamDisplay
 			// The overlay's event holds a reference to this helper and its shape, so Dispose must
 			// be called to release them.
 			overlay.PropertyChanged += WhenOverlayPropertyChanges;
-
-			AdjustmentFactor = 1;
 		}
 
 		protected double AdjustmentFactor { get; private set; }

@@ -52,6 +52,19 @@ namespace EvsaLix.UI.Report
                     SPResource.ReportFileNamePrefix)).ConfigureAwait(false);
         }
 
+        private void OpenReport(string reportPath)
+        {
+            // UseShellExecute is set so the report path opens in whatever application is
+            // associated with its file type, rather than being run as a program.
+            _processExecutor.Start(
+                new ExecutableProcess(reportPath),
+                args =>
+                {
+                    args.UseShellExecute = true;
+                    args.ShowWindow = true;
+                });
+        }
+
         /// <summary>
         /// This is async void because it is handed over as a callback, so every exception has to be
         /// caught here; anything that escapes cannot be observed by the caller.
@@ -68,15 +81,7 @@ namespace EvsaLix.UI.Report
                     $"{SPResource.GeneratingReport}...",
                     () => _reportGenerator.CreateReport(reportPath)).ConfigureAwait(false);
 
-                // UseShellExecute is set so the report path opens in whatever application is
-                // associated with its file type, rather than being run as a program.
-                _processExecutor.Start(
-                    new ExecutableProcess(reportPath),
-                    args =>
-                    {
-                        args.UseShellExecute = true;
-                        args.ShowWindow = true;
-                    });
+                OpenReport(reportPath);
             }
             catch (PartialReportException ex)
             {
@@ -120,7 +125,7 @@ namespace EvsaLix.UI.Report
 
                         // Continue keeps the partial report and opens it, just as a complete one
                         // would be.
-                        _processExecutor.Start(new ExecutableProcess(filePath));
+                        OpenReport(filePath);
 
                         return Task.CompletedTask;
                     }).ConfigureAwait(false);

@@ -949,14 +949,6 @@ namespace EvsaLix.UI.Results
                 }
             }
 
-            // A new grouping by GroupName is added on every call whenever the list view exists.
-            // The list view has already added one in OnApplyTemplate.
-            if (_listView is not null)
-            {
-                var collectionView = (CollectionView) CollectionViewSource.GetDefaultView(_listView.ItemsSource)!;
-
-                collectionView.GroupDescriptions.Add(new PropertyGroupDescription(nameof(ResultDisplayWrapper.GroupName)));
-            }
         }
 
         /// <summary>
@@ -998,9 +990,9 @@ namespace EvsaLix.UI.Results
                 // Hidden columns are left out because their entries are removed when hidden.
                 foreach (var gridViewColumn2 in _additionalGridViewColumnsSource.Items.Select(t => t.column))
                 {
-                    // Brackets around the field path are stripped, so a field written as "[Key]"
-                    // is looked up by "Key".
-                    var field = item[gridViewColumn2.Field.Trim(new[] {'[', ']'})];
+                    // The key is the part of the field path between the brackets, so a field
+                    // written as "[Key].Value" is looked up by "Key".
+                    var field = item[gridViewColumn2.Field.Split(']')[0].TrimStart('[')];
 
                     if (field is not null)
                     {
