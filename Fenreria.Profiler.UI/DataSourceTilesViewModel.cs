@@ -15,6 +15,7 @@ namespace Fenreria.Profiler.UI
     /// The tiles of the data sources the controller lists, one each from the data-source view
     /// model factory (so a model with a tile of its own gets it). They follow the list: a source
     /// still listed keeps its tile, a new one gets one (at the end), a gone one's tile is disposed.
+    /// Made, they ask for the list, so the cameras are listed whatever the start's arguments.
     /// </summary>
     public class DataSourceTilesViewModel : ViewModelBase
     {
@@ -33,6 +34,7 @@ namespace Fenreria.Profiler.UI
                 .ObserveOnUIScheduler()
                 .Subscribe(UpdateTiles)
                 .DisposeWith(this);
+            dataSourceController.RefreshDataSources();
         }
 
         public ObservableCollection<DataSourceViewModel> Tiles { get; } = new ObservableCollection<DataSourceViewModel>();

@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using EvsaLix.UI;
 using EvsaLix.UI.Views;
 using Fenreria.UI.Client.Templates;
 using Fenreria.UI.Client.ViewModels;
@@ -7,12 +8,20 @@ namespace Fenreria.Profiler.UI.Loaders
 {
     /// <summary>
     /// The backstage: the data and setup files (open, save, save as, recent files), the frame
-    /// export options and the console service's diagnostics.
+    /// export options and the console service's diagnostics; the routed commands of the data and
+    /// setup files (the data open prompt's, the setup save at close) run the view models' commands.
     /// </summary>
     public class ProfilerBackstageLoader : RibbonUILoader
     {
         public override async Task Load(IRibbonUIBuilder builder)
         {
+            builder.AddAccelerator(new Accelerator(
+                new RoutedCommandSink(DataCommands.OpenData, builder.BuildViewModel<DataPersistenceViewModel>().OpenCommand)));
+            builder.AddAccelerator(new Accelerator(
+                new RoutedCommandSink(DataCommands.PlayBackFile, builder.BuildViewModel<DataPlaybackViewModel>().OpenCommand)));
+            builder.AddAccelerator(new Accelerator(
+                new RoutedCommandSink(SetupCommands.SaveSetup, builder.BuildViewModel<SetupPersistenceViewModel>().SaveAsCommand)));
+
             await builder.BuildWithRecentFilesBackstageTab(async tb =>
             {
                 await tb.BuildGroup<DataPersistenceViewModel>("DataFiles", gb => gb

@@ -35,7 +35,7 @@ namespace Fenreria.UI.Shell.Composition.Tests
                          typeof(IUltracalController), typeof(ILicensingController), typeof(IChartsController),
                          typeof(IStartupSetupLoader), typeof(ISetupTracker), typeof(IPersistenceFactory),
                          typeof(FrameBufferViewModel), typeof(StatisticsViewModel), typeof(ProcessingViewModel),
-                         typeof(UltracalViewModel), typeof(LoggingViewModel), typeof(DataPersistenceViewModel),
+                         typeof(UltracalViewModel), typeof(LoggingViewModel), typeof(DataPersistenceViewModel), typeof(DataPlaybackViewModel),
                          typeof(SetupPersistenceViewModel), typeof(FrameExportOptionsViewModel), typeof(LicensingViewModel),
                          typeof(DataSourceUIBuilder), typeof(Fenreria.UI.Client.Views.PowerMeter.PowerMeterUIBuilder),
                          typeof(IDataSourceTaskFactory), typeof(IDataSourceViewModelFactory), typeof(IPowerMeterController),

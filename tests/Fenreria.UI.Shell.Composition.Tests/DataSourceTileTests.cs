@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using EvsaLix.UI.Configuration.Tests;
 using EvsaLix.UI.UserInput;
@@ -53,6 +54,46 @@ namespace Fenreria.UI.Shell.Composition.Tests
             // The same tile stays while the camera is listed.
             controller.RefreshDataSources();
             Assert.Same(tile, tiles.Tiles.Single(t => t.DataSourceInfo.IsBeamMaker()));
+        }
+
+        [Fact]
+        public void TheConnectedCamerasTileStartsAndStopsItsCapture()
+        {
+            var beamMaker = ProfilerGraph.ConnectBeamMaker();
+            var tile = ProfilerGraph.Get<DataSourceTilesViewModel>().Tiles.Single(t => Equals(t.DataSourceInfo, beamMaker));
+            ProfilerGraph.WaitFor(() => tile.IsEnabled, "the tile did not show the camera connected");
+            var capture = ProfilerGraph.Get<IFrameCaptureController>();
+            Func<DateTime?> lastFrame = () => capture.GetFrameFromBuffer(capture.CurrentFrameNumber)?.TimeStamp;
+            var before = lastFrame();
+
+            tile.CaptureCommand.Execute().Wait();
+
+            ProfilerGraph.WaitFor(() => tile.IsCapturing && lastFrame() != before, "no frame arrived after the start");
+
+            tile.CaptureCommand.Execute().Wait();
+
+            ProfilerGraph.WaitFor(() => !tile.IsCapturing, "the tile did not show the capture stopped");
+            var stopped = lastFrame();
+            Thread.Sleep(300);
+            Assert.Equal(stopped, lastFrame());
+        }
+
+        /// <summary>
+        /// Started with -SkipConnect (a host of its own, as Main builds it with that argument), the
+        /// program connects nothing, yet the tiles list the software camera.
+        /// </summary>
+        [Fact]
+        public void WithSkipConnectTheTilesListTheSoftwareCamera()
+        {
+            using (var host = ProfilerGraph.Build("-SkipConnect"))
+            {
+                host.StartBackgroundRunnersAsync(new SilentProgress(), CancellationToken.None).GetAwaiter().GetResult();
+
+                var tiles = host.Graph.GetInstance<DataSourceTilesViewModel>();
+
+                ProfilerGraph.WaitFor(() => tiles.Tiles.Any(t => t.DataSourceInfo.IsBeamMaker()), "the software camera has no tile");
+                Assert.Null(host.Graph.GetInstance<IDataSourceController>().CurrentDataSource);
+            }
         }
 
         /// <summary>

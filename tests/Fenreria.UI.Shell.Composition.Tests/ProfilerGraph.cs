@@ -26,7 +26,7 @@ namespace Fenreria.UI.Shell.Composition.Tests
     /// </summary>
     internal static class ProfilerGraph
     {
-        private static readonly Lazy<CompositionHost> Host = new Lazy<CompositionHost>(Build, LazyThreadSafetyMode.ExecutionAndPublication);
+        private static readonly Lazy<CompositionHost> Host = new Lazy<CompositionHost>(() => Build(), LazyThreadSafetyMode.ExecutionAndPublication);
 
         public static CompositionGraph Graph => Host.Value.Graph;
 
@@ -65,10 +65,13 @@ namespace Fenreria.UI.Shell.Composition.Tests
             }
         }
 
-        private static CompositionHost Build()
+        /// <summary>
+        /// The program's composition started with the arguments given (none for <see cref="Graph"/>).
+        /// </summary>
+        public static CompositionHost Build(params string[] arguments)
         {
             MonoTexts.Use();
-            var builder = new CompositionHostBuilder(ProfilerCompositionHostBuilder.HostName, new string[0]);
+            var builder = new CompositionHostBuilder(ProfilerCompositionHostBuilder.HostName, arguments);
             builder.UseApplicationInfo()
                    .UseJsonAppSettings()
                    .UseApplicationArguments<ApplicationArguments>();

@@ -79,6 +79,7 @@ namespace Fenreria.UI.Client.ViewModels
                 await this.ToggleDataSource();
             }).DisposeWith(this);
             this.HookDataSource();
+            this.CaptureCommand = ReactiveCommand.CreateFromTask(this.ToggleCapture, this.WhenAnyValue(x => x.IsEnabled)).DisposeWith(this);
         }
 
         #region Properties
@@ -164,6 +165,11 @@ namespace Fenreria.UI.Client.ViewModels
                 this.UpdateProperty(ref this._enableCommand, value);
             }
         }
+
+        /// <summary>
+        /// Gets the command that starts or stops capturing on the connected data source.
+        /// </summary>
+        public ReactiveCommand<Unit, Unit> CaptureCommand { get; }
 
         /// <summary>
         /// Gets or sets an observable that fires when the data source becomes enabled.
@@ -321,6 +327,29 @@ namespace Fenreria.UI.Client.ViewModels
                 this.NotifyOfPropertyChange(nameof(this.IsEnabled));
                 this.NotifyOfPropertyChange(nameof(this.IsOnline));
                 this.NotifyOfPropertyChange(nameof(this.IsCapturing));
+            });
+        }
+
+        /// <summary>
+        /// Starts capturing when stopped, else stops; the after hooks follow from <see cref="IsCapturing"/>.
+        /// </summary>
+        /// <returns>
+        /// A task that represents when this method could potentially finish.
+        /// </returns>
+        private Task ToggleCapture()
+        {
+            return Task.Run(() =>
+            {
+                if (this.IsCapturing)
+                {
+                    this.BeforeStoppingCapture();
+                    this.DataSourceController.DisableCapture();
+                }
+                else
+                {
+                    this.BeforeStartingCapture();
+                    this.DataSourceController.EnableCapture();
+                }
             });
         }
 
