@@ -1,6 +1,7 @@
 using System;
 using EvsaLix.Composition;
 using EvsaLix.UI;
+using EvsaLix.UI.BeamDisplay;
 using EvsaLix.UI.Charts;
 using EvsaLix.UI.Configuration;
 using EvsaLix.UI.Results;
@@ -80,8 +81,8 @@ namespace Fenreria.Profiler.UI
         /// taken from it, the data-source tiles, the setup and data files, the client's controllers
         /// and view models (026's UseProfilerShellConfiguration), and what 026 leaves to the host:
         /// the state broadcaster and persister selector, the charts controller, the result filter,
-        /// the start-up loader, the caption attachment, the shutdown handlers and the ribbon's
-        /// loaders (the data sources' tiles first).
+        /// the beam display settings, the start-up loader, the caption attachment, the shutdown
+        /// handlers and the ribbon's loaders (the data sources' tiles first).
         /// </summary>
         public static ICompositionHostBuilder UseProfilerComposition(this ICompositionHostBuilder hostBuilder)
         {
@@ -114,12 +115,16 @@ namespace Fenreria.Profiler.UI
                     graph.RegisterSingleton<IPersisterSelector, PersisterSelector>();
                     graph.RegisterSingleton<IChartsController, ChartsController>();
                     graph.RegisterSingleton<IChartDataBuilder, ChartDataBuilder>();
+                    graph.RegisterSingleton<IBeamDisplaySettings, BeamDisplaySettings>();
                     graph.RegisterSingleton<IResultFilter, ProfilerResultFilter>();
                     graph.RegisterSingleton<IStartupSetupLoader, ProfilerStartupSetupLoader>();
                     graph.RegisterSingleton<DataSourceTilesViewModel>();
+                    graph.RegisterSingleton<BeamWidthBasesViewModel>();
+                    graph.RegisterSingleton<PartitionsViewModel>();
                     graph.Collection.Append<IUILoaderElement, DataSourceTilesLoader>(Lifestyle.Singleton);
                     graph.Collection.Append<IUILoaderElement, ProfilerRibbonLoader>(Lifestyle.Singleton);
                     graph.Collection.Append<IUILoaderElement, ProfilerBackstageLoader>(Lifestyle.Singleton);
+                    graph.Collection.Append<IUILoaderElement, ProfilerViewsLoader>(Lifestyle.Singleton);
                 });
         }
     }

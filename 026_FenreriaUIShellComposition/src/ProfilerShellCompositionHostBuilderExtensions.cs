@@ -102,6 +102,9 @@ namespace Fenreria.UI.Shell.Composition
                     graph.RegisterSingleton<DataSourceCaptionWindowAttachment>();
                     graph.RegisterSingleton<DataSourceStopShutdownHandler>();
                     graph.RegisterSingleton<LicensingViewModel>();
+                    graph.RegisterSingleton<ProfilerChartsViewModel>();
+                    graph.RegisterSingleton<ProfilesViewModel>();
+                    graph.RegisterSingleton<PositionalStabilityViewModel<IPositionalStabilityAdapter>>();
 
                     // One ResultsProvider singleton is shared as IResultsProvider,
                     // IResultDisplayProvider and IResultDisplayInfoProvider2, so all three resolve

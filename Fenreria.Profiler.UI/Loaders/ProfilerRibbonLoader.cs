@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using EvsaLix.UI.Views;
+using Fenreria.Profiler.UI.Templates;
 using Fenreria.UI.Client.Templates;
 using Fenreria.UI.Client.ViewModels;
 
@@ -7,7 +8,7 @@ namespace Fenreria.Profiler.UI.Loaders
 {
     /// <summary>
     /// The data source page's groups every camera has: frame buffer, frame data, processing,
-    /// statistics, logging and Ultracal.
+    /// statistics, logging, Ultracal, the beam-width basis and the partitions.
     /// </summary>
     public class ProfilerRibbonLoader : RibbonUILoader
     {
@@ -39,6 +40,14 @@ namespace Fenreria.Profiler.UI.Loaders
                     .WithSortOrder(15)
                     .WithCaption("Ultracal")
                     .WithTemplate(ClientProfilingUITemplates.Ultracal)).ConfigureAwait(false);
+                await pb.BuildGroup<BeamWidthBasesViewModel>("BeamWidthBases", gb => gb
+                    .WithSortOrder(16)
+                    .WithCaption("Beam Width")
+                    .WithTemplate(ProfilerUITemplates.BeamWidthBases)).ConfigureAwait(false);
+                await pb.BuildGroup<PartitionsViewModel>("Partitions", gb => gb
+                    .WithSortOrder(17)
+                    .WithCaption("Partitions")
+                    .WithTemplate(ProfilerUITemplates.Partitions)).ConfigureAwait(false);
             }).ConfigureAwait(false);
         }
     }

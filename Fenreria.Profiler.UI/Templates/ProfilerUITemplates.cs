@@ -12,5 +12,15 @@ namespace Fenreria.Profiler.UI.Templates
         /// A <see cref="DataSourceTilesViewModel"/>: the data sources' tiles.
         /// </summary>
         public static UITemplate DataSources { get; } = UITemplate.FromUri(new Uri("pack://application:,,,/Fenreria.Profiler.UI;component/Templates/DataSources.xaml", UriKind.Absolute));
+
+        /// <summary>
+        /// A <see cref="BeamWidthBasesViewModel"/>: the beam-width bases.
+        /// </summary>
+        public static UITemplate BeamWidthBases { get; } = UITemplate.FromUri(new Uri("pack://application:,,,/Fenreria.Profiler.UI;component/Templates/BeamWidthBases.xaml", UriKind.Absolute));
+
+        /// <summary>
+        /// A <see cref="PartitionsViewModel"/>: the partitions.
+        /// </summary>
+        public static UITemplate Partitions { get; } = UITemplate.FromUri(new Uri("pack://application:,,,/Fenreria.Profiler.UI;component/Templates/Partitions.xaml", UriKind.Absolute));
     }
 }

@@ -15,6 +15,8 @@ namespace Fenreria.UI.Client.Charts
     /// </summary>
     public class ProfilerChartsViewModel : ChartsViewModel
     {
+        private readonly IDataSourceController _dataSourceController;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="ProfilerChartsViewModel"/> class.
         /// </summary>
@@ -23,13 +25,16 @@ namespace Fenreria.UI.Client.Charts
         /// <param name="persisterSelector">The persister selector.</param>
         /// <param name="chartDataBuilder">The chart data builder.</param>
         /// <param name="statisticsController">The statistics controller.</param>
+        /// <param name="dataSourceController">The data source controller its strip charts record by.</param>
         public ProfilerChartsViewModel(EvsaLix.UI.Charts.IChartsController chartsController,
                                                                 IResultDisplayProvider resultsProvider,
                                                                 IPersisterSelector persisterSelector,
                                                                 IChartDataBuilder chartDataBuilder,
-                                                                Fenreria.UI.Client.Controllers.IStatisticsController statisticsController) :
+                                                                Fenreria.UI.Client.Controllers.IStatisticsController statisticsController,
+                                                                IDataSourceController dataSourceController) :
                                                                 base(chartsController, resultsProvider, persisterSelector, chartDataBuilder)
         {
+            _dataSourceController = dataSourceController ?? throw new ArgumentNullException(nameof(dataSourceController));
             // A statistics reset clears every strip chart so old values do not stay in the plots.
             statisticsController.StatisticsReset.Subscribe(_ =>
             {
@@ -39,5 +44,9 @@ namespace Fenreria.UI.Client.Charts
             }).DisposeWith(this);
         }
 
+        /// <summary>
+        /// Its charts record only while the data source is open for acquisition.
+        /// </summary>
+        protected override StripChartViewModel CreateChartViewModel() => new ProfilerStripChartViewModel(ResultsProvider, PersisterSelector, ChartDataBuilder, _dataSourceController);
     }
 }

@@ -21,6 +21,8 @@ namespace Fenreria.UI.Client.Templates
         public static UITemplate Licensing { get; } = UITemplate.FromUri(new Uri("pack://application:,,,/Fenreria.UI.Client.Profiling;component/Templates/Licensing.xaml", UriKind.Absolute));
         public static UITemplate Logging { get; } = UITemplate.FromUri(new Uri("pack://application:,,,/Fenreria.UI.Client.Profiling;component/Templates/Logging.xaml", UriKind.Absolute));
         public static UITemplate Options { get; } = UITemplate.FromUri(new Uri("pack://application:,,,/Fenreria.UI.Client.Profiling;component/Templates/Options.xaml", UriKind.Absolute));
+        public static UITemplate PositionalStability { get; } = UITemplate.FromUri(new Uri("pack://application:,,,/Fenreria.UI.Client.Profiling;component/Templates/PositionalStability.xaml", UriKind.Absolute));
+        public static UITemplate Profiles { get; } = UITemplate.FromUri(new Uri("pack://application:,,,/Fenreria.UI.Client.Profiling;component/Templates/Profiles.xaml", UriKind.Absolute));
         public static UITemplate Processing { get; } = UITemplate.FromUri(new Uri("pack://application:,,,/Fenreria.UI.Client.Profiling;component/Templates/Processing.xaml", UriKind.Absolute));
         public static UITemplate SaveLoad { get; } = UITemplate.FromUri(new Uri("pack://application:,,,/Fenreria.UI.Client.Profiling;component/Templates/SaveLoad.xaml", UriKind.Absolute));
         public static UITemplate Statistics { get; } = UITemplate.FromUri(new Uri("pack://application:,,,/Fenreria.UI.Client.Profiling;component/Templates/Statistics.xaml", UriKind.Absolute));
