@@ -6,6 +6,7 @@ using EvsaLix.Extensions;
 using EvsaLix.Results;
 using EvsaLix.UI.ViewModels;
 using Fenreria.UI.Client.Controllers;
+using Fenreria.UI.Client.Results;
 using Fenreria.UI.Client.ViewModels;
 using ReactiveUI;
 
@@ -17,12 +18,17 @@ namespace Fenreria.Profiler.UI
     /// </summary>
     public class BeamWidthBasesViewModel : ViewModelBase
     {
-        public BeamWidthBasesViewModel(IBasisConfigurerFactory basisConfigurerFactory)
+        public BeamWidthBasesViewModel(IBasisConfigurerFactory basisConfigurerFactory, IResultsProvider resultsProvider)
         {
             if (basisConfigurerFactory == null)
             {
                 throw new ArgumentNullException(nameof(basisConfigurerFactory));
             }
+
+            // The engine makes its calculations, which give the knife edge's and percent clip's
+            // settings the configurers read, on the first request for a result; the profiler's
+            // window asks for none before its groups are built.
+            resultsProvider.GetResult(ResultNames.BeamWidth.ForFullAperture(), false);
 
             Bases = new[]
             {

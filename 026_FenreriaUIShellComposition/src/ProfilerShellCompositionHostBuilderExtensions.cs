@@ -104,7 +104,6 @@ namespace Fenreria.UI.Shell.Composition
                     graph.RegisterSingleton<LicensingViewModel>();
                     graph.RegisterSingleton<ProfilerChartsViewModel>();
                     graph.RegisterSingleton<ProfilesViewModel>();
-                    graph.RegisterSingleton<PositionalStabilityViewModel<IPositionalStabilityAdapter>>();
 
                     // One ResultsProvider singleton is shared as IResultsProvider,
                     // IResultDisplayProvider and IResultDisplayInfoProvider2, so all three resolve

@@ -31,6 +31,8 @@ namespace Fenreria.Profiler.UI.Loaders
                         .ConfigureWorkspace(vm => gvm.Content.AddToggle("ChartsToggle", "Charts", vm.Content, null, "C"))
                         .RememberVisibility(path => builder.PersisterSelector.AppSettings.Subscribe(path))
                         .SynchronizeVisibility()).ConfigureAwait(false);
+                    // Made by the graph as a concrete type (unregistered, as its WPF base would
+                    // load with the composition).
                     await builder.BuildWorkspace<PositionalStabilityViewModel<IPositionalStabilityAdapter>>("PositionalStabilityWorkspace", wb => wb
                         .WithCaption("Positional Stability")
                         .WithTemplate(ClientProfilingUITemplates.PositionalStability)

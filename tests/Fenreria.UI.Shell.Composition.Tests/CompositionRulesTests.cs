@@ -40,6 +40,8 @@ namespace Fenreria.UI.Shell.Composition.Tests
                          typeof(DataSourceUIBuilder), typeof(Fenreria.UI.Client.Views.PowerMeter.PowerMeterUIBuilder),
                          typeof(IDataSourceTaskFactory), typeof(IDataSourceViewModelFactory), typeof(IPowerMeterController),
                          typeof(Fenreria.UI.Client.PositionalStability.IPositionalStabilityDataFileBuilder),
+                         typeof(Fenreria.UI.Client.Charts.ProfilerChartsViewModel),
+                         typeof(BeamWidthBasesViewModel), typeof(PartitionsViewModel),
                      })
             {
                 Assert.NotNull(graph.GetInstance(type));
@@ -48,6 +50,7 @@ namespace Fenreria.UI.Shell.Composition.Tests
             Assert.Contains(graph.GetAllInstances<EvsaLix.UI.IShutdownHandler>(), h => h is SetupSaveShutdownHandler);
             Assert.Contains(graph.GetAllInstances<EvsaLix.UI.IShutdownHandler>(), h => h is DataSourceStopShutdownHandler);
             Assert.Contains(graph.GetAllInstances<EvsaLix.UI.Views.IWindowAttachment>(), a => a is DataSourceCaptionWindowAttachment);
+            Assert.Contains(graph.GetAllInstances<EvsaLix.UI.Views.IUILoaderElement>(), l => l is Fenreria.Profiler.UI.Loaders.ProfilerViewsLoader);
 
             // One setup tracker, whether asked for by its interface or its class (slip 9).
             Assert.Same(graph.GetInstance<ISetupTracker>(), graph.GetInstance<ProfilerSetupTracker>());

@@ -1,9 +1,16 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Threading;
 using EvsaLix.UI.Configuration.Tests;
+using EvsaLix.Application;
+using EvsaLix.Configuration;
+using EvsaLix.Results;
 using Fenreria.Interfaces.BeamMaker;
+using Fenreria.Interfaces.ConsoleService;
+using Fenreria.Interfaces.RawDataSource;
+using Fenreria.Profiler.UI;
 using Fenreria.Interfaces.ResultEngine;
 using Fenreria.UI.Client.Controllers;
 using Fenreria.UI.Client.ViewModels;
@@ -78,26 +85,98 @@ namespace Fenreria.UI.Shell.Composition.Tests
             ProfilerGraph.WaitFor(() => controller.CurrentMode == StatisticMode.Frames, "frame statistics were not set");
         }
 
+        /// <summary>
+        /// The partitions group (PartitionsViewModel) has a view model for each partition.
+        /// </summary>
         [Fact]
         public void SelectingAPartitionActivatesIt()
         {
             var controller = ProfilerGraph.Get<IPartitionsController>();
+            var partitions = ProfilerGraph.Get<PartitionsViewModel>();
             var partition = controller.CreateNewPartition("Test partition " + Guid.NewGuid().ToString("N").Substring(0, 6));
             try
             {
-                var viewModel = new PartitionViewModel(partition);
+                ProfilerGraph.WaitFor(() => partitions.Partitions.Any(p => p.Name == partition.Name), "the partition has no view model");
+                var viewModel = partitions.Partitions.Single(p => p.Name == partition.Name);
                 Assert.False(viewModel.IsSelected);
+                Assert.Single(partitions.Partitions, p => p.IsSelected);
 
                 viewModel.IsSelected = true;
 
                 ProfilerGraph.WaitFor(() => controller.ActivePartition?.Name == partition.Name, "the partition was not activated");
                 Assert.True(viewModel.IsSelected);
+                Assert.Single(partitions.Partitions, p => p.IsSelected);
             }
             finally
             {
                 controller.ActivatePartition(controller.Partitions.First());
                 controller.RemovePartition(partition);
             }
+
+            ProfilerGraph.WaitFor(() => partitions.Partitions.All(p => p.Name != partition.Name), "the removed partition kept its view model");
+        }
+
+        /// <summary>
+        /// The beam-width basis group (BeamWidthBasesViewModel): knife edge with its high clip
+        /// set (the low clip follows) and its multiplier becomes the engine's basis.
+        /// </summary>
+        [Fact]
+        public void EnablingABasisConfiguresTheEngine()
+        {
+            var settings = ProfilerGraph.Get<IManageProgrammableSettings>();
+            var bases = ProfilerGraph.Get<BeamWidthBasesViewModel>();
+            var knifeEdge = bases.Bases.OfType<KnifeEdgeBasisViewModel>().Single();
+            try
+            {
+                knifeEdge.KnifeEdgeHighClip = 80;
+                knifeEdge.KnifeEdgeMultiplier = 1.5;
+                Assert.Equal(20, knifeEdge.KnifeEdgeLowClip);
+
+                bases.EnableCommand.Execute(knifeEdge).Wait();
+
+                ProfilerGraph.WaitFor(() => knifeEdge.IsEnabled, "knife edge was not enabled");
+                Assert.Equal(BeamWidthBasisType.KnifeEdgeProgrammable, settings.GetSettings(ProgrammableCalculationNames.BeamWidthBasis.ToString())[BeamWidthBasisSettings.BeamWidth.ToString()]);
+                Assert.Equal(0.2, settings.GetSettings(ProgrammableCalculationNames.KNIFE_EDGE.ToString())[KnifeEdgeSettings.CLIP.ToString()]);
+                Assert.Single(bases.Bases, b => b.IsEnabled);
+            }
+            finally
+            {
+                settings.AddSettings(ProgrammableCalculationNames.BeamWidthBasis.ToString(),
+                    new PersistentStateDictionary { [BeamWidthBasisSettings.BeamWidth.ToString()] = BeamWidthBasisType.D4Sigma });
+            }
+
+            ProfilerGraph.WaitFor(() => !knifeEdge.IsEnabled, "knife edge stayed enabled");
+        }
+
+        /// <summary>
+        /// The software camera has no licence of its own; the data server shares a camera while it
+        /// is connected, so one connected here first with a licence that refuses comes to the
+        /// program unlicensed.
+        /// </summary>
+        [Fact]
+        public void AnUnlicensedCameraShowsTheLicence()
+        {
+            var controller = ProfilerGraph.Get<IDataSourceController>();
+            var licence = ProfilerGraph.Get<LicensingViewModel>();
+            var beamMaker = ProfilerGraph.ConnectBeamMaker();
+            Assert.False(licence.IsVisible);
+            controller.ConnectToDataSource(null);
+            var camera = ProfilerGraph.Get<IConsoleChannel>().DataServer.Connect(beamMaker);
+            camera.AddInterfaceX(RawDataSourceInterfaces.RawDataSourceLicense.ToString(), new RefusingLicence());
+            try
+            {
+                controller.ConnectToDataSource(beamMaker);
+
+                ProfilerGraph.WaitFor(() => licence.IsVisible, "the licence was not shown");
+                Assert.Equal(beamMaker.SerialNumber, licence.SerialNumber);
+            }
+            finally
+            {
+                camera.AddInterfaceX(RawDataSourceInterfaces.RawDataSourceLicense.ToString(), null);
+                controller.ConnectToDataSource(null);
+            }
+
+            ProfilerGraph.WaitFor(() => !licence.IsVisible, "the licence stayed shown without a camera");
         }
 
         [Fact]
@@ -116,6 +195,14 @@ namespace Fenreria.UI.Shell.Composition.Tests
 
             ProfilerGraph.WaitFor(() => controller.CurrentDataSource.IsBeamMaker(), "the software camera was not connected");
         }
+    }
+
+    /// <summary>
+    /// A camera licence that refuses.
+    /// </summary>
+    internal sealed class RefusingLicence : IRawDataSourceLicense
+    {
+        public bool IsLicensed(ApplicationTypes application) => false;
     }
 
     [CollectionDefinition(Name, DisableParallelization = true)]
