@@ -35,6 +35,11 @@ namespace Fenreria.ResultEngine
 
         public IResultProcessor Processor { get; set; }
 
+        /// <summary>
+        /// The calculations bound to the processor; disposed when the partition is removed.
+        /// </summary>
+        public List<Calculation> Calculations { get; } = new List<Calculation>();
+
         public object GetInterfaceX(string interfaceX)
         {
             return ResultEngineKeys.TrySplit(interfaceX, out var id, out var rest) && IsOwn(id)

@@ -199,8 +199,8 @@ namespace Fenreria.ResultEngine
                     return;
 
                 _partitionEngines.Remove(partition.Id);
-                foreach (var result in engine.Results.Values.OfType<Result>())
-                    result.IsDead = true;
+                foreach (var calculation in engine.Calculations)
+                    calculation.Dispose();
             }
         }
 
@@ -298,7 +298,10 @@ namespace Fenreria.ResultEngine
             foreach (var calculation in calculations)
             {
                 if (Try(calculation, calculation.InitializeDependentResults))
+                {
                     (partitionEngine.Processor as ISupportServerChange)?.AddCallback(calculation);
+                    partitionEngine.Calculations.Add(calculation);
+                }
             }
         }
 

@@ -25,11 +25,14 @@ namespace Fenreria.UI.Shell.Composition.Tests
         /// <summary>
         /// The CSV file holds the coordinates translated: it needs the result translator's X and Y
         /// coordinate and angle translators and the translation provider's XCoord/YCoord (slip 4).
+        /// A partition removed before takes no part (its calculations are disposed).
         /// </summary>
         [Fact]
         public async Task SavedMapLoadsBackAfterAReset()
         {
             ProfilerGraph.ConnectBeamMaker();
+            var partitions = ProfilerGraph.Get<IPartitionsController>();
+            partitions.RemovePartition(partitions.CreateNewPartition("Removed " + Guid.NewGuid().ToString("N").Substring(0, 6)));
             var controller = ProfilerGraph.Get<IDataSourceController>();
             var settings = ProfilerGraph.Get<IManageProgrammableSettings>();
             var builder = ProfilerGraph.Get<IPositionalStabilityDataFileBuilder>();

@@ -2,6 +2,14 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
+using EvsaLix.Results;
+using EvsaLix.UI.Configuration;
+using Fenreria.Interfaces;
+using Fenreria.Interfaces.Setup;
+using EvsaLix.Configuration;
+using Fenreria.TreePattern.Interfaces;
+using Fenreria.UI.Client.Results;
 using EvsaLix.UI.Configuration.Tests;
 using Fenreria.Interfaces.BeamMaker;
 using Fenreria.Interfaces.ResultEngine;
@@ -62,6 +70,83 @@ namespace Fenreria.UI.Shell.Composition.Tests
                 viewModel.SelectedMode = viewModel.Modes.Single(m => m.Option == LoggingMode.Disabled);
                 ProfilerGraph.WaitFor(() => controller.Mode == LoggingMode.Disabled, "logging did not stop");
                 File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// The data file handler saves as the Save As command does (its command needs WPF's
+        /// command manager); the option is the backstage's "Save frames as TIFF".
+        /// </summary>
+        [Fact]
+        public void DataSaveWithTheTiffOptionStoresTiffFrames()
+        {
+            ProfilerGraph.ConnectBeamMaker();
+            var dataSource = ProfilerGraph.Get<IDataSourceController>();
+            var options = ProfilerGraph.Get<FrameExportOptionsViewModel>();
+            var files = ProfilerGraph.Get<IPersistenceFactory>();
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pfd");
+            try
+            {
+                dataSource.EnableCapture();
+                ProfilerGraph.WaitFor(() => ProfilerGraph.Get<IFrameCaptureController>().BufferHasData, "no frame was taken");
+                options.SaveAsTiff = true;
+
+                Assert.True(files.GetFileOperationHandler(PersistenceType.Profiling).SaveAs(files.GetFileTracker(PersistenceType.Profiling), file));
+
+                var persister = ProfilerGraph.Get<IPersistSettings>();
+                var frame = new PersistentStateDictionary();
+                persister.Set(file);
+                persister.ReadFrame(1, frame);
+                Assert.Equal(FrameDataType.TiffFileImage, frame[FrameState.DataType.ToString()]);
+                Assert.NotEmpty((byte[])frame[FrameState.Data.ToString()]);
+            }
+            finally
+            {
+                options.SaveAsTiff = false;
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// The frames differ by the software camera's noise; the buffer (set on the screen) holds
+        /// three.
+        /// </summary>
+        [Fact]
+        public async Task BrowsingBackToTheNewestFrameShowsItsResults()
+        {
+            ProfilerGraph.ConnectBeamMaker();
+            var dataSource = ProfilerGraph.Get<IDataSourceController>();
+            var capture = ProfilerGraph.Get<IFrameCaptureController>();
+            var viewModel = ProfilerGraph.Get<FrameBufferViewModel>();
+            var noise = dataSource.RawDataSourceTrunk.GetInterface<INoise>(BeamMakerInterfaces.BM_NOISE.ToString());
+            var centroid = ProfilerGraph.Get<IResultsProvider>().GetListener(ResultNames.CentroidX.ForFullAperture(), false);
+            var bufferSize = viewModel.BufferSize;
+            centroid.Enable();
+            try
+            {
+                viewModel.BufferSize = 3;
+                ProfilerGraph.WaitFor(() => capture.FrameBufferSize == 3, "the buffer size was not set");
+                noise.NoiseType = NoiseDistribution.Gaussian;
+                dataSource.EnableCapture();
+                ProfilerGraph.WaitFor(() => Enumerable.Range(1, 3).All(n => capture.GetFrameFromBuffer(n).HasData), "the buffer was not filled");
+                dataSource.DisableCapture();
+                await Task.Delay(500);
+                var (newest, newestCentroid) = (capture.CurrentFrameNumber, centroid.Value);
+                ProfilerGraph.WaitFor(() => viewModel.FrameNumber == newest, "the screen did not show the newest frame");
+
+                viewModel.FrameNumber = newest - 1;
+                ProfilerGraph.WaitFor(() => centroid.Value != newestCentroid, "the older frame was not shown");
+                viewModel.FrameNumber = newest;
+
+                ProfilerGraph.WaitFor(() => centroid.Value == newestCentroid, "the newest frame's results did not come back");
+                Assert.Equal(newest, capture.CurrentFrameNumber);
+            }
+            finally
+            {
+                dataSource.DisableCapture();
+                noise.NoiseType = NoiseDistribution.None;
+                viewModel.BufferSize = bufferSize;
+                centroid.Dispose();
             }
         }
 

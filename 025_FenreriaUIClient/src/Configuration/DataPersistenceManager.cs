@@ -83,6 +83,11 @@ namespace Fenreria.UI.Client.Configuration
         public int DataFrameCount => (int)this.Persister.NumFramesPersisted;
 
         /// <summary>
+        /// Gets or sets the frame save format.
+        /// </summary>
+        public FrameDataType FrameSaveFormat { get; set; }
+
+        /// <summary>
         /// Configures the next load.
         /// </summary>
         /// <param name="configuration">The configuration.</param>
@@ -407,7 +412,7 @@ namespace Fenreria.UI.Client.Configuration
                     // whole buffer.
                     var bufferStart = this._configuration?.BufferStart ?? this.FrameCaptureController.CurrentFrameNumber;
                     var numberOfFrames = this._configuration?.NumberOfFrames ?? this.FrameCaptureController.FrameBufferSize;
-                    var frameSaveFormat = this._configuration?.FrameSaveFormat ?? FrameDataType.RAW;
+                    var frameSaveFormat = this._configuration?.FrameSaveFormat ?? this.FrameSaveFormat;
                     if (numberOfFrames > this.FrameCaptureController.FrameBufferSize)
                     {
                         numberOfFrames = this.FrameCaptureController.FrameBufferSize;

@@ -21,6 +21,11 @@ namespace Fenreria.UI.Client.Configuration
         int DataFrameCount { get; }
 
         /// <summary>
+        /// The form a save writes its frames in when no configuration is given.
+        /// </summary>
+        Fenreria.Interfaces.FrameDataType FrameSaveFormat { get; set; }
+
+        /// <summary>
         /// Sets options to apply on the next load instead of passing them with the load call.
         /// </summary>
         void ConfigureNextLoad(DataPersistenceConfiguration configuration);

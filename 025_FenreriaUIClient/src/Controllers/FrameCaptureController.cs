@@ -32,6 +32,7 @@ namespace Fenreria.UI.Client.Controllers
         private readonly ISourceStartStop _sourceStartStop;
         private ICoreLogicTrunk? _currentTrunk;
         private int? _lastNumberOfFrames;
+        private int? _dispatchedFrameNumber;
 
         public FrameCaptureController(IFrameBuffer frameBuffer, IManageFrameComputers frameComputersManager,
             ICapture capture, ITrunkFactory trunkFactory,
@@ -62,7 +63,10 @@ namespace Fenreria.UI.Client.Controllers
 
         public IObservable<int> CaptureRateChange { get; private set; } = null!;
 
-        public int CurrentFrameNumber => _frameBuffer.CurrentFrameNum;
+        /// <summary>
+        /// The frame shown: the one last dispatched by number, until the buffer serves a new one.
+        /// </summary>
+        public int CurrentFrameNumber => _dispatchedFrameNumber ?? _frameBuffer.CurrentFrameNum;
 
         public IObservable<int> CurrentFrameNumberChange { get; private set; } = null!;
 
@@ -99,6 +103,7 @@ namespace Fenreria.UI.Client.Controllers
             // Frame numbers outside 1..NumFrames are ignored rather than passed to the buffer.
             if (frameNumber > 0 && frameNumber <= _frameBuffer.NumFrames)
             {
+                _dispatchedFrameNumber = frameNumber;
                 DispatchFrame(_frameBuffer.GetFrame(frameNumber));
             }
         }
@@ -185,6 +190,7 @@ namespace Fenreria.UI.Client.Controllers
                 .Do(frames => _lastNumberOfFrames = frames).Publish().RefCount();
 
             var frameServe = frameBufferRouter.ObserveFrameServe();
+            frameServe.Subscribe(_ => _dispatchedFrameNumber = null);
             var frameFormatChange = _rawDataSourceRouter.ObserveFrameFormatChange();
             CurrentFrameNumberChange = frameServe
                 .Select(_ => CurrentFrameNumber)

@@ -31,11 +31,13 @@ namespace Fenreria.UI.Client.ViewModels
             // early unless that default already reads as TIFF, so nothing is written then.
             if (!_appSettings.TryGetValue(FrameExportPath, SaveFormatKey, out _saveFormat))
                 SaveAsTiff = false;
+            _dataPersistenceManager.FrameSaveFormat = _saveFormat;
         }
 
         private void SaveSettings()
         {
             _appSettings.SetValue(FrameExportPath, SaveFormatKey, _saveFormat);
+            _dataPersistenceManager.FrameSaveFormat = _saveFormat;
         }
 
         public bool SaveAsTiff

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Fenreria.Interfaces;
@@ -8,8 +7,8 @@ using Fenreria.Interfaces;
 namespace Fenreria.UI.Client.ViewModels
 {
     /// <summary>
-    /// A frame as a 16-bit grey image (its counts scaled so the largest is white), and an image
-    /// written as a TIFF file.
+    /// A frame as a 16-bit grey image of its counts (as the core's FrameTiff writes them: counts
+    /// of more than 16 bits keep their top 16), and an image written as a TIFF file.
     /// </summary>
     public static class FrameTiffExtensions
     {
@@ -21,11 +20,11 @@ namespace Fenreria.UI.Client.ViewModels
             }
 
             var data = frame.Data;
-            var max = Math.Max(1L, data.Take(frame.Width * frame.Height).Select(v => (long)v).DefaultIfEmpty(0).Max());
+            var shift = Math.Max(frame.NormalizedShift, 15);
             var pixels = new ushort[frame.Width * frame.Height];
             for (var i = 0; i < pixels.Length && i < data.Length; i++)
             {
-                pixels[i] = (ushort)(Math.Max(0L, data[i]) * ushort.MaxValue / max);
+                pixels[i] = (ushort)(Math.Max(0, data[i]) >> shift);
             }
 
             return BitmapSource.Create(frame.Width, frame.Height, 96, 96, PixelFormats.Gray16, null, pixels, frame.Width * sizeof(ushort));
