@@ -12,18 +12,21 @@ using EvsaLix.Composition;
 using EvsaLix.Configuration;
 using EvsaLix.UI;
 using EvsaLix.UI.Configuration;
+using EvsaLix.UI.Shell.Composition;
 using EvsaLix.UI.UserInput;
 using EvsaLix.UI.ViewModels;
 using Fenreria.TreePattern.Interfaces;
+using SimpleInjector;
 using Xunit;
 
 namespace BeamPeek.UI.Tests
 {
     /// <summary>
     /// BeamPeek's composition as the program builds it (BeamPeekCompositionSource: the BeamPeek
-    /// trunk connected to the instrument simulator with the software camera), with the services
-    /// the host and shell would add: the settings in a temporary file, the arguments, the run steps
-    /// from the graph, and a scripted user. No window.
+    /// trunk connected to the instrument simulator with the software camera, and what
+    /// BuildBeamPeekShell adds but for the shell window), with the services the host and shell
+    /// would add: the settings in a temporary file, the arguments, the log, the run steps from the
+    /// graph, and a scripted user. No window.
     /// </summary>
     internal sealed class BeamPeekUIRig : IDisposable
     {
@@ -44,6 +47,7 @@ namespace BeamPeek.UI.Tests
             builder.UseApplicationArguments<ApplicationArguments>();
             builder.Compose((graph, _) =>
             {
+                graph.ConfigureSerilog((serilog, sinks, levelSwitch) => { });
                 graph.RegisterSingleton<IAppSettings>(() => new JsonAppSettings(Path.Combine(Folder, "AppSettings.json")));
                 graph.RegisterInstance<IUserInputProvider>(User);
                 graph.RegisterInstance<IDialogHost>(User);
@@ -60,27 +64,41 @@ namespace BeamPeek.UI.Tests
                 catch (TypeLoadException)
                 {
                     // Mono stops at the 2D beam display's view model (WPF points and colours it
-                    // cannot load): the view models and persistence registered after it follow as
-                    // RegisterViewModels and RegisterPersistence register them.
+                    // cannot load): what Compose registers after it follows as it registers it.
+                    graph.RegisterSingleton<BeamDisplay3DViewModel>();
                     graph.RegisterSingleton<TempStatusesViewModel>();
+                    graph.RegisterSingleton<CausticDisplayViewModel>();
                     graph.RegisterSingleton<RunRibbonPanelViewModel>();
+                    graph.RegisterSingleton<RunViewModel>();
                     graph.RegisterSingleton<ZLocationStepViewModel>();
                     graph.RegisterSingleton<FrameQualityStepViewModel>();
                     graph.RegisterSingleton<CausticSimulatorViewModel>();
+                    graph.RegisterSingleton<BPReportViewModel>();
                     graph.RegisterSingleton<BeamPeekDataPersistenceViewModel>();
+                    graph.RegisterBackgroundRunner<BeamPeekShellFinalizer>();
+                    graph.RegisterBackgroundRunner<BeamPeekDataLoadingBackgroundRunner>();
                     typeof(BeamPeekCompositionSource).GetMethod("RegisterPersistence", BindingFlags.NonPublic | BindingFlags.Instance)
                         .Invoke(source, new object[] { graph });
+                    // The display exporter's WPF brushes stop Mono as it builds it, not as it is
+                    // registered.
+                    graph.RegisterSingleton<IDisplayExporter>(() => new DisplayExporter(graph.GetInstance<CausticDisplayViewModel>(), graph.GetInstance<BeamDisplay3DViewModel>()));
                 }
 
-                // The host builder's shutdown handler.
-                graph.RegisterSingleton<BeamPeekShutDownHandler>();
+                // What BuildBeamPeekShell adds besides the shell window: the persister selector's
+                // decorator and the shell finalizer.
+                graph.RegisterDecorator<IPersisterSelector, BeamPeekPersisterSelector>(Lifestyle.Singleton);
+                graph.RegisterBackgroundRunner<BeamPeekShellFinalizer>();
             });
+            builder.UseShutdownHandler<BeamPeekShutDownHandler>();
+            builder.UseWindowAttachment<BeamPeekCaptionWindowAttachment>();
             _host = builder.Build();
         }
 
         public string Folder { get; }
 
         public ScriptedUser User { get; } = new ScriptedUser();
+
+        public CompositionGraph Graph => _host.Graph;
 
         public T Get<T>() where T : class => _host.Graph.GetInstance<T>();
 

@@ -13,9 +13,11 @@ using BeamPeek.Interfaces.ResultEngine;
 using BeamPeek.UI.Composition;
 using BeamPeek.UI.Properties;
 using BeamPeek.UI.ViewModels;
+using EvsaLix;
 using EvsaLix.Composition;
 using EvsaLix.UI;
 using EvsaLix.UI.Report;
+using EvsaLix.UI.Views;
 using EvsaLix.Results;
 using Fenreria.UI.Client.Results;
 using Fenreria.Interfaces.CausticSimulator;
@@ -35,6 +37,35 @@ namespace BeamPeek.UI.Tests
 
         private static Fenreria.Interfaces.ResultEngine.IResult Result(BeamPeekUIRig rig, string name) =>
             rig.FromTrunk<Fenreria.Interfaces.ResultEngine.IResult>("RESULT_ENGINE", "Results." + name);
+
+        /// <summary>
+        /// Every service BeamPeek's composition registers (the runners, shutdown handlers, window
+        /// attachments and UI loaders among them) takes only what the graph holds, but for the
+        /// shell window, which the WPF shell registers.
+        /// </summary>
+        [Fact]
+        public void Every_service_the_program_registers_takes_what_the_graph_holds()
+        {
+            using (var rig = new BeamPeekUIRig())
+            {
+                var collections = new[] { typeof(IBackgroundRunner), typeof(IShutdownHandler), typeof(IWindowAttachment), typeof(IUILoaderElement) }
+                    .Select(t => rig.Graph.GetRegistration(typeof(IEnumerable<>).MakeGenericType(t)))
+                    .ToList();
+                collections.ForEach(c => c.BuildExpression());
+
+                // Instances are registered built; the rest the graph builds from their constructors.
+                var missing = rig.Graph.GetCurrentRegistrations().Where(r => r.Registration.GetType().Name != "SingletonInstanceRegistration")
+                    .Select(r => r.Registration.ImplementationType)
+                    .Concat(collections.SelectMany(c => c.GetRelationships()).Select(r => r.Dependency.ImplementationType))
+                    .Where(t => !t.IsInterface)
+                    .Distinct()
+                    .SelectMany(t => t.GetConstructors().Single().GetParameters(), (t, p) => (Type: t, Parameter: p.ParameterType))
+                    .Where(d => rig.Graph.GetRegistration(d.Parameter) == null)
+                    .Select(d => d.Type.Name + "(" + d.Parameter.Name + ")");
+
+                Assert.Equal(new[] { "BeamPeekShellFinalizer(IShell)" }, missing);
+            }
+        }
 
         [Fact]
         public async Task The_devices_found_are_listed_and_the_one_chosen_is_connected()
@@ -246,7 +277,7 @@ namespace BeamPeek.UI.Tests
             {
                 var panel = Beam(rig);
                 Run(rig, panel);
-                var handler = rig.Get<BeamPeekShutDownHandler>();
+                var handler = rig.Get<IEnumerable<IShutdownHandler>>().OfType<BeamPeekShutDownHandler>().Single();
                 var closing = new ShutdownNotification(rig.Get<ApplicationArguments>(), ShutdownCause.WindowClosed);
 
                 rig.User.Answer(Resources.UnsavedRunData, SPResource.Cancel);
