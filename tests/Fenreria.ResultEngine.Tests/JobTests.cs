@@ -159,7 +159,7 @@ namespace Fenreria.ResultEngine.Tests
             var cursor = engine.Service<Cursor>(ResultEngineInterfaces.Cursor);
             cursor.Center = new Point(13, 24);
             cursor.Tracking = CrosshairTracking.Manual;
-            var aperture = (IAutoAperture)engine.Trunk.GetInterfaceX("AUTO_APERTURE");
+            var aperture = (IManualAperture)engine.Trunk.GetInterfaceX(ResultEngineInterfaces.ManualAperture.ToString());
             aperture.WidthPercent = 0.5;
             aperture.CenterXPercent = 0.25;
             aperture.IsEnabled = true;
