@@ -57,5 +57,6 @@ namespace EvsaLix.Results
         dY,
         uJ,
         Angle,
+        BeamParameterProduct,
     }
 }

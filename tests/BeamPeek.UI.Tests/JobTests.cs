@@ -108,20 +108,23 @@ namespace BeamPeek.UI.Tests
         }
 
         [Fact]
-        public void A_wavelength_out_of_range_is_refused_with_an_alert_and_the_last_one_restored()
+        public void A_wavelength_out_of_range_is_moved_to_the_nearer_edge_with_an_alert()
         {
             using (var rig = new BeamPeekUIRig())
             {
                 var settings = rig.Get<BasisWLSettingsViewModel>();
                 var config = rig.Get<IWavelengthConfig>();
-                BeamPeekUIRig.WaitFor(() => settings.WavelengthEnabled, "the wavelength setting");
-                var before = settings.Wavelength;
+                // The wavelength goes to the instrument's power meter too, once it is selected.
+                var meters = ((ISupportGetInterfaceX)rig.Get<Fenreria.Interfaces.DataSource.ISourceSelectConnect>().RawDataSourceTrunk)
+                    .GetInterface<ISupportGetInterfaceX>("POWERMETER_TRUNK")
+                    .GetInterface<Fenreria.Interfaces.PowerMeter.IPowerMeterSelectConnect>("POWERMETERSELECTCONNECT");
+                BeamPeekUIRig.WaitFor(() => settings.WavelengthEnabled && meters.SelectedPowerMeterInfo != null, "the wavelength setting");
 
                 settings.Wavelength = 900;
 
+                // 900 nm lies in the gap between 720 and 1000 nm, nearer its upper edge.
                 BeamPeekUIRig.WaitFor(() => rig.User.Alerts.Count == 1, "the alert");
-                Assert.Equal(before, settings.Wavelength);
-                Assert.Equal(before, config.Wavelength);
+                BeamPeekUIRig.WaitFor(() => config.Wavelength == 1000 && settings.Wavelength == 1000, "the wavelength moved to 1000 nm");
             }
         }
 
@@ -360,8 +363,8 @@ namespace BeamPeek.UI.Tests
 
                 var shown = results.Groups.SelectMany(g => g.AllResults).ToDictionary(r => r.Identifier.ResultIdentifier.Name);
                 BeamPeekUIRig.WaitFor(() => double.TryParse(shown["z02"].Value.Value, out var z02) && Math.Abs(z02 - 20) < 0.1, "the fit");
-                var names = new[] { "d4Sigma", "zlocation", "w02", "z02", "rayleigh", "theta02", "powerDensityWaist" };
-                Assert.Equal(new[] { "µm", "mm", "µm", "mm", "mm", "°", "J/cm²" }, names.Select(n => shown[n].Units));
+                var names = new[] { "d4Sigma", "zlocation", "w02", "z02", "rayleigh", "theta02", "powerDensityWaist", "bpp" };
+                Assert.Equal(new[] { "µm", "mm", "µm", "mm", "mm", "°", "J/cm²", "mm·mrad" }, names.Select(n => shown[n].Units));
                 Assert.Equal(100, double.Parse(shown["d4Sigma"].Value.Value), 0);
                 Assert.Equal(20, double.Parse(shown["zlocation"].Value.Value), 3);
                 Assert.Equal(100, double.Parse(shown["w02"].Value.Value), 0);

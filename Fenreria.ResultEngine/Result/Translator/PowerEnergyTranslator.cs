@@ -68,13 +68,19 @@ namespace Fenreria.Result.Translator
     }
 
     /// <summary>
-    /// Percentages, shown as they are.
+    /// Values shown as they are, in the one unit their calculation gives them.
     /// </summary>
-    public class PercentTranslator : MarshalByRefObject, ITranslateResults
+    public class FixedUnitTranslator : MarshalByRefObject, ITranslateResults
     {
-        public string Units => "%";
+        public FixedUnitTranslator(string units, string defaultFormat)
+        {
+            Units = units;
+            DefaultFormat = defaultFormat;
+        }
 
-        public string DefaultFormat => "F1";
+        public string Units { get; }
+
+        public string DefaultFormat { get; }
 
         public double Translate(double value) => value;
 

@@ -19,11 +19,13 @@ namespace Fenreria.Result.Translator
     /// translators. A value key ("ResultCurrentValue..." or "StatisticValue...") gives the engine's
     /// result translated (lengths by the length translator, widths in pixels by the X coordinate
     /// translator, distances by the distance translator, angles by the angle translator, a power
-    /// density by its fluence translator, other results as they are), one object per key. Keys may
-    /// use any spelling of a <see cref="ResultTranslatorInterfaces"/> member.
+    /// density by its fluence translator, a beam parameter product in mm·mrad, other results as
+    /// they are), one object per key. Keys may use any spelling of a
+    /// <see cref="ResultTranslatorInterfaces"/> member.
     /// </summary>
     public class ResultTranslatorCLT : CoreLogicTrunk, IResultTranslator
     {
+        private readonly FixedUnitTranslator _beamParameterProduct = new FixedUnitTranslator("mm·mrad", "F3");
         private readonly Dictionary<string, ITranslatedResult> _translated = new Dictionary<string, ITranslatedResult>();
         private readonly Dictionary<string, FluenceTranslator> _fluence = new Dictionary<string, FluenceTranslator>();
         private readonly TranslationSettings _settings;
@@ -39,7 +41,7 @@ namespace Fenreria.Result.Translator
             AddInterfaceX(ResultTranslatorInterfaces.RESULT_TRANSLATOR_POWER.ToString(), new PowerEnergyTranslator(settings, "W"));
             AddInterfaceX(ResultTranslatorInterfaces.RESULT_TRANSLATOR_ENERGY.ToString(), new PowerEnergyTranslator(settings, "J"));
             AddInterfaceX(ResultTranslatorInterfaces.RESULT_TRANSLATOR_ENERGYDENSITY.ToString(), new PowerEnergyTranslator(settings, "J/cm²"));
-            AddInterfaceX(ResultTranslatorInterfaces.RESULT_TRANSLATOR_PERCENT.ToString(), new PercentTranslator());
+            AddInterfaceX(ResultTranslatorInterfaces.RESULT_TRANSLATOR_PERCENT.ToString(), new FixedUnitTranslator("%", "F1"));
             if (resultEngine is ResultEngineCLT engine)
             {
                 AddInterfaceX(ResultTranslatorInterfaces.ENUMERATOR.ToString(), new ResultNameEnumerator(engine));
@@ -122,6 +124,8 @@ namespace Fenreria.Result.Translator
                     return (IResultValueTranslator)base.GetInterfaceX(ResultTranslatorInterfaces.AngleTranslator.ToString());
                 case ResultType.PowerDensity:
                     return (IResultValueTranslator)GetInterfaceX(ResultTranslatorInterfaces.IFluenceTranslator + "." + result.Name);
+                case ResultType.BeamParameterProduct:
+                    return _beamParameterProduct;
                 default:
                     return null;
             }

@@ -39,7 +39,7 @@ namespace ResultsLib.BeamPeek
             _waistLocation = AddResult(BPResultNames.WAIST_LOCATION, ResultType.Distance);
             _divergence = AddResult(BPResultNames.THETA_02, ResultType.Angle);
             _rayleigh = AddResult(BPResultNames.RAYLEIGH_LENGTH, ResultType.Distance);
-            _bpp = AddResult(BPResultNames.BPP, ResultType.Scalar);
+            _bpp = AddResult(BPResultNames.BPP, ResultType.BeamParameterProduct);
             _m2 = AddResult(BPResultNames.BP_M2, ResultType.Unitless);
             _k = AddResult(BPResultNames.BP_K, ResultType.Unitless);
             _powerDensity = AddResult(BPResultNames.POWERDENSITY_AT_WAIST, ResultType.PowerDensity);
