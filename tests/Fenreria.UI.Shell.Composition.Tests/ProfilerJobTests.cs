@@ -160,12 +160,24 @@ namespace Fenreria.UI.Shell.Composition.Tests
         {
             var controller = ProfilerGraph.Get<IStatisticsController>();
             var viewModel = ProfilerGraph.Get<StatisticsViewModel>();
+            // The screen and the engine bring each other in step when the screen is made (on the
+            // task pool); the choices below start once they are.
+            ProfilerGraph.WaitFor(() => viewModel.SelectedMode?.Option == controller.CurrentMode, "the screen was not in step");
+            Thread.Sleep(300);
+            ProfilerGraph.WaitFor(() => viewModel.SelectedMode?.Option == controller.CurrentMode, "the screen was not in step");
+            var first = controller.CurrentMode == StatisticMode.Continuous ? StatisticMode.Frames : StatisticMode.Continuous;
+            var second = first == StatisticMode.Continuous ? StatisticMode.Frames : StatisticMode.Continuous;
+            var firstReported = false;
+            // The screen takes the engine's reports of its mode too: the next choice waits for the
+            // report of this one, as a user's would, else the late report puts it back.
+            using (controller.CurrentModeChange.Where(m => m == first).Subscribe(_ => firstReported = true))
+            {
+                viewModel.SelectedMode = viewModel.Modes.Single(m => m.Option == first);
+                ProfilerGraph.WaitFor(() => firstReported && controller.CurrentMode == first, first + " statistics were not set");
+            }
 
-            viewModel.SelectedMode = viewModel.Modes.Single(m => m.Option == StatisticMode.Continuous);
-            ProfilerGraph.WaitFor(() => controller.CurrentMode == StatisticMode.Continuous, "continuous statistics were not set");
-
-            viewModel.SelectedMode = viewModel.Modes.Single(m => m.Option == StatisticMode.Frames);
-            ProfilerGraph.WaitFor(() => controller.CurrentMode == StatisticMode.Frames, "frame statistics were not set");
+            viewModel.SelectedMode = viewModel.Modes.Single(m => m.Option == second);
+            ProfilerGraph.WaitFor(() => controller.CurrentMode == second, second + " statistics were not set");
         }
 
         /// <summary>
