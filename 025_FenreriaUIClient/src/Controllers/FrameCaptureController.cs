@@ -190,7 +190,7 @@ namespace Fenreria.UI.Client.Controllers
                 .Do(frames => _lastNumberOfFrames = frames).Publish().RefCount();
 
             var frameServe = frameBufferRouter.ObserveFrameServe();
-            frameServe.Subscribe(_ => _dispatchedFrameNumber = null);
+            frameServe.Subscribe(_ => _dispatchedFrameNumber = null).DisposeWith(this);
             var frameFormatChange = _rawDataSourceRouter.ObserveFrameFormatChange();
             CurrentFrameNumberChange = frameServe
                 .Select(_ => CurrentFrameNumber)
