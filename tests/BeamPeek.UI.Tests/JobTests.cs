@@ -236,7 +236,8 @@ namespace BeamPeek.UI.Tests
         /// Save and open as the backstage's data commands hand them on (the persistence view
         /// model's own commands run through WPF's dispatcher, which Mono lacks): the data file
         /// handler and the tracked BeamPeek persistence manager. Saved with the waist point
-        /// selected, the run reopens with each point measured as saved and the same fit.
+        /// selected, the run reopens with each point measured as saved and the same fit; connected
+        /// again, the instrument's camera has the simulator panel's beam, and a new run fits.
         /// </summary>
         [Fact]
         public void A_run_saved_as_a_file_opens_again_with_its_points_and_fit()
@@ -270,6 +271,26 @@ namespace BeamPeek.UI.Tests
                 Assert.Equal(points.Select(p => Math.Round(p.BeamWidth, 2)), opened.Select(p => Math.Round(p.BeamWidth, 2)));
                 Assert.Equal(fitted.Select(v => Math.Round(v, 4)), fit.Select(n => Math.Round(Result(rig, n).Value.Value, 4)));
                 Assert.Contains(file, tracker.RecentFiles.RecentFiles);
+
+                // An opened file is shown with no instrument; each time the user connects it
+                // again, the camera keeps the noise the panel shows, and a run started then
+                // reaches its fit.
+                var devices = rig.Get<DeviceSelectionViewModel>();
+                var source = rig.Get<Fenreria.Interfaces.DataSource.ISourceSelectConnect>();
+                for (var i = 0; i < 5; i++)
+                {
+                    Assert.True(handler.Open(tracker, file));
+                    devices.EnumerateCamerasCommand.Execute().Wait();
+                    devices.ConnectCommand.Execute(devices.AvailableDevices.Single()).Wait();
+                    BeamPeekUIRig.WaitFor(() => panel.IsVisible && panel.WaistWidth == 100, "the panel's settings restored");
+                    System.Threading.Thread.Sleep(300);
+                    Assert.Equal(panel.SelectedNoiseDistribution.Option, source.RawDataSourceTrunk
+                        .GetInterface<Fenreria.Interfaces.BeamMaker.INoise>("BM_NOISE").NoiseType);
+                }
+                saveLoad.DiscardUnsavedData();
+                Run(rig, panel);
+                Assert.Equal(5, rig.Get<ICausticDataManager>().ZLocations.Count);
+                Assert.All(fit, n => Assert.True(Result(rig, n).Value > 0));
             }
         }
 

@@ -173,8 +173,10 @@ namespace BeamPeek.UI.ViewModels
             _lastSettings = BeamSettings.FromModel(this);
             IsVisible = false;
             // Registers null under the simulator key, so nothing else obtains the simulator
-            // interface while another source is active.
+            // interface while another source is active; the simulator removed leaves the data
+            // source's callbacks.
             _bpTrunk.AddInterfaceX(BeamPeekInterfaces.CAUSTIC_SIMULATOR.ToString(), null);
+            (_controller as IDisposable)?.Dispose();
             _controller = null;
             _noiseController = null;
         }
