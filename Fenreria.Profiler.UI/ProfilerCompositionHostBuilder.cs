@@ -1,5 +1,7 @@
 using System;
+using System.Windows.Media;
 using EvsaLix.Composition;
+using EvsaLix.Results.Translation;
 using EvsaLix.UI;
 using EvsaLix.UI.BeamDisplay;
 using EvsaLix.UI.Charts;
@@ -10,6 +12,9 @@ using EvsaLix.UI.Shell.Composition;
 using EvsaLix.UI.Views;
 using Fenreria.Profiler.UI.Loaders;
 using Fenreria.UI.Client.Configuration;
+using Fenreria.UI.Client.Controllers;
+using Fenreria.UI.Client.Results;
+using Fenreria.UI.Client.ViewModels;
 using Fenreria.UI.Client.Views.DataSource;
 using Fenreria.UI.Client.Views.PowerMeter;
 using Fenreria.UI.Shell.Composition;
@@ -121,6 +126,17 @@ namespace Fenreria.Profiler.UI
                     graph.RegisterSingleton<DataSourceTilesViewModel>();
                     graph.RegisterSingleton<BeamWidthBasesViewModel>();
                     graph.RegisterSingleton<PartitionsViewModel>();
+                    // The line profiles through the engine's cursor: X (its row) and Y (its column).
+                    graph.RegisterInitializer<ProfilesViewModel>(vm =>
+                    {
+                        var cursor = graph.GetInstance<ICursorProvider>().GetCursor();
+                        foreach (var (isRow, color) in new[] { (true, Colors.Red), (false, Colors.Blue) })
+                        {
+                            var adapter = new LineProfileDisplayAdapter(isRow, graph.GetInstance<ITranslationProvider>(), graph.GetInstance<IResultsProvider>(),
+                                cursor, graph.GetInstance<IFrameCaptureController>());
+                            vm.AddProfileSeries(new LineProfileSeries(adapter, graph.GetInstance<IResultsProvider>()) { Color = color });
+                        }
+                    });
                     graph.Collection.Append<IUILoaderElement, DataSourceTilesLoader>(Lifestyle.Singleton);
                     graph.Collection.Append<IUILoaderElement, ProfilerRibbonLoader>(Lifestyle.Singleton);
                     graph.Collection.Append<IUILoaderElement, ProfilerBackstageLoader>(Lifestyle.Singleton);

@@ -40,6 +40,8 @@ namespace Fenreria.UI.Shell.Composition
                     return _resultTranslator.GetInterfaceX(ResultTranslatorInterfaces.XCoordinateTranslator.ToString()) as IResultValueTranslator;
                 case EvsaLix.Results.ResultType.YCoord:
                     return _resultTranslator.GetInterfaceX(ResultTranslatorInterfaces.YCoordinateTranslator.ToString()) as IResultValueTranslator;
+                case EvsaLix.Results.ResultType.Distance:
+                    return _resultTranslator.GetInterfaceX(ResultTranslatorInterfaces.DistanceTranslator.ToString()) as IResultValueTranslator;
                 case EvsaLix.Results.ResultType.RayMatrix:
                     return _resultTranslator.GetInterfaceX(ResultTranslatorInterfaces.RayMatrix.ToString()) as IResultValueTranslator;
                 // Result types without a mapping throw, so adding a ResultType needs a case here.

@@ -42,9 +42,9 @@ namespace Fenreria.Profiler.UI.Loaders
                     await builder.BuildWorkspace<ProfilesViewModel>("ProfilesWorkspace", wb => wb
                         .WithCaption("Profiles")
                         .WithTemplate(ClientProfilingUITemplates.Profiles)
-                        .ConfigureWorkspace(vm => gvm.Content.AddToggle("ProfilesToggle", "Profiles", v => vm.IsVisible = v,
-                                                                        vm.WhenAnyValue(w => w.IsVisible), null, "P"))
-                        .RememberVisibility(path => builder.PersisterSelector.AppSettings.Subscribe(path))).ConfigureAwait(false);
+                        .ConfigureWorkspace(vm => gvm.Content.AddToggle("ProfilesToggle", "Profiles", vm.Content, null, "P"))
+                        .RememberVisibility(path => builder.PersisterSelector.AppSettings.Subscribe(path))
+                        .SynchronizeVisibility()).ConfigureAwait(false);
                 }))).ConfigureAwait(false);
 
             await builder.BuildWorkspace<LicensingViewModel>("LicensingWorkspace", wb => wb

@@ -9,6 +9,7 @@ using EvsaLix.Application;
 using EvsaLix.Composition;
 using EvsaLix.Configuration;
 using EvsaLix.Results;
+using EvsaLix.Results.Translation;
 using EvsaLix.UI.Configuration;
 using EvsaLix.UI.Configuration.Tests;
 using Fenreria.Interfaces;
@@ -272,6 +273,53 @@ namespace Fenreria.UI.Shell.Composition.Tests
             }
 
             ProfilerGraph.WaitFor(() => !licence.IsVisible, "the licence stayed shown without a camera");
+        }
+
+        /// <summary>
+        /// The Profiles workspace's series hold WPF colours, so the adapters are made here as the
+        /// composition makes them for it, and enabled as a subscribed series enables them.
+        /// </summary>
+        [Fact]
+        public async Task LineProfilesCutTheShownFrameThroughTheCursor()
+        {
+            ProfilerGraph.ConnectBeamMaker();
+            var dataSource = ProfilerGraph.Get<IDataSourceController>();
+            var capture = ProfilerGraph.Get<IFrameCaptureController>();
+            var cursor = ProfilerGraph.Get<ICursorProvider>().GetCursor();
+            var center = cursor.Center;
+            LineProfileDisplayAdapter Profile(bool isRow) => new LineProfileDisplayAdapter(isRow, ProfilerGraph.Get<ITranslationProvider>(),
+                ProfilerGraph.Get<IResultsProvider>(), cursor, capture);
+            using (var x = Profile(true))
+            using (var y = Profile(false))
+            {
+                try
+                {
+                    await x.Enable();
+                    await y.Enable();
+                    var redraws = 0;
+                    x.ProfileChange.Subscribe(_ => redraws++);
+                    dataSource.EnableCapture();
+                    ProfilerGraph.WaitFor(() => redraws >= 3, "the profile was not redrawn with the results");
+                    dataSource.DisableCapture();
+                    await Task.Delay(500);
+                    var frame = capture.GetFrameFromBuffer(capture.CurrentFrameNumber);
+                    double Pixel(int column, int row) => frame.Data[row * frame.Width + column] >> frame.NormalizedShift;
+
+                    foreach (var (column, row) in new[] { (320, 240), (300, 255) })
+                    {
+                        cursor.Center = new System.Windows.Point(column, row);
+
+                        Assert.Equal(Enumerable.Range(0, frame.Width).Select(c => Pixel(c, row)), x.GetProfile().ToArray().Select(v => v.Intensity));
+                        Assert.Equal(Enumerable.Range(0, frame.Height).Select(r => Pixel(column, r)), y.GetProfile().ToArray().Select(v => v.Intensity));
+                        Assert.True(x.GetProfile().ToArray().Max(v => v.Intensity) > 100, "the row missed the beam");
+                    }
+                }
+                finally
+                {
+                    dataSource.DisableCapture();
+                    cursor.Center = center;
+                }
+            }
         }
 
         [Fact]

@@ -12,6 +12,7 @@ using EvsaLix.Results.Translation;
 using EvsaLix.UI;
 using EvsaLix.UI.ProfileDisplay;
 using EvsaLix.UI.ViewModels;
+using EvsaLix.UI.Views;
 using DynamicData;
 using ReactiveUI;
 using Fenreria.Interfaces.ResultEngine;
@@ -22,7 +23,7 @@ namespace Fenreria.UI.Client.ViewModels
     /// <summary>
     /// This ViewModel manages profile data from the camera.
     /// </summary>
-    public class ProfilesViewModel : ViewModelBase
+    public class ProfilesViewModel : ViewModelBase, IVisibleAware
     {
         /// <summary>
         /// Converts raw counts into intensity units. It also supplies MaxPossibleIntensity and
@@ -39,6 +40,8 @@ namespace Fenreria.UI.Client.ViewModels
         private readonly ReadOnlyObservableCollection<ProfileSeries> _allProfiles;
 
         private bool _autoAdjustRange;
+
+        private bool _isVisible;
 
         private ProfileFitMode _fitMode;
 
@@ -111,6 +114,18 @@ namespace Fenreria.UI.Client.ViewModels
                                 .Select(intensity => intensity == int.MaxValue ? 1 : intensity)
                                 .Subscribe(intensity => MaxPossibleIntensity = intensity)
                                 .DisposeWith(this);
+
+            // The series are subscribed while the view is shown.
+            this.WhenAnyValue(x => x.IsVisible)
+                .Skip(1)
+                .Subscribe(async visible =>
+                {
+                    if (visible)
+                        await EnableProfiles();
+                    else
+                        await DisableProfiles();
+                })
+                .DisposeWith(this);
         }
 
         protected IObservableList<ProfileSeries> ProfilesSource { get; }
@@ -201,6 +216,14 @@ namespace Fenreria.UI.Client.ViewModels
             get => _autoAdjustRange;
             set => UpdateProperty(ref _autoAdjustRange, value);
         }
+
+        public bool IsVisible
+        {
+            get => _isVisible;
+            set => UpdateProperty(ref _isVisible, value);
+        }
+
+        public IObservable<bool> VisibleChange => this.WhenAnyValue(x => x.IsVisible);
 
         public void AddProfileSeries(ProfileSeries profileSeries) => _profileSource.Add(profileSeries);
 
