@@ -121,6 +121,7 @@ namespace Fenreria.Profiler.UI
                     graph.RegisterSingleton<DataSourceTilesViewModel>();
                     graph.RegisterSingleton<BeamWidthBasesViewModel>();
                     graph.RegisterSingleton<PartitionsViewModel>();
+                    graph.RegisterSingleton<ResultsViewModel>();
                     graph.Collection.Append<IUILoaderElement, DataSourceTilesLoader>(Lifestyle.Singleton);
                     graph.Collection.Append<IUILoaderElement, ProfilerRibbonLoader>(Lifestyle.Singleton);
                     graph.Collection.Append<IUILoaderElement, ProfilerBackstageLoader>(Lifestyle.Singleton);

@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using EvsaLix.UI;
 using EvsaLix.UI.ViewModels;
 using EvsaLix.UI.Views;
+using Fenreria.Profiler.UI.Templates;
 using Fenreria.UI.Client.Charts;
 using Fenreria.UI.Client.PositionalStability;
 using Fenreria.UI.Client.Templates;
@@ -11,9 +12,10 @@ using ReactiveUI;
 namespace Fenreria.Profiler.UI.Loaders
 {
     /// <summary>
-    /// The workspaces: the strip charts, the positional stability map and the line profiles, with
-    /// their toggles in the Displays group of the views page, and the licence, shown while the
-    /// camera is unlicensed.
+    /// The workspaces: the results list, the strip charts (a result dragged from the list onto
+    /// them is charted), the positional stability map and the line profiles, with their toggles in
+    /// the Displays group of the views page, and the licence, shown while the camera is
+    /// unlicensed.
     /// </summary>
     public class ProfilerViewsLoader : RibbonUILoader
     {
@@ -25,6 +27,12 @@ namespace Fenreria.Profiler.UI.Loaders
                 .WithSortOrder(1)
                 .ConfigureGroup(async gvm =>
                 {
+                    await builder.BuildWorkspace<ResultsViewModel>("ResultsWorkspace", wb => wb
+                        .WithCaption("Results")
+                        .WithTemplate(ProfilerUITemplates.Results)
+                        .ConfigureWorkspace(vm => gvm.Content.AddToggle("ResultsToggle", "Results", vm.Content, null, "R"))
+                        .RememberVisibility(path => builder.PersisterSelector.AppSettings.Subscribe(path))
+                        .SynchronizeVisibility()).ConfigureAwait(false);
                     await builder.BuildWorkspace<ProfilerChartsViewModel>("ChartsWorkspace", wb => wb
                         .WithCaption("Charts")
                         .WithTemplate(EvsaLix.UI.Templates.ClientProfilingUITemplates.Charts)

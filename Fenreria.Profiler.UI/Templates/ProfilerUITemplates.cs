@@ -22,5 +22,10 @@ namespace Fenreria.Profiler.UI.Templates
         /// A <see cref="PartitionsViewModel"/>: the partitions.
         /// </summary>
         public static UITemplate Partitions { get; } = UITemplate.FromUri(new Uri("pack://application:,,,/Fenreria.Profiler.UI;component/Templates/Partitions.xaml", UriKind.Absolute));
+
+        /// <summary>
+        /// A <see cref="ResultsViewModel"/>: the results list.
+        /// </summary>
+        public static UITemplate Results { get; } = UITemplate.FromUri(new Uri("pack://application:,,,/Fenreria.Profiler.UI;component/Templates/Results.xaml", UriKind.Absolute));
     }
 }

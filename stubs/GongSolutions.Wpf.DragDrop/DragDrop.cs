@@ -34,6 +34,11 @@ namespace GongSolutions.Wpf.DragDrop
         private static IDragSource _activeDragHandler;
         private static Adorner _dropTargetAdorner;
 
+        /// <summary>
+        /// The drag source of an element that has no DragHandler.
+        /// </summary>
+        public static IDragSource DefaultDragHandler { get; set; } = new DefaultDragHandler();
+
         public static bool GetIsDragSource(UIElement element) => (bool)element.GetValue(IsDragSourceProperty);
 
         public static void SetIsDragSource(UIElement element, bool value) => element.SetValue(IsDragSourceProperty, value);
@@ -133,12 +138,7 @@ namespace GongSolutions.Wpf.DragDrop
             var dragInfo = _pendingDrag;
             _pendingDrag = null;
 
-            var handler = GetDragHandler(element);
-            if (handler == null)
-            {
-                return;
-            }
-
+            var handler = GetDragHandler(element) ?? DefaultDragHandler;
             try
             {
                 if (!handler.CanStartDrag(dragInfo))

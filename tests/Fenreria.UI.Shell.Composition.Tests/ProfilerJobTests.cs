@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using EvsaLix;
@@ -9,8 +10,10 @@ using EvsaLix.Application;
 using EvsaLix.Composition;
 using EvsaLix.Configuration;
 using EvsaLix.Results;
+using EvsaLix.UI.Charts;
 using EvsaLix.UI.Configuration;
 using EvsaLix.UI.Configuration.Tests;
+using EvsaLix.UI.Results;
 using Fenreria.Interfaces;
 using Fenreria.Interfaces.BeamMaker;
 using Fenreria.Interfaces.ConsoleService;
@@ -19,10 +22,12 @@ using Fenreria.Interfaces.ResultEngine;
 using Fenreria.Interfaces.Setup;
 using Fenreria.Profiler.UI;
 using Fenreria.TreePattern.Interfaces;
+using Fenreria.UI.Client.Charts;
 using Fenreria.UI.Client.Controllers;
 using Fenreria.UI.Client.Results;
 using Fenreria.UI.Client.ViewModels;
 using Fenreria.UI.Shell.Composition;
+using GongSolutions.Wpf.DragDrop;
 using Xunit;
 
 namespace Fenreria.UI.Shell.Composition.Tests
@@ -273,6 +278,80 @@ namespace Fenreria.UI.Shell.Composition.Tests
 
             ProfilerGraph.WaitFor(() => !licence.IsVisible, "the licence stayed shown without a camera");
         }
+
+        /// <summary>
+        /// The results list (ResultsViewModel) shows every result the engine has in its group, in
+        /// its translated value and units: the D4σ width of the software camera's beam in µm.
+        /// </summary>
+        [Fact]
+        public void TheResultsListShowsTheCamerasBeamWidth()
+        {
+            ProfilerGraph.ConnectBeamMaker();
+            var dataSource = ProfilerGraph.Get<IDataSourceController>();
+            var beam = dataSource.RawDataSourceTrunk.GetInterface<IBeamMaker>(BeamMakerInterfaces.BEAMMAKER.ToString());
+            var results = ProfilerGraph.Get<ResultsViewModel>();
+            IResultDisplay Shown(string name) => results.Groups.SelectMany(g => g.EnabledResults).SingleOrDefault(r => r.Identifier.ResultIdentifier.Name == name);
+            var width = beam.BeamWidthX;
+            try
+            {
+                beam.BeamWidthX = 400;
+                dataSource.EnableCapture();
+
+                ProfilerGraph.WaitFor(() => double.TryParse(Shown("d4Sigma_XM_")?.Value.Value, out var shown) && Math.Abs(shown - 400) < 4, "the list did not show the beam width");
+                Assert.Equal("µm", Shown("d4Sigma_XM_").Units);
+                Assert.Equal(ProfilerGraph.Get<IResultsProvider>().GetAllResultInfo().Count, results.Groups.Sum(g => g.EnabledResults.Count));
+            }
+            finally
+            {
+                dataSource.DisableCapture();
+                beam.BeamWidthX = width;
+            }
+        }
+
+        /// <summary>
+        /// A result dragged from the results list and dropped on the charts is charted, and its
+        /// chart records while the camera captures. Mono makes neither the drop (the library's
+        /// DropInfo holds a WPF DragDropEffects) nor the chart (its series hold WPF colours): there
+        /// only what the drop asks of the result is checked.
+        /// </summary>
+        [Fact]
+        public void AResultDroppedOnTheChartsIsCharted()
+        {
+            var controller = ProfilerGraph.Get<IChartsController>();
+            var charts = ProfilerGraph.Get<ProfilerChartsViewModel>();
+            var results = ProfilerGraph.Get<ResultsViewModel>();
+            ProfilerGraph.WaitFor(() => results.Groups.Any(), "the list has no groups");
+            var result = results.Groups.SelectMany(g => g.AllResults).Single(r => r.Identifier.ResultIdentifier.Name == "d4Sigma_XM_");
+            Assert.True(((IChartableResult)result).AllowCharting);
+            try
+            {
+                Drop(charts, result);
+            }
+            catch (TypeLoadException)
+            {
+                return;
+            }
+
+            ProfilerGraph.ConnectBeamMaker();
+            var dataSource = ProfilerGraph.Get<IDataSourceController>();
+            try
+            {
+                ProfilerGraph.WaitFor(() => controller.FindCharts(result.Identifier).Any(), "the result was not charted");
+                dataSource.EnableCapture();
+                ProfilerGraph.WaitFor(() => charts.Charts.Any(c => c.Series.Any(v => v.Identifier == result.Identifier && v.Values.Count > 0)), "the chart recorded nothing");
+            }
+            finally
+            {
+                dataSource.DisableCapture();
+                foreach (var chart in controller.FindCharts(result.Identifier))
+                {
+                    controller.DisableChart(chart);
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void Drop(IDropTarget target, object data) => target.Drop(new DropInfo(data));
 
         [Fact]
         public void StartUpConnectsWhenNoFileIsGiven()

@@ -9,8 +9,8 @@ namespace Fenreria.Result.Translator
     /// <summary>
     /// The results of the engine's whole frame by group (the result's group, else its
     /// calculation's default group, else the calculation's name), in the order the calculations
-    /// made them. The libraries give no display texts: a result or group is shown by its name,
-    /// with no description.
+    /// made them, each definition naming its group. The libraries give no display texts: a result
+    /// or group is shown by its name, with no description.
     /// </summary>
     public class ResultNameEnumerator : IEnumerateResultNames
     {
@@ -37,8 +37,8 @@ namespace Fenreria.Result.Translator
                 var calculation = (result as ResultEngine.Result)?.Calculation;
                 var group = result.Group ?? calculation?.DefaultGroup ?? calculation?.Name ?? string.Empty;
                 var iso = result.ISO && result.ISOReference != null ? new IsoReference(result.ISOReference) : null;
-                yield return (group, new ResultDefinition(new ResultIdentifier(result.Name), result.ResultType, GetDisplayName(result.Name),
-                    GetDescription(result.Name), calculation?.Name, result.StatisticsSupported, result.IsHidden, iso));
+                yield return (group, new GroupedResultDefinition(new ResultIdentifier(result.Name), result.ResultType, calculation?.Name, group,
+                    result.StatisticsSupported, result.IsHidden, iso));
             }
         }
     }
