@@ -126,6 +126,7 @@ namespace Fenreria.Profiler.UI
                     graph.RegisterSingleton<DataSourceTilesViewModel>();
                     graph.RegisterSingleton<BeamWidthBasesViewModel>();
                     graph.RegisterSingleton<PartitionsViewModel>();
+                    graph.RegisterSingleton<ResultsViewModel>();
                     // The line profiles through the engine's cursor: X (its row) and Y (its column).
                     graph.RegisterInitializer<ProfilesViewModel>(vm =>
                     {
