@@ -61,7 +61,9 @@ namespace Fenreria.UI.Client.Profiling.Tests
                         Assert.Equal(4, calculated);
                         Assert.True(engineValue > 0);
                         Assert.Equal(engineValue, raw.Value);
-                        Assert.Equal(engineValue, shown.Value);
+                        // The engine measures in pixels; the software camera's beam is 500 µm wide.
+                        var micrometres = shown.Value.Value;
+                        Assert.Equal(500, micrometres, 0);
                         Assert.Equal("µm", shown.Units);
                         Assert.Equal("BeamWidthX", shown.DisplayName);
                         Assert.Equal(new[] { false, true }, enabled);
@@ -74,10 +76,10 @@ namespace Fenreria.UI.Client.Profiling.Tests
 
                         settings.BeamWidthUnits = LengthUnits.Millimeters;
 
-                        Assert.Equal(engineValue / 1000, shown.Value.Value, 9);
+                        Assert.Equal(micrometres / 1000, shown.Value.Value, 9);
                         Assert.Equal("mm", units.Last());
                         Assert.Equal(4, count.Value);
-                        Assert.Equal((engineValue / 1000).ToString(shown.Translator.DefaultFormat), shown.GetFormattedValue());
+                        Assert.Equal((micrometres / 1000).ToString(shown.Translator.DefaultFormat), shown.GetFormattedValue());
                         dataSource.ConnectToDataSource(null);
                     }
                 }

@@ -17,8 +17,8 @@ namespace Fenreria.Result.Translator
     /// coordinates, PE and the result names. "IFluenceTranslator.result" gives each result its own
     /// fluence translator; "XCoordinate.result" and "YCoordinate.result" give the shared coordinate
     /// translators. A value key ("ResultCurrentValue..." or "StatisticValue...") gives the engine's
-    /// result translated (lengths by the length translator, widths in pixels by the X coordinate
-    /// translator, distances by the distance translator, angles by the angle translator, a power
+    /// result translated (lengths in micrometres by the length translator, widths and X positions
+    /// in pixels by the X coordinate translator, Y positions by the Y one, distances by the distance translator, angles by the angle translator, a power
     /// density by its fluence translator, a beam parameter product in mm·mrad, other results as
     /// they are), one object per key. Keys may use any spelling of a
     /// <see cref="ResultTranslatorInterfaces"/> member.
@@ -108,16 +108,18 @@ namespace Fenreria.Result.Translator
         {
             switch (result.ResultType)
             {
-                case ResultType.LENGTH:
                 case ResultType.LinearDimension1D:
+                case ResultType.Diameter:
+                    return (IResultValueTranslator)base.GetInterfaceX(ResultTranslatorInterfaces.LengthTranslator.ToString());
+                case ResultType.LENGTH:
                 case ResultType.Spatial:
                 case ResultType.dX:
-                case ResultType.dY:
-                    return (IResultValueTranslator)base.GetInterfaceX(ResultTranslatorInterfaces.LengthTranslator.ToString());
                 case ResultType.Size:
                 case ResultType.Center:
                 case ResultType.DoublePrecision:
                     return (IResultValueTranslator)base.GetInterfaceX(ResultTranslatorInterfaces.XCoordTranslator.ToString());
+                case ResultType.dY:
+                    return (IResultValueTranslator)base.GetInterfaceX(ResultTranslatorInterfaces.YCoordTranslator.ToString());
                 case ResultType.Distance:
                     return (IResultValueTranslator)base.GetInterfaceX(ResultTranslatorInterfaces.DistanceTranslator.ToString());
                 case ResultType.Angle:

@@ -35,7 +35,7 @@ namespace ResultsLib.BeamPeek
         {
             Name = "Caustic Fit";
             DefaultGroup = "laser";
-            _waistWidth = AddResult(BPResultNames.WAIST_DIAMETER, ResultType.Spatial);
+            _waistWidth = AddResult(BPResultNames.WAIST_DIAMETER, ResultType.Diameter);
             _waistLocation = AddResult(BPResultNames.WAIST_LOCATION, ResultType.Distance);
             _divergence = AddResult(BPResultNames.THETA_02, ResultType.Angle);
             _rayleigh = AddResult(BPResultNames.RAYLEIGH_LENGTH, ResultType.Distance);
