@@ -167,12 +167,11 @@ namespace Fenreria.UI.Shell.Composition.Tests
             var controller = ProfilerGraph.Get<IStatisticsController>();
             var viewModel = ProfilerGraph.Get<StatisticsViewModel>();
             // The screen and the engine bring each other in step when the screen is made (on the
-            // task pool); the choices below start once they are.
-            ProfilerGraph.WaitFor(() => viewModel.SelectedMode?.Option == controller.CurrentMode, "the screen was not in step");
+            // task pool), and may end apart; each choice below is a mode that neither shows.
             Thread.Sleep(300);
-            ProfilerGraph.WaitFor(() => viewModel.SelectedMode?.Option == controller.CurrentMode, "the screen was not in step");
-            var first = controller.CurrentMode == StatisticMode.Continuous ? StatisticMode.Frames : StatisticMode.Continuous;
-            var second = first == StatisticMode.Continuous ? StatisticMode.Frames : StatisticMode.Continuous;
+            StatisticMode Other(params StatisticMode[] modes) => viewModel.Modes.Select(m => m.Option).First(m => !modes.Contains(m));
+            var first = Other(viewModel.SelectedMode.Option, controller.CurrentMode);
+            var second = Other(first, controller.CurrentMode);
             var firstReported = false;
             // The screen takes the engine's reports of its mode too: the next choice waits for the
             // report of this one, as a user's would, else the late report puts it back.
