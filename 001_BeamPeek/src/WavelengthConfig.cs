@@ -245,7 +245,11 @@ namespace BeamPeek
 					_device.Wavelength = string.Format("{0}", value);
 					// The power meter receives the nearest of its standard wavelengths rather than
 					// the exact value, for example 700 may become 633.
-					PowerMeterConfig.WaveLength = string.Format("{0}", PMWLAlgorithm(value));
+					IPowerMeterConfig pmConfig = PowerMeterConfig;
+					if (pmConfig != null)
+					{
+						pmConfig.WaveLength = string.Format("{0}", PMWLAlgorithm(value));
+					}
 					_bcEnabler.WaveLength = value;
 					// Blooming correction is enabled only if it reports being available at the
 					// wavelength just set.
@@ -266,7 +270,13 @@ namespace BeamPeek
 		{
 			_pmWavelengths.Clear();
 
-			foreach (string wlCond in PowerMeterConfig.AvailableWaveLengths)
+			IPowerMeterConfig pmConfig = PowerMeterConfig;
+			if (pmConfig == null)
+			{
+				return;
+			}
+
+			foreach (string wlCond in pmConfig.AvailableWaveLengths)
 			{
 				// Entries ending in 'P' are excluded, and entries that do not parse as integers
 				// are skipped.
@@ -373,11 +383,11 @@ namespace BeamPeek
 
 			string currentDeviceWlString = _device.Wavelength;
 			// A failed parse leaves 0, which is invalid, so the device falls back to the smallest
-			// power meter wavelength.
+			// power meter wavelength when one is available.
 			Int32.TryParse(currentDeviceWlString, out int currentDeviceWlInt);
 			bool result = IsValidWL(currentDeviceWlInt);
 
-			if (result == false)
+			if (result == false && _pmWavelengths.Count > 0)
 			{
 				currentDeviceWlInt = _pmWavelengths[0];
 			}
@@ -438,7 +448,7 @@ namespace BeamPeek
 		{
 			get
 			{
-				IPMInfo PMInfo = PowerMeterConnector.SelectedPowerMeterInfo;
+				IPMInfo PMInfo = PowerMeterConnector?.SelectedPowerMeterInfo;
 				if (PMInfo != null)
 				{
 					return (PowerMeterTrunk.GetInterfaceX(PMInfo.FileName) as ISupportGetInterfaceX)?.GetInterfaceX("POWERMETERCONFIG") as IPowerMeterConfig;
