@@ -5,11 +5,7 @@ namespace BeamPeek.Interfaces.Common.Routers {
     public class DamageCalculatorRouter : IDamageCalculatorChange {
         public event Events.Void_Object ZLimitChanged;
 
-        public string UniqueKey {
-            // A new GUID is generated on every read, so this key never compares equal to itself;
-            // the other routers store one key per instance.
-            get { return Guid.NewGuid().ToString(); }
-        }
+        public string UniqueKey { get; } = Guid.NewGuid().ToString();
 
         /// <summary>
         /// The null check skips the call when nothing has subscribed; without it, raising an event
