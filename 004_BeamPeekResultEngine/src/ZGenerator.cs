@@ -90,7 +90,7 @@ namespace BeamPeek.ResultEngine
                         // guess. Example: widths 1.0 and 0.8 at 40000 and 30000 give c = 0.02 and
                         // b = -10. a is then about 1.6e6, so the result is 70.
                         guess = Math.Round(b + a);
-                        if (guess < 0)
+                        if (double.IsNaN(guess) || guess < 0)
                         {
                             return 0;
                         }
