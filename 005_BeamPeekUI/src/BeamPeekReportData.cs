@@ -38,7 +38,7 @@ namespace BeamPeek.UI
         {
             FrameInfo = frameResults;
             LaserInfo = laserResults;
-            Comment = string.Empty;
+            Comment = comment;
             // Rounded to whole nanometres; 632.8 becomes "633 nm".
             Wavelength = wavelength.ToString("F0") + " nm";
             FrameCountValue = sampleSize;
