@@ -22,6 +22,7 @@ using BeamPeekCommon.Routers;
 using Fenreria.Shared;
 using Fenreria.TreePattern.Interfaces;
 using System.Reactive.Subjects;
+using System.Reactive.Linq;
 using Templates;
 using CoreLogicInterfaces = BeamPeekCommon.BeamPeekInterfaces;
 using SharedInterfaces = BeamPeek.Interfaces.DataSource.BeamPeekDataSourceInterfaces;
@@ -107,7 +108,7 @@ public class BeamPeekReportGenerator : EvsaLix.Extensions.DisposableBase, IRepor
         UpdateAvailability();
     }
 
-    public IObservable<bool> CanCreateReport => _canCreateReport;
+    public IObservable<bool> CanCreateReport => Observable.Defer(() => _canCreateReport.StartWith(EvaluateAvailability()));
 
     private void RunStatusChanged(object sender)
     {
@@ -118,12 +119,16 @@ public class BeamPeekReportGenerator : EvsaLix.Extensions.DisposableBase, IRepor
 
     private void UpdateAvailability()
     {
+        _canCreateReport.OnNext(EvaluateAvailability());
+    }
+
+    private bool EvaluateAvailability()
+    {
         // A loaded file only counts when no device is connected, so a live device always needs the
         // run stopped.
         var validReportExists = ConnectedDevice == null && _saveLoad.Status == BPSaveLoadStatus.BPSAVELOAD_DONE_SUCCESS;
-        // Subject has no replay, so subscribers see only values pushed after they subscribe.
-        var canCreateReport = _runManager.Status == RunStatus.Stopped || validReportExists;
-        _canCreateReport.OnNext(canCreateReport);
+        // Subject has no replay, so CanCreateReport starts each subscription with the current value.
+        return _runManager.Status == RunStatus.Stopped || validReportExists;
     }
 
     private IBPInfo ConnectedDevice => _beamPeekConnector.ConnectedDevice;
@@ -187,6 +192,7 @@ public class BeamPeekReportGenerator : EvsaLix.Extensions.DisposableBase, IRepor
         var stream = new MemoryStream();
 
         enc.Save(stream);
+        stream.Position = 0;
 
         var bmp1 = new System.Windows.Media.Imaging.BitmapImage();
         bmp1.BeginInit();
