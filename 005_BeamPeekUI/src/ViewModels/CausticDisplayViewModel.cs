@@ -76,7 +76,7 @@ namespace BeamPeek.UI.ViewModels
                         // manager as a frame change.
                         if (runManager.Status != RunStatus.ImagesPlaying)
                         {
-                            SetSelectedFrame(SelectedPoint.ZLocation);
+                            SetSelectedFrame(sb.ZLocation);
                         }
                     })
                 .DisposeWith(this);
