@@ -75,9 +75,6 @@ namespace BeamPeek.UI.ViewModels
             _sourceSelectRouter.DSChanged += WhenDataSourceChanges;
             _sourceSelectRouter.DSChanging += DataSourceChanging;
             _sourceSelectConnect.AddCallback(_sourceSelectRouter);
-            // EventRefresh right after registering replays the current source state, so a
-            // simulator already selected connects during construction.
-            _sourceSelectConnect.EventRefresh(_sourceSelectRouter);
 
             _runManager = runManager ?? throw new InvalidOperationException("CausticSimulatorViewModel failed to get IBeamPeekRunManager");
             _runManagerRouter = new BeamPeekRunManagerRouter();
@@ -95,6 +92,10 @@ namespace BeamPeek.UI.ViewModels
 
             NoiseDistributions = ndlist;
             NoiseDistributions = list;
+
+            // EventRefresh replays the current source state, so a simulator already selected
+            // connects during construction.
+            _sourceSelectConnect.EventRefresh(_sourceSelectRouter);
         }
 
         private void _runManagerRouter_RunSequenceStateChange(object sender)
@@ -139,10 +140,9 @@ namespace BeamPeek.UI.ViewModels
             _controller.UseBeamAlignment = true;
             _noiseController = GetNoiseController();
 
-            // Settings are restored off the calling thread, so property notifications raised by
-            // ToModel come from a pool thread; IsVisible below may turn true before the values are
+            // Settings are restored on the calling thread, so property notifications raised by
+            // ToModel come from that thread; IsVisible below turns true after the values are
             // restored.
-            Task.Run(() =>
             {
                 // the BeamMaker will be loaded with the property values from the last time it was open
                 // or default values on first time
@@ -158,7 +158,7 @@ namespace BeamPeek.UI.ViewModels
                 // Refreshing the run manager after the restore lets an accepted Z location replace
                 // the restored ZLocation.
                 _runManager.EventRefresh(_runManagerRouter);
-            });
+            }
 
             IsVisible = true;
         }
