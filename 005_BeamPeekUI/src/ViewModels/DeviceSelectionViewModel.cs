@@ -67,6 +67,7 @@ namespace BeamPeek.UI.ViewModels
             this._bpSaveLoad = bpSaveLoad ?? throw new ArgumentNullException(nameof(bpSaveLoad));
             this._device = device;
             _devices.Connect()
+                .ObserveOnUIScheduler()
                 .Bind(out _sortedDevices)
                 .Subscribe()
                 .DisposeWith(this);
