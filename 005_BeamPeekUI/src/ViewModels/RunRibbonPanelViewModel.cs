@@ -208,14 +208,14 @@ namespace BeamPeek.UI.ViewModels
 
         /// <summary>
         /// A run can be started only when a device is connected. Loaded data counts as blocking
-        /// only when no device is connected, so a connected device always enables Start.
+        /// only when no device is connected, so a connected device enables Start unless a run is running.
         /// </summary>
         private void UpdateIsConnected()
         {
             bool isDeviceConnected = (_bpConnector.ConnectedDevice != null);
             bool isLoadedState = (_bpConnector.ConnectedDevice == null) && (_bpSaveLoad.Status == BPSaveLoadStatus.DataLoaded) && (_bpSaveLoad.LoadedBPInfo != null);
             IsConnected = (!isLoadedState) && isDeviceConnected;
-            StartRunAvailable = IsConnected;
+            StartRunAvailable = IsConnected && _runManager.Status != RunStatus.Running;
         }
 
         /// <summary>
