@@ -132,6 +132,8 @@ namespace BeamPeekHardware
             catch
             {
             }
+
+            _callbacks.CallAll( cb => cb.ConnectionChanged( this ) );
         }
 
         public string SN
