@@ -109,8 +109,8 @@ namespace BeamPeekHardware
                 catch (Exception e)
                 {
                     // Only "access denied" marks a port as busy; other errors drop the port. This
-                    // depends on the exact exception message text.
-                    if (!e.Message.Equals("Access to the port '" + comPort + "' is denied."))
+                    // is recognised by exception type or by the exact exception message text.
+                    if (!(e is UnauthorizedAccessException) && !e.Message.Equals("Access to the port '" + comPort + "' is denied."))
                         continue;
 
                     // A busy port held by this application keeps its serial number and alias; any
