@@ -83,6 +83,8 @@ namespace BeamPeekHardware
                 {
                     if (_fakePort == null && _realPort.IsOpen)
                         return _realPort.ReadLine();
+                    if (_fakePort != null)
+                        return _fakePort.ReadLine();
                 }
                 catch (System.IO.IOException e)
                 { }
