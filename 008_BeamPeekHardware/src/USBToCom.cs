@@ -35,8 +35,10 @@ namespace BeamPeekHardware
                             {
                                 RegistryKey device = vid_PIDKey.OpenSubKey(t_1);
                                 // A matching instance without a "Device Parameters" key gives null
-                                // here and the next line throws.
+                                // here and is skipped.
                                 RegistryKey deviceParameters = device.OpenSubKey("Device Parameters");
+                                if (deviceParameters == null)
+                                    continue;
                                 // A device with no PortName value adds a null entry; each instance
                                 // adds one entry, so duplicates are kept.
                                 comPorts.Add((string)deviceParameters.GetValue("PortName"));
