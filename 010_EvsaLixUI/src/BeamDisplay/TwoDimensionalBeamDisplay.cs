@@ -805,8 +805,13 @@ namespace EvsaLix.UI.BeamDisplay
 				return null;
 			}
 
-			// This coercion relies on _monitor being non-null. Non-null points are produced only
-			// by cursor drags, which start only when _monitor != null.
+			// Without a monitor, as on a grouped peer that has not received a frame yet, there are
+			// no bounds to clamp to, so the point is kept as given.
+			if (display._monitor == null)
+			{
+				return currentPosition;
+			}
+
 			Rect imageBounds = display.GetBeamDisplayBounds();
 
 			double adjustedX;
@@ -1551,7 +1556,12 @@ namespace EvsaLix.UI.BeamDisplay
 						// The stride passed is the bitmap's back buffer stride, so the rented
 						// buffer must be laid out with width * 4 bytes per row and no padding,
 						// matching Pbgra32 at the bitmap's own size.
-						_currentBeamImage?.WritePixels(new Int32Rect(0, 0, _currentBeamImage.PixelWidth, _currentBeamImage.PixelHeight), buffer, _currentBeamImage.BackBufferStride, 0);
+						if (_currentBeamImage != null && parameters != null &&
+							_currentBeamImage.PixelWidth == Math.Max((int)parameters.DataRegion.Width, 1) &&
+							_currentBeamImage.PixelHeight == Math.Max((int)parameters.DataRegion.Height, 1))
+						{
+							_currentBeamImage.WritePixels(new Int32Rect(0, 0, _currentBeamImage.PixelWidth, _currentBeamImage.PixelHeight), buffer, _currentBeamImage.BackBufferStride, 0);
+						}
 					}
 					else
 					{
@@ -1796,8 +1806,8 @@ namespace EvsaLix.UI.BeamDisplay
             // pixel); WritePixels reads only the bitmap's own pixel count, so the extra tail is
             // ignored. For a 640 by 480 region that is 1,228,800 bytes or more. The buffer is
             // handed to SyncFrameImageToCanvas, whose finally block returns it to the shared pool.
-            _rentedBitmapBuffer = _sharedBitmapPool.Rent(width * height * 4);
-            ColorPalette newPalette = BuildNewFrameImage(parameters, _rentedBitmapBuffer);
+            byte[] rentedBitmapBuffer = _sharedBitmapPool.Rent(width * height * 4);
+            ColorPalette newPalette = BuildNewFrameImage(parameters, rentedBitmapBuffer);
 			// The colour bar update is built here, off the UI thread, but it is run only inside
 			// SyncFrameImageToCanvas so that it applies together with the frame whose palette it
 			// describes.
@@ -1813,11 +1823,11 @@ namespace EvsaLix.UI.BeamDisplay
 			}
 			if (SyncFrameInline && Dispatcher.CheckAccess())
 			{
-				SyncFrameImageToCanvas(parameters, _rentedBitmapBuffer, updateAction);
+				SyncFrameImageToCanvas(parameters, rentedBitmapBuffer, updateAction);
 			}
 			else
 			{
-				QueueFrameImageSyncToCanvas(parameters, _rentedBitmapBuffer, updateAction);
+				QueueFrameImageSyncToCanvas(parameters, rentedBitmapBuffer, updateAction);
 			}
 
 			_log?.End();
