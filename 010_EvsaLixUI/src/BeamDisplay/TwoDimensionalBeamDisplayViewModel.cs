@@ -183,7 +183,10 @@ namespace EvsaLix.UI.BeamDisplay
 
         public void Detach(ITwoDimensionalBeamDisplay? display)
         {
-            _display = null;
+            if (ReferenceEquals(_display, display))
+            {
+                _display = null;
+            }
         }
 
         /// <summary>
