@@ -184,6 +184,7 @@ namespace EvsaLix.UI.Charts
             bool raiseChartEnabled = false;
 
             RefCountDisposable disposable;
+            IDisposable chartDisposable;
             lock (_chartGate)
             {
                 if (!_subscriptionDisposables.ContainsKey(chartIdentifier))
@@ -198,9 +199,10 @@ namespace EvsaLix.UI.Charts
                 {
                     disposable = _subscriptionDisposables[chartIdentifier];
                 }
-            }
 
-            IDisposable chartDisposable = disposable.GetDisposable();
+                IDisposable innerDisposable = disposable.GetDisposable();
+                chartDisposable = Disposable.Create(() => { lock (_chartGate) innerDisposable.Dispose(); });
+            }
 
             if (raiseChartEnabled)
                 _chartEnabledObservable.OnNext(chartIdentifier);
@@ -262,8 +264,8 @@ namespace EvsaLix.UI.Charts
             lock (_chartGate)
             {
                 subscriptions = _chartsMap.GetOrAddValue(identifier.Host, () => new List<ChartSubscription>());
+                subscriptions.Add(subscription);
             }
-            subscriptions.Add(subscription);
 
             return subscription;
         }
