@@ -266,7 +266,7 @@ namespace EvsaLix.UI.Charts
             {
                 foreach (var viewModel in Charts.ToList())
                 {
-                    viewModel.ResetChartCommand.Execute();
+                    viewModel.ResetChartCommand.Execute().Subscribe();
                 }
             };
         }
