@@ -363,20 +363,20 @@ namespace EvsaLix.UI.Charts
 					case ChartBoundingMode.Logarithmic:
 						double minLog10Exponent = 1;
 
-						// Rounds up to the smallest power of ten not below the data maximum, e.g.
-						// MaxY = 350 gives 1000; a maximum of 1 or less keeps 1.
-						while (minLog10Exponent < bounds.MaxY)
+						// Rounds down to the largest power of ten not above the data minimum, e.g.
+						// MinY = 350 gives 100; a minimum below 10 keeps 1.
+						while (minLog10Exponent * 10 <= bounds.MinY)
 							minLog10Exponent *= 10;
 
 						double maxLog10Exponent = 1;
 
-						// Likewise rounds the data minimum up to a power of ten, e.g. MinY = 0.5
-						// gives 1; a null bound compares false and leaves 1.
-						while (maxLog10Exponent < bounds.MinY)
+						// Rounds the data maximum up to a power of ten, e.g. MaxY = 350
+						// gives 1000; a null bound compares false and leaves 1.
+						while (maxLog10Exponent < bounds.MaxY)
 							maxLog10Exponent *= 10;
 
-						// The power of ten derived from MaxY is passed as the axis minimum and the
-						// one from MinY as the maximum.
+						// The power of ten derived from MinY is passed as the axis minimum and the
+						// one from MaxY as the maximum.
 						yAxis.SetRange(minLog10Exponent, maxLog10Exponent);
 						break;
 					default:
