@@ -42,7 +42,7 @@ namespace EvsaLix.UI.Charts
                     series,
                     new StripChartSeriesLightningChartVisualUpdater(chart, series));
                 SetChartRange();
-                // The data observable is rebuilt on every add and remove because the zip is formed
+                // The data observable is rebuilt on every add and remove because the merge is formed
                 // over a fixed set of series.
                 BuildUpdateObservable();
             });
@@ -149,9 +149,9 @@ namespace EvsaLix.UI.Charts
         {
             _valueObservable?.Dispose();
 
-            // Zip fires only after every series has produced a new part, so one busy series
-            // alongside a quiet one triggers no refit. With no series it never fires.
-            _valueObservable = Observable.Zip(
+            // Merge fires whenever any series produces a new part, so one busy series alongside
+            // a quiet one still triggers a refit. With no series it never fires.
+            _valueObservable = Observable.Merge(
                 _stripChartSeries.Keys.Select(s => s.NewData))
                 .Subscribe(_ =>
                 {
