@@ -100,6 +100,8 @@ namespace DevExpress.Xpf.Charts
                                     TextRenderingMode = DevExpress.XtraPrinting.TextRenderingMode.ClearTypeGridFit
                                 });
 
+                            stream.Seek(0, SeekOrigin.Begin);
+
                             var bitmapImage = new BitmapImage();
                             bitmapImage.BeginInit();
                             bitmapImage.StreamSource = stream;
