@@ -34,6 +34,11 @@ namespace EvsaLix.UI.ProfileDisplay
                     BuildUpdateObservable(_profilesCache.Keys);
                     SetChartRange();
                 })
+                .OnItemUpdated((current, previous) =>
+                {
+                    if (!ReferenceEquals(current, previous))
+                        previous.Dispose();
+                })
                 .OnItemRemoved(i =>
                 {
                     BuildUpdateObservable(_profilesCache.Keys);
@@ -106,10 +111,11 @@ namespace EvsaLix.UI.ProfileDisplay
 
             if (validSeries.Count > 0)
             {
-                // Zip emits only once every series has raised ValuesChanged again. StartWith
+                // Merge emits whenever any series raises ValuesChanged. StartWith
                 // triggers one rescale right away.
                 _valueObservable = validSeries.Select(s => s.ValuesChanged)
-                    .Zip(_ => Unit.Default)
+                    .Merge()
+                    .Select(_ => Unit.Default)
                     .StartWith(Unit.Default)
                     .Subscribe(_ => Invoker.InvokeAsync(SetChartRange).Forget());
             }
