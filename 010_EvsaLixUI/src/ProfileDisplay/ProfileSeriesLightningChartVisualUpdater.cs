@@ -102,6 +102,7 @@ namespace EvsaLix.UI.ProfileDisplay
         {
             if (profile == null || profile.Length == 0)
             {
+                _buffer = null;
                 Update(Array.Empty<SeriesPoint>());
                 return;
             }
