@@ -283,8 +283,9 @@ namespace EvsaLix.UI.ProfileDisplay
                 _visualUpdater.Dispose();
                 _visualUpdater = null;
             }
-            // This resets the control's own Margin, not ChartMargin.
-            Margin = new Thickness();
+            // This resets ChartMargin and the plot area derived from it, not the control's own Margin.
+            ChartMargin = new Thickness();
+            CalculateChartArea();
             _chartHost.Children.Remove(chart);
         }
 
