@@ -348,10 +348,9 @@ public class ResultDisplayCollection:ViewModelBase, IVisibleAware
         }
         else
         {
-            // Reached only when resultGroup is null, so reading AllResults here dereferences null;
-            // callers are expected to pass a group.
-            var results = resultGroup.AllResults.ToList();
-            resultDisplay = results.Find(r => r.Identifier == resultIdentifier);
+            // Reached only when resultGroup is null, so no result is found and null is returned.
+            var results = resultGroup?.AllResults.ToList();
+            resultDisplay = results?.Find(r => r.Identifier == resultIdentifier);
         }
 
         return resultDisplay;
