@@ -133,19 +133,6 @@ namespace EvsaLix.UI.Results
                 })
                 .DisposeWith(this);
 
-            // Only groups already present are touched; the group stays in the cache even when its
-            // last result goes, and is then left out of the overall state by the count filter.
-            resultsListing.ResultDisabled
-                .Subscribe(async result =>
-                {
-                    var group = await resultDisplayInfoProvider.GetGroupDisplayInfo(result).ConfigureAwait(false);
-
-                    _groupToggles.Lookup(group.Name)
-                        .Match(
-                            vm => vm.RemoveResult(result));
-                })
-                .DisposeWith(this);
-
             // A result is shown only for apertures that are enabled in the listing; disabling
             // below hides it for every aperture.
             resultsListing.ResultEnabled
@@ -322,7 +309,9 @@ namespace EvsaLix.UI.Results
                 ResultDisplayInfo resultDisplayInfo,
                 FilteredResultsListing listing)
             {
-                _resultToggles.AddOrUpdate(new ResultIdentifierToggleViewModel(resultDisplayInfo, listing));
+                var toggle = new ResultIdentifierToggleViewModel(resultDisplayInfo, listing);
+                _resultToggles.AddOrUpdate(toggle);
+                toggle.IsEnabled = listing.EnabledResults.Contains(resultDisplayInfo.ResultDefinition.Identifier);
             }
 
             /// <summary>
