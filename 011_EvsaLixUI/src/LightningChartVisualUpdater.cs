@@ -29,7 +29,7 @@ public class LightningChartVisualUpdater : DisposableBase
 
         if (chart.ChartRenderOptions.HeadlessMode)
         {
-            _loadedObservable = Observable.Return(true);
+            _loadedObservable = Observable.Return(true).Do(v => IsChartLoaded = v);
         }
         else
         {
@@ -37,14 +37,14 @@ public class LightningChartVisualUpdater : DisposableBase
             // its own Loaded handler. StartWith emits the current IsLoaded first, so a chart that
             // is already loaded is seen at once. Do runs before DistinctUntilChanged, so
             // IsChartLoaded is updated on every emitted value.
-            _loadedObservable = Observable
+            _loadedObservable = Observable.Defer(() => Observable
                 .FromEventPattern<RoutedEventHandler, RoutedEventArgs>(
                     h => _chart.Loaded += h,
                     h => _chart.Loaded -= h)
                 .Select(_ => true)
                 .StartWith(_chart.IsLoaded)
                 .Do(v => IsChartLoaded = v)
-                .DistinctUntilChanged();
+                .DistinctUntilChanged());
         }
 
         // Start processing as soon as we are ready
