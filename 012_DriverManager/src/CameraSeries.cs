@@ -215,7 +215,7 @@ namespace DriverManager
 
 				// Visibility is reset before the switch so buttons from the previously selected
 				// series don't carry over.
-				_window.installBtn.Visibility = Visibility.Visible;
+				_window.installBtn.Visibility = Visibility.Hidden;
 				_window.uninstallBtn.Visibility = Visibility.Hidden;
 				_window.upgradeBtn.Visibility = Visibility.Hidden;
 
@@ -254,7 +254,7 @@ namespace DriverManager
 
                 // The warning and the PDF button follow whether the PyrocamIII item is selected,
                 // not which series is building the text.
-                if (!_app.Installation._pyrocamBusCompatibility && isSelected && Convert.ToDouble(osVer) >= 6.1)
+                if (!_app.Installation._pyrocamBusCompatibility && isSelected && Convert.ToDouble(osVer, System.Globalization.CultureInfo.InvariantCulture) >= 6.1)
                 {
                     DetailText.Blocks.Add(new Paragraph(new Bold(new Run(Resources.PyrocamIIINonCompatibilityText))));
                     _window.PDFBtn.Visibility = Visibility.Visible;
