@@ -31,7 +31,7 @@ namespace PleoraSetup
             {
                 // The log switch is added only when a folder was given. Without a folder, the
                 // installer writes no verbose log.
-                arguments += $@" /l*v""{logFile}""";
+                arguments += $@" /v""/l*v \""{logFile}\""""";
             }
 
             try
