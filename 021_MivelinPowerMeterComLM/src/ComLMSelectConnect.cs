@@ -193,11 +193,10 @@ namespace Mivelin.PowerMeter.ComLM
                         int index;
                         api.GetRanges(channelNo, out index, out ranges);
                         string[] options = ranges as string[];
-                        // A channel with no range list ends selection here, before streaming
-                        // starts or the monitor is set up.
+                        // A channel with no range list keeps its current range.
                         if (options == null)
                         {
-                            return;
+                            continue;
                         }
 
                         // load the auto range
