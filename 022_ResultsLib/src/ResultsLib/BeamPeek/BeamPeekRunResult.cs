@@ -52,8 +52,11 @@ namespace ResultsLib.BeamPeek
             // Z metadata is scaled by 1000 so points share micrometre units with the width; for
             // example 0.25 becomes 250.
             var zLocationUm = _zLocation * 1000;
-            // A missing width counts as zero pixels, so the point is still recorded with a width
-            // of 0.
+            // A missing width means no beam was measured, so no point is recorded for this frame.
+            if (!_width.Value.HasValue)
+            {
+                return;
+            }
             var beamWidthUm = _width.Value.GetValueOrDefault() * _frame.PixelScaleXum; 
 
             var foundPoint = false;
