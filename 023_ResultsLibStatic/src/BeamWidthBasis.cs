@@ -90,6 +90,7 @@ namespace ResultsLib.Static
 				// A missing key means the shared settings have no entry yet, so the current type
 				// is written back as the default.
 				recalculateSettings = true;
+				this.BeamWidthType = this._beamWidthType;
 			}
 
 			if (!recalculateSettings)
