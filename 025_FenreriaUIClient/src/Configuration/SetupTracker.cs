@@ -80,8 +80,7 @@ namespace Fenreria.UI.Client.Configuration
                     }
                     catch (Exception e)
                     {
-                        // A failing default setup is not retried; the exception escapes this
-                        // method.
+                        // A failing default setup is not retried; the error is logged.
                         if (!useDefault)
                         {
                             //remove this file from the RecentFiles and load the default setup
@@ -103,6 +102,10 @@ namespace Fenreria.UI.Client.Configuration
                             {
                                 _appLogger.Error(ex.Message, ex);
                             }
+                        }
+                        else
+                        {
+                            _appLogger.Error(e.Message, e);
                         }
                     }
                     // Only a recent file that loaded without error is moved to the top of the
