@@ -220,6 +220,7 @@ namespace Fenreria.UI.Client.Controllers
             // Each status change may come with a new raw data source trunk, so the format router
             // is moved onto the current one.
             AddDisposable(statusChange.Subscribe(_ => SwapRawRouter()));
+            AddDisposable(Disposable.Create(() => _currentTrunk?.RemoveCallbackSafe(_rawDataSourceRouter)));
 
             _sourceStartStop.AddCallback(sourceStartStopChangeRouter);
             _sourceStartStop.EventRefresh(sourceStartStopChangeRouter);
@@ -234,6 +235,7 @@ namespace Fenreria.UI.Client.Controllers
             if (_currentTrunk == rawSourceTrunk)
                 return;
 
+            _currentTrunk?.RemoveCallbackSafe(_rawDataSourceRouter);
             _currentTrunk = rawSourceTrunk;
             // The trunk may be null, in which case no frame format changes arrive until a later
             // status change brings one.
