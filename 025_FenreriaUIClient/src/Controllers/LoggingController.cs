@@ -106,13 +106,13 @@ namespace Fenreria.UI.Client.Controllers
 					{
 						lock (_progressLock)
 						{
-							// Losing the connection always stops logging; in continuous mode
+							// Losing the connection always stops logging; in frame and time modes
 							// progress restarts because the run cannot be resumed.
 							if (s != DataSourceStatus.CONNECTED)
 							{
 								IsLogging = false;
 								UpdateConfiguration();
-								if (Mode == LoggingMode.Continuous)
+								if (Mode == LoggingMode.Frames || Mode == LoggingMode.Time)
 								{
 									ResetProgress();
 								}
