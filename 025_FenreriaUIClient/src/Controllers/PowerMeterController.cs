@@ -28,6 +28,7 @@ namespace Fenreria.UI.Client.Controllers
         private IPowerMeterEnumerator2 _enumerator;
         private CompositeDisposable _routerSubscriptions;
         private IPowerMeterSelectConnect _selectConnect;
+        private IDisposable _configSubscription;
 
         private ICoreLogicTrunk RawDSTrunk { get; set; }
 
@@ -46,7 +47,7 @@ namespace Fenreria.UI.Client.Controllers
                 .StartWith(dataSourceController.CurrentDataSource)
                 .Select(_ => dataSourceController.RawDataSourceTrunk)
                 .Where(t => t != null)
-                .Subscribe(AttachToDataSource);
+                .Subscribe(AttachToDataSource).DisposeWith(this);
             dataSourceController.DataSourceSelecting.Subscribe(_ => DetachFromDataSource()).DisposeWith(this);
         }
 
@@ -118,6 +119,8 @@ namespace Fenreria.UI.Client.Controllers
             // with an empty meter list and no current meter.
             if (_enumerator == null || _selectConnect == null)
             {
+                _enumerator = null;
+                _selectConnect = null;
                 return;
             }
 
@@ -164,6 +167,8 @@ namespace Fenreria.UI.Client.Controllers
         {
             _routerSubscriptions?.Dispose();
             _routerSubscriptions = null;
+            _enumerator = null;
+            _selectConnect = null;
             UpdateAvailable(new List<IPMInfo>());
             UpdateChannel(null);
             // RawDSTrunk is cleared before UpdatePowerMeter(null); the null branch there returns
@@ -186,6 +191,8 @@ namespace Fenreria.UI.Client.Controllers
 
         private void UpdatePowerMeter(IPMInfo meter)
         {
+            _configSubscription?.Dispose();
+            _configSubscription = null;
             CurrentPowerMeter = meter;
             _selectedObservable.OnNext(meter);
             if (meter == null)
@@ -208,7 +215,7 @@ namespace Fenreria.UI.Client.Controllers
                 pmConfig.AddCallback(powerMeterChange);
                 // Joins the config callback to the data source's subscriptions, so it is removed
                 // on detach together with the selection and enumerator callbacks.
-                Disposable.Create(() => pmConfig.RemoveCallbackSafe(powerMeterChange)).DisposeWith(_routerSubscriptions);
+                _configSubscription = Disposable.Create(() => pmConfig.RemoveCallbackSafe(powerMeterChange)).DisposeWith(_routerSubscriptions);
                 pmConfig.EventRefresh(powerMeterChange);
             }
         }
