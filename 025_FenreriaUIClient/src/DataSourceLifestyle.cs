@@ -65,9 +65,10 @@ namespace Fenreria.UI.Client
                       // No data source, so get rid of the scope:
                       if (dataSource == null)
                       {
-                         // The field is left set here, so a later resolve with a data source
-                         // returns this disposed scope.
+                         // The field is cleared too, so a later resolve with a data source
+                         // builds a fresh scope.
                          DisposeScope(_currentScope);
+                         _currentScope = null;
                       }
                       // A data source: return the appropriate scope:
                       else if (_currentScope == null)
