@@ -61,6 +61,7 @@ namespace Fenreria.UI.Client
                       if (powerMeter == null)
                       {
                          DisposeScope(_currentScope);
+                         _currentScope = null;
                       }
                       // A Power Meter scope: return the appropriate scope:
                       else if(_currentScope == null)
