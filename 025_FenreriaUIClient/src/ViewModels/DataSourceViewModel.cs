@@ -199,7 +199,10 @@ namespace Fenreria.UI.Client.ViewModels
             // model pointed at the already-connected device shows as enabled at once.
             this._dsChangeObservable.OnNext(dsInfo);
             this.NotifyOfPropertyChanges();
-            this.AttachOfflineHandler();
+            if (this.IsEnabled)
+            {
+                this.AttachOfflineHandler();
+            }
         }
 
         /// <summary>
