@@ -304,6 +304,7 @@ namespace Fenreria.UI.Client.ViewModels
 
                 if (saveSuccess == false)
                 {
+                    fileRequest.Cancel = true;
                     return null;
                 }
 
@@ -327,6 +328,7 @@ namespace Fenreria.UI.Client.ViewModels
                 
                 if (saveSuccess == false)
                 {
+                    fileRequest.Cancel = true;
                     return null;
                 }
 
