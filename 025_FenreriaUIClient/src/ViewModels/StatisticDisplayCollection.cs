@@ -56,7 +56,7 @@ namespace Fenreria.UI.Client.ViewModels
         /// <summary>
         /// Before activation the backing property is null, so this reports false.
         /// </summary>
-        public bool? AreAllStatisticsEnabled => _areAllStatisticsEnabled?.Value ?? false;
+        public bool? AreAllStatisticsEnabled => _areAllStatisticsEnabled != null ? _areAllStatisticsEnabled.Value : false;
 
         private ReadOnlyProperty<bool?> _areAllStatisticsEnabled;
 
