@@ -166,8 +166,8 @@ namespace Fenreria.UI.Shell.Composition.Tests
         {
             var controller = ProfilerGraph.Get<IStatisticsController>();
             var viewModel = ProfilerGraph.Get<StatisticsViewModel>();
-            // The screen and the engine bring each other in step when the screen is made (on the
-            // task pool), and may end apart; each choice below is a mode that neither shows.
+            // The screen takes the engine's mode when it is made (on the task pool); each choice
+            // below is a mode that neither shows.
             Thread.Sleep(300);
             StatisticMode Other(params StatisticMode[] modes) => viewModel.Modes.Select(m => m.Option).First(m => !modes.Contains(m));
             var first = Other(viewModel.SelectedMode.Option, controller.CurrentMode);

@@ -112,6 +112,7 @@ namespace Fenreria.UI.Client.ViewModels
             // Skipping a mode the engine already has stops a change that arrived from the engine
             // from being sent straight back to it.
             Observable.Where(this.WhenAnyValue(x => x.SelectedMode)
+                                 .Skip(1)
                                  .Where(m => m != null)
                                  .Select(m => m.Option), m => !(_statisticsController.CurrentMode == m))
                       .ObserveOnTaskScheduler()
