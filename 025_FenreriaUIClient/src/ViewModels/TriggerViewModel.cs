@@ -167,7 +167,7 @@ namespace Fenreria.UI.Client.ViewModels
             // The Where compares against the controller's current polarity so that values pushed
             // in from the device do not echo back as a new write; only a user change that differs
             // from the device reaches SetTrigger.
-            this.     WhenAnyValue(x => x.SelectedPolarityOption).Where(p => p.Option != triggerController.TriggerInPolarity).ObserveOnTaskScheduler().
+            this.     WhenAnyValue(x => x.SelectedPolarityOption).Where(p => p?.Option != triggerController.TriggerInPolarity).ObserveOnTaskScheduler().
             Subscribe(_ => SetTrigger(triggerController)).DisposeWith (this);
             // Delays are doubles, so equality is tested with a tolerance of 0.0001 rather than
             // exact comparison; a device value of 1.00005 against a view value of 1.0 counts as
@@ -210,7 +210,7 @@ namespace Fenreria.UI.Client.ViewModels
 
             // Same echo guard as for polarity: selecting the mode the device already reports does
             // not call SetTrigger.
-            this.WhenAnyValue(x => x.SelectedTriggerOption).Where(t => t.Option != triggerController.TriggerMode).ObserveOnTaskScheduler()
+            this.WhenAnyValue(x => x.SelectedTriggerOption).Where(t => t?.Option != triggerController.TriggerMode).ObserveOnTaskScheduler()
                 .Subscribe(_ => SetTrigger(triggerController)).DisposeWith(this);
 
             // StartWith applies the initial HideOutTrigger value at once, and the list edit runs
