@@ -29,7 +29,7 @@ namespace Fenreria.UI.Client.Views.DataSource
          // has set the shell.
          dataSourceController.
             DataSourceSelecting.
-            Subscribe(_ => _shell.SetCaption(null)).
+            Subscribe(_ => _shell?.SetCaption(null)).
             DisposeWith(this);
       }
 
@@ -51,11 +51,11 @@ namespace Fenreria.UI.Client.Views.DataSource
          // ShowDataSourceName is read only here, so changing it takes effect at the next update.
          if(_dataSourceController.CurrentDataSource != null && ShowDataSourceName)
          {
-            _shell.SetCaption(_dataSourceController.CurrentDataSource.DisplayName(false));
+            _shell?.SetCaption(_dataSourceController.CurrentDataSource.DisplayName(false));
          }
          else
          {
-            _shell.SetCaption(null);
+            _shell?.SetCaption(null);
          }
       }
    }
