@@ -72,6 +72,7 @@ namespace ResultsLib.Static
 			else
 			{
 				recalculateSettings = true;
+				this.BeamWidthType = this._beamWidthType;
 			}
 
 			// Writes the current type back when the shared settings lack a key; the handler is
