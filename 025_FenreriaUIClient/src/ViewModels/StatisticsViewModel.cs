@@ -83,8 +83,8 @@ namespace Fenreria.UI.Client.ViewModels
             // differ from its count. This stops echoes from the engine's own updates.
             Observable.Where(this.WhenAnyValue(x => x.FrameCount)
                                     .DebounceUserInput(), fc => _statisticsController.FrameCount != fc &&
-                                                                (SelectedMode.Option == StatisticMode.Frames ||
-                                                                 SelectedMode.Option == StatisticMode.Window))
+                                                                (SelectedMode?.Option == StatisticMode.Frames ||
+                                                                 SelectedMode?.Option == StatisticMode.Window))
                       .ObserveOnTaskScheduler()
                       .Subscribe(_ => Configure(SelectedMode.Option))
                       .DisposeWith(this);
@@ -97,7 +97,7 @@ namespace Fenreria.UI.Client.ViewModels
 
             Observable.Where(this.WhenAnyValue(x => x.Period)
                                  .DebounceUserInput(), t => _statisticsController.Time != t &&
-                                                            SelectedMode.Option == StatisticMode.Time)
+                                                            SelectedMode?.Option == StatisticMode.Time)
                       .ObserveOnTaskScheduler()
                       .Subscribe(t => Configure(SelectedMode.Option))
                       .DisposeWith(this);
