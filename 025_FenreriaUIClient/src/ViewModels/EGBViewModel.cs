@@ -47,7 +47,7 @@ namespace Fenreria.UI.Client.ViewModels
                  NotifyOfPropertyChange(nameof(IsExposureEnabled));
                  NotifyOfPropertyChange(nameof(IsGainEnabled));
                  NotifyOfPropertyChange(nameof(IsBlackLevelEnabled));
-             });
+             }).DisposeWith(this);
 
             // Order is not significant: each Configure method wires one independent setting and
             // reads its limits from the controller.
