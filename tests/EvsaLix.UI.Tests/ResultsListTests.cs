@@ -129,5 +129,29 @@ namespace EvsaLix.UI.Tests
             columns.DisableStatistic(StatisticIdentifiers.Max);
             Assert.Equal("Min", Assert.Single(columns.EnabledStatistics).Id);
         }
+
+        [Fact]
+        public void APickerGroupShowsEachResultAsTheListingHasItAndStatesOnMixedOrOff()
+        {
+            var listing = new FilteredResultsListing(new[] { ApertureName.Full }, new StatisticIdentifier[0]);
+            var group = new ResultIdentifierSelectionViewModel.ResultGroupToggleViewModel(new ResultGroupDisplayInfo("G", "G"), listing);
+            var (a, b, c) = (Row("A", 1, 1).Row.DisplayInfo, Row("B", 2, 2).Row.DisplayInfo, Row("C", 3, 3).Row.DisplayInfo);
+            listing.EnableResult(a.ResultDefinition.Identifier);
+            group.AddResult(a, listing);
+            listing.EnableResult(b.ResultDefinition.Identifier);
+            group.AddResult(b, listing);
+            // Switched off again before its toggle is added, as while the picker awaits its display info.
+            listing.EnableResult(c.ResultDefinition.Identifier);
+            listing.DisableResult(c.ResultDefinition.Identifier);
+            group.AddResult(c, listing);
+
+            Eventually.True(() => group.Results.Count == 3);
+            Assert.Equal("C", group.Results.Single(t => !t.IsEnabled).DisplayInfo.ResultDefinition.Identifier.Name);
+            Eventually.True(() => group.AreAllResultsEnabled == null);
+            listing.DisableResult(a.ResultDefinition.Identifier);
+            listing.DisableResult(b.ResultDefinition.Identifier);
+            Eventually.True(() => group.AreAllResultsEnabled == false);
+            Assert.Equal(3, group.Results.Count);
+        }
     }
 }
