@@ -78,6 +78,23 @@ namespace Fenreria.ResultEngine.Tests
             Assert.Equal(500 / 8.8 - centroid.Value.Value, engine.Value("XAlignment"), 9);
             Assert.Equal(engine.Value("centroidY") - (128 - 200 / 8.8), engine.Value("YAlignment"), 9);
         }
+
+        [Fact]
+        public void A_frame_without_a_beam_adds_no_point_to_the_run()
+        {
+            var engine = new Engine();
+            engine.Receive(TestFrame.Gaussian(8, 5).With(FrameMetadataKeys.ZLocation, 2.0));
+            var width = engine.Value("BeamWidth");
+
+            // Blank frames: one at a new z, one at the z already in the run.
+            engine.Receive(new TestFrame(128, 128, (x, y) => 0).With(FrameMetadataKeys.ZLocation, 1.0));
+            engine.Receive(new TestFrame(128, 128, (x, y) => 0).With(FrameMetadataKeys.ZLocation, 2.0));
+
+            var run = (List<CausticDataPoint>)engine.Result("BPRun").OValue;
+            Assert.Equal(new[] { 2000.0 }, run.ConvertAll(p => p.ZLocation));
+            Assert.Equal(width * 4.4, run[0].BeamWidth, 9);
+        }
+
         [Fact]
         public void Settings_container_starts_at_the_default_and_refuses_values_out_of_range()
         {

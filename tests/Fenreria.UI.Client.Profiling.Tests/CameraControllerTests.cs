@@ -8,6 +8,7 @@ using Fenreria.Interfaces.RawDataSource;
 using Fenreria.Interfaces.RawDataSource.Config;
 using Fenreria.Interfaces.ResultEngine;
 using Fenreria.UI.Client.Controllers;
+using Fenreria.UI.Client.ViewModels;
 using Xunit;
 
 namespace Fenreria.UI.Client.Profiling.Tests
@@ -68,6 +69,32 @@ namespace Fenreria.UI.Client.Profiling.Tests
                     var level = controller.VideoTriggerLevels.Last();
                     controller.EnableVideoTrigger(level);
                     Assert.Equal(level, controller.VideoTriggerLevel);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A trigger mode or polarity cleared on the screen leaves later choices of each reaching
+        /// the camera.
+        /// </summary>
+        [Fact]
+        public void A_cleared_trigger_choice_does_not_stop_later_choices()
+        {
+            using (var rig = new ControllerRig())
+            using (var dataSource = rig.NewDataSourceController())
+            {
+                rig.Connect(dataSource);
+                using (var controller = new TriggerController(rig.Raw<ITrigger>(RawDataSourceInterfaces.ITrigger),
+                           rig.DS<IVideoTrigger>(DataSourceInterfaces.IDataSourceHW2CoreLogicTrigger)))
+                using (var viewModel = new TriggerViewModel(controller))
+                {
+                    viewModel.SelectedTriggerOption = null;
+                    viewModel.SelectedTriggerOption = viewModel.TriggerOptions.Single(o => o.Option == TriggerMode.In);
+                    Assert.True(SpinWait.SpinUntil(() => controller.TriggerMode == TriggerMode.In, TimeSpan.FromSeconds(5)), "the mode did not reach the camera");
+
+                    viewModel.SelectedPolarityOption = null;
+                    viewModel.SelectedPolarityOption = viewModel.PolarityOptions.Single(o => o.Option == TriggerPolarity.Negative);
+                    Assert.True(SpinWait.SpinUntil(() => controller.TriggerInPolarity == TriggerPolarity.Negative, TimeSpan.FromSeconds(5)), "the polarity did not reach the camera");
                 }
             }
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using EvsaLix.Extensions.ValueTypes;
 using Fenreria.Interfaces.DataSource;
 using Fenreria.Interfaces.DataServer;
@@ -11,6 +12,8 @@ using Fenreria.Interfaces.RawDataSource;
 using Fenreria.Interfaces.RawDataSource.Config;
 using Fenreria.Interfaces.ResultEngine;
 using Fenreria.UI.Client.Controllers;
+using Fenreria.UI.Client.ViewModels;
+using Fenreria.UI.Client.Views.DataSource;
 using Xunit;
 
 namespace Fenreria.UI.Client.Profiling.Tests
@@ -44,6 +47,30 @@ namespace Fenreria.UI.Client.Profiling.Tests
 
                     Assert.Null(controller.CurrentDataSource);
                     Assert.Null(selected.Last());
+                }
+            }
+        }
+
+        /// <summary>
+        /// The caption attachment, before the shell gives it a window, leaves the camera's
+        /// selection to be told to the parts that follow it.
+        /// </summary>
+        [Fact]
+        public void A_caption_attachment_without_a_window_leaves_the_selection_to_the_others()
+        {
+            using (var rig = new ControllerRig())
+            using (var controller = rig.NewDataSourceController())
+            using (new DataSourceCaptionWindowAttachment(controller))
+            {
+                var selecting = new List<IDSInfo>();
+                var selected = new List<IDSInfo>();
+                using (controller.DataSourceSelecting.Subscribe(selecting.Add))
+                using (controller.DataSourceSelected.Subscribe(selected.Add))
+                {
+                    var source = rig.Connect(controller);
+
+                    Assert.Contains(source, selecting);
+                    Assert.Contains(source, selected);
                 }
             }
         }
@@ -168,6 +195,30 @@ namespace Fenreria.UI.Client.Profiling.Tests
         }
 
         /// <summary>
+        /// The statistics screen opened on an engine in continuous mode shows that mode and sends
+        /// the engine no mode of its own.
+        /// </summary>
+        [Fact]
+        public void The_statistics_screen_takes_the_engines_mode_and_sends_no_default()
+        {
+            using (var rig = new ControllerRig())
+            using (var controller = new StatisticsController(rig.Engine<IMasterStatistic>(ResultEngineInterfaces.IMasterStatistic)))
+            {
+                controller.EnableContinuous();
+                var modes = new List<StatisticMode>();
+                using (controller.CurrentModeChange.Subscribe(modes.Add))
+                using (var viewModel = new StatisticsViewModel(controller))
+                {
+                    Assert.True(SpinWait.SpinUntil(() => viewModel.SelectedMode?.Option == StatisticMode.Continuous, TimeSpan.FromSeconds(5)), "the screen did not take the engine's mode");
+                    Thread.Sleep(300);
+
+                    Assert.DoesNotContain(StatisticMode.Frames, modes);
+                    Assert.Equal(StatisticMode.Continuous, controller.CurrentMode);
+                }
+            }
+        }
+
+        /// <summary>
         /// J12: a partition created, renamed, activated and removed.
         /// </summary>
         [Fact]
@@ -229,6 +280,44 @@ namespace Fenreria.UI.Client.Profiling.Tests
                         Assert.Equal(4, File.ReadAllLines(file).Length);
                         Assert.Equal(0f, progress.First());
                         Assert.False(logging.IsLogging);
+                    }
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>
+        /// A log of frames whose capture stops before it has them all ends its progress, as the
+        /// run cannot be resumed.
+        /// </summary>
+        [Fact]
+        public void A_frame_log_stopped_before_its_end_closes_its_progress()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "ClientLog" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                using (var rig = new ControllerRig())
+                using (var dataSource = rig.NewDataSourceController())
+                {
+                    rig.Connect(dataSource);
+                    using (var capture = rig.NewFrameCaptureController())
+                    using (var partitions = rig.NewPartitionsController())
+                    using (var logging = new LoggingController(rig.Log<ILogger>(LoggerInterfaces.LoggerTrunk), rig.Log<ILoggerSubscription>(LoggerInterfaces.IPipeLoggerSubscriptionTrunkLabel),
+                               rig.Log<IPartitionLogger>(LoggerInterfaces.IPartitionLoggerTrunkLabel), dataSource, partitions))
+                    {
+                        var completed = false;
+                        logging.EnableAllPartitions();
+                        using (logging.EnableLogging(1000, new LogConfiguration(Path.Combine(folder, "run.csv"), OverwriteMode.OverwriteAlways, false, LogType.Results)).Subscribe(_ => { }, _ => { }, () => completed = true))
+                        {
+                            rig.Run(dataSource, capture, 3);
+
+                            Assert.True(SpinWait.SpinUntil(() => completed, TimeSpan.FromSeconds(5)), "the progress did not end");
+                            Assert.False(logging.IsLogging);
+                        }
                     }
                 }
             }

@@ -13,6 +13,7 @@ using Fenreria.Interfaces.Setup;
 using Fenreria.Setup;
 using Fenreria.TreePattern.Interfaces;
 using Fenreria.UI.Client.Configuration;
+using Fenreria.UI.Client.ViewModels;
 using Xunit;
 
 namespace Fenreria.UI.Client.Profiling.Tests
@@ -185,6 +186,31 @@ namespace Fenreria.UI.Client.Profiling.Tests
         }
 
         /// <summary>
+        /// A save or save-as whose file dialog the user cancelled ends neither saved nor failed.
+        /// </summary>
+        [Fact]
+        public async Task A_cancelled_save_dialog_is_neither_a_save_nor_an_error()
+        {
+            using (var rig = new ControllerRig())
+            using (var dataSource = rig.NewDataSourceController())
+            using (var broadcaster = new StateBroadcaster())
+            using (var setup = new SetupPersistenceManager(new Files(), PersisterOf(rig), dataSource, broadcaster))
+            using (var selector = new PersisterSelector(new NoAppSettings(), broadcaster))
+            using (var tracker = new Tracker(setup, selector, broadcaster))
+            using (var screen = new SetupScreen(new Files(tracker, new CancelledDialog()), broadcaster))
+            {
+                foreach (var save in new Func<FileRequest, Task<Exception>>[] { screen.Save, screen.SaveAs })
+                {
+                    var request = new FileRequest();
+                    request.Complete(await save(request));
+
+                    Assert.False(request.IsSuccessful);
+                    Assert.Null(request.Exception);
+                }
+            }
+        }
+
+        /// <summary>
         /// The setup tracker of a program with no default setup and no auto-save.
         /// </summary>
         private sealed class Tracker : SetupTracker
@@ -242,13 +268,54 @@ namespace Fenreria.UI.Client.Profiling.Tests
         /// </summary>
         private sealed class Files : IPersistenceFactory
         {
+            private readonly IFileTracker _tracker;
+            private readonly IFileOperationHandler _handler;
+
+            public Files(IFileTracker tracker = null, IFileOperationHandler handler = null)
+            {
+                _tracker = tracker;
+                _handler = handler;
+            }
+
             public IFileSystem GetFileSystem(PersistenceType persistenceType) => System.IO.FileSystem.Default;
 
             public IFileProxy GetFileProxy(PersistenceType persistenceType) => throw new NotSupportedException();
 
-            public IFileTracker GetFileTracker(PersistenceType persistenceType) => throw new NotSupportedException();
+            public IFileTracker GetFileTracker(PersistenceType persistenceType) => _tracker ?? throw new NotSupportedException();
 
-            public IFileOperationHandler GetFileOperationHandler(PersistenceType persistenceType) => null;
+            public IFileOperationHandler GetFileOperationHandler(PersistenceType persistenceType) => _handler;
+        }
+
+        /// <summary>
+        /// File operations whose dialog the user cancels.
+        /// </summary>
+        private sealed class CancelledDialog : IFileOperationHandler
+        {
+            public IObservable<string> Opened => throw new NotSupportedException();
+
+            public bool Open(IFileProxy fileProxy, string path) => throw new NotSupportedException();
+
+            public bool Save(IFileProxy fileProxy, string path) => false;
+
+            public bool SaveAs(IFileProxy fileProxy, string path) => false;
+
+            public bool CanOpenFile(IFileProxy fileProxy, string path) => throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// The setup file screen, with its saves called as its commands call them (the commands
+        /// themselves need WPF).
+        /// </summary>
+        private sealed class SetupScreen : SetupPersistenceViewModel
+        {
+            public SetupScreen(IPersistenceFactory persistenceFactory, IStateBroadcaster stateBroadcaster)
+                : base(persistenceFactory, stateBroadcaster)
+            {
+            }
+
+            public new Task<Exception> Save(FileRequest fileRequest) => base.Save(fileRequest);
+
+            public new Task<Exception> SaveAs(FileRequest fileRequest) => base.SaveAs(fileRequest);
         }
     }
 }

@@ -116,6 +116,43 @@ namespace Fenreria.UI.Client.Profiling.Tests
         }
 
         /// <summary>
+        /// After one meter and then another is chosen, a wavelength change of the current meter is
+        /// told once.
+        /// </summary>
+        [Fact]
+        public void A_meter_chosen_again_tells_each_wavelength_change_once()
+        {
+            using (var rig = new ControllerRig())
+            using (var dataSource = rig.NewDataSourceController())
+            using (var powerMeters = new PowerMeterController(dataSource))
+            {
+                var wavelengths = new List<string>();
+                using (powerMeters.WavelengthChanged.Subscribe(wavelengths.Add))
+                {
+                    rig.Connect(dataSource);
+                    powerMeters.RefreshPowerMeters();
+                    var selectConnect = ((ICoreLogicTrunk)dataSource.RawDataSourceTrunk).GetInterface<ICoreLogicTrunk>(PowerMeterInterfaces.PowerMeter.ToString())
+                        .GetInterface<IPowerMeterSelectConnect>(PowerMeterInterfaces.PowerMeterSelectConnect.ToString());
+                    try
+                    {
+                        selectConnect.SelectPowerMeter(powerMeters.AvailablePowerMeters.Single(m => m.SerialNumber == "67890"));
+                        selectConnect.SelectPowerMeter(powerMeters.AvailablePowerMeters.Single(m => m.SerialNumber == "12345"));
+                        var config = (IPowerMeterConfig)((ICoreLogicTrunk)powerMeters.PowerMeterTrunk).GetInterfaceX(PowerMeterInterfaces.Config.ToString());
+                        wavelengths.Clear();
+
+                        config.WaveLength = "532";
+
+                        Assert.Equal(new[] { "532" }, wavelengths);
+                    }
+                    finally
+                    {
+                        selectConnect.Disconnect();
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// A camera licensed per application that holds no licence; it keeps the keys it is asked
         /// to store (none should reach it).
         /// </summary>

@@ -93,5 +93,18 @@ namespace Launchers.Tests
                 Assert.Equal("licence", File.ReadAllText(Path.Combine(run.Folder, @"C:\Program Files (x86)\Pleora Technologies Inc\eBUS SDK\Licenses\", "Mivelin2.lic")));
             }
         }
+
+        [Fact]
+        public void PleoraSetup_PassesTheVerboseLogThroughTheWrapperToTheWindowsInstaller()
+        {
+            using (var run = new LauncherRun())
+            {
+                run.Put("eBUS_SDK-64-bit.exe", "#!/bin/sh\nfor a in \"$@\"; do echo \"arg[$a]\"; done\nexit 0\n", true);
+                var logDir = Directory.CreateDirectory(Path.Combine(run.Folder, "logs")).FullName;
+
+                Assert.Equal(0, run.Run("PleoraSetup.exe", "\"" + logDir + "\""));
+                Assert.Matches(new Regex(@"arg\[/v/l\*v """ + Regex.Escape(logDir) + @"/[^""]+\.txt""\]"), run.Output);
+            }
+        }
     }
 }

@@ -98,6 +98,17 @@ namespace Mivelin.PowerMeter.ComLM.Tests
         }
 
         [Fact]
+        public void A_head_without_a_range_list_still_streams_once_selected()
+        {
+            SimulatedMeters.Devices[0].Channels[0].Options.Remove("Range");
+
+            var meter = Select("12345");
+
+            Assert.Equal("12345", SelectConnect.SelectedPowerMeterInfo.SerialNumber);
+            Assert.True(Streams(meter, "mW", 250));
+        }
+
+        [Fact]
         public void An_unplugged_meter_disconnects_and_connects_again_once_plugged()
         {
             var meter = Select("12345");
