@@ -136,16 +136,16 @@ namespace BeamPeek.ResultEngine
                             int beamsBeyond = 0;
                             foreach (var o in _run)
                             {
-                                double cBBBFZ;
+                                double zLocation;
 
                                 // Counts readings between 2 and 3 Rayleigh lengths past the waist.
                                 // Comparisons with a null result are false, so nulls count
                                 // nothing.
                                 if ((_waistLocation.Value + 2 * _rayleighLength.Value) < (o.ZLocation / 1000))
                                 {
-                                    cBBBFZ = (o.ZLocation / 1000);
+                                    zLocation = (o.ZLocation / 1000);
 
-                                    if (cBBBFZ < ((_waistLocation.Value + 3 * _rayleighLength.Value) ?? 0))
+                                    if (zLocation < ((_waistLocation.Value + 3 * _rayleighLength.Value) ?? 0))
                                     {
                                         beamsBeyond++;
                                     }
