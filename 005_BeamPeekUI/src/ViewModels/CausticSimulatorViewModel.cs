@@ -87,11 +87,7 @@ namespace BeamPeek.UI.ViewModels
             // Both options are built once per view model, so GetNoiseOptoionFromEnum returns these
             // same instances and reference comparison in UpdateProperty treats a restored
             // selection as unchanged.
-            var ndlist = new List<OptionDescriptor<NoiseDistribution>>() { ND_None, ND_Gaussian };
-            IReadOnlyList<OptionDescriptor<NoiseDistribution>> list = ndlist;
-
-            NoiseDistributions = ndlist;
-            NoiseDistributions = list;
+            NoiseDistributions = new List<OptionDescriptor<NoiseDistribution>>() { ND_None, ND_Gaussian };
 
             // EventRefresh replays the current source state, so a simulator already selected
             // connects during construction.
