@@ -57,7 +57,6 @@ namespace EvsaLix.UI.BeamDisplay
 		// Keeping a reference to handle correct unregistering;
 		private INotifyCollectionChanged _registeredNotifiable;
         private ArrayPool<byte> _sharedBitmapPool;
-        private byte[] _rentedBitmapBuffer;
 
         /// <summary>
         /// A trace log exists only while the control is loaded and a trace id is set;
