@@ -665,7 +665,7 @@ namespace EvsaLix.UI.BeamDisplay
 
 		private static WriteableBitmap CreateBitmap(int width, int height)
 		{
-			return new WriteableBitmap(width, height, 96, 96, PixelFormats.Pbgra32, null);
+			return new WriteableBitmap(width, height, BITMAP_DPI, BITMAP_DPI, PixelFormats.Pbgra32, null);
 		}
 
 		private void DisableCursorAnimation()
