@@ -8,7 +8,7 @@ using SimpleInjector;
 
 namespace Fenreria.UI.Shell.Composition
 {
-    // The other part of 026's PersistencePackage<T>.PersistenceFactory (026_FenreriaUIShellComposition/src/PersistencePackage.cs):
+    // The other part of 026's PersistencePackage<T>.PersistenceFactory (Fenreria.UI.Shell.Composition/src/PersistencePackage.cs):
     // the constructor that makes the producers the getters use. 026's project compiles this file.
     public partial class PersistencePackage<T>
     {

@@ -23,7 +23,7 @@ namespace Launchers.Tests
             {
                 built = reader.Cast<DictionaryEntry>().Select(entry => (string)entry.Key).ToArray();
             }
-            var asked = Directory.GetFiles(Path.Combine(LauncherRun.RepositoryRoot(), "012_DriverManager", "src"), "*.cs")
+            var asked = Directory.GetFiles(Path.Combine(LauncherRun.RepositoryRoot(), "DriverManager", "src"), "*.cs")
                 .SelectMany(file => Regex.Matches(File.ReadAllText(file), "\"/DriverManager;component/([^\"]+)\"").Cast<Match>())
                 .Select(match => match.Groups[1].Value.ToLowerInvariant())
                 .ToList();
