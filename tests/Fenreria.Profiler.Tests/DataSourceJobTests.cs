@@ -23,7 +23,7 @@ namespace Fenreria.Profiler.Tests
     public class DataSourceJobTests
     {
         /// <summary>
-        /// J3, J4: capture of a number of frames with its status, rate and served frames; buffer
+        /// Capture of a number of frames with its status, rate and served frames; buffer
         /// size, current frame, locking and release.
         /// </summary>
         [Fact]
@@ -68,7 +68,7 @@ namespace Fenreria.Profiler.Tests
         }
 
         /// <summary>
-        /// J5: averaging N frames takes the noise down by the root of N; a sum of N frames keeps
+        /// Averaging N frames takes the noise down by the root of N; a sum of N frames keeps
         /// full scale by shifting its counts less.
         /// </summary>
         [Fact]
@@ -127,7 +127,7 @@ namespace Fenreria.Profiler.Tests
         }
 
         /// <summary>
-        /// J6, J7, J8: frame format, gamma, gain and black level act on the frames and are told to
+        /// Frame format, gamma, gain and black level act on the frames and are told to
         /// the camera trunk's listeners.
         /// </summary>
         [Fact]
@@ -170,7 +170,7 @@ namespace Fenreria.Profiler.Tests
         }
 
         /// <summary>
-        /// J9: with its trigger input on the camera takes a frame only the delay after an edge of
+        /// With its trigger input on the camera takes a frame only the delay after an edge of
         /// the chosen polarity; the trigger output pulses with each frame; a video trigger level
         /// lets through only frames that reach it.
         /// </summary>
@@ -231,7 +231,7 @@ namespace Fenreria.Profiler.Tests
         }
 
         /// <summary>
-        /// J10: a calibration started with the beam on asks for it blocked; once the frames are
+        /// A calibration started with the beam on asks for it blocked; once the frames are
         /// dark it averages them, and the baseline is taken off the frames that follow.
         /// </summary>
         [Fact]

@@ -11,7 +11,7 @@ using Xunit;
 namespace Fenreria.Profiler.Tests
 {
     /// <summary>
-    /// J17, J18: the selected camera's licence and power meters.
+    /// The selected camera's licence and power meters.
     /// </summary>
     [Collection("Profiler trunk")]
     public class LicensingAndPowerMeterTests

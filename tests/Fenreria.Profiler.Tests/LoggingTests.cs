@@ -13,7 +13,7 @@ using Xunit;
 namespace Fenreria.Profiler.Tests
 {
     /// <summary>
-    /// J11: logging through the logger's trunk as the client sets it up.
+    /// Logging through the logger's trunk as the client sets it up.
     /// </summary>
     [Collection("Profiler trunk")]
     public class LoggingTests : IDisposable

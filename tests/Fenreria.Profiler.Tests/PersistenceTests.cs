@@ -15,7 +15,7 @@ using Xunit;
 namespace Fenreria.Profiler.Tests
 {
     /// <summary>
-    /// J19, J20: setup and data files through the application trunk's settings file, as the
+    /// Setup and data files through the application trunk's settings file, as the
     /// client's persistence managers write and read them.
     /// </summary>
     [Collection("Profiler trunk")]

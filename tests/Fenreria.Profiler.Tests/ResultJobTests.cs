@@ -52,7 +52,7 @@ namespace Fenreria.Profiler.Tests
         }
 
         /// <summary>
-        /// J12, J13: a partition created with its geometry computes its results from its own
+        /// A partition created with its geometry computes its results from its own
         /// region, with its own processor, apertures and cursor; it keeps its id when renamed, is
         /// activated and removed, and each change is told.
         /// </summary>
@@ -99,7 +99,7 @@ namespace Fenreria.Profiler.Tests
         }
 
         /// <summary>
-        /// J15: settings the client writes in its spelling of nodes and keys are those the
+        /// Settings the client writes in its spelling of nodes and keys are those the
         /// calculations read, and their changes are told.
         /// </summary>
         [Fact]
@@ -134,7 +134,7 @@ namespace Fenreria.Profiler.Tests
         }
 
         /// <summary>
-        /// J14: statistics over a window of frames; the monitor tells the start and finish of each
+        /// Statistics over a window of frames; the monitor tells the start and finish of each
         /// frame; a reset starts the samples anew.
         /// </summary>
         [Fact]

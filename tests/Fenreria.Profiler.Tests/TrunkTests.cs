@@ -44,7 +44,7 @@ namespace Fenreria.Profiler.Tests
         }
 
         /// <summary>
-        /// J1, J2: the cameras are listed to the finder's listeners; selecting one tells the
+        /// The cameras are listed to the finder's listeners; selecting one tells the
         /// data-source trunk's listeners it is coming and then that it came, and the camera is on
         /// line. Deselecting releases it.
         /// </summary>

@@ -8,7 +8,7 @@ using Xunit;
 namespace Fenreria.UI.Client.Profiling.Tests
 {
     /// <summary>
-    /// J15: the beam-width basis chosen and configured through the configurers reaches the result
+    /// The beam-width basis chosen and configured through the configurers reaches the result
     /// engine's settings as the calculations know it (knife edge as the programmable knife edge,
     /// percent clip as the programmable smallest aperture), and the notifier tells the basis in use.
     /// </summary>

@@ -20,7 +20,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
     public class CameraControllerTests
     {
         /// <summary>
-        /// J6: the camera's frame format.
+        /// The camera's frame format.
         /// </summary>
         [Fact]
         public void The_frame_format_is_the_cameras()
@@ -38,7 +38,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
         }
 
         /// <summary>
-        /// J9: trigger in with its polarity and delay, off again, and a video trigger level.
+        /// Trigger in with its polarity and delay, off again, and a video trigger level.
         /// </summary>
         [Fact]
         public void Triggers_are_switched_in_and_off_and_a_video_level_is_chosen()
@@ -100,7 +100,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
         }
 
         /// <summary>
-        /// J10: a calibration asks for the beam to be blocked, is forced on, and ends at 100 %.
+        /// A calibration asks for the beam to be blocked, is forced on, and ends at 100 %.
         /// </summary>
         [Fact]
         public void Ultracal_asks_for_a_blocked_beam_and_ends_at_full_progress()
@@ -134,7 +134,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
         }
 
         /// <summary>
-        /// J13: the whole frame's auto and manual apertures, cursor and result processor.
+        /// The whole frame's auto and manual apertures, cursor and result processor.
         /// </summary>
         [Fact]
         public void The_whole_frames_handles_are_found_by_partition()

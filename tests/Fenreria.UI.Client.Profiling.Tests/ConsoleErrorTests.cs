@@ -17,7 +17,7 @@ using Xunit;
 namespace Fenreria.UI.Client.Profiling.Tests
 {
     /// <summary>
-    /// J23: connection and console-service errors are shown to the user as the handler chooses.
+    /// Connection and console-service errors are shown to the user as the handler chooses.
     /// </summary>
     public class ConsoleErrorTests
     {

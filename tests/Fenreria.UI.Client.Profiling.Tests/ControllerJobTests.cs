@@ -24,7 +24,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
     public class ControllerJobTests
     {
         /// <summary>
-        /// J1, J2: list the cameras, connect one, see it selected and online, disconnect.
+        /// List the cameras, connect one, see it selected and online, disconnect.
         /// </summary>
         [Fact]
         public void A_data_source_is_listed_connected_and_disconnected()
@@ -76,7 +76,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
         }
 
         /// <summary>
-        /// J3, J4: a capture of a number of frames, its status, the buffer and its locks.
+        /// A capture of a number of frames, its status, the buffer and its locks.
         /// </summary>
         [Fact]
         public void A_capture_runs_its_frames_into_the_buffer_which_can_be_locked()
@@ -110,7 +110,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
         }
 
         /// <summary>
-        /// J5: averaging on and off; a change made while processing is off is put back to 1.
+        /// Averaging on and off; a change made while processing is off is put back to 1.
         /// </summary>
         [Fact]
         public void Averaging_is_set_on_the_processor_and_reset_when_disabled()
@@ -135,7 +135,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
         }
 
         /// <summary>
-        /// J7, J8: exposure, gain, black level and gamma of the connected camera.
+        /// Exposure, gain, black level and gamma of the connected camera.
         /// </summary>
         [Fact]
         public void Exposure_gain_black_level_and_gamma_are_set_and_followed()
@@ -169,7 +169,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
         }
 
         /// <summary>
-        /// J14: the statistics mode and its frame count, and a reset.
+        /// The statistics mode and its frame count, and a reset.
         /// </summary>
         [Fact]
         public void Statistics_run_over_a_frame_count_and_reset()
@@ -219,7 +219,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
         }
 
         /// <summary>
-        /// J12: a partition created, renamed, activated and removed.
+        /// A partition created, renamed, activated and removed.
         /// </summary>
         [Fact]
         public void Partitions_are_created_renamed_activated_and_removed()
@@ -250,7 +250,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
         }
 
         /// <summary>
-        /// J11: a log of a number of frames written while the camera captures.
+        /// A log of a number of frames written while the camera captures.
         /// </summary>
         [Fact]
         public void A_log_of_frames_is_written_during_a_capture()

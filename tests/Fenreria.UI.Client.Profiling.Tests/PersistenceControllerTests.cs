@@ -44,7 +44,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
         }
 
         /// <summary>
-        /// J19: a setup file written through the manager holds what the application's parts store
+        /// A setup file written through the manager holds what the application's parts store
         /// under "Setup" and gives it back when read; the camera's own settings are kept when
         /// another camera is chosen and brought back when it is chosen again.
         /// </summary>
@@ -128,7 +128,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
         }
 
         /// <summary>
-        /// J20: the buffered frames saved to a data file with the settings are counted in it and
+        /// The buffered frames saved to a data file with the settings are counted in it and
         /// loaded back into the buffer over later frames.
         /// </summary>
         [Fact]
@@ -162,7 +162,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
         }
 
         /// <summary>
-        /// J21: when the program is asked to close, a running capture is stopped and the close
+        /// When the program is asked to close, a running capture is stopped and the close
         /// goes on.
         /// </summary>
         [Fact]

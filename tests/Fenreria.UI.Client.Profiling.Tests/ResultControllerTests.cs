@@ -18,7 +18,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
     public class ResultControllerTests
     {
         /// <summary>
-        /// J16: after a capture the listeners of a beam width hold the engine's value, the
+        /// After a capture the listeners of a beam width hold the engine's value, the
         /// translated one in the beam-width units (µm, then mm once chosen) and a statistic's
         /// sample size; the results are listed by group and the calculation is told; a listener
         /// tells when it is enabled and names its partition once when asked.

@@ -17,7 +17,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
     public class ServiceControllerTests
     {
         /// <summary>
-        /// J17: the software camera has no licence and counts as licensed; a camera with a licence
+        /// The software camera has no licence and counts as licensed; a camera with a licence
         /// that it does not hold is unlicensed, and every key for it is refused with its message
         /// and never reaches the camera.
         /// </summary>
@@ -68,7 +68,7 @@ namespace Fenreria.UI.Client.Profiling.Tests
         }
 
         /// <summary>
-        /// J18: with the camera connected the controller lists its power meters; a meter selected on
+        /// With the camera connected the controller lists its power meters; a meter selected on
         /// the camera's power meter trunk becomes the current meter with its first channel, and its
         /// wavelength and range are told.
         /// </summary>

@@ -52,7 +52,7 @@ namespace Fenreria.UI.Shell.Composition.Tests
             Assert.Contains(graph.GetAllInstances<EvsaLix.UI.Views.IWindowAttachment>(), a => a is DataSourceCaptionWindowAttachment);
             Assert.Contains(graph.GetAllInstances<EvsaLix.UI.Views.IUILoaderElement>(), l => l is Fenreria.Profiler.UI.Loaders.ProfilerViewsLoader);
 
-            // One setup tracker, whether asked for by its interface or its class (slip 9).
+            // One setup tracker, whether asked for by its interface or its class.
             Assert.Same(graph.GetInstance<ISetupTracker>(), graph.GetInstance<ProfilerSetupTracker>());
         }
 

@@ -24,7 +24,7 @@ namespace Fenreria.UI.Shell.Composition.Tests
     {
         /// <summary>
         /// The CSV file holds the coordinates translated: it needs the result translator's X and Y
-        /// coordinate and angle translators and the translation provider's XCoord/YCoord (slip 4).
+        /// coordinate and angle translators and the translation provider's XCoord/YCoord.
         /// A partition removed before takes no part (its calculations are disposed).
         /// </summary>
         [Fact]
