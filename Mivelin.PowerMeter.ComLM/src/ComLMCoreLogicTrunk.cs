@@ -21,12 +21,12 @@ namespace Mivelin.PowerMeter.ComLM
             _initialized = true;
             // The select-connect object below reads this entry on every use, so the API must be
             // registered first.
-            AddInterfaceX(((MivelinPowerMeterInterfaces)MivelinPowerMeterInterfaces.MIVELIN_COM_LM_API).ToString(), new MivelinComLMAPI());
+            AddInterfaceX(MivelinPowerMeterInterfaces.MIVELIN_COM_LM_API.ToString(), new MivelinComLMAPI());
             // One select-connect object is registered under two keys, so POWERMETERSELECTCONNECT
             // and POWERMETER always resolve to the same instance.
             var comApi = new ComLMSelectConnect(this);
-            AddInterfaceX(((PowerMeterInterfaces)PowerMeterInterfaces.POWERMETERSELECTCONNECT).ToString(), comApi);
-            AddInterfaceX(((PowerMeterInterfaces)PowerMeterInterfaces.POWERMETER).ToString(), comApi);
+            AddInterfaceX(PowerMeterInterfaces.POWERMETERSELECTCONNECT.ToString(), comApi);
+            AddInterfaceX(PowerMeterInterfaces.POWERMETER.ToString(), comApi);
         }
 
         /// <summary>
@@ -38,13 +38,13 @@ namespace Mivelin.PowerMeter.ComLM
             if (_interfaceDict.ContainsKey(interfaceX))
                 return _interfaceDict[interfaceX];
 
-            if (interfaceX == ((PowerMeterInterfaces)PowerMeterInterfaces.POWERMETERENUMERATOR).ToString())
+            if (interfaceX == PowerMeterInterfaces.POWERMETERENUMERATOR.ToString())
             {
                 _interfaceDict[interfaceX] = new ComLMEnumerator(this);
                 return _interfaceDict[interfaceX];
             }
 
-            if (interfaceX == ((PowerMeterInterfaces)PowerMeterInterfaces.POWERMETERCONFIG).ToString())
+            if (interfaceX == PowerMeterInterfaces.POWERMETERCONFIG.ToString())
             {
                 _interfaceDict[interfaceX] = new OphirComLmPMConfig(this);
                 return _interfaceDict[interfaceX];
@@ -71,7 +71,7 @@ namespace Mivelin.PowerMeter.ComLM
             {
                 _disposed = true;
                 //release the object through their dispose
-                var api = _interfaceDict[((MivelinPowerMeterInterfaces)MivelinPowerMeterInterfaces.MIVELIN_COM_LM_API).ToString()] as IMivelinComLMAPI;
+                var api = _interfaceDict[MivelinPowerMeterInterfaces.MIVELIN_COM_LM_API.ToString()] as IMivelinComLMAPI;
                 if (api != null)
                     (api as IDisposable).Dispose();
             }

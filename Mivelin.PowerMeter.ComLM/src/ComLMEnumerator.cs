@@ -34,7 +34,7 @@ namespace Mivelin.PowerMeter.ComLM
             IPowerMeterSelectConnect selectConnect = null;
 
             // Get the api interface
-            IMivelinComLMAPI api = ((ISupportGetInterfaceX)this._trunk).GetInterfaceX(((MivelinPowerMeterInterfaces)MivelinPowerMeterInterfaces.MIVELIN_COM_LM_API).ToString()) as IMivelinComLMAPI;
+            IMivelinComLMAPI api = ((ISupportGetInterfaceX)this._trunk).GetInterfaceX(MivelinPowerMeterInterfaces.MIVELIN_COM_LM_API.ToString()) as IMivelinComLMAPI;
             if (api == null) return list;
 
             //Scan USB Devices
@@ -48,9 +48,9 @@ namespace Mivelin.PowerMeter.ComLM
                 // The power meter already in use is stopped so the scan can run; its selection is restored afterwards
                 deviceWasOpen = true;
                 api.StopAllStreams();
-                selectConnect = ((ISupportGetInterfaceX)this._trunk).GetInterfaceX(((PowerMeterInterfaces)PowerMeterInterfaces.POWERMETERSELECTCONNECT).ToString()) as IPowerMeterSelectConnect;
+                selectConnect = ((ISupportGetInterfaceX)this._trunk).GetInterfaceX(PowerMeterInterfaces.POWERMETERSELECTCONNECT.ToString()) as IPowerMeterSelectConnect;
                 currentPMInfo = selectConnect != null ? selectConnect.SelectedPowerMeterInfo : null;
-                currentPowerMeter = ((ISupportGetInterfaceX)this._trunk).GetInterfaceX(((PowerMeterInterfaces)PowerMeterInterfaces.POWERMETER).ToString()) as IPowerMeter;
+                currentPowerMeter = ((ISupportGetInterfaceX)this._trunk).GetInterfaceX(PowerMeterInterfaces.POWERMETER.ToString()) as IPowerMeter;
                 // Assumes the POWERMETER interface resolves whenever a device was open; a null
                 // here throws.
                 currentChannel = currentPowerMeter.Channel;

@@ -32,7 +32,7 @@ namespace Mivelin.PowerMeter.ComLM
         /// </summary>
         private void UnplugArrivedEvent(object sender)
         {
-            var pmsc = ((ISupportGetInterfaceX)_trunk).GetInterfaceX(((PowerMeterInterfaces)PowerMeterInterfaces.POWERMETERSELECTCONNECT).ToString()) as IPowerMeterSelectConnect;
+            var pmsc = ((ISupportGetInterfaceX)_trunk).GetInterfaceX(PowerMeterInterfaces.POWERMETERSELECTCONNECT.ToString()) as IPowerMeterSelectConnect;
             pmsc?.Disconnect();
         }
 
@@ -148,7 +148,7 @@ namespace Mivelin.PowerMeter.ComLM
             //We need to make sure that the enumerator will be able to correctly create a new Interface by enumerating the
             //corresponding IPMInfo. This has merit since in many ways IPMInfo = Interface.SerialNumber
             IPowerMeterEnumerator enumerator = ((ISupportGetInterfaceX)_trunk).GetInterfaceX(
-                                   ((PowerMeterInterfaces)PowerMeterInterfaces.POWERMETERENUMERATOR).ToString()) as IPowerMeterEnumerator;
+                                   PowerMeterInterfaces.POWERMETERENUMERATOR.ToString()) as IPowerMeterEnumerator;
             var list = enumerator.EnumeratePowerMeters();
             foreach (var current in list)
             {
@@ -314,7 +314,7 @@ namespace Mivelin.PowerMeter.ComLM
             var pmState = nodes[PMInfoState.PMState.ToString()] as IPersistentStateDictionary;
             if (pmState != null)
             {
-                var p = ((ISupportGetInterfaceX)PowerMeterCoreLogicTrunk).GetInterfaceX(((PowerMeterInterfaces)PowerMeterInterfaces.POWERMETERCONFIG).ToString()) as IPersistent;
+                var p = ((ISupportGetInterfaceX)PowerMeterCoreLogicTrunk).GetInterfaceX(PowerMeterInterfaces.POWERMETERCONFIG.ToString()) as IPersistent;
                 if (p != null)
                     p.SetState(pmState);
             }
@@ -333,7 +333,7 @@ namespace Mivelin.PowerMeter.ComLM
             nodes[ChannelInfoState.Channel.ToString()] = _channel;
             nodes[PMInfoState.Scale.ToString()] = _scale;
 
-            var p = ((ISupportGetInterfaceX) _trunk).GetInterfaceX(((PowerMeterInterfaces) PowerMeterInterfaces.POWERMETERCONFIG).ToString()) as IPersistent;
+            var p = ((ISupportGetInterfaceX) _trunk).GetInterfaceX(PowerMeterInterfaces.POWERMETERCONFIG.ToString()) as IPersistent;
             if (p != null) nodes[PMInfoState.PMState.ToString()] = p.GetState();
             return nodes;
         }
@@ -427,7 +427,7 @@ namespace Mivelin.PowerMeter.ComLM
             get
             {
                 var api = ((ISupportGetInterfaceX)_trunk).GetInterfaceX(
-                ((MivelinPowerMeterInterfaces)MivelinPowerMeterInterfaces.MIVELIN_COM_LM_API).ToString()) as IMivelinComLMAPI;
+                MivelinPowerMeterInterfaces.MIVELIN_COM_LM_API.ToString()) as IMivelinComLMAPI;
                 if (api != null)
                 {
                     return api;

@@ -54,15 +54,15 @@ namespace ResultsLib.Spatial
             _percentTotalClip = GetDependentResult("PercentTotalClip");
             // The on-axis indicator is looked up per partition, so each partition gets its own
             // axis state.
-            this._axisIndicator = (IIndicateOnAxis)((ISupportGetInterfaceX)_engine).GetInterfaceX(((ResultEngineInterfaces)ResultEngineInterfaces.OnAxisIndicator).ToString() + "." + this.PartitionName);
-            if (!(((ISupportServerChange)_axisIndicator).AddCallback((IServerChange)this._axisChangeRouter)))
+            this._axisIndicator = (IIndicateOnAxis)((ISupportGetInterfaceX)_engine).GetInterfaceX(ResultEngineInterfaces.OnAxisIndicator.ToString() + "." + this.PartitionName);
+            if (!(((ISupportServerChange)_axisIndicator).AddCallback(this._axisChangeRouter)))
                 throw new InvalidOperationException(this.Name + " calculation failed to register for onAxis change events");
-            ((ISupportServerChange)this._axisIndicator).EventRefresh((IServerChange)this._axisChangeRouter);
+            ((ISupportServerChange)this._axisIndicator).EventRefresh(this._axisChangeRouter);
         }
 
         public override void Dispose()
         {
-            ((ISupportServerChange)_axisIndicator).RemoveCallback((IServerChange)this._axisChangeRouter);
+            ((ISupportServerChange)_axisIndicator).RemoveCallback(this._axisChangeRouter);
             base.Dispose();
         }
         /// <summary>

@@ -208,7 +208,7 @@ namespace ResultsLib.Spatial
         {
             base.InitializeDependentResults();
 
-            this._settingsManager = (IManageProgrammableSettings)((ISupportGetInterfaceX)this._engine).GetInterfaceX(((ResultEngineInterfaces)ResultEngineInterfaces.ResultSettings).ToString());
+            this._settingsManager = (IManageProgrammableSettings)((ISupportGetInterfaceX)this._engine).GetInterfaceX(ResultEngineInterfaces.ResultSettings.ToString());
 
             if (this._settingsManager == null)
                 throw new InvalidOperationException(this.Name + " calculation is unable to find the result settings");

@@ -57,7 +57,7 @@ namespace BeamPeek.UI.ViewModels
             saveLoadRouter.SaveLoadStatusChange += new BeamPeek.Interfaces.Events.Void_Object(this.LoadSaveStatusChanged);
             // Status changes from save/load reach CheckConnection through this router; the router
             // is registered before the connector lookup.
-            if (!((ISupportServerChange)this._saveLoad).AddCallback((IServerChange)saveLoadRouter))
+            if (!((ISupportServerChange)this._saveLoad).AddCallback(saveLoadRouter))
                 throw new InvalidOperationException("BPReportViewModel can't add callback to IBeamPeekSaveLoad");
 
             _beamPeekConnector = this._dsTrunk.GetInterfaceX("CONNECTOR") is IBeamPeekConnector beamPeekConnector
@@ -74,7 +74,7 @@ namespace BeamPeek.UI.ViewModels
 
             // The refresh is asked for after the callback is registered, so the initial state
             // reaches OnConnectedDeviceChange.
-            this._beamPeekConnector.EventRefresh((IServerChange)deviceChangeRouter);
+            this._beamPeekConnector.EventRefresh(deviceChangeRouter);
         }
 
         private void LoadSaveStatusChanged(object sender)
@@ -89,18 +89,18 @@ namespace BeamPeek.UI.ViewModels
 
         private void OnConnectedDeviceChange(object sender)
         {
-            if (sender != (object)this._beamPeekConnector)
+            if (sender != this._beamPeekConnector)
                 throw new InvalidOperationException("Incorrect object fired run manager event");
             this.CheckConnection();
         }
 
         private void CheckConnection()
         {
-            // The flag is true when no device is connected but a file has been loaded.
-            bool flag = (object)this._beamPeekConnector.ConnectedDevice == null && this._saveLoad.Status == BeamPeek.Interfaces.BeamPeek.BPSaveLoadStatus.FileLoaded;
+            // True when no device is connected but a file has been loaded.
+            bool fileLoaded = this._beamPeekConnector.ConnectedDevice == null && this._saveLoad.Status == BeamPeek.Interfaces.BeamPeek.BPSaveLoadStatus.FileLoaded;
             // Connected means a device is present or a file is loaded, so reports are possible
             // either way.
-            this.IsConnected = (object)this._beamPeekConnector.ConnectedDevice != null | flag;
+            this.IsConnected = this._beamPeekConnector.ConnectedDevice != null | fileLoaded;
         }
 
         private void OnReportAvailable(bool x)

@@ -100,7 +100,7 @@ namespace BeamPeek.UI.ViewModels
             // setting.
             if (_runManager.AcceptedZLocation != null)
             {
-                ZLocation = (double)_runManager.AcceptedZLocation.Value;
+                ZLocation = _runManager.AcceptedZLocation.Value;
             }
         }
 
