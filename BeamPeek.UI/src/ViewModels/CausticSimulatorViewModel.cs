@@ -10,7 +10,6 @@ using Fenreria.Shared;
 using Fenreria.TreePattern.Interfaces;
 using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
 using Fenreria.Interfaces.Events;
 using System.Runtime.CompilerServices;
 using BeamPeek.UI.Controllers;
