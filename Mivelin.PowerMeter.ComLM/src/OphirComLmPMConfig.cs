@@ -126,7 +126,7 @@ namespace Mivelin.PowerMeter.ComLM
 			set
 			{
 				InitWaveLengths();
-				if (String.IsNullOrEmpty(value) || value == _availableWaveLengths[_currentWaveLengthIndex])
+				if (String.IsNullOrEmpty(value) || value == _availableWaveLengths.ElementAtOrDefault(_currentWaveLengthIndex))
 					return;
 				_comAPI.StopAllStreams();
 				bool discrete;
@@ -136,22 +136,26 @@ namespace Mivelin.PowerMeter.ComLM
 				int userEntry = 0;
 				if ( discrete )
 				{
-					// When discrete is true, a non-numeric entry is ignored, and the streams stay
-					// stopped because the method returns before StartStream.
+					// When discrete is true, a non-numeric entry is ignored, and channel 0 streams
+					// again.
 					if ( !int.TryParse ( value, out userEntry ) )
+					{
+						_comAPI.StartStream(0);
 						return;
+					}
 					// Clamps to the device limits, e.g. 2000 with limits 190 to 1100 becomes
 					// "1100".
 					userEntry = Math.Max ( Math.Min ( userEntry, maxWavelength ), minWavelength );
 					value = userEntry.ToString();
 				}
 
-				// A value outside the list overwrites slot 0 with userEntry, which stays 0 unless
-				// it was parsed above.
+				// A value outside the list overwrites slot 0 with the parsed entry; a fixed list
+				// is left as it is.
 				int index = Array.IndexOf(_availableWaveLengths, value);
 				if ( index == -1 )
 				{
-					_comAPI.ModifyWavelength ( 0, 0, userEntry );
+					if ( discrete )
+						_comAPI.ModifyWavelength ( 0, 0, userEntry );
 				}
 				else
 				{

@@ -185,6 +185,32 @@ namespace Mivelin.PowerMeter.ComLM.Tests
             Assert.True(Streams(meter, "mW", 250));
         }
 
+        [Fact]
+        public void A_wavelength_that_is_no_number_leaves_an_editable_heads_stream_running()
+        {
+            var meter = Select("67890");
+            Assert.True(Streams(meter, "mW", 1.2));
+
+            Config.WaveLength = "nm";
+
+            Assert.Equal("633", Config.WaveLength);
+            var last = meter.Reading.Time;
+            Thread.Sleep(150);
+            Assert.NotEqual(last, meter.Reading.Time);
+        }
+
+        [Fact]
+        public void A_head_without_a_wavelength_list_takes_a_wavelength_and_streams()
+        {
+            SimulatedMeters.Devices[0].Channels[0].Options.Remove("Wavelength");
+            var meter = Select("12345");
+
+            Config.WaveLength = "532";
+
+            Assert.Equal("", Config.WaveLength);
+            Assert.True(Streams(meter, "mW", 250));
+        }
+
         private class ChangeCounter : IPowerMeterChange
         {
             public int Ranges;
