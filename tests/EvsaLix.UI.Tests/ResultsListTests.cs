@@ -128,6 +128,9 @@ namespace EvsaLix.UI.Tests
             Assert.Equal(new[] { "Max", "Min" }, columns.EnabledStatistics.Select(c => c.Id));
             columns.DisableStatistic(StatisticIdentifiers.Max);
             Assert.Equal("Min", Assert.Single(columns.EnabledStatistics).Id);
+            // Enabled again after Min, Max still comes first by its sort order.
+            columns.EnableStatistic(StatisticIdentifiers.Max);
+            Assert.Equal(new[] { "Max", "Min" }, columns.EnabledStatistics.Select(c => c.Id));
         }
 
         [Fact]

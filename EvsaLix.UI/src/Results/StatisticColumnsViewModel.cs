@@ -33,12 +33,14 @@ namespace EvsaLix.UI.Results {
                              .DisposeWith(this);
 
             // The second AutoRefresh on IsEnabled makes the filter re-evaluate when a column is
-            // switched, so it moves in or out of EnabledStatistics without being re-added.
+            // switched, so it moves in or out of EnabledStatistics without being re-added. The
+            // filter does not keep the order, so the enabled columns are sorted after it.
             _statisticColumns.Connect()
                              .AutoRefresh(x => x.SortOrder)
                              .Sort(SortExpressionComparer<ResultColumnViewModel>.Ascending(x => x.SortOrder))
                              .AutoRefresh(x => x.IsEnabled)
                              .Filter(x => x.IsEnabled)
+                             .Sort(SortExpressionComparer<ResultColumnViewModel>.Ascending(x => x.SortOrder))
                              .ObserveOnUIScheduler()
                              .Bind(out _enabledStatisticColumns)
                              .Subscribe()
