@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using EvsaLix.Composition;
 using EvsaLix.Extensions.ValueTypes;
+using EvsaLix.UI.Configuration;
 using Fenreria.Interfaces.DataSource;
 using Fenreria.Interfaces.DataServer;
 using Fenreria.Interfaces.DataSourceManager;
@@ -106,6 +108,28 @@ namespace Fenreria.UI.Client.Profiling.Tests
                     capture.UnlockFrame(2);
                     Assert.Equal(new[] { 1, 3, 4 }, capture.LockedFrames);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The frame data screen on the buffer's empty frame: nothing to export, but a TIFF can
+        /// be imported into it.
+        /// </summary>
+        [Fact]
+        public void An_empty_buffered_frame_takes_an_import_but_has_nothing_to_export()
+        {
+            using (var rig = new ControllerRig())
+            using (var capture = rig.NewFrameCaptureController())
+            {
+                var settings = new PersisterSelector(new JsonAppSettings(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json")), new StateBroadcaster());
+                var frameData = new FrameDataViewModel(capture, settings);
+                bool canImport = false, canExport = true;
+                frameData.ImportFromTiffCommand.CanExecute.Subscribe(c => canImport = c);
+                frameData.ExportToTiffCommand.CanExecute.Subscribe(c => canExport = c);
+
+                Assert.False(capture.GetFrameFromBuffer(capture.CurrentFrameNumber).HasData);
+                Assert.True(canImport);
+                Assert.False(canExport);
             }
         }
 

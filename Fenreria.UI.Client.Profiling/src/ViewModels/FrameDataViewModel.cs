@@ -22,21 +22,26 @@ namespace Fenreria.UI.Client.ViewModels
             IFrameCaptureController frameCaptureController,
             IPersisterSelector persisterSelector)
         {
-            // Both commands are enabled only while the current frame number is above zero and that
-            // buffered frame reports data; a missing frame counts as no data.
-            IObservable<bool> canExportOrImport =
+            // Export is enabled only while the current frame number is above zero and that
+            // buffered frame reports data; a missing frame counts as no data. Import needs only the
+            // frame, since importing is how an empty frame gets data.
+            IObservable<bool> canExport =
                 frameCaptureController.CurrentFrameNumberChange
                     .StartWith(frameCaptureController.CurrentFrameNumber)
                     .Select(n => n > 0 && (frameCaptureController.GetFrameFromBuffer(n)?.HasData ?? false));
+            IObservable<bool> canImport =
+                frameCaptureController.CurrentFrameNumberChange
+                    .StartWith(frameCaptureController.CurrentFrameNumber)
+                    .Select(n => n > 0 && frameCaptureController.GetFrameFromBuffer(n) != null);
 
             ExportToTiffCommand = ReactiveCommand.CreateFromTask(
                     async () => await ExportFrameDataAsTiff(frameCaptureController, persisterSelector),
-                    canExportOrImport.ObserveOnUIScheduler())
+                    canExport.ObserveOnUIScheduler())
                 .DisposeWith(this);
 
             ImportFromTiffCommand = ReactiveCommand.CreateFromTask(
                     async () => await ImportFrameDataFromTiff(frameCaptureController, persisterSelector),
-                    canExportOrImport.ObserveOnUIScheduler())
+                    canImport.ObserveOnUIScheduler())
                 .DisposeWith(this);
         }
 
