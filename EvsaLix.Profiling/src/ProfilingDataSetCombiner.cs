@@ -44,7 +44,6 @@ namespace EvsaLix.Profiling
                 return;
             }
 
-            _lastData?.Dispose ();
             if ( _subscribeDisposables is not null )
             {
                 await _subscribeDisposables.DisposeAsync ().ConfigureAwait ( false );
@@ -52,6 +51,8 @@ namespace EvsaLix.Profiling
 
             await _subscribeLock.WaitAsync ().ConfigureAwait ( false );
             await _combinerLock.WaitAsync ().ConfigureAwait ( false );
+            // Under the lock, so data that a callback stores is released once, here.
+            _lastData?.Dispose ();
             await _handlers.DisposeAsync ().ConfigureAwait ( false );
 
             _subscribeLock.Dispose ();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using EvsaLix.Buffers;
 using EvsaLix.Configuration;
 using EvsaLix.Extensions.ValueTypes;
 using Xunit;
@@ -172,6 +173,56 @@ namespace EvsaLix.Profiling.Tests
             await processedFlow.HandleData(Data.Processed(10, time), ProcessedDataHandler.Empty).Within();
 
             Assert.Equal(new[] { (9, (Results.IResultValueCollection)matching) }, sets.Sets);
+        }
+
+        /// <summary>
+        /// Disposing while a set is being handled and another frame waits: the waiting frame,
+        /// kept as the last one, is released too.
+        /// </summary>
+        [Fact]
+        public async Task Combiner_disposed_while_combining_releases_the_frame_that_arrives_meanwhile()
+        {
+            var pool = new CountingPool<int>();
+            var resultsFlow = new TestResultsFlow();
+            var combiner = new ProfilingDataSetCombiner(new ParallelProcessedDataSourceFlow(), resultsFlow);
+            var handling = new TaskCompletionSource<bool>();
+            var release = new TaskCompletionSource<bool>();
+            await combiner.Subscribe(new BlockingSetHandler(handling, release.Task)).Within();
+            var time = new DateTime(2026, 1, 1, 12, 0, 0);
+            await resultsFlow.Handler.HandleValues(new TestResults(time)).Within();
+            IProcessedData first = new ProcessedData(PooledMemory<int>.Rent(1, pool)), second = new ProcessedData(PooledMemory<int>.Rent(1, pool));
+            first.Metadata.SetMetadata(ReservedMetadataKeys.Time, time);
+
+            var combining = combiner.HandleData(first, ProcessedDataHandler.Empty).AsTask();
+            await handling.Task.Within();
+            var arriving = combiner.HandleData(second, ProcessedDataHandler.Empty).AsTask();
+            var disposing = combiner.DisposeAsync().AsTask();
+            release.SetResult(true);
+            await combining.Within();
+            first.Dispose();
+            await arriving.Within();
+            second.Dispose();
+            await disposing.Within();
+
+            Assert.Equal(2, pool.Returned);
+        }
+
+        private sealed class BlockingSetHandler : IProfilingDataSetHandler
+        {
+            private readonly TaskCompletionSource<bool> _handling;
+            private readonly Task _release;
+
+            public BlockingSetHandler(TaskCompletionSource<bool> handling, Task release)
+            {
+                _handling = handling;
+                _release = release;
+            }
+
+            public async ValueTask HandleData(ProfilingDataSet dataSet)
+            {
+                _handling.TrySetResult(true);
+                await _release;
+            }
         }
 
         [Fact]
