@@ -11,7 +11,8 @@ namespace EvsaLix
     {
         /// <summary>
         /// Calls onAdd for every item in the collection now and for every item added later, and
-        /// onRemove for every item removed, until the result is disposed.
+        /// onRemove for every item removed, until the result is disposed; disposing it calls
+        /// onRemove for the items it still follows.
         /// </summary>
         public static IDisposable ForEveryItem<T>(this ObservableCollection<T> collection, Action<T> onAdd, Action<T> onRemove)
         {
@@ -21,7 +22,7 @@ namespace EvsaLix
         /// <summary>
         /// Calls onAdd for every item in the list now and, when the list reports its changes, for
         /// every item added later, and onRemove for every item removed, until the result is
-        /// disposed.
+        /// disposed; disposing it calls onRemove for the items it still follows.
         /// </summary>
         public static IDisposable ForEveryReadOnlyItem<T>(this IReadOnlyList<T> list, Action<T> onAdd, Action<T> onRemove)
         {
@@ -69,6 +70,8 @@ namespace EvsaLix
                 {
                     _notifier.CollectionChanged -= WhenCollectionChanges;
                 }
+
+                RemoveRange(_tracked.ToList());
             }
 
             private void WhenCollectionChanges(object sender, NotifyCollectionChangedEventArgs e)

@@ -742,6 +742,8 @@ namespace EvsaLix.UI.Results
                 // from feeding the grid at once.
                 instance._additionalColumnsDisposable?.Dispose();
                 instance._additionalColumnsDisposable = null;
+                // A source bound before this one gives up its columns too.
+                instance._boundAdditionalColumnsDisposable?.Dispose();
 
                 var columns = new ResultColumnCollection();
                 var disposables = new CompositeDisposable();
