@@ -26,6 +26,8 @@ namespace EvsaLix.UI.BeamDisplay
 		public static async Task<BitmapSource> BuildDisplayBitmap(TwoDimensionalBeamDisplayConfiguration configuration, DisplayExportOptions options, Action<Grid>? containerCustomize = null)
 		{
 			var displayParameters = configuration.DisplayParameters;
+			// Parameters without an offset of their own take the configured palette offset.
+			displayParameters.Offset ??= configuration.ColorPaletteOffset;
 			// An export size in the options overrides the data region's own size, one axis at a
 			// time.
 			var width = options.Size?.Width ?? displayParameters.DataRegion.Width;

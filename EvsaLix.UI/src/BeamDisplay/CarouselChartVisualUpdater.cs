@@ -321,13 +321,13 @@ namespace EvsaLix.UI.BeamDisplay
 
             UseChart(chart =>
             {
-                // The ranges are reset and not gathered again here. UpdatePrimaryAxes then falls
-                // back to its default ranges until new discs are added.
+                // The ranges are reset and gathered again from the discs of the meshes shown.
                 ResetAxisRanges();
 
                 foreach (var mesh in chart.View3D.SurfaceMeshSeries3D)
                 {
                     var info = (MeshInfo)mesh.Tag;
+                    UpdateRangesForNewDisc(info.Disc);
 
                     // A manual exclusion takes priority over an automatic one for the same
                     // location. A mesh already flagged is not recoloured again.
@@ -673,6 +673,7 @@ namespace EvsaLix.UI.BeamDisplay
             var zLocation = disc.ZLocation;
             var vertices = disc.Vertices;
 
+            meshInfo.Disc = disc;
             meshInfo.SubtractionOffset = disc.SubtractionOffset;
             meshInfo.ZLocation = zLocation;
             meshInfo.IsExcluded = ContainsZLocation(_manualExcludedZLocations, zLocation);
@@ -742,6 +743,7 @@ namespace EvsaLix.UI.BeamDisplay
         {
             #region Properties
 
+            public CarouselDisc Disc { get; set; }
             public double ZLocation { get; set; }
             public int SubtractionOffset { get; set; }
             public int Width { get; set; }

@@ -677,8 +677,10 @@ namespace EvsaLix.UI.BeamDisplay
 
                 // Seeds the last frame from the adapter before restreaming. This lets a newly
                 // subscribed view show the adapter's current frame without waiting for the next
-                // ProcessingFinished.
+                // ProcessingFinished; the seed takes the place of a frame an earlier subscription
+                // left.
                 SetLastReceivedFrame(Adapter.CurrentFrame);
+                CurrentFrame = LastReceivedFrame ?? CurrentFrame;
                 ReStreamCurrentFrame();
                 _log = DisplayEventSource.Log.NewDisplayAdapterEventSource(GetType().Name).DisposeWith(subscriptions);
 

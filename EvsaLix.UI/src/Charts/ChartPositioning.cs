@@ -279,13 +279,13 @@ namespace EvsaLix.UI.Charts
         }
 
         /// <summary>
-        /// Chart X is the data width times the fraction, with no MinX offset. For example, width
-        /// 200 at 25% gives 100. Width is nullable, so unknown bounds give null and nothing is
+        /// Chart X is MinX plus the data width times the fraction. For example, MinX 100 and width
+        /// 200 at 25% give 150. Width is nullable, so unknown bounds give null and nothing is
         /// written.
         /// </summary>
         private static void UpdateXByPercentage(IChartControl chartControl, FrameworkElement frameworkElement, Percentage percentage)
         {
-            var chartXPosition = chartControl.ChartDataBounds.Width * percentage.NormalizedValue;
+            var chartXPosition = chartControl.ChartDataBounds.MinX + chartControl.ChartDataBounds.Width * percentage.NormalizedValue;
             if (!chartXPosition.HasValue)
             {
                 return;
@@ -350,8 +350,9 @@ namespace EvsaLix.UI.Charts
                 return;
             }
 
-            // The fraction is kept within 0..1. For example, position 30 on width 120 gives 0.25.
-            var percentage = Percentage.FromNormalizedPercentage(Math.Min(1.0, Math.Max(0.0, position / width.Value)));
+            // The fraction is kept within 0..1. For example, position 130 on MinX 100 and width
+            // 120 gives 0.25.
+            var percentage = Percentage.FromNormalizedPercentage(Math.Min(1.0, Math.Max(0.0, (position - chartControl.ChartDataBounds.MinX.Value) / width.Value)));
             if (GetChartXPercentage(frameworkElement) != percentage)
             {
                 frameworkElement.SetCurrentValue(ChartXPercentageProperty, percentage);
