@@ -151,8 +151,8 @@ namespace BeamPeek
                     interfaceRef = new BeamPeekSaveLoad(this);
                 }
 
-                // Reads the DataSourceTrunk field directly, so it is null unless the data source
-                // trunk was requested earlier.
+                // Reads the DataSourceTrunk field directly; the point selector that the constructor
+                // adds builds the result engine and with it the data source trunk, so it is set.
                 if (interfaceX == BeamPeekInterfaces.CAUSTIC_SIMULATOR.ToString())
                 {
                     interfaceRef = new CausticSimulator(

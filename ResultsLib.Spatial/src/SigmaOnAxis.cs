@@ -81,7 +81,7 @@ namespace ResultsLib.Spatial
                     }
                 });
 
-            // Results are declared as integer precision, so the stored values may lose their
+            // The integer precision type is the display's concern; the stored values keep their
             // fractional part.
             this.sigmaX2.Value = sX2 / this.total.Value;
             this.sigmaY2.Value = sY2 / this.total.Value;
